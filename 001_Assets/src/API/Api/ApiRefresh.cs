@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class ApiRefresh : ApiHandler
+{
+    protected override void Start()
+    {
+
+        StartCoroutine(RefreshAccessToken());
+    }
+
+
+}

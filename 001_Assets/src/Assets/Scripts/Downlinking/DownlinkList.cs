@@ -1,0 +1,8 @@
+using EVRAFEN.UIComponents;
+
+namespace EVRAFEN.Downlinking
+{
+    public class DownlinkList : UISearchableListBox<DownlinkResult>
+    {
+    }
+}

@@ -1,0 +1,7 @@
+using EVRAFEN.UIComponents;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class MacroMakerSelectGroundStationList : EVRAFEN.UIComponents.UISearchableListBox<GroundStation>
+{
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+namespace SatInfo
+{
+    internal abstract class ContentItem: MonoBehaviour
+    {
+        internal virtual void Initialize()
+        {
+            AssignItems();
+        }
+
+        protected abstract void AssignItems();
+    }
+}

@@ -1,0 +1,6 @@
+public static class EvrafenSceneState
+{
+    public static bool ExplodedMode = false;
+
+    public static bool CommandAndControlMode = false;
+}

@@ -1,0 +1,6 @@
+using EVRAFEN.Telemetry;
+
+public class HierarchyTelemetry : HierarchyItem
+{
+    public TelemetryMetadata Metadata;
+}

@@ -1,0 +1,9 @@
+using MathNet.Numerics.LinearAlgebra;
+
+namespace Astro.DataTypes.Utils
+{
+    public interface IAstroDataType
+    {
+        Vector<double> ToVector();
+    }
+}

@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using MathNet.Spatial.Euclidean;
+
+using Astro.Utils.Enums;
+using Astro.Time;
+using Astro.Numerics.Optimization.Utils;
+
+namespace Astro.Maneuvers {
+    /// <summary>
+    /// Represents a sequence of impulsive maneuvers, each with an attached epoch 
+    /// and frame.
+    /// </summary>
+    public class ManeuverSequence {
+
+
+        /// <summary>
+        /// The total change in velocity across the entire sequence (km/s).
+        /// </summary>
+        public double TotalDv {
+            get => _seq.Sum(x => x.DeltaV.Length);
+        }
+
+        /// <summary>
+        /// The total time required to run the sequence, from beginning to end.
+        /// </summary>
+        public TimeSpan TotalTime {
+            get => _seq.Last().DateTimeUtc.Subtract(_seq.First().DateTimeUtc);
+        }
+
+        /// <summary>
+        /// The sequence of maneuvers associated with this instance.
+        /// </summary>
+        public IReadOnlyList<Maneuver> Maneuvers => _seq;
+
+        private readonly List<Maneuver> _seq = new List<Maneuver>();
+
+        #region Public methods
+
+        /// <summary>
+        /// Adds an array of maneuvers to this sequence.
+        /// </summary>
+        /// <param name="maneuvers">A collection of maneuvers to add.</param>
+        public void Add(params Maneuver[] maneuvers) => _seq.AddRange(maneuvers);
+
+        /// <summary>
+        /// Adds a maneuver sequence to this maneuver sequence.
+        /// </summary>
+        /// <param name="ms">The set of maneuvers to add to this instance.</param>
+        public void Add(ManeuverSequence ms) => Add(ms.Maneuvers.ToArray());
+
+        /// <summary>
+        /// Combines maneuvers that occur at the same time.
+        /// </summary>
+        public void Consolidate() => _seq.Join(_seq, m => m.DateTimeUtc, m => m.DateTimeUtc, (m1, m2) => new Maneuver(m1.DateTimeUtc, m1.DeltaV + m2.DeltaV, ReferenceFrame.J2000));
+
+        #endregion Public methods
+
+    }
+
+
+}
