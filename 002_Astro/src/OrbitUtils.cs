@@ -8,7 +8,6 @@ using Astro.DataTypes;
 using Astro.Propagation;
 using Astro.Propagation.Utils;
 using Astro.Utils.Enums;
-using Astro.Utils.Extensions;
 using Elset = Astro.DataTypes.Elset;
 
 namespace Astro {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Text.RegularExpressions;
 using Astro.DataTypes;
 using Astro.Utils.Enums;
-using Astro.Utils.Extensions;
 
 namespace Astro.Utils.Parsers {
     [Serializable]

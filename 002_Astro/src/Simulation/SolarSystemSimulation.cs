@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Astro.Utils;
 using Astro.Utils.Enums;
 using Astro.Conversions;
-using Astro.Constants;
 using Astro.DataTypes;
 using Astro.Propagation;
 using Astro.CelestialBodies;

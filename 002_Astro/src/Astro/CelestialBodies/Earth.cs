@@ -1,6 +1,5 @@
 using Astro.CelestialBodies;
 using Astro.DataTypes;
-using Astro.Numerics.Utils;
 using Astro.Simulation.Utils;
 using Astro.Utils.Enums;
 using MathNet.Spatial.Euclidean;

@@ -1,6 +1,5 @@
 using Astro.CelestialBodies;
 using Astro.DataTypes;
-using Astro.Numerics.Utils;
 using Astro.Simulation.Utils;
 using Astro.Utils.Enums;
 using MathNet.Spatial.Euclidean;
@@ -8,7 +7,6 @@ using MathNet.Spatial.Units;
 using MathNet.Numerics;
 using System;
 using Astro.Conversions;
-using Astro.Utils.Extensions;
 using Astro.CelestialBodies.SolarSystem;
 using Newtonsoft.Json;
 

@@ -1,6 +1,5 @@
 using Astro.CelestialBodies;
 using Astro.DataTypes;
-using Astro.Numerics.Utils;
 using Astro.Simulation.Utils;
 using Astro.Utils.Enums;
 using MathNet.Spatial.Euclidean;
@@ -9,7 +8,6 @@ using MathNet.Numerics;
 using System;
 using System.Linq;
 using Astro.Conversions;
-using Astro.Utils.Extensions;
 using Astro.CelestialBodies.SolarSystem;
 using Newtonsoft.Json;
 

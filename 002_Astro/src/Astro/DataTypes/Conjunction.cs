@@ -1,5 +1,4 @@
 using Astro.Simulation;
-using Astro.Utils.Extensions;
 using MathNet.Spatial.Euclidean;
 using Newtonsoft.Json;
 using System;

@@ -5,8 +5,6 @@ using System.Linq;
 using MathNet.Spatial.Euclidean;
 
 using Astro.Utils.Enums;
-using Astro.Time;
-using Astro.Numerics.Optimization.Utils;
 
 namespace Astro.Maneuvers {
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 
 using Astro.DataTypes;
 using Astro.Propagation.Utils;
-using Astro.Time;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Spatial.Euclidean;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Astro.DataTypes;
-using Astro.Time;
 using Astro.Utils.Enums;
 using MathNet.Spatial.Euclidean;
 using Newtonsoft.Json.Linq;

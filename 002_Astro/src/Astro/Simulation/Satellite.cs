@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using Astro.Utils;
 using Astro.Utils.Enums;
 using Astro.Conversions;
-using Astro.Constants;
 using Astro.DataTypes;
 using Astro.Propagation;
 using Astro.Propagation.ForceModels;
@@ -414,7 +413,7 @@ namespace Astro.Simulation
             // Get an ephemeris for a sat
             Ephemeris GetConjunctions_GetEphem(Satellite sat)
             {
-                var ephem = new Ephemeris(sat.BasePropagator.ReferenceFrame, SolarSystem.Earth, Astro.Utils.Parsers.EphemerisSource.PrivedexAstroLibrary);
+                var ephem = new Ephemeris(sat.BasePropagator.ReferenceFrame, SolarSystem.Earth, Astro.Utils.Parsers.EphemerisSource.DalvaRex);
 
                 var states = new List<StateVector>();
                 for(DateTime time = start; time <= end; time = time.Add(TimeSpan.FromMinutes(5)))

@@ -65,7 +65,7 @@ namespace Astro.Propagation.Utils
         public virtual Ephemeris CreateEphemeris(DateTime start, DateTime end, TimeSpan step, ReferenceFrame frame)
         {
             TimeUtils.CheckTimeSpan(start, end, step);
-            Ephemeris ephemeris = new Ephemeris(ReferenceFrame, SolarSystem.Earth, EphemerisSource.RenlaVoLibrary);
+            Ephemeris ephemeris = new Ephemeris(ReferenceFrame, SolarSystem.Earth, EphemerisSource.DalvaRex);
             for (DateTime dt = start; dt <= end; dt = dt.Add(step))
             {
                 try
@@ -78,7 +78,7 @@ namespace Astro.Propagation.Utils
             }
             if (frame != ReferenceFrame)
             {
-                Ephemeris ephemerisTrasformed = new Ephemeris(frame, SolarSystem.Earth, EphemerisSource.RenlaVoLibrary);
+                Ephemeris ephemerisTrasformed = new Ephemeris(frame, SolarSystem.Earth, EphemerisSource.DalvaRex);
                 for (int i = 0; i < ephemeris.Count; i++) ephemerisTrasformed.Add(ephemeris.Ephemerides[i].TransformTo(frame));
                 ephemeris = ephemerisTrasformed;
             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MathNet.Numerics.LinearAlgebra;
-using Astro.Numerics.Functions;
 
 namespace Astro.Numerics.Integration.Utils
 {

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using System;
 using Astro.Utils.Enums;
 using Astro.Conversions;
-using Astro.Timekeeping;
 
 namespace Astro.Simulation.Utils
 {

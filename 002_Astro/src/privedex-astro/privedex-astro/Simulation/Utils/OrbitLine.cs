@@ -15,7 +15,7 @@ namespace Astro.Simulation.Utils
             ReferenceFrame = frame;
             Step = step;
 
-            CachePropagator = new EphemerisPropagator(new Ephemeris(ReferenceFrame, SolarSystem.Earth, EphemerisSource.PrivedexAstroLibrary));
+            CachePropagator = new EphemerisPropagator(new Ephemeris(ReferenceFrame, SolarSystem.Earth, EphemerisSource.DalvaRex));
         }
 
         #region Public Properties
@@ -54,7 +54,7 @@ namespace Astro.Simulation.Utils
                 return;
 
             Ephemeris ephem = Ephemeris != null && Ephemeris.Frame == ReferenceFrame && Ephemeris.Count != 0 ?
-                Ephemeris : new Ephemeris(ReferenceFrame, Parent?.Parent?.Name ?? SolarSystem.Earth, EphemerisSource.PrivedexAstroLibrary);
+                Ephemeris : new Ephemeris(ReferenceFrame, Parent?.Parent?.Name ?? SolarSystem.Earth, EphemerisSource.DalvaRex);
 
             ephem.RemoveAll(x => x.EpochUtc < start || x.EpochUtc > stop);
 
@@ -117,7 +117,7 @@ namespace Astro.Simulation.Utils
         protected override void OnParentAdded(SimObject parent)
         {
             CachePropagator = CachePropagator ?? 
-                new EphemerisPropagator(new Ephemeris(ReferenceFrame, (parent.Parent as CelestialBodies.CelestialBody)?.Name ?? SolarSystem.Earth, EphemerisSource.PrivedexAstroLibrary));
+                new EphemerisPropagator(new Ephemeris(ReferenceFrame, (parent.Parent as CelestialBodies.CelestialBody)?.Name ?? SolarSystem.Earth, EphemerisSource.DalvaRex));
 
             base.OnParentAdded(parent);
         }

@@ -1,6 +1,5 @@
 using System;
 using Astro.DataTypes;
-using Astro.Numerics.Functions;
 using MathNet.Numerics.LinearAlgebra;
 using static System.Math;
 
