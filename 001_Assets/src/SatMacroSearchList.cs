@@ -1,4 +1,3 @@
-using Pixelplacement;
 using EVRAFEN.UIComponents;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Pixelplacement; // tweening Library
 
 public class ManipulateWindows : MonoBehaviour
 {

@@ -14,7 +14,6 @@ using EVRAFEN.SystemsAndCommands;
 using EVRAFEN.Telemetry;
 using EVRAFEN.Utilities;
 using EVRAFEN.Widgets;
-using Pixelplacement;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Cysharp.Threading.Tasks;
 using EVRAFEN.Core;
 using EVRAFEN.Core.Data.Planet;
 using EVRAFEN.Core.Data.Satellite;

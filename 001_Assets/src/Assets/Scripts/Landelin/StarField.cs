@@ -1,9 +1,7 @@
 using UnityEngine;
-using MathNet.Spatial.Euclidean;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using UnityEngine.U2D;
 using UnityEngine.UI;
 using EVRAFEN;
 

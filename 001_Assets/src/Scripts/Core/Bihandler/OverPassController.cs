@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using EVRAFEN;
 using EVRAFEN.Utilities;
-using Pixelplacement;
 using UnityEngine;
 using UnityEngine.UI;
 using Zeptomoby.OrbitTools;

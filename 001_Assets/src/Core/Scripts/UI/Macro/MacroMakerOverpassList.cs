@@ -1,5 +1,4 @@
 using EVRAFEN.UIComponents;
-using SensorTower;
 using UnityEngine;
 using UnityEngine.UI;
 

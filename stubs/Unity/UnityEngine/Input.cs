@@ -1,0 +1,75 @@
+// Stand-in for Unity's Input and KeyCode: the player presses keys and mouse buttons for one frame and sets the pointer and axes.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Input
+    {
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> releaseAfterFrame = new HashSet<KeyCode>();
+        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+
+        public static Vector3 mousePosition { get; set; }
+
+        public static Vector2 mouseScrollDelta { get; set; }
+
+        public static bool anyKeyDown => down.Count > 0;
+
+        /// <summary>Presses a key (or a mouse button, KeyCode.Mouse0..) for the next frame; it is released after that frame.</summary>
+        public static void PressKey(KeyCode key)
+        {
+            down.Add(key);
+            held.Add(key);
+            releaseAfterFrame.Add(key);
+        }
+
+        /// <summary>Sets an axis ("Mouse ScrollWheel", "Horizontal", ...) until it is set again.</summary>
+        public static void SetAxis(string axisName, float value) => axes[axisName] = value;
+
+        public static bool GetKey(KeyCode key) => held.Contains(key);
+
+        public static bool GetKeyDown(KeyCode key) => down.Contains(key);
+
+        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
+
+        public static bool GetMouseButton(int button) => held.Contains(KeyCode.Mouse0 + button);
+
+        public static bool GetMouseButtonDown(int button) => down.Contains(KeyCode.Mouse0 + button);
+
+        public static bool GetMouseButtonUp(int button) => up.Contains(KeyCode.Mouse0 + button);
+
+        public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float value) ? value : 0f;
+
+        /// <summary>Called by the frame runner after each frame: presses become releases for one frame.</summary>
+        internal static void EndFrame()
+        {
+            up.Clear();
+            down.Clear();
+            foreach (KeyCode key in releaseAfterFrame)
+            {
+                held.Remove(key);
+                up.Add(key);
+            }
+            releaseAfterFrame.Clear();
+            mouseScrollDelta = Vector2.zero;
+        }
+    }
+
+    public enum KeyCode
+    {
+        None,
+        Backspace, Tab, Return, Escape, Space, Delete, Insert, Home, End, PageUp, PageDown,
+        UpArrow, DownArrow, RightArrow, LeftArrow,
+        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        Keypad0, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
+        KeypadPeriod, KeypadDivide, KeypadMultiply, KeypadMinus, KeypadPlus, KeypadEnter, KeypadEquals,
+        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+        Minus, Equals, Plus, Comma, Period, Slash, Backslash, Semicolon, Quote, BackQuote, LeftBracket, RightBracket,
+        LeftShift, RightShift, LeftControl, RightControl, LeftAlt, RightAlt, LeftCommand, RightCommand,
+        CapsLock, Print, Pause,
+        Mouse0, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6
+    }
+}
