@@ -31,6 +31,27 @@ namespace Astro.DataTypes
 		public AzElRange(Angle azimuth, Angle elevation, double rangeKm) 
 			: this(azimuth, elevation, rangeKm, null, null, null) { }
 
+		/// <summary>
+		/// Creates a new AzElRange observation from value pairs, with optional rates per second.
+		/// </summary>
+		public AzElRange(double azimuthDeg, double elevationDeg, double rangeKm, double? azimuthRateDeg, double? elevationRateDeg, double? rangeRateKm)
+			: this(Angle.FromDegrees(azimuthDeg), Angle.FromDegrees(elevationDeg), rangeKm,
+				  azimuthRateDeg.HasValue ? Angle.FromDegrees(azimuthRateDeg.Value) : null,
+				  elevationRateDeg.HasValue ? Angle.FromDegrees(elevationRateDeg.Value) : null, rangeRateKm) { }
+
+		/// <summary>
+		/// Creates a new AzElRange observation with optional rates per second.
+		/// </summary>
+		public AzElRange(Angle azimuth, Angle elevation, double rangeKm, Angle? azimuthRate, Angle? elevationRate, double? rangeRate)
+		{
+			Azimuth = azimuth;
+			Elevation = elevation;
+			RangeKm = rangeKm;
+			AzimuthRatePerSec = azimuthRate;
+			ElevationRatePerSec = elevationRate;
+			RangeRatePerSec = rangeRate;
+		}
+
 		[JsonProperty("azimuth")]
 		public readonly Angle Azimuth;
 		[JsonProperty("elevation")]
