@@ -19,7 +19,7 @@ public class ApiHandler :  MonoBehaviour
 	
 	WaitForSeconds refresh = new WaitForSeconds(600);
 
-	protected static string BaseUrl = "https://api.spaceweather.example";
+	protected static string BaseUrl = Environment.GetEnvironmentVariable("EVRAFEN_API_URL") ?? "https://api.spaceweather.example";
 	protected static bool LoggedIn = false;
 	protected ErrorCodes LoginResult;
 	protected static string AccessToken
