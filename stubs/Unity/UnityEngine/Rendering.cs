@@ -68,6 +68,11 @@ namespace UnityEngine
             }
         }
 
+        public void SetIndices(List<int> newIndices, MeshTopology topology, int submesh, bool calculateBounds = true, int baseVertex = 0)
+        {
+            SetIndices(newIndices.ToArray(), topology, submesh, calculateBounds, baseVertex);
+        }
+
         public int[] GetIndices(int submesh) => indices.TryGetValue(submesh, out int[] found) ? found : new int[0];
 
         public MeshTopology GetTopology(int submesh) => topologies.TryGetValue(submesh, out MeshTopology found) ? found : MeshTopology.Triangles;
