@@ -12,26 +12,11 @@ namespace TMPro
     public enum FontStyles
     {
         Normal = 0,
-        Bold = 1,
-        Italic = 2,
-        Underline = 4
-    }
-
-    public enum TextAlignmentOptions
-    {
-        TopLeft,
-        Top,
-        TopRight,
-        Left,
-        Center,
-        Right,
-        BottomLeft,
-        Bottom,
-        BottomRight
+        Bold = 1
     }
 
     /// <summary>Text that holds its string; sizes are estimated from the font size, as nothing is rendered.</summary>
-    public abstract class TMP_Text : MaskableGraphic
+    public abstract class TMP_Text : Graphic
     {
         [SerializeField] protected string m_text = "";
 
@@ -46,10 +31,6 @@ namespace TMPro
         public float fontSize { get; set; } = 36f;
 
         public FontStyles fontStyle { get; set; }
-
-        public TextAlignmentOptions alignment { get; set; }
-
-        public bool richText { get; set; } = true;
 
         public float preferredWidth => TextMetrics.Width(m_text, fontSize);
 
@@ -84,15 +65,10 @@ namespace TMPro
         public enum ContentType
         {
             Standard,
-            Autocorrected,
             IntegerNumber,
             DecimalNumber,
             Alphanumeric,
-            Name,
-            EmailAddress,
-            Password,
-            Pin,
-            Custom
+            Password
         }
 
         [Serializable]
@@ -109,38 +85,26 @@ namespace TMPro
         [SerializeField] protected TMP_Text m_TextComponent;
         [SerializeField] protected Graphic m_Placeholder;
         [SerializeField] ContentType m_ContentType;
-        [SerializeField] int m_CharacterLimit;
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] SubmitEvent m_OnSubmit = new SubmitEvent();
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
+        /// <summary>Shows the text in the text component (masked for passwords) and fires onValueChanged on a change.</summary>
         public string text
         {
             get { return m_Text; }
-            set { SetText(value, true); }
-        }
-
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
-
-        /// <summary>Keeps the text within the character limit, shows it in the text component and fires onValueChanged on a change.</summary>
-        void SetText(string value, bool sendCallback)
-        {
-            value ??= "";
-            if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit)
+            set
             {
-                value = value.Substring(0, m_CharacterLimit);
-            }
-            if (value == m_Text)
-            {
-                return;
-            }
-            m_Text = value;
-            if (m_TextComponent != null)
-            {
-                m_TextComponent.text = m_ContentType == ContentType.Password ? new string('*', value.Length) : value;
-            }
-            if (sendCallback)
-            {
+                value ??= "";
+                if (value == m_Text)
+                {
+                    return;
+                }
+                m_Text = value;
+                if (m_TextComponent != null)
+                {
+                    m_TextComponent.text = m_ContentType == ContentType.Password ? new string('*', value.Length) : value;
+                }
                 m_OnValueChanged.Invoke(value);
             }
         }
@@ -161,12 +125,6 @@ namespace TMPro
         {
             get { return m_ContentType; }
             set { m_ContentType = value; }
-        }
-
-        public int characterLimit
-        {
-            get { return m_CharacterLimit; }
-            set { m_CharacterLimit = value; }
         }
 
         public SubmitEvent onEndEdit
@@ -194,22 +152,6 @@ namespace TMPro
             isFocused = true;
             Select();
         }
-
-        /// <summary>Ends editing: a focused field fires onEndEdit with its text.</summary>
-        public void DeactivateInputField()
-        {
-            if (isFocused)
-            {
-                isFocused = false;
-                m_OnEndEdit.Invoke(m_Text);
-            }
-        }
-
-        public override void OnDeselect(BaseEventData eventData)
-        {
-            DeactivateInputField();
-            base.OnDeselect(eventData);
-        }
     }
 
     public class TMP_Dropdown : Selectable
@@ -224,12 +166,6 @@ namespace TMPro
             public OptionData(string text)
             {
                 this.text = text;
-            }
-
-            public OptionData(string text, Sprite image)
-            {
-                this.text = text;
-                this.image = image;
             }
 
             public string text { get; set; }

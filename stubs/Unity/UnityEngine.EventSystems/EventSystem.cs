@@ -51,7 +51,7 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject { get; private set; }
 
-        /// <summary>Selects an object, sending OnDeselect to the old one and OnSelect to the new one.</summary>
+        /// <summary>Selects an object and sends it OnSelect.</summary>
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer) => SetSelectedGameObject(selected);
 
         public void SetSelectedGameObject(GameObject selected)
@@ -61,13 +61,6 @@ namespace UnityEngine.EventSystems
                 return;
             }
             var data = new BaseEventData(this);
-            if (currentSelectedGameObject != null)
-            {
-                foreach (IDeselectHandler handler in currentSelectedGameObject.GetComponents<IDeselectHandler>())
-                {
-                    handler.OnDeselect(data);
-                }
-            }
             currentSelectedGameObject = selected;
             if (selected != null)
             {
@@ -96,11 +89,6 @@ namespace UnityEngine.EventSystems
 
         public EventSystem eventSystem { get; }
 
-        public GameObject selectedObject
-        {
-            get { return eventSystem?.currentSelectedGameObject; }
-            set { eventSystem?.SetSelectedGameObject(value); }
-        }
     }
 
     public class PointerEventData : BaseEventData
@@ -122,11 +110,7 @@ namespace UnityEngine.EventSystems
 
         public Vector2 delta { get; set; }
 
-        public int clickCount { get; set; } = 1;
-
         public GameObject pointerEnter { get; set; }
-
-        public GameObject pointerPress { get; set; }
 
         public RaycastResult pointerCurrentRaycast { get; set; }
 
@@ -140,7 +124,6 @@ namespace UnityEngine.EventSystems
         public GameObject gameObject { get; set; }
 
         public float distance;
-        public Vector3 worldPosition;
         public Vector2 screenPosition;
         public int sortingOrder;
 
@@ -201,24 +184,9 @@ namespace UnityEngine.EventSystems
         void OnEndDrag(PointerEventData eventData);
     }
 
-    public interface IScrollHandler : IEventSystemHandler
-    {
-        void OnScroll(PointerEventData eventData);
-    }
-
     public interface ISelectHandler : IEventSystemHandler
     {
         void OnSelect(BaseEventData eventData);
-    }
-
-    public interface IDeselectHandler : IEventSystemHandler
-    {
-        void OnDeselect(BaseEventData eventData);
-    }
-
-    public interface ISubmitHandler : IEventSystemHandler
-    {
-        void OnSubmit(BaseEventData eventData);
     }
 
     public enum EventTriggerType
@@ -235,16 +203,14 @@ namespace UnityEngine.EventSystems
         Select,
         Deselect,
         Move,
-        InitializePotentialDrag,
         BeginDrag,
         EndDrag,
-        Submit,
         Cancel
     }
 
     /// <summary>Passes each pointer event it receives to the entries registered for that event type.</summary>
     public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler,
-        IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler, ISelectHandler, IDeselectHandler
+        IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, ISelectHandler
     {
         [SerializeField] List<Entry> m_Delegates = new List<Entry>();
 
@@ -285,8 +251,6 @@ namespace UnityEngine.EventSystems
         public virtual void OnBeginDrag(PointerEventData eventData) => Execute(EventTriggerType.BeginDrag, eventData);
         public virtual void OnDrag(PointerEventData eventData) => Execute(EventTriggerType.Drag, eventData);
         public virtual void OnEndDrag(PointerEventData eventData) => Execute(EventTriggerType.EndDrag, eventData);
-        public virtual void OnScroll(PointerEventData eventData) => Execute(EventTriggerType.Scroll, eventData);
         public virtual void OnSelect(BaseEventData eventData) => Execute(EventTriggerType.Select, eventData);
-        public virtual void OnDeselect(BaseEventData eventData) => Execute(EventTriggerType.Deselect, eventData);
     }
 }

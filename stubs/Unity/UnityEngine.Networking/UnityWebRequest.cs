@@ -215,8 +215,6 @@ namespace UnityEngine.Networking
     {
         byte[] received;
 
-        public bool isDone => received != null;
-
         public byte[] data => received;
 
         public string text => received == null ? "" : Encoding.UTF8.GetString(received);
@@ -232,7 +230,7 @@ namespace UnityEngine.Networking
     {
     }
 
-    /// <summary>Keeps the downloaded image bytes in a texture placeholder; no image is decoded.</summary>
+    /// <summary>Keeps the downloaded bytes; the texture is a blank placeholder, as no image is decoded.</summary>
     public sealed class DownloadHandlerTexture : DownloadHandler
     {
         public Texture2D texture { get; private set; }
@@ -241,10 +239,7 @@ namespace UnityEngine.Networking
         {
             base.ReceiveData(bytes);
             texture = new Texture2D(1, 1);
-            texture.LoadImage(bytes);
         }
-
-        public static Texture2D GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerTexture)?.texture;
     }
 
     public class UploadHandler : IDisposable

@@ -14,16 +14,6 @@ namespace UnityEngine.SceneManagement
 
         public int buildIndex { get; internal set; }
 
-        public bool isLoaded => IsValid() && SceneManager.GetActiveScene().handle == handle;
-
-        public bool IsValid() => handle != 0;
-
-        public GameObject[] GetRootGameObjects()
-        {
-            int h = handle;
-            return FrameRunner.Roots().Where(r => r.sceneHandle == h).ToArray();
-        }
-
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
         public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
         public bool Equals(Scene other) => handle == other.handle;

@@ -4,38 +4,12 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum RenderMode
-    {
-        ScreenSpaceOverlay,
-        ScreenSpaceCamera,
-        WorldSpace
-    }
-
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
-
         public Camera worldCamera { get; set; }
 
         public int sortingOrder { get; set; }
-
-        public bool overrideSorting { get; set; }
-
-        public float scaleFactor { get; set; } = 1f;
-
-        public Canvas rootCanvas
-        {
-            get
-            {
-                Canvas root = this;
-                for (Transform t = transform.parent; t != null; t = t.parent)
-                {
-                    root = t.GetComponent<Canvas>() ?? root;
-                }
-                return root;
-            }
-        }
     }
 
     public sealed class CanvasGroup : Behaviour
@@ -45,8 +19,6 @@ namespace UnityEngine
         public bool interactable { get; set; } = true;
 
         public bool blocksRaycasts { get; set; } = true;
-
-        public bool ignoreParentGroups { get; set; }
     }
 
     public static class RectTransformUtility
@@ -57,11 +29,6 @@ namespace UnityEngine
             Vector3 world = cam == null ? (Vector3)screenPoint : cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, 1f));
             localPoint = rect.InverseTransformPoint(world);
             return true;
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam = null)
-        {
-            return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 local) && rect.rect.Contains(local);
         }
     }
 }

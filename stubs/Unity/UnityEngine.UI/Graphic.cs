@@ -45,41 +45,16 @@ namespace UnityEngine.UI
             c.a = alpha;
             color = c;
         }
-
-        public virtual void SetAllDirty()
-        {
-        }
-
-        public virtual void SetVerticesDirty()
-        {
-        }
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-        public bool maskable { get; set; } = true;
-    }
-
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         [SerializeField] Sprite m_Sprite;
         [SerializeField] float m_FillAmount = 1f;
 
         public enum Type
         {
-            Simple,
-            Sliced,
-            Tiled,
-            Filled
-        }
-
-        public enum FillMethod
-        {
-            Horizontal,
-            Vertical,
-            Radial90,
-            Radial180,
-            Radial360
+            Simple
         }
 
         public Sprite sprite
@@ -88,23 +63,13 @@ namespace UnityEngine.UI
             set { m_Sprite = value; }
         }
 
-        public Sprite overrideSprite
-        {
-            get { return m_Sprite; }
-            set { m_Sprite = value; }
-        }
-
         public Type type { get; set; }
-
-        public FillMethod fillMethod { get; set; }
 
         public float fillAmount
         {
             get { return m_FillAmount; }
             set { m_FillAmount = Mathf.Clamp01(value); }
         }
-
-        public bool preserveAspect { get; set; }
 
         public bool fillCenter { get; set; } = true;
 
@@ -113,7 +78,7 @@ namespace UnityEngine.UI
         public float alphaHitTestMinimumThreshold { get; set; }
     }
 
-    public class RawImage : MaskableGraphic
+    public class RawImage : Graphic
     {
         [SerializeField] Texture m_Texture;
         [SerializeField] Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
@@ -132,7 +97,7 @@ namespace UnityEngine.UI
     }
 
     /// <summary>Legacy UI text: holds its string; preferred sizes are estimated from the font size.</summary>
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         [SerializeField] string m_Text = "";
 
@@ -149,10 +114,6 @@ namespace UnityEngine.UI
         public FontStyle fontStyle { get; set; }
 
         public TextAnchor alignment { get; set; }
-
-        public bool supportRichText { get; set; } = true;
-
-        public bool resizeTextForBestFit { get; set; }
 
         public float preferredWidth => TextMetrics.Width(m_Text, fontSize);
 
@@ -184,22 +145,13 @@ namespace UnityEngine
     public enum FontStyle
     {
         Normal,
-        Bold,
-        Italic,
-        BoldAndItalic
+        Bold
     }
 
     public enum TextAnchor
     {
         UpperLeft,
-        UpperCenter,
-        UpperRight,
-        MiddleLeft,
-        MiddleCenter,
-        MiddleRight,
-        LowerLeft,
-        LowerCenter,
-        LowerRight
+        UpperRight
     }
 
     /// <summary>A font handle: glyph advances are estimated from the size.</summary>

@@ -11,15 +11,10 @@ namespace UnityEngine.UI
         public enum ContentType
         {
             Standard,
-            Autocorrected,
             IntegerNumber,
             DecimalNumber,
             Alphanumeric,
-            Name,
-            EmailAddress,
-            Password,
-            Pin,
-            Custom
+            Password
         }
 
         [Serializable]
@@ -36,38 +31,26 @@ namespace UnityEngine.UI
         [SerializeField] Text m_TextComponent;
         [SerializeField] Graphic m_Placeholder;
         [SerializeField] ContentType m_ContentType;
-        [SerializeField] int m_CharacterLimit;
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] SubmitEvent m_OnSubmit = new SubmitEvent();
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
+        /// <summary>Shows the text in the text component (masked for passwords) and fires onValueChanged on a change.</summary>
         public string text
         {
             get { return m_Text; }
-            set { SetText(value, true); }
-        }
-
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
-
-        /// <summary>Keeps the text within the character limit, shows it in the text component and fires onValueChanged on a change.</summary>
-        void SetText(string value, bool sendCallback)
-        {
-            value ??= "";
-            if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit)
+            set
             {
-                value = value.Substring(0, m_CharacterLimit);
-            }
-            if (value == m_Text)
-            {
-                return;
-            }
-            m_Text = value;
-            if (m_TextComponent != null)
-            {
-                m_TextComponent.text = m_ContentType == ContentType.Password ? new string('*', value.Length) : value;
-            }
-            if (sendCallback)
-            {
+                value ??= "";
+                if (value == m_Text)
+                {
+                    return;
+                }
+                m_Text = value;
+                if (m_TextComponent != null)
+                {
+                    m_TextComponent.text = m_ContentType == ContentType.Password ? new string('*', value.Length) : value;
+                }
                 m_OnValueChanged.Invoke(value);
             }
         }
@@ -88,12 +71,6 @@ namespace UnityEngine.UI
         {
             get { return m_ContentType; }
             set { m_ContentType = value; }
-        }
-
-        public int characterLimit
-        {
-            get { return m_CharacterLimit; }
-            set { m_CharacterLimit = value; }
         }
 
         public SubmitEvent onEndEdit
@@ -122,16 +99,6 @@ namespace UnityEngine.UI
             Select();
         }
 
-        /// <summary>Ends editing: a focused field fires onEndEdit with its text.</summary>
-        public void DeactivateInputField()
-        {
-            if (isFocused)
-            {
-                isFocused = false;
-                m_OnEndEdit.Invoke(m_Text);
-            }
-        }
-
         /// <summary>A click on an interactable field starts editing it.</summary>
         public virtual void OnPointerClick(PointerEventData eventData)
         {
@@ -139,12 +106,6 @@ namespace UnityEngine.UI
             {
                 ActivateInputField();
             }
-        }
-
-        public override void OnDeselect(BaseEventData eventData)
-        {
-            DeactivateInputField();
-            base.OnDeselect(eventData);
         }
     }
 
@@ -160,12 +121,6 @@ namespace UnityEngine.UI
             public OptionData(string text)
             {
                 this.text = text;
-            }
-
-            public OptionData(string text, Sprite image)
-            {
-                this.text = text;
-                this.image = image;
             }
 
             public string text { get; set; }

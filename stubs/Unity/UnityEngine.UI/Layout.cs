@@ -9,17 +9,12 @@ namespace UnityEngine.UI
     {
         public bool ignoreLayout { get; set; }
 
-        public float minWidth { get; set; } = -1f;
-
         public float minHeight { get; set; } = -1f;
 
         public float preferredWidth { get; set; } = -1f;
 
         public float preferredHeight { get; set; } = -1f;
 
-        public float flexibleWidth { get; set; } = -1f;
-
-        public float flexibleHeight { get; set; } = -1f;
     }
 
     [Serializable]
@@ -58,17 +53,11 @@ namespace UnityEngine.UI
 
         protected List<RectTransform> rectChildren => m_RectChildren;
 
-        public float minWidth => totals[0].x;
-
         public float preferredWidth => totals[1].x;
-
-        public float flexibleWidth => totals[2].x;
 
         public float minHeight => totals[0].y;
 
         public float preferredHeight => totals[1].y;
-
-        public float flexibleHeight => totals[2].y;
 
         /// <summary>Collects the active children that no LayoutElement takes out of the layout.</summary>
         public virtual void CalculateLayoutInputHorizontal()
@@ -120,14 +109,6 @@ namespace UnityEngine.UI
     {
         public float spacing { get; set; }
 
-        public bool childForceExpandWidth { get; set; } = true;
-
-        public bool childForceExpandHeight { get; set; } = true;
-
-        public bool childControlWidth { get; set; } = true;
-
-        public bool childControlHeight { get; set; } = true;
-
         public override void CalculateLayoutInputVertical()
         {
         }
@@ -154,10 +135,7 @@ namespace UnityEngine.UI
         public enum AspectMode
         {
             None,
-            WidthControlsHeight,
-            HeightControlsWidth,
-            FitInParent,
-            EnvelopeParent
+            WidthControlsHeight
         }
 
         public AspectMode aspectMode { get; set; }

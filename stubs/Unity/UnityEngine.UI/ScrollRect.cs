@@ -1,23 +1,13 @@
-// Stand-in for Unity's ScrollRect: holds its content, scrollbars and normalized position, and fires onValueChanged when that moves.
-using System;
-using UnityEngine.Events;
+// Stand-in for Unity's ScrollRect: holds its content, viewport and scrollbar; dragging moves nothing, as nothing is drawn.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
+    public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
-        [Serializable]
-        public class ScrollRectEvent : UnityEvent<Vector2>
-        {
-        }
-
         [SerializeField] RectTransform m_Content;
         [SerializeField] RectTransform m_Viewport;
-        [SerializeField] Scrollbar m_HorizontalScrollbar;
         [SerializeField] Scrollbar m_VerticalScrollbar;
-        [SerializeField] Vector2 m_NormalizedPosition = new Vector2(0f, 1f);
-        [SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
         public RectTransform content
         {
@@ -31,12 +21,6 @@ namespace UnityEngine.UI
             set { m_Viewport = value; }
         }
 
-        public Scrollbar horizontalScrollbar
-        {
-            get { return m_HorizontalScrollbar; }
-            set { m_HorizontalScrollbar = value; }
-        }
-
         public Scrollbar verticalScrollbar
         {
             get { return m_VerticalScrollbar; }
@@ -47,41 +31,6 @@ namespace UnityEngine.UI
 
         public bool vertical { get; set; } = true;
 
-        public ScrollRectEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
-
-        public Vector2 normalizedPosition
-        {
-            get { return m_NormalizedPosition; }
-            set
-            {
-                var v = new Vector2(Mathf.Clamp01(value.x), Mathf.Clamp01(value.y));
-                if (v == m_NormalizedPosition)
-                {
-                    return;
-                }
-                m_NormalizedPosition = v;
-                m_HorizontalScrollbar?.SetValueWithoutNotify(v.x);
-                m_VerticalScrollbar?.SetValueWithoutNotify(v.y);
-                m_OnValueChanged.Invoke(v);
-            }
-        }
-
-        public float horizontalNormalizedPosition
-        {
-            get { return m_NormalizedPosition.x; }
-            set { normalizedPosition = new Vector2(value, m_NormalizedPosition.y); }
-        }
-
-        public float verticalNormalizedPosition
-        {
-            get { return m_NormalizedPosition.y; }
-            set { normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
-        }
-
         public virtual void OnBeginDrag(PointerEventData eventData)
         {
         }
@@ -91,10 +40,6 @@ namespace UnityEngine.UI
         }
 
         public virtual void OnEndDrag(PointerEventData eventData)
-        {
-        }
-
-        public virtual void OnScroll(PointerEventData eventData)
         {
         }
     }

@@ -37,7 +37,7 @@ namespace UnityEngine.UI
     }
 
     /// <summary>A control that can be interactable or not; its target graphic takes the ColorBlock colour of its state.</summary>
-    public class Selectable : UIBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, ISelectHandler
     {
         [SerializeField] bool m_Interactable = true;
         [SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
@@ -77,8 +77,6 @@ namespace UnityEngine.UI
         }
 
         public virtual bool IsInteractable() => m_Interactable;
-
-        public Selectable FindSelectableOnLeft() => FindSelectable(Vector3.left);
 
         public Selectable FindSelectableOnRight() => FindSelectable(Vector3.right);
 
@@ -145,13 +143,9 @@ namespace UnityEngine.UI
         public virtual void OnSelect(BaseEventData eventData)
         {
         }
-
-        public virtual void OnDeselect(BaseEventData eventData)
-        {
-        }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent
@@ -170,14 +164,6 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
-            {
-                m_OnClick.Invoke();
-            }
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (IsActive() && IsInteractable())
             {
                 m_OnClick.Invoke();
             }
@@ -284,7 +270,7 @@ namespace UnityEngine.UI
             set { m_AllowSwitchOff = value; }
         }
 
-        public void RegisterToggle(Toggle toggle)
+        internal void RegisterToggle(Toggle toggle)
         {
             if (!toggles.Contains(toggle))
             {
@@ -292,7 +278,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public void UnregisterToggle(Toggle toggle) => toggles.Remove(toggle);
+        internal void UnregisterToggle(Toggle toggle) => toggles.Remove(toggle);
 
         /// <summary>Turns the group's other toggles off.</summary>
         public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
@@ -315,8 +301,6 @@ namespace UnityEngine.UI
                 }
             }
         }
-
-        public bool AnyTogglesOn() => toggles.Any(t => t.isOn);
 
         public IEnumerable<Toggle> ActiveToggles() => toggles.Where(t => t.isOn).ToArray();
 
@@ -348,7 +332,6 @@ namespace UnityEngine.UI
 
         [SerializeField] float m_MinValue;
         [SerializeField] float m_MaxValue = 1f;
-        [SerializeField] bool m_WholeNumbers;
         [SerializeField] float m_Value;
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
@@ -378,38 +361,18 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool wholeNumbers
-        {
-            get { return m_WholeNumbers; }
-            set
-            {
-                m_WholeNumbers = value;
-                Set(m_Value, true);
-            }
-        }
-
         public virtual float value
         {
             get { return m_Value; }
             set { Set(value, true); }
         }
 
-        public float normalizedValue
-        {
-            get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, m_Value); }
-            set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
-        }
-
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
-        /// <summary>Clamps (and rounds for whole numbers) the value; a change fires onValueChanged when asked.</summary>
+        /// <summary>Clamps the value; a change fires onValueChanged when asked.</summary>
         protected virtual void Set(float input, bool sendCallback)
         {
             float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
-            if (m_WholeNumbers)
-            {
-                v = Mathf.Round(v);
-            }
             if (v == m_Value)
             {
                 return;

@@ -38,8 +38,6 @@ namespace UnityEngine
 
         public static string version { get; set; } = "1.0.0";
 
-        public static bool isPlaying => true;
-
         public static void OpenURL(string url) => Console.WriteLine("OpenURL: " + url);
 
         public static void Quit() => FrameRunner.QuitRequested = true;

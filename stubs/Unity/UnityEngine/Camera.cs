@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         Skybox = 1,
         SolidColor = 2,
-        Depth = 3,
         Nothing = 4
     }
 
@@ -20,7 +19,7 @@ namespace UnityEngine
             {
                 foreach (Camera camera in FindObjectsOfType<Camera>())
                 {
-                    if (camera.CompareTag("MainCamera"))
+                    if (camera.enabled && camera.CompareTag("MainCamera"))
                     {
                         return camera;
                     }
@@ -37,13 +36,9 @@ namespace UnityEngine
 
         public float nearClipPlane { get; set; } = 0.3f;
 
-        public float farClipPlane { get; set; } = 1000f;
-
         public bool orthographic { get; set; }
 
         public float orthographicSize { get; set; } = 5f;
-
-        public int cullingMask { get; set; } = ~0;
 
         public Color backgroundColor { get; set; }
 
@@ -90,11 +85,6 @@ namespace UnityEngine
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {
             return ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
-        }
-
-        public Vector3 ScreenToViewportPoint(Vector3 position)
-        {
-            return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
         }
 
         public Ray ScreenPointToRay(Vector3 position)

@@ -35,12 +35,6 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => gameObject_.GetComponent(type);
 
-        public bool TryGetComponent<T>(out T component) => gameObject_.TryGetComponent(out component);
-
-        public T[] GetComponents<T>() => gameObject_.GetComponents<T>();
-
-        public void GetComponents<T>(List<T> results) => gameObject_.GetComponents(results);
-
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject_.GetComponentInChildren<T>(includeInactive);
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject_.GetComponentsInChildren<T>(includeInactive);
@@ -91,8 +85,6 @@ namespace UnityEngine
         [NonSerialized] internal bool enabledCalled;
         [NonSerialized] internal bool started;
         [NonSerialized] internal readonly List<Coroutine> coroutines = new List<Coroutine>();
-
-        public bool useGUILayout { get; set; }
 
         public static void print(object message)
         {

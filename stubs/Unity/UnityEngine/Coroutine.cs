@@ -147,18 +147,6 @@ namespace UnityEngine
         public override bool keepWaiting => !predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            this.predicate = predicate;
-        }
-
-        public override bool keepWaiting => predicate();
-    }
-
     /// <summary>An operation the frame runner polls once a frame until it is done.</summary>
     public class AsyncOperation : YieldInstruction
     {
@@ -176,8 +164,6 @@ namespace UnityEngine
 
         public bool allowSceneActivation { get; set; } = true;
 
-        public event Action<AsyncOperation> completed;
-
         /// <summary>Called once a frame; true when the operation has finished its work.</summary>
         internal virtual bool Tick()
         {
@@ -189,7 +175,6 @@ namespace UnityEngine
             pending.Remove(this);
             progress = 1f;
             done = true;
-            completed?.Invoke(this);
         }
     }
 }

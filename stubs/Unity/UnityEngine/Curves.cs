@@ -55,12 +55,6 @@ namespace UnityEngine
     {
         public Color color;
         public float time;
-
-        public GradientColorKey(Color col, float time)
-        {
-            color = col;
-            this.time = time;
-        }
     }
 
     [Serializable]
@@ -68,20 +62,14 @@ namespace UnityEngine
     {
         public float alpha;
         public float time;
-
-        public GradientAlphaKey(float alpha, float time)
-        {
-            this.alpha = alpha;
-            this.time = time;
-        }
     }
 
     [Serializable]
     public class Gradient
     {
-        public GradientColorKey[] colorKeys { get; set; } = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
+        public GradientColorKey[] colorKeys { get; set; } = new GradientColorKey[0];
 
-        public GradientAlphaKey[] alphaKeys { get; set; } = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
+        public GradientAlphaKey[] alphaKeys { get; set; } = new GradientAlphaKey[0];
 
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {

@@ -9,8 +9,6 @@ namespace UnityEngine
 
         public static void Log(object message, Object context) => Log(message);
 
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
-
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
 
         public static void LogException(Exception exception) => Console.Error.WriteLine("Exception: " + exception);
@@ -31,26 +29,5 @@ namespace UnityEngine
         Warning,
         Log,
         Exception
-    }
-}
-
-namespace UnityEngine
-{
-    /// <summary>Stand-in for Unity's TextEditor as used for copying: Copy puts the text in GUIUtility.systemCopyBuffer.</summary>
-    public class TextEditor
-    {
-        public string text { get; set; } = "";
-
-        public void SelectAll()
-        {
-        }
-
-        public void Copy() => GUIUtility.systemCopyBuffer = text;
-    }
-
-    public static class GUIUtility
-    {
-        /// <summary>The clipboard; the player may show it.</summary>
-        public static string systemCopyBuffer { get; set; } = "";
     }
 }

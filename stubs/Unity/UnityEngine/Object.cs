@@ -18,8 +18,6 @@ namespace UnityEngine
             set { m_Name = value; }
         }
 
-        public HideFlags hideFlags { get; set; }
-
         public int GetInstanceID()
         {
             return instanceId;
@@ -70,14 +68,6 @@ namespace UnityEngine
             if (!IsDead(obj))
             {
                 FrameRunner.ScheduleDestroy(obj, Time.time + t);
-            }
-        }
-
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false)
-        {
-            if (!IsDead(obj))
-            {
-                FrameRunner.DestroyNow(obj);
             }
         }
 
@@ -151,23 +141,11 @@ namespace UnityEngine
                     {
                         found.Add(go);
                     }
-                    found.AddRange(go.components.Where(c => type.IsInstanceOfType(c) && !c.destroyed && (!(c is Behaviour b) || b.enabled)));
+                    found.AddRange(go.components.Where(c => type.IsInstanceOfType(c) && !c.destroyed));
                 }
             }
             return found.ToArray();
         }
     }
 
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
-    }
 }

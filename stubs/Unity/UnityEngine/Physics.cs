@@ -69,8 +69,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
 
-        public bool isTrigger { get; set; }
-
         public Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
@@ -85,11 +83,6 @@ namespace UnityEngine
         public Vector3 size { get; set; } = Vector3.one;
 
         public Vector3 center { get; set; }
-    }
-
-    public class SphereCollider : Collider
-    {
-        public float radius { get; set; } = 0.5f;
     }
 
     public class MeshCollider : Collider

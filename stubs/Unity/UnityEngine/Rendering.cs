@@ -7,16 +7,13 @@ namespace UnityEngine
     public enum MeshTopology
     {
         Triangles,
-        Quads,
         Lines,
-        LineStrip,
-        Points
+        LineStrip
     }
 
     public sealed class Mesh : Object
     {
         readonly Dictionary<int, int[]> indices = new Dictionary<int, int[]>();
-        readonly Dictionary<int, MeshTopology> topologies = new Dictionary<int, MeshTopology>();
 
         public Vector3[] vertices { get; set; } = new Vector3[0];
 
@@ -31,8 +28,6 @@ namespace UnityEngine
             get { return GetIndices(0); }
             set { SetIndices(value, MeshTopology.Triangles, 0); }
         }
-
-        public int subMeshCount { get; set; } = 1;
 
         public Bounds bounds { get; set; }
 
@@ -61,7 +56,6 @@ namespace UnityEngine
                 newIndices = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(newIndices, i => i + baseVertex));
             }
             indices[submesh] = newIndices;
-            topologies[submesh] = topology;
             if (calculateBounds)
             {
                 RecalculateBounds();
@@ -75,8 +69,6 @@ namespace UnityEngine
 
         public int[] GetIndices(int submesh) => indices.TryGetValue(submesh, out int[] found) ? found : new int[0];
 
-        public MeshTopology GetTopology(int submesh) => topologies.TryGetValue(submesh, out MeshTopology found) ? found : MeshTopology.Triangles;
-
         public void Clear()
         {
             vertices = new Vector3[0];
@@ -84,7 +76,6 @@ namespace UnityEngine
             uv = new Vector2[0];
             normals = new Vector3[0];
             indices.Clear();
-            topologies.Clear();
         }
 
         public void RecalculateBounds()
@@ -165,22 +156,10 @@ namespace UnityEngine
             set { m_Materials = new[] { value }; }
         }
 
-        public Material sharedMaterial
-        {
-            get { return material; }
-            set { material = value; }
-        }
-
         public Material[] materials
         {
             get { return (Material[])m_Materials.Clone(); }
             set { m_Materials = value ?? new Material[0]; }
-        }
-
-        public Material[] sharedMaterials
-        {
-            get { return materials; }
-            set { materials = value; }
         }
 
         public Bounds bounds => new Bounds(transform.position, Vector3.zero);
@@ -188,8 +167,6 @@ namespace UnityEngine
         public bool isVisible => enabled && gameObject.activeInHierarchy;
 
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; }
-
-        public bool receiveShadows { get; set; }
 
         public Rendering.LightProbeUsage lightProbeUsage { get; set; }
 
@@ -203,12 +180,6 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         Vector3[] positions = new Vector3[0];
-
-        public int positionCount
-        {
-            get { return positions.Length; }
-            set { Array.Resize(ref positions, value); }
-        }
 
         public float startWidth { get; set; } = 1f;
 
@@ -265,10 +236,6 @@ namespace UnityEngine
             set { SetColor("_Color", value); }
         }
 
-        public Texture mainTexture { get; set; }
-
-        public int renderQueue { get; set; }
-
         public void CopyPropertiesFromMaterial(Material mat)
         {
             foreach (KeyValuePair<string, object> pair in mat.properties)
@@ -286,8 +253,6 @@ namespace UnityEngine
         public float GetFloat(string name) => properties.TryGetValue(name, out object v) ? (float)v : 0f;
 
         public void SetVector(string name, Vector4 value) => properties[name] = value;
-
-        public void SetTexture(string name, Texture value) => properties[name] = value;
     }
 
     public class Texture : Object
@@ -306,22 +271,17 @@ namespace UnityEngine
     public enum FilterMode
     {
         Point,
-        Bilinear,
-        Trilinear
+        Bilinear
     }
 
     public enum TextureWrapMode
     {
-        Repeat,
         Clamp
     }
 
     public enum TextureFormat
     {
-        Alpha8 = 1,
-        RGB24 = 3,
-        RGBA32 = 4,
-        ARGB32 = 5
+        RGBA32 = 4
     }
 
     /// <summary>A texture whose pixels are kept in memory; PNG encoding is not done.</summary>
@@ -340,9 +300,6 @@ namespace UnityEngine
             pixels = new Color[Math.Max(0, width * height)];
         }
 
-        /// <summary>The raw bytes last loaded into the texture (for example a downloaded image).</summary>
-        internal byte[] rawData { get; set; }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x >= 0 && y >= 0 && x < width && y < height)
@@ -351,14 +308,7 @@ namespace UnityEngine
             }
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            return x >= 0 && y >= 0 && x < width && y < height ? pixels[y * width + x] : Color.clear;
-        }
-
         public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
-
-        public Color[] GetPixels() => (Color[])pixels.Clone();
 
         public void Apply(bool updateMipmaps = true)
         {
@@ -369,23 +319,12 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>Returns the raw bytes loaded, else an empty array: no image codec here.</summary>
-        public byte[] EncodeToPNG() => rawData ?? new byte[0];
-
-        public bool LoadImage(byte[] data)
-        {
-            rawData = data;
-            return true;
-        }
+        /// <summary>An empty array: there is no image codec here.</summary>
+        public byte[] EncodeToPNG() => new byte[0];
     }
 
     public sealed class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth)
-        {
-            this.width = width;
-            this.height = height;
-        }
     }
 
     public sealed class Sprite : Object
@@ -400,13 +339,6 @@ namespace UnityEngine
         {
             return new Sprite { texture = texture, rect = rect, name = texture == null ? "" : texture.name };
         }
-    }
-
-    public class Light : Behaviour
-    {
-        public Color color { get; set; } = Color.white;
-
-        public float intensity { get; set; } = 1f;
     }
 
     public class ParticleSystem : Component
@@ -424,24 +356,16 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode
     {
         Off,
-        On,
-        TwoSided,
-        ShadowsOnly
+        On
     }
 
     public enum ReflectionProbeUsage
     {
-        Off,
-        BlendProbes,
-        BlendProbesAndSkybox,
-        Simple
+        Off
     }
 
     public enum LightProbeUsage
     {
-        Off,
-        BlendProbes,
-        UseProxyVolume,
-        CustomProvided
+        Off
     }
 }

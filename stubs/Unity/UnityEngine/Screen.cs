@@ -42,17 +42,12 @@ namespace UnityEngine
     {
         ExclusiveFullScreen,
         FullScreenWindow,
-        MaximizedWindow,
         Windowed
     }
 
     public class Display
     {
         public static Display[] displays { get; } = { new Display() };
-
-        public int systemWidth => Screen.width;
-
-        public int systemHeight => Screen.height;
     }
 
     public static class QualitySettings
@@ -73,14 +68,12 @@ namespace UnityEngine
 
     public enum CursorMode
     {
-        Auto,
-        ForceSoftware
+        Auto
     }
 
     public enum CursorLockMode
     {
         None,
-        Locked,
-        Confined
+        Locked
     }
 }

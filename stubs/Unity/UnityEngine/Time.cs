@@ -1,12 +1,8 @@
 // Stand-in for Unity's Time: game time advanced by the frame runner.
-using System.Diagnostics;
-
 namespace UnityEngine
 {
     public static class Time
     {
-        static readonly Stopwatch clock = Stopwatch.StartNew();
-
         /// <summary>Seconds of game time since the start, advanced by each frame.</summary>
         public static float time { get; private set; }
 
@@ -16,14 +12,10 @@ namespace UnityEngine
 
         public static int frameCount { get; private set; }
 
-        public static float timeScale { get; set; } = 1f;
-
-        public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
-
         internal static void BeginFrame(float frameSeconds)
         {
             frameCount++;
-            deltaTime = frameSeconds * timeScale;
+            deltaTime = frameSeconds;
             time += deltaTime;
         }
     }

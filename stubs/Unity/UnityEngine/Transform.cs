@@ -22,8 +22,6 @@ namespace UnityEngine
 
         public int childCount => children.Count;
 
-        public bool hasChanged { get; set; }
-
         public Vector3 localPosition
         {
             get { return localPosition_; }
@@ -103,12 +101,6 @@ namespace UnityEngine
             return Divide(Quaternion.Inverse(localRotation_) * (p - localPosition_), localScale_);
         }
 
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-
-        public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-
-        public Vector3 TransformVector(Vector3 vector) => TransformPoint(vector) - TransformPoint(Vector3.zero);
-
         static Vector3 Divide(Vector3 v, Vector3 s)
         {
             return new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
@@ -178,18 +170,6 @@ namespace UnityEngine
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
-        public bool IsChildOf(Transform parent)
-        {
-            for (Transform t = this; t != null; t = t.parent_)
-            {
-                if (t == parent)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
         /// <summary>Finds a descendant by a name or a slash-separated path of names.</summary>
         public Transform Find(string n)
         {
@@ -214,8 +194,6 @@ namespace UnityEngine
             return current;
         }
 
-        public void Translate(Vector3 translation) => localPosition_ += localRotation_ * translation;
-
         public void Rotate(Vector3 eulers) => localRotation_ = localRotation_ * Quaternion.Euler(eulers);
 
         public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle));
@@ -236,13 +214,6 @@ namespace UnityEngine
             }
         }
 
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
 
         public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
@@ -255,14 +226,6 @@ namespace UnityEngine
             if (dir != Vector3.zero)
             {
                 rotation = Quaternion.LookRotation(dir, worldUp);
-            }
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in children.ToArray())
-            {
-                child.SetParent(null);
             }
         }
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Astro;
-using UnityEngine.Serialization;
 using System;
 using EVRAFEN.Utilities;
 

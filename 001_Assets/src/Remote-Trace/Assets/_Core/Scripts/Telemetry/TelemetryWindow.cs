@@ -12,7 +12,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
-using UnityEngine.Serialization;
 using UnityEngine.UI;
 using static EVRAFEN.Telemetry.PinnedTelemetryWidget;
 using static EVRAFEN.Telemetry.TelemetryData;
