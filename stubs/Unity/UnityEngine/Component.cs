@@ -1,4 +1,4 @@
-// Stand-in for Unity's Component, Behaviour and MonoBehaviour: component lookup, enabled state, coroutines and Invoke.
+// Stand-in for Unity's Component, Behaviour and MonoBehaviour: component lookup, enabled state and coroutines.
 using System;
 using System.Collections;
 using System.Collections.Generic;

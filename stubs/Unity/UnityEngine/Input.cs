@@ -25,7 +25,7 @@ namespace UnityEngine
             releaseAfterFrame.Add(key);
         }
 
-        /// <summary>Sets an axis ("Mouse ScrollWheel", "Horizontal", ...) until it is set again.</summary>
+        /// <summary>Sets an axis ("Mouse ScrollWheel", "Horizontal", ...) for the next frame.</summary>
         public static void SetAxis(string axisName, float value) => axes[axisName] = value;
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
@@ -42,7 +42,7 @@ namespace UnityEngine
 
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float value) ? value : 0f;
 
-        /// <summary>Called by the frame runner after each frame: presses become releases for one frame.</summary>
+        /// <summary>Called by the frame runner after each frame: presses become releases for one frame; axes go back to rest.</summary>
         internal static void EndFrame()
         {
             up.Clear();
@@ -53,6 +53,7 @@ namespace UnityEngine
                 up.Add(key);
             }
             releaseAfterFrame.Clear();
+            axes.Clear();
             mouseScrollDelta = Vector2.zero;
         }
     }
