@@ -1,6 +1,7 @@
 using System;
 using Astro.DataTypes;
 using Astro.Propagation;
+using Astro.Utils.Enums;
 using Xunit;
 
 namespace Tests.Astro
@@ -22,6 +23,25 @@ namespace Tests.Astro
             Assert.Equal("25544", tle.SatNo);
             Assert.InRange(start.Position.Length, 6600, 6800);
             Assert.True((after.Position - start.Position).Length < 1.0);
+        }
+
+        [Fact]
+        public void ElementsOfTheTleAreThoseItPropagates()
+        {
+            var tle = new TLE(IssLine1, IssLine2, "ISS");
+            var elset = tle.ToElset();
+            double n = 15.72125391 * 2 * Math.PI / 86400;
+
+            Assert.Equal(Math.Pow(398600.4418 / (n * n), 1.0 / 3.0), elset.SemiMajorAxisKm, 6);
+            Assert.Equal(0.0006703, elset.Eccentricity, 9);
+            Assert.Equal(51.6416, elset.Inclination.Degrees, 6);
+            Assert.Equal(325.0288, elset.MeanAnom.Degrees, 6);
+            Assert.Equal(86400 / 15.72125391, tle.Period.TotalSeconds, 3);
+
+            // the elements and the SGP4 state at epoch are the same point, whatever frame they are compared in
+            var fromElements = tle.ToStateVector().TransformTo(ReferenceFrame.J2000);
+            var fromSgp4 = new SGP4(tle).Propagate(tle.Epoch, ReferenceFrame.J2000);
+            Assert.True((fromElements.Position - fromSgp4.Position).Length < 0.01);
         }
 
         [Fact]

@@ -91,7 +91,7 @@ namespace Astro.DataTypes
 				argPeri: ArgPeri.Degrees,
 				trueAnom: OrbitUtils.GetTrueAnomaly(Eccentricity, MeanAnom).Degrees,
 				utc: Epoch,
-				rf: ReferenceFrame.J2000);
+				rf: ReferenceFrame.TEME);
 		}
 
 		/// <summary>

@@ -132,7 +132,7 @@ namespace Astro.Propagation
                 );
             }
             var before =
-                Ephemeris.FindLast(sv => sv.EpochUtc < utc);
+                Ephemeris.FindLast(sv => sv.EpochUtc <= utc);
             var next =
                 Ephemeris.Find(sv => sv.EpochUtc > utc);
 
