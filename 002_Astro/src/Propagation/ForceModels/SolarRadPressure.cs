@@ -56,7 +56,7 @@ namespace Astro.Propagation.ForceModels
         protected override Vector3D ComputeForceModel(DateTime t, Vector3D r, Vector3D v)
         {
             Vector3D r_t = r - Sun.GetPosition(t, ForceModelFrame);
-            return r_t.ScaleBy(SF / C * Reflectivity * AreaFunction(t) / MassFunction(t) / r_t.Length).Negate();
+            return r_t.ScaleBy(SF / C * Reflectivity * AreaFunction(t) / MassFunction(t) / r_t.Length / 1000);
         }
     }
 }
