@@ -12,9 +12,9 @@ namespace Astro
 
         public static Angle WrapOneRev(Angle a) => Angle.FromRadians(a.Radians % (2*Math.PI));
             
-        public static Angle WrapHalfRev(Angle a) => Angle.FromRadians(a.Radians % (Math.PI));            
+        public static Angle WrapHalfRev(Angle a) => Angle.FromRadians(Math.IEEERemainder(a.Radians, 2 * Math.PI));            
         
-        public static Angle WrapQuarterRev(Angle a) => Angle.FromRadians(a.Radians % (0.5 * Math.PI));
+        public static Angle WrapQuarterRev(Angle a) => Angle.FromRadians(Math.IEEERemainder(a.Radians, Math.PI));
         
         /// <summary>
         /// 0 <= theta < 2pi
