@@ -32,7 +32,7 @@ namespace Astro.OrbitDetermination
             // coplanarity
             Vector3D num1 = r2.CrossProduct(r3);
             Angle theta = Angle.FromDegrees(90) - Angle.FromRadians(Math.Acos(num1.DotProduct(r1) / (num1.Length * r1.Length)));
-            if (theta.Degrees > 1)
+            if (Math.Abs(theta.Degrees) > 1)
                 throw new ArgumentException("Position vectors must be coplanar.");
             // check size
             Angle theta12 = Angle.FromRadians(Math.Acos(r1.DotProduct(r2) / (r1.Length * r2.Length)));
@@ -75,7 +75,7 @@ namespace Astro.OrbitDetermination
             Vector3D num20 = r2.CrossProduct(r3);
             Vector3D num30 = r3.CrossProduct(r1);
             Angle theta = Angle.FromRadians(Math.Asin(num20.DotProduct(r1) / (num20.Length * r1.Length)));
-            if (theta.Degrees > 1)
+            if (Math.Abs(theta.Degrees) > 1)
                 throw new ArgumentException("Position vectors must be coplanar.");
 
             // check size

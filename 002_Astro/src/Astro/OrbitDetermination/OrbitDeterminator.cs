@@ -41,7 +41,14 @@ namespace Astro.OrbitDetermination
             _ukf = new UnscentedKalmanFilter(
                     Propagator.BaseStateVector.ToVector(),
                     null);
-            _ode = (y, t) => Propagator.Propagate(Propagator.BaseStateVector.EpochUtc.AddSeconds(t)).ToVector();
+            _ode = (y, t) =>
+            {
+                StateVector b = Propagator.BaseStateVector;
+                Propagator.BaseStateVector = new StateVector(y[0], y[1], y[2], y[3], y[4], y[5], b.EpochUtc, b.ReferenceFrame);
+                Vector<double> next = Propagator.Propagate(b.EpochUtc.AddSeconds(t)).ToVector();
+                Propagator.BaseStateVector = b;
+                return next;
+            };
 
             // connect updated state to propagator
             _ukf.StateUpdated += (state, cov, time) =>
@@ -60,6 +67,7 @@ namespace Astro.OrbitDetermination
                 if(_obset.CheckSize())
                 {
                     if (!_iodComplete) TryIod(_obset);
+                    _ukf.Predict(_ode, ob.DateTimeUtc.Subtract(BaseStateVector.EpochUtc).TotalSeconds, ProcessNoiseCovariance);
                     _ukf.Update(new Measurement[] { ob });
                 }
             };
@@ -110,10 +118,13 @@ namespace Astro.OrbitDetermination
         public (StateVector state, Matrix<double> cov) Predict(DateTime utc)
         {
             _obset.CheckSize(true);
-            var (vector, covariance) = _ukf.Predict(_ode, utc.Subtract(_iod.EpochUtc).TotalSeconds, ProcessNoiseCovariance);
-            return (new StateVector(vector[0],vector[1],
+            var (vector, covariance) = _ukf.Predict(_ode, utc.Subtract(BaseStateVector.EpochUtc).TotalSeconds, ProcessNoiseCovariance);
+            // the filter now stands at utc: keep the propagator's base state with it
+            Propagator.BaseStateVector = new StateVector(vector[0],vector[1],
                     vector[2],vector[3],vector[4],vector[5],
-                    utc, Frame), covariance);
+                    utc, Frame);
+            _covariance = covariance;
+            return (Propagator.BaseStateVector, covariance);
         }
 
         /// <summary>Add new observations.</summary>
