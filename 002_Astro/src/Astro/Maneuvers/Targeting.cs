@@ -60,7 +60,7 @@ namespace Astro.Maneuvers {
                     /**
                      * x[i] = dr / dOe(i)
                      */
-                    numPartials[i] = (delVr[2] - delVr[3] - (delVr[0] - delVr[1])).ScaleBy(Math.Pow(0.2, 3) /
+                    numPartials[i] = (delVr[2] - delVr[3] - (delVr[0] - delVr[1]).ScaleBy(Math.Pow(0.2, 3))).ScaleBy(1 /
                                                                                            (2e-8 *
                                                                                             (1 -
                                                                                              Math.Pow(0.2, 2))));

@@ -116,7 +116,7 @@ namespace Astro.Maneuvers {
             // velocity maneuvers
             var dv1 = v0Vec.Normalize().ScaleBy(v01 - v0);
             var dv2 = v1Vec2.Normalize().ScaleBy(v012 - v11);
-            var dv3 = v1Vec2.Normalize().ScaleBy(v1 - v112);
+            var dv3 = v0Vec.Normalize().ScaleBy(v1 - v112);
             // epoch uses T / 2 expression
             var epoch1 = epoch0.AddSeconds(Math.PI * Math.Sqrt(Math.Pow(sma0, 3) / mu));
             var epoch2 = epoch1.AddSeconds(Math.PI * Math.Sqrt(Math.Pow(sma1, 3) / mu));
@@ -144,10 +144,10 @@ namespace Astro.Maneuvers {
             // ω
             var omega = Math.Sqrt(mu / Math.Pow(raT, 3));
             // raD
-            var raD = Math.Pow(Math.Pow(mu * (dThetaC / 2 / Math.PI / omega), 2), 1.0 / 3.0);
+            var raD = Math.Pow(mu * Math.Pow(dThetaC / 2 / Math.PI / omega, 2), 1.0 / 3.0);
             var vd = Math.Sqrt(2 * mu / r0 - mu / raD);
             var vVec = chase.Velocity;
-            return new Maneuver(chase.EpochUtc, vVec.ScaleBy(vd / vVec.Length), ReferenceFrame.J2000);
+            return new Maneuver(chase.EpochUtc, vVec.ScaleBy(vd / vVec.Length) - vVec, ReferenceFrame.J2000);
         }
     }
 }
