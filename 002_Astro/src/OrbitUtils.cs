@@ -17,7 +17,7 @@ namespace Astro {
         private const double PlanetRadiusKm = 6378.1366;
         private const double J2 = 0.00108262999;
         private const double SunSyncRate = 1.991063853e-07;
-        private const double SolarRadiusKm = 6.955701e+06;
+        private const double SolarRadiusKm = 6.955701e+05;
 
         #region Methods
 
@@ -301,9 +301,11 @@ namespace Astro {
 
             UnitVector3D uStar = (rStar - rPlanet).Normalize();
             Vector3D p = uStar.ScaleBy(sv.Position.DotProduct(uStar));
+            if (sv.Position.DotProduct(uStar) > 0)
+                return ShadowType.None;
             Vector3D line = sv.Position - p;
             double rUmbra = (h - p.Length) * Math.Tan(xiUmbra);
-            double rPenumbra = (k - p.Length) * Math.Tan(kappa);
+            double rPenumbra = (k + p.Length) * Math.Tan(kappa);
 
             if (line.Length > rPenumbra)
                 return ShadowType.None;

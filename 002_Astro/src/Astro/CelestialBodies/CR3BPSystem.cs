@@ -82,7 +82,7 @@ namespace Astro.CelestialBodies
                     .Normalize();
             var y_hat = z_hat.CrossProduct(x_hat);
 
-            double rpp = Math.Abs(rbarycenter_pri - rbarycenter_sec);
+            double rpp = rbarycenter_pri + rbarycenter_sec;
 
             // L1 lagrange point
             double rl1 = rpp * (1 - Math.Pow(MassRatio / 3.0, 1.0 / 3.0));
@@ -257,7 +257,7 @@ namespace Astro.CelestialBodies
             double gconst = 6.67408E-11;
 
             double chop = GetCharacteristicLengthKm(utc);
-            double chot = Math.Sqrt(Math.Pow(chop, 3) / (gconst * (m1 + m2)));
+            double chot = Math.Sqrt(Math.Pow(chop * 1000, 3) / (gconst * (m1 + m2)));
 
             return tspan.TotalSeconds / chot;
         }

@@ -18,9 +18,9 @@ namespace Astro.CelestialBodies.SolarSystem
     {
         public new const double MASS = 1.9885E30;
 
-        public new const double EQUATORIAL_RADIUS = 6.955701E6;
+        public new const double EQUATORIAL_RADIUS = 6.955701E5;
 
-        public new const double POLAR_RADIUS = 6.955701E6;
+        public new const double POLAR_RADIUS = 6.955701E5;
 
         public new const double SPIN_RATE = 2.865329649057472E-6;
 

@@ -49,7 +49,7 @@ namespace Astro.Propagation
 
         public Vector<double> PropagateSynodic(double step)
         {
-            double mu = CR3BPSystem.MassRatio;
+            double mu = CR3BPSystem.MassRatio / (1 + CR3BPSystem.MassRatio);
             return Integrator.Integrate((y, t) =>
             {
                 Vector3D r = new Vector3D(y[0], y[1], y[2]);
