@@ -142,7 +142,7 @@ namespace Astro.Communications
             var dia_t = Transmitter.Diameter;
             var pgain_tm = 21.0 / Transmitter.Frequency / Transmitter.Diameter;
 
-            double rgt_ideal = -159.59 + 20 * Math.Log10(dia_t);
+            double rgt_ideal = -159.59 + 20 * Math.Log10(dia_t) + 20 * Math.Log10(Transmitter.Frequency * 1E+9) + 10 * Math.Log10(Transmitter.Efficiency);
             double rgt_offset = -12 * (Transmitter.PointingError.Degrees / pgain_tm);
 
             double rgain_t = rgt_ideal + rgt_offset;
@@ -180,7 +180,7 @@ namespace Astro.Communications
                 + line.PropPolarizationLoss  // polarization loss
                 + rgain_r                    // receiver antenna gain
                 + 228.6                      // Boltzmann's constant
-                - 10 * Math.Log10(Transmitter.SystemNoiseTemp) // noise temp
+                - 10 * Math.Log10(Receiver.SystemNoiseTemp) // noise temp
                 - 10 * Math.Log10(Transmitter.Bandwidth) // bandwidth
                 ;
 
