@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using SceneManagement;
 using System.Linq;
 using Random = UnityEngine.Random;
-using LlockhamIndustries.Extensions;
 using EVRAFEN.Satellites.Maneuver;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using LlockhamIndustries.Misc;
 using System;
 using System.Collections.Generic;
 using System.Linq;
