@@ -1,5 +1,6 @@
-// Stand-in for Unity's ScrollRect: holds its content, viewport and scrollbar; dragging moves nothing, as nothing is drawn.
+// Stand-in for Unity's ScrollRect: holds its content, viewport and scrollbar; scrolling keeps a position and fires onValueChanged; nothing is drawn.
 using UnityEngine.EventSystems;
+using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
@@ -30,6 +31,21 @@ namespace UnityEngine.UI
         public bool horizontal { get; set; } = true;
 
         public bool vertical { get; set; } = true;
+
+        public UnityEvent<Vector2> onValueChanged { get; } = new UnityEvent<Vector2>();
+
+        float m_VerticalNormalizedPosition = 1;
+
+        /// <summary>1 at the top, 0 at the bottom; setting it fires onValueChanged.</summary>
+        public float verticalNormalizedPosition
+        {
+            get { return m_VerticalNormalizedPosition; }
+            set
+            {
+                m_VerticalNormalizedPosition = Mathf.Clamp01(value);
+                onValueChanged.Invoke(new Vector2(0, m_VerticalNormalizedPosition));
+            }
+        }
 
         public virtual void OnBeginDrag(PointerEventData eventData)
         {
