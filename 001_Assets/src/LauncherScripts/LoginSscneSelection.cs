@@ -14,10 +14,12 @@ public class LoginSceneSelection : MonoBehaviour
     {
         SolarSystem.onClick.AddListener(() => 
         {
+            SceneManager.LoadScene(2);
         });
 
         SatelliteCreator.onClick.AddListener(() => 
         {
+            SceneManager.LoadScene(3);
         });
     }
 

@@ -1,0 +1,424 @@
+// The Unity player's part (a stand-in): loads scene 0, runs the frames and carries out typed commands in place of mouse and keyboard.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Player
+{
+    /// <summary>
+    /// The player: registers the scene builders, loads scene 0 and runs frames paced in real time. Commands read from standard
+    /// input, one a line, wait in a queue and run between frames, one a frame; the end of the input ends the player once they ran.
+    /// </summary>
+    public static class Program
+    {
+        const float FrameTime = 1f / 60f;
+
+        const string Help = @"Commands (a path is /-separated object names from a root, e.g. Canvas/SceneSelection/SolarSystem,
+or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
+  tree [path]                   the active objects, indented, with what they show
+  click <path>                  click a button, toggle or other click handler (or the first one above the object)
+  type <path> <text>            type into an input field and press Enter (value changed, submit, end edit)
+  toggle <path> on|off          set a toggle
+  slider <path> <value>         set a slider
+  dropdown <path> <index|text>  choose a dropdown option
+  key <KeyCode>                 press a key for one frame
+  answer <file path>            answer the open file dialog with a path
+  cancel                        cancel the open file dialog
+  run <seconds>                 run frames for that long
+  quit                          close the player";
+
+        public static void Main(string[] args)
+        {
+            Console.WriteLine($"EVRAFEN player (Unity player stand-in). Data: {Application.dataPath}; persistent data: {Application.persistentDataPath}. Type help for the commands.");
+            RegisterScenes();
+            SceneManager.LoadScene(0);
+            var commands = new BlockingCollection<string>();
+            new Thread(() =>
+            {
+                for (string line; (line = Console.ReadLine()) != null;)
+                {
+                    commands.Add(line);
+                }
+                commands.CompleteAdding();
+            }) { IsBackground = true }.Start();
+
+            var clock = Stopwatch.StartNew();
+            double next = 0;
+            while (!FrameRunner.QuitRequested && !commands.IsCompleted)
+            {
+                FrameRunner.Step(FrameTime);
+                if (commands.TryTake(out string line))
+                {
+                    if (Console.IsInputRedirected)
+                    {
+                        Console.WriteLine("> " + line);
+                    }
+                    string said = Execute(line);
+                    if (said.Length > 0)
+                    {
+                        Console.WriteLine(said);
+                    }
+                }
+                next = Math.Max(next + FrameTime, clock.Elapsed.TotalSeconds - 0.1);
+                int wait = (int)((next - clock.Elapsed.TotalSeconds) * 1000);
+                if (wait > 0)
+                {
+                    Thread.Sleep(wait);
+                }
+            }
+            FrameRunner.Shutdown();
+            Console.WriteLine("Player closed.");
+        }
+
+        /// <summary>The scenes that the scripts load, by build index and name.</summary>
+        public static void RegisterScenes()
+        {
+            SceneManager.RegisterScene(0, "Splash", SplashScene.Build);
+            SceneManager.RegisterScene(1, "Login", LoginScene.Build);
+        }
+
+        /// <summary>Carries out one command line and says what it did, or plainly why it did nothing.</summary>
+        public static string Execute(string line)
+        {
+            string rest = line.Trim();
+            string command = Next(ref rest).ToLowerInvariant();
+            try
+            {
+                switch (command)
+                {
+                    case "":
+                        return "";
+                    case "help":
+                        return Help;
+                    case "tree":
+                        return Tree(rest.Length == 0 ? null : Find(Next(ref rest)));
+                    case "click":
+                        return Click(Find(Next(ref rest)));
+                    case "type":
+                        return TypeInto(Find(Next(ref rest)), rest);
+                    case "toggle":
+                        return SetToggle(Find(Next(ref rest)), rest);
+                    case "slider":
+                        return SetSlider(Find(Next(ref rest)), rest);
+                    case "dropdown":
+                        return SetDropdown(Find(Next(ref rest)), rest);
+                    case "key":
+                        if (!Enum.TryParse(rest, true, out KeyCode key) || !Enum.IsDefined(key) || rest.Length == 0 || char.IsDigit(rest[0]))
+                        {
+                            return $"Unknown key '{rest}'. Keys: {string.Join(", ", Enum.GetNames<KeyCode>().Skip(1))}.";
+                        }
+                        Input.PressKey(key);
+                        return $"Pressed {key} for the next frame.";
+                    case "answer":
+                        return FileDialog.Answer(rest.Trim('"'));
+                    case "cancel":
+                        return FileDialog.Cancel();
+                    case "run":
+                        if (!float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds) || seconds < 0)
+                        {
+                            return $"run needs a number of seconds, not '{rest}'.";
+                        }
+                        FrameRunner.Run(seconds);
+                        return $"Ran {seconds} s (game time {Time.time:0.00} s).";
+                    case "quit":
+                        Application.Quit();
+                        return "Quitting.";
+                    default:
+                        return $"Unknown command '{command}' (help lists the commands).";
+                }
+            }
+            catch (Refused e)
+            {
+                return e.Message;
+            }
+            catch (Exception e)
+            {
+                e = e is System.Reflection.TargetInvocationException { InnerException: Exception inner } ? inner : e;
+                return $"{command}: the scripts threw {e.GetType().Name}: {e.Message}";
+            }
+        }
+
+        /// <summary>The next word, or a "quoted" run of words, taken off the front of the line.</summary>
+        static string Next(ref string rest)
+        {
+            int end = rest.StartsWith('"') ? rest.IndexOf('"', 1) : rest.IndexOf(' ');
+            string word = end < 0 ? rest.Trim('"') : rest.Substring(rest.StartsWith('"') ? 1 : 0, end - (rest.StartsWith('"') ? 1 : 0));
+            rest = end < 0 ? "" : rest.Substring(end + 1).Trim();
+            return word;
+        }
+
+        /// <summary>The active object at the path from a root, else the one active object whose path ends with it.</summary>
+        static GameObject Find(string path)
+        {
+            path = path.Trim('/');
+            if (path.Length == 0)
+            {
+                throw new Refused("No path given.");
+            }
+            var found = new List<KeyValuePair<string, GameObject>>();
+            void Walk(GameObject go, string at)
+            {
+                if (go.activeSelf)
+                {
+                    found.Add(new KeyValuePair<string, GameObject>(at, go));
+                    foreach (Transform child in go.transform)
+                    {
+                        Walk(child.gameObject, at + "/" + child.name);
+                    }
+                }
+            }
+            foreach (GameObject root in FrameRunner.Roots())
+            {
+                Walk(root, root.name);
+            }
+            var exact = found.Where(f => f.Key == path).ToList();
+            var matches = exact.Count > 0 ? exact : found.Where(f => f.Key.EndsWith("/" + path)).ToList();
+            if (matches.Count == 1)
+            {
+                return matches[0].Value;
+            }
+            throw new Refused(matches.Count == 0 ? $"No active object at '{path}'."
+                : $"'{path}' matches {matches.Count} objects: {string.Join(", ", matches.Select(m => m.Key))}.");
+        }
+
+        static string PathOf(GameObject go)
+        {
+            Transform parent = go.transform.parent;
+            return parent == null ? go.name : PathOf(parent.gameObject) + "/" + go.name;
+        }
+
+        static string Tree(GameObject top)
+        {
+            var text = new StringBuilder();
+            foreach (GameObject root in top != null ? new[] { top } : FrameRunner.Roots())
+            {
+                Print(root, 0, text, top != null ? int.MaxValue : 160, top != null);
+            }
+            string dialog = FileDialog.Describe();
+            if (dialog != null)
+            {
+                text.AppendLine(dialog);
+            }
+            return text.Length == 0 ? "Nothing active shows anything." : text.ToString().TrimEnd();
+        }
+
+        /// <summary>Prints an active object that shows something or holds a control or script, or has such a descendant, and its children.</summary>
+        static bool Print(GameObject go, int depth, StringBuilder text, int limit, bool always)
+        {
+            if (!go.activeSelf)
+            {
+                return false;
+            }
+            int start = text.Length;
+            string shows = Shows(go, limit);
+            text.Append(' ', depth * 2).Append(go.name).Append(shows).AppendLine();
+            bool any = shows.Length > 0 || always;
+            foreach (Transform child in go.transform)
+            {
+                any |= Print(child.gameObject, depth + 1, text, limit, false);
+            }
+            if (!any)
+            {
+                text.Length = start;
+            }
+            return any;
+        }
+
+        /// <summary>What an object shows: its project scripts, controls with their values and its text.</summary>
+        static string Shows(GameObject go, int limit)
+        {
+            var parts = new List<string>();
+            string scripts = string.Join(", ", go.GetComponents<MonoBehaviour>().Where(m => m.GetType().Assembly != typeof(GameObject).Assembly).Select(m => m.GetType().Name));
+            if (scripts.Length > 0)
+            {
+                parts.Add("{" + scripts + "}");
+            }
+            foreach (Component c in go.GetComponents<Component>())
+            {
+                string shown = c switch
+                {
+                    Button _ => "[button]",
+                    Toggle t => $"[toggle {(t.isOn ? "on" : "off")}]",
+                    InputField f => $"[input {Quote(f.contentType == InputField.ContentType.Password ? new string('*', f.text.Length) : f.text)}]",
+                    TMP_InputField f => $"[input {Quote(f.contentType == TMP_InputField.ContentType.Password ? new string('*', f.text.Length) : f.text)}]",
+                    Slider s => $"[slider {s.value.ToString(CultureInfo.InvariantCulture)} in {s.minValue.ToString(CultureInfo.InvariantCulture)}..{s.maxValue.ToString(CultureInfo.InvariantCulture)}]",
+                    Dropdown d => Choice(d.value, d.options.Select(o => o.text)),
+                    TMP_Dropdown d => Choice(d.value, d.options.Select(o => o.text)),
+                    Text t when t.text.Length > 0 => Quote(t.text, limit),
+                    TMP_Text t when (t.text ?? "").Length > 0 => Quote(t.text, limit),
+                    _ => null
+                };
+                if (shown != null)
+                {
+                    parts.Add(c is Selectable sel && !sel.IsInteractable() ? shown.Insert(shown.Length - 1, " disabled") : shown);
+                }
+            }
+            return parts.Count == 0 ? "" : " " + string.Join(" ", parts);
+        }
+
+        static string Choice(int value, IEnumerable<string> options)
+        {
+            var list = options.ToList();
+            return $"[dropdown {value} {Quote(value < list.Count ? list[value] : "")} of {string.Join(" | ", list)}]";
+        }
+
+        static string Quote(string s, int limit = 160)
+        {
+            s = s.Replace("\r", "").Replace("\n", "\\n");
+            return "\"" + (s.Length > limit ? s.Substring(0, limit) + "..." : s) + "\"";
+        }
+
+        /// <summary>Sends a left click to the click handlers of the object, or of the nearest parent that has some, as Unity's event system does.</summary>
+        static string Click(GameObject go)
+        {
+            for (Transform t = go.transform; t != null; t = t.parent)
+            {
+                var handlers = t.gameObject.GetComponents<IPointerClickHandler>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToList();
+                if (handlers.Count == 0)
+                {
+                    continue;
+                }
+                Usable(t.gameObject);
+                var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerEnter = t.gameObject };
+                foreach (IPointerClickHandler handler in handlers)
+                {
+                    handler.OnPointerClick(data);
+                }
+                Toggle toggle = t.GetComponent<Toggle>();
+                return $"Clicked {PathOf(t.gameObject)}" + (toggle != null ? $" (now {(toggle.isOn ? "on" : "off")})." : ".");
+            }
+            return $"{PathOf(go)} has nothing to click.";
+        }
+
+        /// <summary>Types the text into the input field (its value-changed event fires on a change), then submits it and ends the edit.</summary>
+        static string TypeInto(GameObject go, string text)
+        {
+            if (go.GetComponent<InputField>() is InputField field)
+            {
+                Usable(go);
+                field.text = text;
+                field.onSubmit.Invoke(field.text);
+                field.onEndEdit.Invoke(field.text);
+            }
+            else if (go.GetComponent<TMP_InputField>() is TMP_InputField tmp)
+            {
+                Usable(go);
+                tmp.text = text;
+                tmp.onSubmit.Invoke(tmp.text);
+                tmp.onEndEdit.Invoke(tmp.text);
+            }
+            else
+            {
+                throw new Refused($"{PathOf(go)} is not an input field.");
+            }
+            return $"Typed {Quote(text)} into {PathOf(go)}.";
+        }
+
+        static string SetToggle(GameObject go, string state)
+        {
+            Toggle toggle = go.GetComponent<Toggle>() ?? throw new Refused($"{PathOf(go)} is not a toggle.");
+            if (state != "on" && state != "off")
+            {
+                return "toggle needs on or off.";
+            }
+            Usable(go);
+            toggle.isOn = state == "on";
+            return $"{PathOf(go)} is {(toggle.isOn ? "on" : "off")}.";
+        }
+
+        static string SetSlider(GameObject go, string value)
+        {
+            Slider slider = go.GetComponent<Slider>() ?? throw new Refused($"{PathOf(go)} is not a slider.");
+            if (!float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out float v))
+            {
+                return $"slider needs a number, not '{value}'.";
+            }
+            Usable(go);
+            slider.value = v;
+            return $"{PathOf(go)} is {slider.value.ToString(CultureInfo.InvariantCulture)}.";
+        }
+
+        static string SetDropdown(GameObject go, string choice)
+        {
+            if (go.GetComponent<Dropdown>() is Dropdown dropdown)
+            {
+                Usable(go);
+                dropdown.value = Option(dropdown.options.Select(o => o.text).ToList(), choice);
+                return $"{PathOf(go)} shows option {dropdown.value}, {Quote(dropdown.options[dropdown.value].text)}.";
+            }
+            if (go.GetComponent<TMP_Dropdown>() is TMP_Dropdown tmp)
+            {
+                Usable(go);
+                tmp.value = Option(tmp.options.Select(o => o.text).ToList(), choice);
+                return $"{PathOf(go)} shows option {tmp.value}, {Quote(tmp.options[tmp.value].text)}.";
+            }
+            throw new Refused($"{PathOf(go)} is not a dropdown.");
+        }
+
+        /// <summary>The option's index, given as a number or as its text.</summary>
+        static int Option(List<string> options, string choice)
+        {
+            int index = int.TryParse(choice, out int i) && i >= 0 && i < options.Count ? i
+                : options.FindIndex(o => string.Equals(o, choice, StringComparison.OrdinalIgnoreCase));
+            return index >= 0 ? index : throw new Refused($"No option '{choice}'; the options are: {string.Join(" | ", options)}.");
+        }
+
+        /// <summary>A user can only work a control that is interactable.</summary>
+        static void Usable(GameObject go)
+        {
+            if (go.GetComponent<Selectable>() is Selectable s && !s.IsInteractable())
+            {
+                throw new Refused($"{PathOf(go)} is not interactable.");
+            }
+        }
+
+        /// <summary>A command that cannot be done; its message says why.</summary>
+        sealed class Refused : Exception
+        {
+            public Refused(string message) : base(message)
+            {
+            }
+        }
+
+        /// <summary>The open dialog of the SimpleFileBrowser stand-in (FileBrowser: IsOpen, Title, InitialPath, Answer, Cancel), reached by name.</summary>
+        static class FileDialog
+        {
+            static readonly System.Type Browser = typeof(GameObject).Assembly.GetType("SimpleFileBrowser.FileBrowser");
+
+            static object Get(string property) => Browser?.GetProperty(property)?.GetValue(null);
+
+            static bool IsOpen => Get("IsOpen") is true;
+
+            public static string Describe() => IsOpen ? $"File dialog open: {Get("Title")} in {Get("InitialPath") ?? "the working folder"} (answer <path> or cancel)" : null;
+
+            public static string Answer(string path)
+            {
+                if (!IsOpen)
+                {
+                    return "No file dialog is open.";
+                }
+                return (string)Browser.GetMethod("Answer").Invoke(null, new object[] { path }) ?? $"Answered the file dialog with {path}.";
+            }
+
+            public static string Cancel()
+            {
+                if (!IsOpen)
+                {
+                    return "No file dialog is open.";
+                }
+                Browser.GetMethod("Cancel").Invoke(null, null);
+                return "Cancelled the file dialog.";
+            }
+        }
+    }
+}
