@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using SimpleFileBrowser;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -390,33 +391,27 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
             }
         }
 
-        /// <summary>The open dialog of the SimpleFileBrowser stand-in (FileBrowser: IsOpen, Title, InitialPath, Answer, Cancel), reached by name.</summary>
+        /// <summary>The open dialog of the SimpleFileBrowser stand-in.</summary>
         static class FileDialog
         {
-            static readonly System.Type Browser = typeof(GameObject).Assembly.GetType("SimpleFileBrowser.FileBrowser");
-
-            static object Get(string property) => Browser?.GetProperty(property)?.GetValue(null);
-
-            static bool IsOpen => Get("IsOpen") is true;
-
-            public static string Describe() => IsOpen ? $"File dialog open: {Get("Title")} in {Get("InitialPath") ?? "the working folder"} (answer <path> or cancel)" : null;
+            public static string Describe() => FileBrowser.IsOpen ? $"File dialog open: {FileBrowser.Title} in {FileBrowser.InitialPath ?? "the working folder"} (answer <path> or cancel)" : null;
 
             public static string Answer(string path)
             {
-                if (!IsOpen)
+                if (!FileBrowser.IsOpen)
                 {
                     return "No file dialog is open.";
                 }
-                return (string)Browser.GetMethod("Answer").Invoke(null, new object[] { path }) ?? $"Answered the file dialog with {path}.";
+                return FileBrowser.Answer(path) ?? $"Answered the file dialog with {path}.";
             }
 
             public static string Cancel()
             {
-                if (!IsOpen)
+                if (!FileBrowser.IsOpen)
                 {
                     return "No file dialog is open.";
                 }
-                Browser.GetMethod("Cancel").Invoke(null, null);
+                FileBrowser.Cancel();
                 return "Cancelled the file dialog.";
             }
         }
