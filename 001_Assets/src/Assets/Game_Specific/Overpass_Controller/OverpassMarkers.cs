@@ -1,4 +1,5 @@
 using evrafen.core.mission;
+using EVRAFEN.Singletons;
 using System;
 using System.Collections.Generic;
 using System.Linq;
