@@ -1,0 +1,6 @@
+/// <summary>
+/// Holds a macro's template. Only referenced, by SatMacro.
+/// </summary>
+public class MacroTemplateContainer
+{
+}
