@@ -1,7 +1,6 @@
 using EVRAFEN.UIComponents;
 using UnityEngine;
 using UnityEngine.UI;
-using EVRAFEN.Utility;
 using UnityEngine.EventSystems;
 
 public class SatMacroSearchList : UISearchableListBox<SatMacroIconInfoUI.SatMacroIconInfo>

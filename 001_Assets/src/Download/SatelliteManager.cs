@@ -9,7 +9,6 @@ using SceneManagement;
 using System.Linq;
 using Random = UnityEngine.Random;
 using LlockhamIndustries.Extensions;
-using EVRAFEN.Satellites.Maneuver;
 
 /// <summary>
 /// Manages the creation and destruction of Satellite Objects

@@ -2,20 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVRAFEN.Core;
-using EVRAFEN.Core.Data.Planet;
-using EVRAFEN.Core.Data.Satellite;
-using EVRAFEN.Subsystems.Ui;
-using EVRAFEN.Ui.ModalSystem;
-using EVRAFEN.Ui.ModalSystem.Modals;
 using EVRAFEN.Utilities;
 using UnityEngine;
 using Zeptomoby.OrbitTools;
 
 namespace EVRAFEN.Core.Data.Overpass
 {
-    using Planet;
-    using Satellite;
-
     public static class OverpassCalculations
     {
         // throttle

@@ -1,10 +1,8 @@
 using System;
 using Astro;
-using JulianDateUtilities;
 using EVRAFEN;
 using UnityEngine;
 using Zeptomoby.OrbitTools;
-using static SystemUtilities;
 
 public class Planet : MonoBehaviour
 {

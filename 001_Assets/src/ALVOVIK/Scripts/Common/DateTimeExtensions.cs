@@ -128,7 +128,7 @@ public static class DateTimeExtensions
     /// <summary>
     /// Checks if an ISO 8601 string is in the correct format
     /// </summary>
-    public static bool IsValidIso8601(string iso8601)
+    public static bool IsValidIso8601(this string iso8601)
     {
         var dateTime = new DateTime();
         return DateTime.TryParse(iso8601, null, DateTimeStyles.RoundtripKind, out dateTime);
@@ -145,7 +145,7 @@ public static class DateTimeExtensions
     /// <summary>
     /// Converts an ISO 8601 string to a UTC DateTime value
     /// </summary>
-    public static DateTime FromIso8601(string iso8601)
+    public static DateTime FromIso8601(this string iso8601)
     {
         var dateTime = new DateTime();
         DateTime.TryParse(iso8601, null, DateTimeStyles.RoundtripKind, out dateTime);

@@ -1,4 +1,3 @@
-using EVRAFEN.Singletons;
 using UnityEngine;
 
 public class OverpassMarkInteraction : MonoBehaviour

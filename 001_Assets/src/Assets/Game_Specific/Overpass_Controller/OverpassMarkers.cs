@@ -1,5 +1,3 @@
-using evrafen.core.mission;
-using EVRAFEN.Singletons;
 using System;
 using System.Collections.Generic;
 using System.Linq;

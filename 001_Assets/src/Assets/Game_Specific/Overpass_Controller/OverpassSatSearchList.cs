@@ -1,4 +1,3 @@
-using EVRAFEN.Singletons;
 using EVRAFEN.UIComponents;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using Astro.SpaceTime;
 
 public class SatMacroIcon : MonoBehaviour
 {

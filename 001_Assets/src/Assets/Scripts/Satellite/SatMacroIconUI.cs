@@ -1,4 +1,3 @@
-using Astro.SpaceTime;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

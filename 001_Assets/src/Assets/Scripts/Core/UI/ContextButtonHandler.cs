@@ -5,7 +5,6 @@ using System;
 using System.Linq;
 using UnityEngine.UI;
 using EVRAFEN.Utilities;
-using EVRAFEN.UIComponents.UIExtended;
 using TMPro;
 using UnityEngine.Events;
 

@@ -1,8 +1,6 @@
 using DynamicPanels;
 using MathNet.Spatial.Euclidean;
 using Newtonsoft.Json;
-using EVRAFEN.Connection;
-using EVRAFEN.ESRI.Mapping;
 using SimpleFileBrowser;
 using System;
 using System.Collections;
@@ -16,7 +14,7 @@ using UnityEngine.UI;
 using static EVRAFEN.Telemetry.PinnedTelemetryWidget;
 using static EVRAFEN.Telemetry.TelemetryData;
 using static EVRAFEN.Telemetry.TelemetryWindow;
-using static TelemetryGraph;
+using static EVRAFEN.Telemetry.TelemetryGraph;
 
 namespace EVRAFEN.Telemetry
 {
