@@ -42,7 +42,7 @@ namespace SatInfo
 
         public void UpdateTab(Satellite focusedSat)
         {
-            if (focusedSat.PropagationType == PropagationModes.Situational)
+            if (focusedSat.PropagationType == Satellite.Propagation.TLE)
             {
                 headers[InfoCategories.SituationalDetails].gameObject.SetActive(true);
                 headers[InfoCategories.EphemerisDetails].gameObject.SetActive(false);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Astro;
 using Astro.DataTypes;
 using LlockhamIndustries.Decals;
 using MathNet.Spatial.Euclidean;
@@ -399,7 +398,7 @@ public class Satellite : MonoBehaviour
     initialised = true;
 
     PostLoad();
-    overpassController.AddSatellite(this, triggerNotifications: true, updateOverpasses);
+    overpassController.AddSatellite(this, async: true, updateOverpasses);
     
   }
 
@@ -785,7 +784,7 @@ public class Satellite : MonoBehaviour
     var line2 = TLEExtensions.CreateTLELine2(orbitnumber, 
       inclination, RAAN, 
       eccentricity, argPerigee, 
-      MeanAnomaly, semiDist.GetMeanMotionRevDay(398600.4418), 
+      MeanAnomaly, Astro.OrbitUtils.GetMeanMotionRevDay(semiDist, 398600.4418), 
       56353, 7);
 
     tempperiod = 2 * Math.PI * Math.Sqrt(Math.Pow(semiDist, 3) / Planet.GM_Km);

@@ -71,7 +71,7 @@ namespace EVRAFEN.Telemetry
         private bool HasAlert(Dictionary<string, TelemetryData> telemData, TelemetryMetadata metadata)
         {
             return telemData.ContainsKey(metadata.ID) 
-                && TelemetryDataManager.DetermineTelemetryItemHealth(telemData[metadata.ID],metadata) != TelemetryStatus.NORMAL;
+                && TelemetryDataManager.DetermineTelemetryItemHealth(telemData[metadata.ID],metadata) != TelemetryData.NominalStatus.Nominal;
         }
 
         private string GetCurrentValue(string telemIDToGet, Dictionary<string, TelemetryData> partData)

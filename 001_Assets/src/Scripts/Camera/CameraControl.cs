@@ -1,4 +1,3 @@
-using Astro;
 using EVRAFEN.EntityContext;
 using EVRAFEN.Utilities;
 using System;

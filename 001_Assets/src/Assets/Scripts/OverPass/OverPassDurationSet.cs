@@ -90,7 +90,7 @@ public class OverPassDurationSet : MonoBehaviour
         invalidInputIcon.SetActive(isInvalid);
 
         invalidInputWarning.enabled = isInvalid;
-        invalidInputWarning.Configure(invalidInputMessage, showDir: Vector2.up, offset: Vector2.up * 15, statusColour: Popup.StatusColour.Error, autoSizeWidth: 250);
+        invalidInputWarning.Configure(invalidInputMessage, direction: Vector2.up, offset: Vector2.up * 15, colour: Popup.StatusColour.Error, maxWidth: 250);
 
         Confirm.interactable = !isInvalid;
     }

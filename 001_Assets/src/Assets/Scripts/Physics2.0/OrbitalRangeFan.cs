@@ -96,7 +96,7 @@ public class OrbitalRangeFan : MonoBehaviour
             if (!drawingRangeFan)
             {
                 // Can't do on orbital targeting if orbit is too complicated
-                if (Sat.hohmannCalcs.state >= OrbitManager.OrbitZone.TransferOrbit)
+                if (Sat.hohmannCalcs.state >= Hohmann.STATES.WAITING_FOR_DEPARTURE)
                     return;
                 drawingRangeFan = true;
                 StartCoroutine(Planning());

@@ -930,7 +930,7 @@ public class Hohmann : MonoBehaviour
 			var result = NelderMeadOptimizer.RunOptimization((point) =>
 			{
 				return CalculateDeltaVForTransfer(point.x, point.y, point.y - point.x, startTime, offsetDist);
-			}, new double[] { t1Guess, dt_guess }, dt_constraint: 600, max_iterations: 800);
+			}, new double[] { t1Guess, dt_guess }, initWidth: 600, maxRuns: 800);
 			t1 = result[0];
 			t2 = result[1];
 			dt = t2 - t1;
@@ -971,7 +971,7 @@ public class Hohmann : MonoBehaviour
 					return 8000000000 + (deltaV - maxDV);
 				}
 				return arrivalTime;
-			}, new double[] { t1Guess, dtGuess }, dt_constraint: 600, max_iterations: 800);
+			}, new double[] { t1Guess, dtGuess }, initWidth: 600, maxRuns: 800);
 			t1 = result[0];
 			dt = result[1];
 			t2 = t1 + dt;

@@ -1,5 +1,6 @@
 using System;
 using Astro;
+using EVRAFEN.Core.Data.Overpass;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -85,7 +85,7 @@ public class SimpleTween : MonoBehaviour
         this.duration = duration;
     }
 
-    public void StartTween(bool isPlayingForward)
+    public void StartTween(bool isPlayingForward = true)
     {
         StopAllCoroutines();
         StartCoroutine(AnimateTween(isPlayingForward));

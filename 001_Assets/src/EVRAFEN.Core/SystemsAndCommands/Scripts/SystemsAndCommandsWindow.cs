@@ -250,7 +250,7 @@ public class SystemsAndCommandsWindow : MonoBehaviour
 	{
 		if (currentSatellite)
 		{
-			var errorType = listMode == ListMode.Commands ? ApiSatellite.ApiErrorType.Commands : ApiSatellite.ApiErrorType.Telemetry;
+			var errorType = listMode == ListMode.Commands ? ApiSatellite.ApiErrorType.Command : ApiSatellite.ApiErrorType.Telemetry;
 			ApiSatellite.ApiError error = currentSatellite.ApiErrors[errorType];
 
 			errorCode.text = error.Code.ToString();
@@ -390,7 +390,7 @@ public class SystemsAndCommandsWindow : MonoBehaviour
 					if (listItems[i] is HierarchyTelemetry item && item.Metadata == metadata)
 					{
 						var parentIndex = listItems.IndexOf(item.ParentItem);
-						item.ParentItem.HasAlert = item.HasAlert = metadata.Status != EVRAFEN.Telemetry.TelemetryMetadata.TelemetryStatus.Nominal;
+						item.ParentItem.HasAlert = item.HasAlert = metadata.Status != EVRAFEN.Telemetry.TelemetryData.NominalStatus.Nominal;
 						
                         dataList.UpdateRectTransform(i);
                         dataList.UpdateRectTransform(parentIndex);
@@ -465,13 +465,13 @@ public class SystemsAndCommandsWindow : MonoBehaviour
 			var name = metadata.Value.Name;
 
 			hierarchyParent.Children.Add(name);
-			if (metadata.Value.Status != Telemetry.TelemetryMetadata.TelemetryStatus.Nominal) hasAlert = true;
+			if (metadata.Value.Status != Telemetry.TelemetryData.NominalStatus.Nominal) hasAlert = true;
 
 			var hierarchyTelemetry = new HierarchyTelemetry
 			{
 				Name = name,
 				Metadata = metadata.Value,
-				HasAlert = metadata.Value.Status != Telemetry.TelemetryMetadata.TelemetryStatus.Nominal,
+				HasAlert = metadata.Value.Status != Telemetry.TelemetryData.NominalStatus.Nominal,
 				ParentItem = hierarchyParent,
 			};
             listItems.Add(hierarchyTelemetry);

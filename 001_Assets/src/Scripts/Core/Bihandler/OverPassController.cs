@@ -6,6 +6,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using EVRAFEN;
+using EVRAFEN.Core.Data.Overpass;
 using EVRAFEN.Utilities;
 using UnityEngine;
 using UnityEngine.UI;

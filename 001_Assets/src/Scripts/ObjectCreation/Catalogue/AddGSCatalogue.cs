@@ -101,7 +101,7 @@ namespace EVRAFEN.ObjectCreation.Catalogue
 			groundStationToAdd.longitude = selectedGS.longitude;
 			groundStationToAdd.altitude = selectedGS.altitude;
 
-			groundStationToAdd.planet = (int)CelestialBody.Earth;
+			groundStationToAdd.planet = (int)Astro.Utils.Enums.SolarSystem.Earth;
 		}
 
 		private void DisplayGSInfo(GroundStationResult selectedGS = null)

@@ -93,7 +93,7 @@ public class SystemsAndCommandsSearchList : UISearchableListBox<HierarchyItem>
         //Highlight search 
         int originalSourceIndex = DataSource.GetSourceIndex(itemIndex);
 
-        HashSet<int> charIndex = GetSearchResultMatchIndices(originalSourceIndex);
+        bool[] charIndex = GetSearchResultMatchIndices(originalSourceIndex);
 
         button.HighlightCharacters(charIndex);
 

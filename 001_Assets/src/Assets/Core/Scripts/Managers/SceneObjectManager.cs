@@ -27,7 +27,7 @@ public class SceneObjectManager : MonoBehaviour
     /// </summary>
     public enum MarkerGroup
     {
-        Sun = 1, Planet, Moon, Asteroid, Satellite, GroundStation, Measurement, Misc
+        Sun = 1, Planet, Moon, Asteroid, Satellite, GroundStation, Measurement, Misc, Flightpath, SolarPoint, Waypoint, Station, Beacon
     }
 
     #region Singleton Pattern

@@ -172,7 +172,7 @@ public class SettingsWindow : MonoBehaviour
             ToggleTab((Tab)i, i == (int)currentTab);
         }
 
-        xButton.onClick.AddListener(() => Singletons.Instance.ControlPanel.ToggleMenu(ControlPanel.Menu.Settings));
+        xButton.onClick.AddListener(() => Singletons.Instance.ControlPanel.ToggleMenu(ControlPanel.Menu.Settings, false));
         revertChangesButton.onClick.AddListener(() =>
         {
             revertChangesButton.interactable = false;

@@ -195,7 +195,7 @@ namespace EVRAFEN.ObjectCreation.Catalogue
 
          int satID = satelliteSearchList.SelectedSatelliteID;
 
-         yield return StartCoroutine(manager.Api.FetchTle(catalogueID: satID, onSuccess: www =>
+         yield return StartCoroutine(manager.Api.FetchTle(SatelliteID: satID, OnSuccess: www =>
          {
             var updatedTLE = JsonConvert.DeserializeObject<SatTleResult>(www.downloadHandler.text);
 
@@ -217,7 +217,7 @@ namespace EVRAFEN.ObjectCreation.Catalogue
 
             SaveCatalogueToFile();
          }, 
-            onFailed: www =>
+            OnError: www =>
          {
             DisplayMessage(updateMessage, "Failed! Check log file for more details");
          }
@@ -243,9 +243,9 @@ namespace EVRAFEN.ObjectCreation.Catalogue
 
       protected override IEnumerator FetchUpdate(List<SatTleResult> updatedTleResults)
       {
-         yield return StartCoroutine(manager.Api.MassFetchTle(endDate: "201701230001", 
-            tleType: ApiSatellite.TleType.All,
-            numOfResults: 1000,
+         yield return StartCoroutine(manager.Api.MassFetchTle(time: "201701230001", 
+            type: ApiSatellite.TleType.All,
+            pageSize: 1000,
             onSuccess: tleResults =>
             {
                tleResults.ForEach(tle => updatedTleResults.Add(tle));
@@ -263,7 +263,7 @@ namespace EVRAFEN.ObjectCreation.Catalogue
             {
                DisplayMessage(UpdateAllTextbox, $"Fetching data {(int)(progress * 100)}%");
             },
-            onFailed: www =>
+            onError: www =>
             {
                DisplayMessage(UpdateAllTextbox, "Failed! Check log file for more details");
             }

@@ -139,7 +139,7 @@ namespace EVRAFEN.Telemetry
 
         private void LoadLayoutPresetFromFile(string file)
         {
-            PinnedTelemetryLayout = SaveDataHandler.LoadDataFromJson<PinnedTelemetryLayout>(file, onLoadFailedFunc: delegate (Exception e)
+            PinnedTelemetryLayout = SaveDataHandler.LoadDataFromJson<PinnedTelemetryLayout>(file, onError: delegate (Exception e)
             {
                 MainCanvas.Instance.ShowConfirmationWindow(ConfirmationDialog.ConfirmationDialogType.Close, "Can't load autosaved telemetry preset. Format not valid", "Accept", ConfirmationDialog.ConfirmationWindowSizeNames.Medium);
             });
@@ -574,7 +574,7 @@ namespace EVRAFEN.Telemetry
 
         private IEnumerator AddOrUpdateGraphItem(Satellite satellite, TelemetryMetadata metadata, bool isAddingNewGraph, bool setPositionAndSize, Layout layout)
         {
-            TelemetryData data = TelemetryDataManager.GetTelemetryForSatelliteGivenTelemID(satellite.PrivedexID, telemID: metadata.ID);
+            TelemetryData data = TelemetryDataManager.GetTelemetryForSatelliteGivenTelemID(satellite.PrivedexID, telemetryID: metadata.ID);
             if (data == null)
             {
                 AddGraph(satellite, metadata, data, setPositionAndSize, layout);
