@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using SceneManagement;
 using System.Linq;
 using Random = UnityEngine.Random;
-using EVRAFEN.Satellites.Maneuver;
 
 /// <summary>
 /// Manages the creation and destruction of Satellite Objects
