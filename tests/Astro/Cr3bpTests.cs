@@ -10,6 +10,9 @@ using Xunit;
 
 namespace Tests.Astro
 {
+    using Satellite = global::Astro.Simulation.Satellite;
+    using Sun = global::Astro.CelestialBodies.SolarSystem.Sun;
+
     // L8: the Earth-Moon CR3BP system of a solar-system simulation, and the Sun-Earth eclipse.
     public class Cr3bpTests
     {

@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Tests.Astro
 {
+    using Satellite = global::Astro.Simulation.Satellite;
     // L10: a 12 GHz downlink from a geostationary satellite to a dish straight below it.
     public class LinkBudgetTests
     {

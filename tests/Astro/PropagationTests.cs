@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Tests.Astro
 {
+    using Sun = global::Astro.CelestialBodies.SolarSystem.Sun;
     // L3: numerical (Cowell, DormandPrince853, force models), ballistic (Vinti) and Fukushima propagation.
     public class PropagationTests
     {

@@ -8,6 +8,8 @@ using Xunit;
 
 namespace Tests.Astro
 {
+    using Satellite = global::Astro.Simulation.Satellite;
+
     // L9: a solar-system simulation with a ground site and two satellites in 500 km circular orbits
     // that both pass straight over the site at the same time, 1 km apart in height.
     public class SimulationTests
