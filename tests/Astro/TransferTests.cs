@@ -85,5 +85,21 @@ namespace Tests.Astro
             Assert.True((dv0 - needed).Length < 1e-7);
             Assert.True((dvf - new Vector3D(0.01, 0, 0)).Length < 1e-7);
         }
+
+        [Fact]
+        public void TransferOptimizerRendezvousesWithAHigherTargetForAboutTheHohmannDv()
+        {
+            double r1 = 6678, r2 = 7378;
+            var chaser = new Elset(r1, 0, 28.5, 0, 0, 0, Epoch).ToStateVector();
+            var target = new Elset(r2, 0, 28.5, 0, 0, 60, Epoch).ToStateVector();
+            var seq = new TransferOptimizer().ComputeTransfer(chaser, target, 1, TimeSpan.FromHours(2));
+            double hohmann = Circular(r1) * (Math.Sqrt(2 * r2 / (r1 + r2)) - 1) + Circular(r2) * (1 - Math.Sqrt(2 * r1 / (r1 + r2)));
+            Assert.Equal(2, seq.Maneuvers.Count);
+            Assert.InRange(seq.TotalDv, hohmann - 1e-4, 1.25 * hohmann);
+            var end = Fly(chaser, seq);
+            var met = Coast(target, end.EpochUtc);
+            Assert.True((end.Position - met.Position).Length < 3);
+            Assert.True((end.Velocity - met.Velocity).Length < 1e-3);
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 
 using System.Linq;
+using Astro.Conversions;
 using Astro.DataTypes;
 using Astro.Numerics.Optimization;
 using Astro.OrbitDetermination;
@@ -20,6 +21,11 @@ namespace Astro.Maneuvers {
         private double _η;
         private double _ζ;
         private double _ξ;
+
+        // The problem set by InitializeProblem and read by the loss and the mapping.
+        private StateVector _initialState, _finalState;
+        private double _impulseLimitKms, _maxTimeSec;
+        private bool _rendezvous;
 
 
         private struct ProblemMapper {
@@ -97,7 +103,16 @@ namespace Astro.Maneuvers {
         /// <param name="state"></param>
         /// <returns></returns>
         private double LossFunction(Vector<double> state) {
-            return 0;
+            // Total Δv, plus 10 times what a burn exceeds the impulse limit by; 1e3 where there is no arc
+            // (no flight time, ends 180° apart, through the Earth).
+            try {
+                var t = Evaluate(state);
+                double dv0 = t.InitialBurn.Length, dv1 = t.FinalBurn.Length;
+                var loss = dv0 + dv1 + 10 * (Math.Max(0, dv0 - _impulseLimitKms) + Math.Max(0, dv1 - _impulseLimitKms));
+                return double.IsFinite(loss) ? loss : 1e3;
+            } catch (Exception) {
+                return 1e3;
+            }
         }
         
         private Vector<double> InitializeProblem(StateVector initialState, StateVector finalState, double impulseLimitKms, TimeSpan maxTime, bool rendezvous = true) {
@@ -145,7 +160,10 @@ namespace Astro.Maneuvers {
             var seedVariance = seedScale.Multiply(1 - Math.Exp(-decay * nEstim));
             var seedStdDev = seedVariance.PointwiseSqrt();
 
-            return Vector<double>.Build.DenseOfArray(new double[0]);
+            (_initialState, _finalState, _impulseLimitKms, _maxTimeSec, _rendezvous) = (initialState, finalState, impulseLimitKms, adaptiveTof, rendezvous);
+            // x[7]: departure delay (s); x[1]: flight time as a fraction of maxTime; the other slots are not used.
+            // Seed: the Lambert arc above (leave now, take maxTime).
+            return Vector<double>.Build.DenseOfArray(new[] { 0, 1.0, 0, 0, 0, 0, 0, 0 });
         }
 
         /// <summary>
@@ -176,7 +194,40 @@ namespace Astro.Maneuvers {
 
         #region Helper functions
 
-        private static ManeuverSequence MapVectorToManeuverSequence(Vector<double> v, ReferenceFrame frame) => new ManeuverSequence();
+        private ManeuverSequence MapVectorToManeuverSequence(Vector<double> v, ReferenceFrame frame) {
+            var t = Evaluate(v);
+            var sequence = new ManeuverSequence();
+            sequence.Add(new Maneuver(_initialState.EpochUtc.AddSeconds(t.StartTime), t.InitialBurn, frame),
+                new Maneuver(_initialState.EpochUtc.AddSeconds(t.EndTime), t.FinalBurn, frame));
+            return sequence;
+        }
+
+        // The prograde Lambert arc from the chaser x[7] s after its epoch to the target x[1] * maxTime later; the arrival
+        // burn matches the target's velocity for a rendezvous and is zero for an intercept.
+        private Transfer Evaluate(Vector<double> x) {
+            double start = x[7], end = x[7] + x[1] * _maxTimeSec;
+            var s0 = Coast(_initialState, _initialState.EpochUtc.AddSeconds(start));
+            var s1 = Coast(_finalState, _initialState.EpochUtc.AddSeconds(end));
+            var prograde = s0.Position.CrossProduct(s1.Position).DotProduct(s0.Position.CrossProduct(s0.Velocity)) >= 0;
+            var (arc0, arc1) = IOD.LambertBattin(s0.EpochUtc, s0.ReferenceFrame, s0.Position, s1.Position, end - start, 0, prograde);
+            return new Transfer {
+                InitialBurn = arc0.Velocity - s0.Velocity, FinalBurn = _rendezvous ? s1.Velocity - arc1.Velocity : new Vector3D(),
+                StartTime = start, EndTime = end
+            };
+        }
+
+        // Two-body coast of an elliptic orbit: advances the mean anomaly and solves Kepler's equation by Newton.
+        private static StateVector Coast(StateVector s, DateTime utc) {
+            const double μ = 398600.4418;
+            var oe = OrbitalElementConverter.CartesianToKeplerian(s.Position, s.Velocity, μ);
+            double e = oe[1], E0 = 2 * Math.Atan(Math.Sqrt((1 - e) / (1 + e)) * Math.Tan(oe[5] * Math.PI / 360));
+            double M = Math.IEEERemainder(E0 - e * Math.Sin(E0) + Math.Sqrt(μ / Math.Pow(oe[0], 3)) * (utc - s.EpochUtc).TotalSeconds, 2 * Math.PI);
+            double E = e < 0.8 ? M : Math.PI;
+            for (var i = 0; i < 30; i++) E -= (E - e * Math.Sin(E) - M) / (1 - e * Math.Cos(E));
+            oe[5] = 360 / Math.PI * Math.Atan(Math.Sqrt((1 + e) / (1 - e)) * Math.Tan(E / 2));
+            var (r, v) = OrbitalElementConverter.KeplerianToCartesian(oe, μ);
+            return new StateVector(r, v, utc, s.ReferenceFrame);
+        }
 
         #endregion Helper functions
     }

@@ -6,7 +6,7 @@ using MathNet.Numerics.Optimization.ObjectiveFunctions;
 namespace Astro.Numerics.Optimization
 {
     /// <summary>
-    /// Box-bounded quasi-Newton minimiser (MathNet's BFGS-B) with a forward-difference gradient (step about sqrt(machine epsilon)).
+    /// Box-bounded quasi-Newton minimiser (MathNet's BFGS-B) with a forward-difference gradient, at MathNet's default steps and tolerances.
     /// </summary>
     public class LBFGS
     {
@@ -26,8 +26,8 @@ namespace Astro.Numerics.Optimization
         /// </summary>
         public OptimizationResult Optimize(Func<Vector<double>, double> loss, Vector<double> x0)
         {
-            var objective = new ForwardDifferenceGradientObjectiveFunction(ObjectiveFunction.Value(loss), _lowerBound, _upperBound, 1e-8, 1e-8);
-            var result = new BfgsBMinimizer(1e-8, 1e-10, 1e-12, 1000).FindMinimum(objective, _lowerBound, _upperBound, x0);
+            var objective = new ForwardDifferenceGradientObjectiveFunction(ObjectiveFunction.Value(loss), _lowerBound, _upperBound, 1e-5, 1e-8);
+            var result = new BfgsBMinimizer(1e-5, 1e-5, 1e-5, 1000).FindMinimum(objective, _lowerBound, _upperBound, x0);
             return new OptimizationResult(result.MinimizingPoint);
         }
     }
