@@ -24,7 +24,7 @@ namespace UnityEngine.Events
 
         protected void Add(Delegate call) => runtime.Add(call);
 
-        protected void Remove(Delegate call) => runtime.Remove(call);
+        protected void Remove(Delegate call) => runtime.RemoveAll(d => d.Equals(call));
 
         protected void AddPersistent(Delegate call) => persistent.Add(call);
 
