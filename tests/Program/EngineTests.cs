@@ -36,7 +36,6 @@ namespace Tests.Program
             FrameRunner.Step(0.2f);
             Assert.True(quantity.ErrorBox.activeSelf);
             FrameRunner.Step(0.1f);
-            FrameRunner.Step(0.1f);
             Assert.False(quantity.ErrorBox.activeSelf);
         }
 
