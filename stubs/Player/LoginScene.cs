@@ -1,5 +1,4 @@
 // The Unity player's part (a stand-in): scene 1, the login screen, built in code.
-using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -7,8 +6,9 @@ using UnityEngine.UI;
 namespace Player
 {
     /// <summary>
-    /// Build index 1: patch notes from the API server, the registration link, the scene selection (Solar System, Satellite Creator),
-    /// the loading spinners and the quit panel that Escape shows.
+    /// Build index 1: the login (user, password, remember me, quick login with the saved token), the server reachability icon,
+    /// patch notes from the API server, the registration link, the scene selection (Solar System, Satellite Creator), the loading
+    /// spinners and the quit panel that Escape shows.
     /// </summary>
     public static class LoginScene
     {
@@ -16,19 +16,37 @@ namespace Player
         {
             GameObject canvas = SceneBuilder.Root("Canvas", typeof(Canvas));
 
+            var login = SceneBuilder.Child<ApiSplashScreen>(canvas, "Login");
+            GameObject group = SceneBuilder.Child(login.gameObject, "LoginGroup");
+            SceneBuilder.Child<InputField>(group, "UserField");
+            SceneBuilder.Child<InputField>(group, "PassField").contentType = InputField.ContentType.Password;
+            SceneBuilder.Label(SceneBuilder.Child(group, "saveToggle", typeof(Toggle)), "Label", "Remember me");
+            login.EVRAFENSimpleButton = SceneBuilder.Button(group, "LoginButton", "Log in");
+            SceneBuilder.Child<Text>(group, "LoginOutputMessage");
+            GameObject quick = SceneBuilder.Child(login.gameObject, "QuickLogin");
+            SceneBuilder.Child<Text>(quick, "quickLoginText");
+            SceneBuilder.Button(quick, "QuickLoginButton", "Log in").onClick.AddPersistentListener(login.ApiLogin);
+            SceneBuilder.Button(quick, "ForgetMe", "Not you?").onClick.AddPersistentListener(login.ForgetMe);
+
+            var status = SceneBuilder.Child<PrivedexConnectionTest>(canvas, "ServerStatus");
+            status.gameObject.AddComponent<Text>();
+            SceneBuilder.Child(SceneBuilder.Child(status.gameObject, "Icon", typeof(Image)), "Unreachable", typeof(Image));
+            status.privedexGood = "EVRAFEN server reachable";
+            status.privedexBad = "EVRAFEN server unreachable";
+            SceneBuilder.Set(status, "urlToTest", "/");
+
             var patch = SceneBuilder.Child<LoginPatch>(canvas, "PatchNotes");
-            string api = Environment.GetEnvironmentVariable("EVRAFEN_API_URL");
-            if (api != null)
-            {
-                patch.patchNotesURL = api.TrimEnd('/') + "/PatchNotes.txt";
-            }
+            patch.patchNotesURL = ApiHandler.GetBaseURL() + "/PatchNotes.txt";
 
             var registration = SceneBuilder.Child<RegistrationURL>(canvas, "Registration");
             SceneBuilder.Button(registration.gameObject, "RegisterButton", "Register").onClick.AddPersistentListener(registration.urlLinkOrWeb);
 
-            SceneBuilder.Child<LoginSceneSelection>(canvas, "SceneSelection");
-            SceneBuilder.Child(canvas, "LoadingWheel", typeof(Image), typeof(LoadingCircle));
-            SceneBuilder.Child(canvas, "ThinkingWheel", typeof(Image), typeof(ThinkingCircle));
+            var selection = SceneBuilder.Child<LoginSceneSelection>(canvas, "SceneSelection");
+            SceneBuilder.Button(selection.gameObject, "SolarSystem", "Solar System");
+            SceneBuilder.Button(selection.gameObject, "SatelliteCreator", "Satellite Creator");
+            login.SceneSelection = selection.gameObject;
+            login.loadingwheel = SceneBuilder.Child(canvas, "LoadingWheel", typeof(Image), typeof(LoadingCircle)).GetComponent<Image>();
+            login.mainloadingwheel = SceneBuilder.Child(canvas, "ThinkingWheel", typeof(Image), typeof(ThinkingCircle)).GetComponent<Image>();
 
             GameObject quit = SceneBuilder.Child(canvas, "Quit", typeof(SplashQuit));
             var panel = SceneBuilder.Child<QuitFunction>(quit, "QuitPanel");

@@ -86,6 +86,7 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
         {
             SceneManager.RegisterScene(0, "Splash", SplashScene.Build);
             SceneManager.RegisterScene(1, "Login", LoginScene.Build);
+            SceneManager.RegisterScene(2, "EvrafenScene", MainScene.Build);
         }
 
         /// <summary>Carries out one command line and says what it did, or plainly why it did nothing.</summary>

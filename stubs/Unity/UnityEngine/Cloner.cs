@@ -28,7 +28,7 @@ namespace UnityEngine
             }
             GameObject root = CloneTree(source, map);
             root.name = source.name + "(Clone)";
-            foreach (KeyValuePair<object, object> pair in map)
+            foreach (KeyValuePair<object, object> pair in new List<KeyValuePair<object, object>>(map))
             {
                 if (pair.Key is Component from && !(from is Transform))
                 {
@@ -128,6 +128,34 @@ namespace UnityEngine
                     if (serialized && !f.IsNotSerialized)
                     {
                         f.SetValue(to, CopyValue(f.GetValue(from), map));
+                    }
+                }
+            }
+        }
+
+        /// <summary>Gives a new script's empty serialized fields the values Unity's serializer gives them: "" for strings, empty arrays
+        /// and lists, new UnityEvents and new instances of [Serializable] classes (their own fields likewise).</summary>
+        internal static void SetDefaults(object target, int depth = 0)
+        {
+            for (Type t = target.GetType(); t != null && t != typeof(object) && depth < 8; t = t.BaseType)
+            {
+                if ((t.Namespace ?? "").StartsWith("UnityEngine") || t.Namespace == "TMPro")
+                {
+                    break;
+                }
+                foreach (FieldInfo f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    Type type = f.FieldType;
+                    if ((!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) || f.IsInitOnly || f.IsNotSerialized || f.GetValue(target) != null
+                        || typeof(Object).IsAssignableFrom(type) || type.IsValueType || type.IsAbstract || type.IsInterface || !IsSerializable(type))
+                    {
+                        continue;
+                    }
+                    object value = type == typeof(string) ? "" : type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : NewInstance(type);
+                    f.SetValue(target, value);
+                    if (!(value is string) && !(value is IList) && !(value is UnityEventBase) && type != target.GetType())
+                    {
+                        SetDefaults(value, depth + 1);
                     }
                 }
             }

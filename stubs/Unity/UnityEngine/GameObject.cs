@@ -122,6 +122,7 @@ namespace UnityEngine
                 return componentType == typeof(RectTransform) ? transform.ToRectTransform() : transform;
             }
             var component = (Component)Activator.CreateInstance(componentType, true);
+            Cloner.SetDefaults(component);
             component.gameObject = this;
             components.Add(component);
             FrameRunner.Register(component);

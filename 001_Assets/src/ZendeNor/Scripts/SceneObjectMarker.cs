@@ -539,7 +539,7 @@ public class SceneObjectMarker : MonoBehaviour, IPointerClickHandler, IPointerEn
     public void SetTargetGroup(SceneObjectManager.MarkerGroup group)
     {
         this.targetGroup = group;
-        minVisibleScale = minVisibleScales[targetGroup];
+        minVisibleScales.TryGetValue(targetGroup, out minVisibleScale);
     }
 
     public void SetMinVisibleScale(float scale)

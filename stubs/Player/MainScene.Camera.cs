@@ -1,0 +1,36 @@
+// The Unity player's part (a stand-in): scene 2's camera parts: the star camera and the right-click context menu.
+using EVRAFEN.EntityContext;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static partial class MainScene
+    {
+        /// <summary>The star camera under the main camera, and the context menu (ContextMenuHandler, whose child 0 is the menu) with its item prefabs.</summary>
+        static void CameraParts()
+        {
+            var star = SceneBuilder.Child(mainCamera, "StarCamera", typeof(Camera), typeof(StarCamera));
+            star.GetComponent<StarCamera>().maincamera = mainCamera.GetComponent<Camera>();
+
+            var handler = SceneBuilder.Child<ContextMenuHandler>(canvas, "ContextMenu");
+            var menu = SceneBuilder.Window<EntityContextMenu>(handler.gameObject, "EntityContextMenu", false);
+            SceneBuilder.Child<TextMeshProUGUI>(menu.gameObject, "Title");
+            ContextMenuButton button = ContextItem<ContextMenuButton, Button>("ContextMenuButton");
+            SceneBuilder.Set(menu, "ContextMenuButtonPrefab", button);
+            SceneBuilder.Set(menu, "ContextMenuSubmenuButtonPrefab", ContextItem<ContextMenuButton, Button>("ContextMenuSubmenuButton"));
+            SceneBuilder.Set(menu, "ContextMenuTogglePrefab", ContextItem<ContextMenuToggle, Toggle>("ContextMenuToggle"));
+        }
+
+        /// <summary>A context menu item prefab: its control, text and icon.</summary>
+        static TItem ContextItem<TItem, TControl>(string name) where TItem : Component where TControl : Selectable
+        {
+            GameObject item = SceneBuilder.Prefab(name, typeof(Image), typeof(TControl), typeof(TItem));
+            SceneBuilder.Set(item.GetComponent<TItem>(), "SelectableComponent", item.GetComponent<TControl>());
+            SceneBuilder.Child<TextMeshProUGUI>(item, "ItemText");
+            SceneBuilder.Child<Image>(item, "itemIcon");
+            return item.GetComponent<TItem>();
+        }
+    }
+}

@@ -1,0 +1,90 @@
+// The Unity player's part (a stand-in): scene 2's windows of the areas that later jobs complete, as placeholders the core runs with.
+using EVRAFEN.Downlinking;
+using EVRAFEN.EntityContext;
+using EVRAFEN.ObjectCreation.Catalogue;
+using EVRAFEN.ObjectCreation.Custom;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Player
+{
+    /// <summary>
+    /// One method per area: each makes the area's objects with their components, their engine-typed fields filled with blank children,
+    /// hidden unless the core needs them running. A job that completes an area moves its method into <c>MainScene.&lt;Area&gt;.cs</c>
+    /// and builds the window's layout there.
+    /// </summary>
+    public static partial class MainScene
+    {
+        static void SatelliteCatalogue()
+        {
+            Window<SatelliteCatalogue>("SatelliteCatalogue");
+        }
+
+        static void AddSatellites()
+        {
+            Window<AddSatTLE>("AddSatTLE");
+            Window<AddSatElements>("AddSatElements");
+            Window<AddWalkerConstellation>("AddWalkerConstellation");
+            Window<CreateEphemerisSatelliteWindow>("CreateEphemerisSatelliteWindow");
+        }
+
+        static void GroundStations()
+        {
+            Window<AddGSCatalogue>("AddGSCatalogue");
+            Window<AddCustomGS>("AddCustomGS");
+        }
+
+        static void Science()
+        {
+            Window<AsteroidPanel>("AsteroidPanel");
+            Window<StarFieldManager>("StarFieldManager");
+        }
+
+        static void Overpasses()
+        {
+            Window<OverPassInfo>("OverPassInfo");
+            Window<OverPassController>("OverPassController");
+        }
+
+        static void SceneManagement()
+        {
+            Window<global::SceneManagement.SceneManager>("SceneManager");
+        }
+
+        static void Settings()
+        {
+            Window<SettingsWindow>("SettingsWindow");
+        }
+
+        static void Telemetry()
+        {
+        }
+
+        static void SpaceWeather()
+        {
+        }
+
+        static void OrbitPlanning()
+        {
+            Window<TransferWindow>("TransferWindow");
+            Window<RangeFanWindow>("RangeFanWindow");
+            Window<OrbitPlannerWindow>("OrbitPlannerWindow");
+        }
+
+        static void MeasureMode()
+        {
+            SceneBuilder.Child<MeasureModeManager>(managers, "MeasureModeManager");
+        }
+
+        static void Diagnostics()
+        {
+            Window<SatDiagnostics>("SatDiagnostics");
+            Window<ExplodedView>("ExplodedView");
+        }
+
+        static void Downlinking()
+        {
+            Window<DownlinkingWindow>("DownlinkingWindow");
+        }
+    }
+}
