@@ -87,6 +87,7 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
             SceneManager.RegisterScene(0, "Splash", SplashScene.Build);
             SceneManager.RegisterScene(1, "Login", LoginScene.Build);
             SceneManager.RegisterScene(2, "EvrafenScene", MainScene.Build);
+            SceneManager.RegisterScene(3, "SatelliteFactory", FactoryScene.Build);
         }
 
         /// <summary>Carries out one command line and says what it did, or plainly why it did nothing.</summary>
@@ -214,26 +215,34 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
             return text.Length == 0 ? "Nothing active shows anything." : text.ToString().TrimEnd();
         }
 
-        /// <summary>Prints an active object that shows something or holds a control or script, or has such a descendant, and its children.</summary>
-        static bool Print(GameObject go, int depth, StringBuilder text, int limit, bool always)
+        /// <summary>Prints an active object that shows something or holds a control or script, or has such a descendant, and its children.
+        /// An object that shows nothing itself and has one such child is printed on the child's line (<c>Holder/Panel/Text "..."</c>).</summary>
+        static bool Print(GameObject go, int depth, StringBuilder text, int limit, bool always, string prefix = "")
         {
             if (!go.activeSelf)
             {
                 return false;
             }
-            int start = text.Length;
             string shows = Shows(go, limit);
-            text.Append(' ', depth * 2).Append(go.name).Append(shows).AppendLine();
-            bool any = shows.Length > 0 || always;
+            var printed = new List<GameObject>();
+            var children = new StringBuilder();
             foreach (Transform child in go.transform)
             {
-                any |= Print(child.gameObject, depth + 1, text, limit, false);
+                if (Print(child.gameObject, depth + 1, children, limit, false))
+                {
+                    printed.Add(child.gameObject);
+                }
             }
-            if (!any)
+            if (shows.Length == 0 && !always && printed.Count == 1)
             {
-                text.Length = start;
+                return Print(printed[0], depth, text, limit, false, prefix + go.name + "/");
             }
-            return any;
+            if (shows.Length == 0 && !always && printed.Count == 0)
+            {
+                return false;
+            }
+            text.Append(' ', depth * 2).Append(prefix).Append(go.name).Append(shows).AppendLine().Append(children);
+            return true;
         }
 
         /// <summary>What an object shows: its project scripts, controls with their values and its text.</summary>

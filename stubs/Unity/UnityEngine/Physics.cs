@@ -69,7 +69,9 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
 
-        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
+        public Bounds bounds => new Bounds(transform.position, Size());
+
+        internal virtual Vector3 Size() => Vector3.zero;
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
@@ -83,6 +85,8 @@ namespace UnityEngine
         public Vector3 size { get; set; } = Vector3.one;
 
         public Vector3 center { get; set; }
+
+        internal override Vector3 Size() => Vector3.Scale(size, transform.lossyScale);
     }
 
     public class MeshCollider : Collider

@@ -32,7 +32,7 @@ public static class SaveDataHandler
             Debug.Log($"Could not load data from {FileNameOf(PathToFile)}, file does not exist.");
             return null;
         }
-        PathToFile = @"\\?\" + PathToFile; // this is to move over the 256 character limit for filenames
+        PathToFile = Path.DirectorySeparatorChar == '\\' ? @"\\?\" + PathToFile : PathToFile; // this is to move over the 256 character limit for filenames
         return File.ReadAllText(PathToFile);
     }
 

@@ -1,0 +1,122 @@
+// The Unity player's part (a stand-in): scene 3, the satellite factory, built in code.
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Player
+{
+    /// <summary>
+    /// Build index 3: the satellite factory. SatelliteFactory (kept across scene loads) holds the parts, Workbench holds the satellite
+    /// being built (its child 0) and goes back to the login scene on Home; ModelTool on the camera places the chosen part; the canvas
+    /// has the part catalogue pages, the tallies, the telemetry wizard and list, the explode slider, and the save and load panels.
+    /// The parts (SatelliteFactory.partDetails, the scene's inspector data) are one a category, their models blank.
+    /// </summary>
+    public static class FactoryScene
+    {
+        public static void Build()
+        {
+            SceneBuilder.Root("EventSystem", typeof(EventSystem));
+            var factory = SceneBuilder.Root("SatelliteFactory", typeof(SatelliteFactory)).GetComponent<SatelliteFactory>();
+            factory.partDetails = new[]
+            {
+                Part("Solar panel", SatelliteFactory.PartCategory.Power), Part("Dish antenna", SatelliteFactory.PartCategory.Comms),
+                Part("Thruster", SatelliteFactory.PartCategory.Motion), Part("Battery", SatelliteFactory.PartCategory.Internals),
+                Part("Cube", SatelliteFactory.PartCategory.Shapes), Part("1U frame", SatelliteFactory.PartCategory.Cubesat),
+                Part("Camera", SatelliteFactory.PartCategory.Payload)
+            };
+            SceneBuilder.Root("Managers", typeof(HotkeyManager));
+            var bench = SceneBuilder.Root("Workbench", typeof(Workbench)).GetComponent<Workbench>();
+
+            GameObject canvas = SceneBuilder.Root("Canvas", typeof(Canvas));
+            var catalogue = SceneBuilder.Child<CataloguePageManager>(canvas, "Catalogue");
+            catalogue.CataloguePagePrefab = PagePrefab();
+            catalogue.CatalogueItemPrefab = ItemPrefab();
+
+            var tally = SceneBuilder.Child<TallyPanel>(canvas, "TallyPanel");
+            tally.batterySprites = new[] { new Sprite { name = "Empty" }, new Sprite { name = "Low" }, new Sprite { name = "Half" }, new Sprite { name = "Full" } };
+            GameObject definer = SceneBuilder.Child(tally.gameObject, "definer");
+            foreach (string field in new[] { "definer_electricityRequired", "definer_electricityAvailable", "definer_weight", "definer_price" })
+            {
+                SceneBuilder.Child<InputField>(definer, field);
+            }
+            SceneBuilder.Button(definer, "SaveValues", "Save values").onClick.AddPersistentListener(tally.SaveDefinerValues);
+
+            var wizard = SceneBuilder.Child<TelemetryWizard>(canvas, "TelemetryWizard");
+            SceneBuilder.Label(wizard.gameObject, "Title", "Telemetry Wizard");
+            foreach (string field in new[] { "Min", "Unit", "Max", "Name" })
+            {
+                SceneBuilder.Child<InputField>(wizard.gameObject, field);
+            }
+            SceneBuilder.Button(wizard.gameObject, "Add", "Add").onClick.AddPersistentListener(wizard.Validate);
+            SceneBuilder.Button(wizard.gameObject, "Skip", "Skip").onClick.AddPersistentListener(() => bench.WizardScan(true));
+            SceneBuilder.Button(wizard.gameObject, "Close", "Close").onClick.AddPersistentListener(() => bench.RunTelemetryWizard(false));
+            SceneBuilder.Label(wizard.gameObject, "Counter", "");
+            wizard.gameObject.SetActive(false);
+            bench.telemetryWizard = wizard;
+
+            var list = SceneBuilder.Child<TelemetryList>(canvas, "TelemetryList");
+            list.existingSetPrefab = SceneBuilder.Prefab("ExistingSet", typeof(Image));
+            list.scroll = SceneBuilder.Child<ScrollRect>(list.gameObject, "scroll");
+            list.scroll.content = SceneBuilder.Child(list.scroll.gameObject, "Content").GetComponent<RectTransform>();
+
+            var exploder = SceneBuilder.Child<SatelliteExploder>(canvas, "Exploder");
+            SceneBuilder.Set(exploder, "catalogue", catalogue.GetComponent<RectTransform>());
+
+            GameObject tools = SceneBuilder.Child(canvas, "Tools");
+            SceneBuilder.Button(tools, "New", "New").onClick.AddPersistentListener(() => bench.New());
+            SceneBuilder.Button(tools, "Wipe", "Wipe").onClick.AddPersistentListener(bench.Wipe);
+            SceneBuilder.Button(tools, "TelemetryWizardButton", "Telemetry wizard").onClick.AddPersistentListener(() => bench.RunTelemetryWizard(true));
+            InputField name = SceneBuilder.Child<InputField>(tools, "SatelliteName");
+            name.onValueChanged.AddPersistentListener(bench.CheckOverwrite);
+            SceneBuilder.Label(tools, "fileExistsWarning", "A satellite of that name exists").gameObject.SetActive(false);
+            SceneBuilder.Child<InputField>(tools, "urlTextBox").onEndEdit.AddPersistentListener(bench.UpdateJsonURL);
+            SceneBuilder.Button(tools, "Save", "Save").onClick.AddPersistentListener(() => bench.Save(name.text));
+            SceneBuilder.Child(tools, "loadingWheel", typeof(Image)).SetActive(false);
+            SceneBuilder.Set(bench, "fileExistsWarning", tools.transform.Find("fileExistsWarning").gameObject);
+            bench.urlTextBox = tools.transform.Find("urlTextBox").GetComponent<InputField>();
+            bench.loadingWheel = tools.transform.Find("loadingWheel").GetComponent<Image>();
+
+            var files = SceneBuilder.Child<SelectBuilderFile>(canvas, "LoadSatellite");
+            files.parentTransform = SceneBuilder.Child(files.gameObject, "Files").transform;
+            GameObject fileButton = SceneBuilder.Prefab("FileButton", typeof(Image), typeof(Button));
+            SceneBuilder.Child<Text>(fileButton, "Text");
+            files.fileButtonPrefab = fileButton;
+
+            // ModelTool reads the instances above in Start: the camera comes last
+            GameObject camera = SceneBuilder.Root("Main Camera", typeof(Camera), typeof(ModelTool));
+            camera.tag = "MainCamera";
+            camera.GetComponent<ModelTool>().positioningSphere = SceneBuilder.Child(camera, "positioningSphere", typeof(MeshFilter), typeof(MeshRenderer)).transform;
+            SceneBuilder.Button(canvas, "cancelButton", "Cancel").gameObject.SetActive(false);
+            camera.GetComponent<ModelTool>().cancelButton = canvas.transform.Find("cancelButton").GetComponent<Button>();
+            SceneBuilder.Activate();
+        }
+
+        /// <summary>A part with a blank model.</summary>
+        static SatelliteFactory.PartDetails Part(string name, SatelliteFactory.PartCategory category)
+        {
+            return new SatelliteFactory.PartDetails { name = name, category = category, model = SceneBuilder.Prefab(name, typeof(MeshFilter), typeof(MeshRenderer)) };
+        }
+
+        /// <summary>A catalogue page: child 0 its title, 1 and 2 the previous and next buttons, 3 the scroll area of its items.</summary>
+        static GameObject PagePrefab()
+        {
+            GameObject page = SceneBuilder.Prefab("CataloguePage", typeof(Image));
+            SceneBuilder.Label(page, "Title", "");
+            SceneBuilder.Button(page, "Previous", "<");
+            SceneBuilder.Button(page, "Next", ">");
+            ScrollRect scroll = SceneBuilder.Child<ScrollRect>(page, "Scroll");
+            scroll.content = SceneBuilder.Child(scroll.gameObject, "Content").GetComponent<RectTransform>();
+            return page;
+        }
+
+        /// <summary>A catalogue item, a button: child 0 its frame, 1 its name, 2 the turning showcase that holds the part's model.</summary>
+        static GameObject ItemPrefab()
+        {
+            GameObject item = SceneBuilder.Prefab("CatalogueItem", typeof(Image), typeof(Button), typeof(CatalogueButton));
+            SceneBuilder.Child(item, "Frame", typeof(Image));
+            SceneBuilder.Label(item, "Name", "");
+            SceneBuilder.Child(item, "Showcase", typeof(ShowcaseRotate));
+            return item;
+        }
+    }
+}
