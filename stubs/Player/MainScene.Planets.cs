@@ -30,6 +30,7 @@ namespace Player
             Planet("Neptune", 24764, 24341, 1.02413e26m, 30.06992276, 0.00859048, 1.77004347, -55.12002969, 44.96476227, 131.78422574, 0.00026291, 0.00005105, 0.00035372, 218.45945325, -0.32241464, -0.00508664, 28.32f, 16.11);
             Planet("Pluto", 1188.3, 1188.3, 1.303e22m, 39.48211675, 0.24882730, 17.14001206, 238.92903833, 224.06891629, 110.30393684, -0.00031596, 0.00005170, 0.00004818, 145.20780515, -0.04062942, -0.01183482, 122.53f, 153.29);
             Axes();
+            StarField();
         }
 
         /// <summary>The reference axes and the equatorial plane, which the camera moves to its target.</summary>
@@ -37,6 +38,17 @@ namespace Player
         {
             mainCanvas.AxisObject = SceneBuilder.Child(world, "Axis", typeof(AxisControl)).gameObject;
             mainCanvas.EquatorialPlane = SceneBuilder.Child(world, "EquatorialPlane", typeof(MeshFilter), typeof(MeshRenderer), typeof(EquatorialPlane));
+        }
+
+        /// <summary>The star field: StarFieldCreator makes a child per constellation (from the empty prefab) and, once the star catalogue
+        /// opens, a star per line of DataFiles/Starfield (StarInfo prefab), merged into billboards (StarBillboard prefab).</summary>
+        static void StarField()
+        {
+            var creator = SceneBuilder.Child<StarFieldCreator>(world, "Starfield");
+            creator.gameObject.layer = 17;
+            creator.EmptyObject = SceneBuilder.Prefab("Constellation", typeof(MeshFilter), typeof(MeshRenderer));
+            creator.StarInfo = SceneBuilder.Prefab("Star", typeof(StarParameters));
+            creator.StarBillboard = SceneBuilder.Prefab("StarBillboard", typeof(MeshFilter), typeof(MeshRenderer));
         }
 
         static GameObject Planet(string name, double radiusKm, double polarKm, decimal massKg, double a, double e, double i, double l, double peri, double node,

@@ -135,12 +135,19 @@ namespace UnityEngine
 
     public class MeshFilter : Component
     {
-        public Mesh mesh { get; set; }
+        Mesh m_Mesh;
+
+        /// <summary>The mesh; one is made if none is assigned, as in Unity.</summary>
+        public Mesh mesh
+        {
+            get { return m_Mesh ??= new Mesh(); }
+            set { m_Mesh = value; }
+        }
 
         public Mesh sharedMesh
         {
-            get { return mesh; }
-            set { mesh = value; }
+            get { return m_Mesh; }
+            set { m_Mesh = value; }
         }
     }
 
