@@ -38,9 +38,9 @@ namespace Player
             SceneBuilder.Button(window, "cancelCustomTimeBtn", "Cancel");
 
             var converter = Window<TimeConverterWindow>("TimeConverterWindow");
-            SceneBuilder.Child<TMP_Dropdown>(converter.gameObject, "fromFormatDropdown");
+            SceneBuilder.Dropdown(converter.gameObject, "fromFormatDropdown");
             SceneBuilder.Child<TMP_InputField>(converter.gameObject, "fromTime");
-            SceneBuilder.Child<TMP_Dropdown>(converter.gameObject, "toFormatDropdown");
+            SceneBuilder.Dropdown(converter.gameObject, "toFormatDropdown");
             SceneBuilder.Child<TMP_InputField>(converter.gameObject, "toTime");
             SceneBuilder.Label(converter.gameObject, "invalidTimeInput", "Invalid time");
             SceneBuilder.Button(converter.gameObject, "closeBtn", "Close");

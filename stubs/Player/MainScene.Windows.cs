@@ -51,11 +51,6 @@ namespace Player
             Window<global::SceneManagement.SceneManager>("SceneManager");
         }
 
-        static void Settings()
-        {
-            Window<SettingsWindow>("SettingsWindow");
-        }
-
         static void Telemetry()
         {
         }

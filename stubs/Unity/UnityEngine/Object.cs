@@ -71,12 +71,17 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Keeps a root object across scene loads; as in Unity, an object under a parent is not kept (a warning says so).</summary>
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null)
+            if (go != null && go.transform.parent != null)
             {
-                go.transform.root.gameObject.sceneHandle = SceneManagement.SceneManager.DontDestroyOnLoadHandle;
+                Debug.Log("Warning: DontDestroyOnLoad only works for root GameObjects or components on root GameObjects (" + go.name + ").");
+            }
+            else if (go != null)
+            {
+                go.sceneHandle = SceneManagement.SceneManager.DontDestroyOnLoadHandle;
             }
         }
 
