@@ -43,7 +43,7 @@ namespace Player
         static void Overpasses()
         {
             Window<OverPassInfo>("OverPassInfo");
-            Window<OverPassController>("OverPassController");
+            Window<OverPassController>("OverPassController").gameObject.AddComponent<ApiOverpass>();
         }
 
         static void SceneManagement()
@@ -53,10 +53,15 @@ namespace Player
 
         static void Telemetry()
         {
+            Window<EVRAFEN.Telemetry.TelemetryWindow>("TelemetryWindow");
+            Window<TelemetryDetailsWindow>("TelemetryDetailsWindow");
+            Window<WidgetLayout>("WidgetLayout");
+            Window<SystemsAndCommandsWindow>("SystemsAndCommandsWindow");
         }
 
         static void SpaceWeather()
         {
+            Window<ApiWeatherScales>("SpaceWeather").gameObject.AddComponent<DataProcessor>();
         }
 
         static void OrbitPlanning()
