@@ -28,31 +28,29 @@ namespace Player
         static SatelliteManager satelliteManager;
         static GameObject confirmationDialog;
 
-        // Object layers the camera tells targets apart by
+        // The layer the camera tells planets by
         const int PlanetLayer = 8;
-        const int SatelliteLayer = 9;
-        const int GroundStationLayer = 10;
 
         public static void Build()
         {
             Core();
 
-            // The areas, each in its own file
+            // The areas, each in its own file MainScene.<Area>.cs
             Planets();
             CameraParts();
             Hud();
             ControlPanelMenus();
             TimeArea();
+            Notifications();
+            Settings();
 
-            // Areas completed by later jobs: placeholders for now (MainScene.Windows.cs)
+            // Areas that later jobs complete: placeholders for now (MainScene.Windows.cs)
             SatelliteCatalogue();
             AddSatellites();
             GroundStations();
             Science();
             Overpasses();
             SceneManagement();
-            Notifications();
-            Settings();
             Telemetry();
             SpaceWeather();
             OrbitPlanning();
@@ -99,7 +97,7 @@ namespace Player
             GameObject dialogs = SceneBuilder.Child(canvas, "DialogsHolder");
             SceneBuilder.Child(dialogs, "DialogLeft", typeof(LayoutElement), typeof(SimpleTween), typeof(LayoutAnimator));
             GameObject right = SceneBuilder.Child(dialogs, "DialogRight");
-            GameObject upper = SceneBuilder.Child(right, "RightUpperContentHolder");
+            SceneBuilder.Child(right, "RightUpperContentHolder");
             SceneBuilder.Button(right, "RightUpperFullScreenBtn", "Full screen");
             dialogs.SetActive(false);
             GameObject fullScreen = SceneBuilder.Child(canvas, "FullScreenHolder");
