@@ -25,7 +25,7 @@ namespace Tests.Program
             FrameRunner.Step(0.1f);
             JulianDate clock = time.GetComponent<JulianDate>();
 
-            Player.Program.Execute("type speedMultiplierInputField 60");
+            global::Player.Program.Execute("type speedMultiplierInputField 60");
             DateTime start = clock.TimeNow();
             for (int i = 0; i < 10; i++)
             {
@@ -43,7 +43,7 @@ namespace Tests.Program
             double cos = before.Position.Dot(after.Position) / before.Position.magnitude / after.Position.magnitude;
             Assert.Equal(38.74, Math.Acos(cos) * 180 / Math.PI, 0.3);
 
-            Player.Program.Execute("click playPauseBtn");
+            global::Player.Program.Execute("click playPauseBtn");
             DateTime paused = clock.TimeNow();
             FrameRunner.Step(1f);
             Assert.Equal(paused, clock.TimeNow());
