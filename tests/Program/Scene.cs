@@ -1,5 +1,9 @@
+using System;
+using System.IO;
 using Tests.Support;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
 
 namespace Tests.Program
 {
@@ -12,9 +16,29 @@ namespace Tests.Program
             _ = TestServer.Url;
             foreach (GameObject root in FrameRunner.Roots())
             {
-                Object.Destroy(root);
+                UnityEngine.Object.Destroy(root);
             }
             FrameRunner.Step(0f);
+        }
+
+        /// <summary>
+        /// Starts from the login screen (scene 1) with an empty saved-data folder, logs in as the server stand-in's user
+        /// through the player's commands and runs until the main scene (scene 2) is up.
+        /// </summary>
+        internal static void LoadMain()
+        {
+            Clear();
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "evrafen-test-" + Guid.NewGuid().ToString("N"));
+            global::Player.Program.RegisterScenes();
+            SceneManager.LoadScene(1);
+            RunUntil(() => SceneManager.GetActiveScene().buildIndex == 1);
+            FrameRunner.Run(0.2f, 0.05f);
+            global::Player.Program.Execute("type UserField " + TestServer.User);
+            global::Player.Program.Execute("type PassField " + TestServer.Password);
+            global::Player.Program.Execute("click LoginButton");
+            RunUntil(() => SceneManager.GetActiveScene().buildIndex == 2);
+            Assert.Equal(2, SceneManager.GetActiveScene().buildIndex);
+            FrameRunner.Run(0.5f, 0.05f);
         }
 
         /// <summary>Runs frames of 50 ms, paced in real time, until the condition holds or 15 s passed.</summary>
