@@ -1,4 +1,4 @@
-// The Unity player's part (a stand-in): scene 2's camera parts: the star camera and the right-click context menu.
+// The Unity player's part (a stand-in): scene 2's camera parts: the star camera, the right-click context menu, the relative orbit line and the footprint of the targeted satellite.
 using EVRAFEN.EntityContext;
 using TMPro;
 using UnityEngine;
@@ -8,11 +8,14 @@ namespace Player
 {
     public static partial class MainScene
     {
-        /// <summary>The star camera under the main camera, and the context menu (ContextMenuHandler, whose child 0 is the menu) with its item prefabs.</summary>
+        /// <summary>The star camera under the main camera, the context menu (ContextMenuHandler, whose child 0 is the menu) with its item prefabs,
+        /// and the objects the camera drives for a targeted satellite: the relative orbit line and the ground footprint (FOV).</summary>
         static void CameraParts()
         {
             var star = SceneBuilder.Child(mainCamera, "StarCamera", typeof(Camera), typeof(StarCamera));
             star.GetComponent<StarCamera>().maincamera = mainCamera.GetComponent<Camera>();
+            SceneBuilder.Child(world, "RelativeOrbitLine", typeof(RelativeOrbitline));
+            SceneBuilder.Child(world, "SatFov", typeof(LlockhamIndustries.Decals.ProjectionRenderer), typeof(FOV));
 
             var handler = SceneBuilder.Child<ContextMenuHandler>(canvas, "ContextMenu");
             var menu = SceneBuilder.Window<EntityContextMenu>(handler.gameObject, "EntityContextMenu", false);
@@ -26,7 +29,7 @@ namespace Player
         /// <summary>A context menu item prefab: its control, text and icon.</summary>
         static TItem ContextItem<TItem, TControl>(string name) where TItem : Component where TControl : Selectable
         {
-            GameObject item = SceneBuilder.Prefab(name, typeof(Image), typeof(TControl), typeof(TItem));
+            GameObject item = SceneBuilder.Prefab(name, typeof(RectTransform), typeof(Image), typeof(TControl), typeof(TItem));
             SceneBuilder.Set(item.GetComponent<TItem>(), "SelectableComponent", item.GetComponent<TControl>());
             SceneBuilder.Child<TextMeshProUGUI>(item, "ItemText");
             SceneBuilder.Child<Image>(item, "itemIcon");

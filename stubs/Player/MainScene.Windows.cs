@@ -34,12 +34,6 @@ namespace Player
             Window<AddCustomGS>("AddCustomGS");
         }
 
-        static void Science()
-        {
-            Window<AsteroidPanel>("AsteroidPanel");
-            Window<StarFieldManager>("StarFieldManager");
-        }
-
         static void Overpasses()
         {
             Window<OverPassInfo>("OverPassInfo");
@@ -69,11 +63,6 @@ namespace Player
             Window<TransferWindow>("TransferWindow");
             Window<RangeFanWindow>("RangeFanWindow");
             Window<OrbitPlannerWindow>("OrbitPlannerWindow");
-        }
-
-        static void MeasureMode()
-        {
-            SceneBuilder.Child<MeasureModeManager>(managers, "MeasureModeManager");
         }
 
         static void Diagnostics()

@@ -25,9 +25,9 @@ namespace Player
         const float FrameTime = 1f / 60f;
 
         const string Help = @"Commands (a path is /-separated object names from a root, e.g. Canvas/SceneSelection/SolarSystem,
-or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
+or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named objects; quote a path that holds spaces):
   tree [path]                   the active objects, indented, with what they show
-  click <path>                  click a button, toggle or other click handler (or the first one above the object)
+  click <path> [right|middle]   click a button, toggle or other click handler (or the first one above the object)
   type <path> <text>            type into an input field and press Enter (value changed, submit, end edit)
   toggle <path> on|off          set a toggle
   slider <path> <value>         set a slider
@@ -106,7 +106,7 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
                     case "tree":
                         return Tree(rest.Length == 0 ? null : Find(Next(ref rest)));
                     case "click":
-                        return Click(Find(Next(ref rest)));
+                        return Click(Find(Next(ref rest)), rest);
                     case "type":
                         return TypeInto(Find(Next(ref rest)), rest);
                     case "toggle":
@@ -160,10 +160,13 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
             return word;
         }
 
-        /// <summary>The active object at the path from a root, else the one active object whose path ends with it.</summary>
+        /// <summary>The active object at the path from a root, else the one active object whose path ends with it;
+        /// a path ending in #n takes the n-th of several same-named matches (pooled or cloned items), in tree order.</summary>
         static GameObject Find(string path)
         {
-            path = path.Trim('/');
+            int hash = path.LastIndexOf('#');
+            int nth = hash > 0 && int.TryParse(path.Substring(hash + 1), out int n) && n > 0 ? n : 0;
+            path = (nth > 0 ? path.Substring(0, hash) : path).Trim('/');
             if (path.Length == 0)
             {
                 throw new Refused("No path given.");
@@ -186,9 +189,9 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
             }
             var exact = found.Where(f => f.Key == path).ToList();
             var matches = exact.Count > 0 ? exact : found.Where(f => f.Key.EndsWith("/" + path)).ToList();
-            if (matches.Count == 1)
+            if (nth == 0 && matches.Count == 1 || nth > 0 && nth <= matches.Count)
             {
-                return matches[0].Value;
+                return matches[Math.Max(nth, 1) - 1].Value;
             }
             throw new Refused(matches.Count == 0 ? $"No active object at '{path}'."
                 : $"'{path}' matches {matches.Count} objects: {string.Join(", ", matches.Select(m => m.Key))}.");
@@ -211,6 +214,10 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
             if (dialog != null)
             {
                 text.AppendLine(dialog);
+            }
+            if (GUIUtility.systemCopyBuffer.Length > 0)
+            {
+                text.AppendLine("Clipboard: " + Quote(GUIUtility.systemCopyBuffer));
             }
             return text.Length == 0 ? "Nothing active shows anything." : text.ToString().TrimEnd();
         }
@@ -289,9 +296,13 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
             return "\"" + (s.Length > limit ? s.Substring(0, limit) + "..." : s) + "\"";
         }
 
-        /// <summary>Sends a left click to the click handlers of the object, or of the nearest parent that has some, as Unity's event system does.</summary>
-        static string Click(GameObject go)
+        /// <summary>Sends a click (left, or the given right or middle button) to the click handlers of the object, or of the nearest parent that has some, as Unity's event system does.</summary>
+        static string Click(GameObject go, string button = "")
         {
+            if (!Enum.TryParse(button.Length == 0 ? "Left" : button, true, out PointerEventData.InputButton pressed) || !Enum.IsDefined(pressed) || char.IsDigit(button.FirstOrDefault()))
+            {
+                return $"click takes left, right or middle, not '{button}'.";
+            }
             for (Transform t = go.transform; t != null; t = t.parent)
             {
                 var handlers = t.gameObject.GetComponents<IPointerClickHandler>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToList();
@@ -300,13 +311,13 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
                     continue;
                 }
                 Usable(t.gameObject);
-                var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerEnter = t.gameObject };
+                var data = new PointerEventData(EventSystem.current) { button = pressed, pointerEnter = t.gameObject };
                 foreach (IPointerClickHandler handler in handlers)
                 {
                     handler.OnPointerClick(data);
                 }
                 Toggle toggle = t.GetComponent<Toggle>();
-                return $"Clicked {PathOf(t.gameObject)}" + (toggle != null ? $" (now {(toggle.isOn ? "on" : "off")})." : ".");
+                return $"Clicked {PathOf(t.gameObject)}" + (pressed != PointerEventData.InputButton.Left ? $" with the {button.ToLowerInvariant()} button" : "") + (toggle != null ? $" (now {(toggle.isOn ? "on" : "off")})." : ".");
             }
             return $"{PathOf(go)} has nothing to click.";
         }

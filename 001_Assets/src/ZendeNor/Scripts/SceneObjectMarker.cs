@@ -109,7 +109,7 @@ public class SceneObjectMarker : MonoBehaviour, IPointerClickHandler, IPointerEn
     public bool IconEnabled { get; private set; }
     public bool TextEnabled { get; private set; }
     public bool BackgroundEnabled { get; private set; }
-    public bool MouseInteractionEnabled { get; private set; }
+    public bool MouseInteractionEnabled { get; private set; } = true;
     public bool OcclusionFadingEnabled { get; private set; }
     public bool PinnedToPoint { get; private set; }
 

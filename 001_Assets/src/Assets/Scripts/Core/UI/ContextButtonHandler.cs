@@ -246,7 +246,7 @@ namespace EVRAFEN.EntityContext
                 contextMenu.SetTitle("Distance: " + line.TargetA.Name + " - " + line.TargetB.Name);
             }
 
-            contextMenu.OpenMenu(itemWidth, buttonsToEnable, buttonActions, toggleLabels, isToggleChecked, null);
+            contextMenu.OpenMenu(itemWidth, buttonsToEnable, buttonActions, toggleLabels, isToggleChecked, toggleActions);
 
             PositionContextMenu();
         }

@@ -13,7 +13,7 @@ public class AsteroidPanel : MonoBehaviour
     private void Awake()
     {
         AsteroidManager.AfterAsteroidCreated += (asteroid, shouldRefresh) => { if (shouldRefresh) UpdateButtonStates(); };
-        AsteroidManager.BeforeAsteroidDeleted += (asteroid, shouldRefresh) => { if (shouldRefresh) UpdateButtonStates(); };
+        AsteroidManager.AfterAsteroidDeleted += shouldRefresh => { if (shouldRefresh) UpdateButtonStates(); };
     }
 
     void Start()
