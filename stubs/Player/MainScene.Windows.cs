@@ -15,19 +15,6 @@ namespace Player
     /// </summary>
     public static partial class MainScene
     {
-        static void SatelliteCatalogue()
-        {
-            Window<SatelliteCatalogue>("SatelliteCatalogue");
-        }
-
-        static void AddSatellites()
-        {
-            Window<AddSatTLE>("AddSatTLE");
-            Window<AddSatElements>("AddSatElements");
-            Window<AddWalkerConstellation>("AddWalkerConstellation");
-            Window<CreateEphemerisSatelliteWindow>("CreateEphemerisSatelliteWindow");
-        }
-
         static void GroundStations()
         {
             Window<AddGSCatalogue>("AddGSCatalogue");
