@@ -15,7 +15,9 @@ namespace Player
             var star = SceneBuilder.Child(mainCamera, "StarCamera", typeof(Camera), typeof(StarCamera));
             star.GetComponent<StarCamera>().maincamera = mainCamera.GetComponent<Camera>();
             SceneBuilder.Child(world, "RelativeOrbitLine", typeof(RelativeOrbitline));
-            SceneBuilder.Child(world, "SatFov", typeof(LlockhamIndustries.Decals.ProjectionRenderer), typeof(FOV));
+            // The footprint's satellite and planet are the camera's target's, set when one is targeted
+            var footprint = SceneBuilder.Child(world, "SatFov", typeof(LlockhamIndustries.Decals.ProjectionRenderer), typeof(FOV)).GetComponent<FOV>();
+            SceneBuilder.Unset(footprint, "Satellite", "Planet");
 
             var handler = SceneBuilder.Child<ContextMenuHandler>(canvas, "ContextMenu");
             var menu = SceneBuilder.Window<EntityContextMenu>(handler.gameObject, "EntityContextMenu", false);

@@ -45,13 +45,6 @@ namespace Player
             Window<ApiWeatherScales>("SpaceWeather").gameObject.AddComponent<DataProcessor>();
         }
 
-        static void OrbitPlanning()
-        {
-            Window<TransferWindow>("TransferWindow");
-            Window<RangeFanWindow>("RangeFanWindow");
-            Window<OrbitPlannerWindow>("OrbitPlannerWindow");
-        }
-
         static void Diagnostics()
         {
             Window<SatDiagnostics>("SatDiagnostics");

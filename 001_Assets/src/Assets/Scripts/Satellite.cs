@@ -941,6 +941,7 @@ public class Satellite : MonoBehaviour
       return;
     }
 
+    TransferStateManager.CheckStateChange();
     CalculateEciCoords(SatTime, EciCoords);
     
     if (julianTime > CrashTime && !Crashed)
@@ -1272,6 +1273,7 @@ public class Satellite : MonoBehaviour
 
     }
     lastLine = lastLine.Substring(0, offsetLeft) + formattedNumber + lastLine.Substring(offsetLeft + lineLength);
+    lastLine = lastLine.Substring(0, 68) + TLEExtensions.Checksum(lastLine);
 
     return new Zeptomoby.OrbitTools.Tle(tle.Name, tle.Line1, lastLine);
   }

@@ -89,14 +89,14 @@ public class Engine
     public double GetFuelForDeltaV(double deltaV)
     {
         double initial_mass_kg = parent.dry_mass_kg + Propellant_Kg;
-        double final_mass_kg = initial_mass_kg / (Math.Exp(deltaV / (ISP_s * 9.80665)));
+        double final_mass_kg = initial_mass_kg / (Math.Exp(deltaV / (ISP_s * 0.00980665)));
 
         return initial_mass_kg - final_mass_kg;
     }
      
     public double GetRemainingDeltaV()
     {
-        double x = ISP_s * 9.80665;
+        double x = ISP_s * 0.00980665;
         double initial_mass_kg = parent.dry_mass_kg + Propellant_Kg;
         double final_mass_kg = parent.dry_mass_kg;
 
