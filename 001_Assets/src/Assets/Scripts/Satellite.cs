@@ -306,7 +306,7 @@ public class Satellite : MonoBehaviour
     {
       CalculateEciCoords(checkEpoch.AddDays(i), tempCoords);
 
-      if (EciCoords.AltitudeKm < Planet.Radius)
+      if (tempCoords.AltitudeKm < Planet.Radius)
       {
         var crashInterval = checkEpoch.AddDays(i - 1);
         var endTime = checkEpoch.AddDays(i);
@@ -315,7 +315,7 @@ public class Satellite : MonoBehaviour
         {
           CalculateEciCoords(crashInterval.AddHours(j), tempCoords);
 
-          if (EciCoords.AltitudeKm < Planet.Radius)
+          if (tempCoords.AltitudeKm < Planet.Radius)
           {
             var startTime = crashInterval.AddHours(j - 1);
             var crashTime = crashInterval.AddHours(j);
