@@ -97,7 +97,7 @@ public class SatelliteSensors : MonoBehaviour
         fovInput.textComponent.color = Color.white;
         Sensor sensor = TargetSat.Sensors[sensorDropdown.value];
         double fov = double.Parse(fovInput.text);
-        double clamped = fov < 0d ? 0d : fov > 180d ? 180d : fov;
+        double clamped = fov < 0d ? 0d : fov > 179d ? 179d : fov;
         sensor.FOV = clamped;
 
         if (clamped != fov)
