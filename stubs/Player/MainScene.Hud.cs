@@ -71,6 +71,8 @@ namespace Player
             {
                 Toggle(nav, toggle.Split(':')[0], toggle.Split(':')[1]).group = panel.GetComponent<ToggleGroup>();
             }
+            // A menu closes by its window's button too: all the toggles may be off
+            panel.GetComponent<ToggleGroup>().allowSwitchOff = true;
             SceneBuilder.Button(panel.gameObject, "statusButton", "Status").gameObject.AddComponent<Tooltip>();
 
             GameObject satellites = Menu(panel.gameObject, "AddSatelliteMenu", "addSatelliteMenuCloseButton", "addSatelliteFromCatalogueButton:From catalogue",
