@@ -21,12 +21,6 @@ namespace Player
             Window<AddCustomGS>("AddCustomGS");
         }
 
-        static void Science()
-        {
-            Window<AsteroidPanel>("AsteroidPanel");
-            Window<StarFieldManager>("StarFieldManager");
-        }
-
         static void Overpasses()
         {
             Window<OverPassInfo>("OverPassInfo");
@@ -56,11 +50,6 @@ namespace Player
             Window<TransferWindow>("TransferWindow");
             Window<RangeFanWindow>("RangeFanWindow");
             Window<OrbitPlannerWindow>("OrbitPlannerWindow");
-        }
-
-        static void MeasureMode()
-        {
-            SceneBuilder.Child<MeasureModeManager>(managers, "MeasureModeManager");
         }
 
         static void Diagnostics()
