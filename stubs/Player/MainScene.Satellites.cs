@@ -110,13 +110,14 @@ namespace Player
             satelliteManager.SatelliteModels = new[] { SceneBuilder.Prefab("ACE") };
         }
 
-        /// <summary>The inactive satellite that SatelliteManager copies (named as Hohmann expects): child 0 the ground sensor, child 1 the
-        /// space sensor (each holding its FOV cone), child 2 the engine's exhaust, and the velocity and longitude-drift vectors.</summary>
+        /// <summary>The inactive satellite that SatelliteManager copies (named as Hohmann expects), kept out of the scene's links: child 0 the
+        /// ground sensor, child 1 the space sensor (each holding its FOV cone), child 2 the engine's exhaust, and the velocity and longitude-drift vectors.</summary>
         static GameObject SatelliteTemplate()
         {
-            GameObject template = SceneBuilder.Child(satelliteManager.gameObject, "_SatelliteTemplate", typeof(Satellite), typeof(Hohmann));
+            GameObject template = SceneBuilder.Prefab("_SatelliteTemplate", typeof(Satellite), typeof(Hohmann));
             template.layer = SatelliteLayer;
             template.SetActive(false);
+            var satellite = template.GetComponent<Satellite>();
             foreach (string sensor in new[] { "GroundSensor", "SpaceSensor" })
             {
                 SceneBuilder.Child(SceneBuilder.Child(template, sensor), sensor + "Cone", typeof(MeshFilter), typeof(MeshRenderer), typeof(FOVCone));
@@ -128,9 +129,10 @@ namespace Player
                 GameObject holder = SceneBuilder.Child(line, "vectorHolder");
                 SceneBuilder.Child(holder, "vector", typeof(LineRenderer));
                 SceneBuilder.Child(holder, "vectorEnd");
+                SceneBuilder.Set(satellite, vector, line.GetComponent<VectorLine3dObject>());
             }
             var hohmann = template.GetComponent<Hohmann>();
-            template.GetComponent<Satellite>().hohmannCalcs = hohmann;
+            satellite.hohmannCalcs = hohmann;
             Transform maneuvers = Get<HudManager>().transform.Find("InfoWindow/SatelliteTab/ManeuversTab");
             hohmann.ManeuversTab = maneuvers.gameObject;
             foreach (Transform control in maneuvers.GetChild(1))
