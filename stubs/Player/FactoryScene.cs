@@ -9,7 +9,8 @@ namespace Player
     /// Build index 3: the satellite factory. SatelliteFactory (kept across scene loads) holds the parts, Workbench holds the satellite
     /// being built (its child 0) and goes back to the login scene on Home; ModelTool on the camera places the chosen part; the canvas
     /// has the part catalogue pages, the tallies, the telemetry wizard and list, the explode slider, and the save and load panels.
-    /// The parts (SatelliteFactory.partDetails, the scene's inspector data) are one a category, their models blank.
+    /// The parts (SatelliteFactory.partDetails, the scene's inspector data: a name and a category each) are three a category, their models
+    /// blank unit cubes. The orthographic camera looks at the bench from the front, the bench a little right of the view's centre.
     /// </summary>
     public static class FactoryScene
     {
@@ -19,13 +20,24 @@ namespace Player
             var factory = SceneBuilder.Root("SatelliteFactory", typeof(SatelliteFactory)).GetComponent<SatelliteFactory>();
             factory.partDetails = new[]
             {
-                Part("Solar panel", SatelliteFactory.PartCategory.Power), Part("Dish antenna", SatelliteFactory.PartCategory.Comms),
-                Part("Thruster", SatelliteFactory.PartCategory.Motion), Part("Battery", SatelliteFactory.PartCategory.Internals),
-                Part("Cube", SatelliteFactory.PartCategory.Shapes), Part("1U frame", SatelliteFactory.PartCategory.Cubesat),
-                Part("Camera", SatelliteFactory.PartCategory.Payload)
+                Part("Solar panel", SatelliteFactory.PartCategory.Power), Part("Deployable solar array", SatelliteFactory.PartCategory.Power),
+                Part("RTG", SatelliteFactory.PartCategory.Power),
+                Part("Dish antenna", SatelliteFactory.PartCategory.Comms), Part("Patch antenna", SatelliteFactory.PartCategory.Comms),
+                Part("Whip antenna", SatelliteFactory.PartCategory.Comms),
+                Part("Thruster", SatelliteFactory.PartCategory.Motion), Part("Reaction wheel", SatelliteFactory.PartCategory.Motion),
+                Part("Magnetorquer", SatelliteFactory.PartCategory.Motion),
+                Part("Battery", SatelliteFactory.PartCategory.Internals), Part("On-board computer", SatelliteFactory.PartCategory.Internals),
+                Part("Star tracker", SatelliteFactory.PartCategory.Internals),
+                Part("Cube", SatelliteFactory.PartCategory.Shapes), Part("Cylinder", SatelliteFactory.PartCategory.Shapes),
+                Part("Plate", SatelliteFactory.PartCategory.Shapes),
+                Part("1U frame", SatelliteFactory.PartCategory.Cubesat), Part("3U frame", SatelliteFactory.PartCategory.Cubesat),
+                Part("6U frame", SatelliteFactory.PartCategory.Cubesat),
+                Part("Camera", SatelliteFactory.PartCategory.Payload), Part("Spectrometer", SatelliteFactory.PartCategory.Payload),
+                Part("Magnetometer", SatelliteFactory.PartCategory.Payload)
             };
             SceneBuilder.Root("Managers", typeof(HotkeyManager));
             var bench = SceneBuilder.Root("Workbench", typeof(Workbench)).GetComponent<Workbench>();
+            bench.transform.position = new Vector3(2f, 0f, 0f);
 
             GameObject canvas = SceneBuilder.Root("Canvas", typeof(Canvas));
             var catalogue = SceneBuilder.Child<CataloguePageManager>(canvas, "Catalogue");
@@ -37,9 +49,10 @@ namespace Player
             GameObject definer = SceneBuilder.Child(tally.gameObject, "definer");
             foreach (string field in new[] { "definer_electricityRequired", "definer_electricityAvailable", "definer_weight", "definer_price" })
             {
-                SceneBuilder.Child<InputField>(definer, field);
+                SceneBuilder.Child<InputField>(definer, field).text = "0.0";
             }
             SceneBuilder.Button(definer, "SaveValues", "Save values").onClick.AddPersistentListener(tally.SaveDefinerValues);
+            SceneBuilder.Button(tally.gameObject, "DefineValues", "Define part values").onClick.AddPersistentListener(() => definer.SetActive(true));
 
             var wizard = SceneBuilder.Child<TelemetryWizard>(canvas, "TelemetryWizard");
             SceneBuilder.Label(wizard.gameObject, "Title", "Telemetry Wizard");
@@ -61,6 +74,7 @@ namespace Player
 
             var exploder = SceneBuilder.Child<SatelliteExploder>(canvas, "Exploder");
             SceneBuilder.Set(exploder, "catalogue", catalogue.GetComponent<RectTransform>());
+            SceneBuilder.Child<Toggle>(exploder.gameObject, "explosionModeButton").onValueChanged.AddPersistentListener(exploder.ToggleSlidingMode);
 
             GameObject tools = SceneBuilder.Child(canvas, "Tools");
             SceneBuilder.Button(tools, "New", "New").onClick.AddPersistentListener(() => bench.New());
@@ -78,6 +92,9 @@ namespace Player
 
             var files = SceneBuilder.Child<SelectBuilderFile>(canvas, "LoadSatellite");
             files.parentTransform = SceneBuilder.Child(files.gameObject, "Files").transform;
+            SceneBuilder.Button(files.gameObject, "Close", "Close").onClick.AddPersistentListener(() => files.gameObject.SetActive(false));
+            SceneBuilder.Button(tools, "Load", "Load").onClick.AddPersistentListener(() => files.gameObject.SetActive(true));
+            files.gameObject.SetActive(false);
             GameObject fileButton = SceneBuilder.Prefab("FileButton", typeof(Image), typeof(Button));
             SceneBuilder.Child<Text>(fileButton, "Text");
             files.fileButtonPrefab = fileButton;
@@ -85,16 +102,24 @@ namespace Player
             // ModelTool reads the instances above in Start: the camera comes last
             GameObject camera = SceneBuilder.Root("Main Camera", typeof(Camera), typeof(ModelTool));
             camera.tag = "MainCamera";
+            camera.GetComponent<Camera>().orthographic = true;
+            camera.transform.position = new Vector3(0f, 0f, -10f);
             camera.GetComponent<ModelTool>().positioningSphere = SceneBuilder.Child(camera, "positioningSphere", typeof(MeshFilter), typeof(MeshRenderer)).transform;
             SceneBuilder.Button(canvas, "cancelButton", "Cancel").gameObject.SetActive(false);
             camera.GetComponent<ModelTool>().cancelButton = canvas.transform.Find("cancelButton").GetComponent<Button>();
+            camera.GetComponent<ModelTool>().cancelButton.onClick.AddPersistentListener(camera.GetComponent<ModelTool>().Delete);
             SceneBuilder.Activate();
         }
 
-        /// <summary>A part with a blank model.</summary>
+        /// <summary>A part with a blank model: a unit cube.</summary>
         static SatelliteFactory.PartDetails Part(string name, SatelliteFactory.PartCategory category)
         {
-            return new SatelliteFactory.PartDetails { name = name, category = category, model = SceneBuilder.Prefab(name, typeof(MeshFilter), typeof(MeshRenderer)) };
+            GameObject model = SceneBuilder.Prefab(name, typeof(MeshFilter), typeof(MeshRenderer));
+            var cube = new Mesh { name = name };
+            cube.vertices = new[] { new Vector3(-0.5f, -0.5f, -0.5f), new Vector3(0.5f, 0.5f, 0.5f) };
+            cube.RecalculateBounds();
+            model.GetComponent<MeshFilter>().sharedMesh = cube;
+            return new SatelliteFactory.PartDetails { name = name, category = category, model = model };
         }
 
         /// <summary>A catalogue page: child 0 its title, 1 and 2 the previous and next buttons, 3 the scroll area of its items.</summary>

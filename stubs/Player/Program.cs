@@ -33,6 +33,7 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
   slider <path> <value>         set a slider
   dropdown <path> <index|text>  choose a dropdown option
   key <KeyCode>                 press a key for one frame
+  mouse <x> <y> | mouse <path>  move the pointer to a screen point, or onto an object as the main camera sees it
   answer <file path>            answer the open file dialog with a path
   cancel                        cancel the open file dialog
   run <seconds>                 run frames for that long
@@ -122,6 +123,8 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
                         }
                         Input.PressKey(key);
                         return $"Pressed {key} for the next frame.";
+                    case "mouse":
+                        return Point(rest);
                     case "answer":
                         return FileDialog.Answer(rest.Trim('"'));
                     case "cancel":
@@ -265,6 +268,7 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
                     Slider s => $"[slider {s.value.ToString(CultureInfo.InvariantCulture)} in {s.minValue.ToString(CultureInfo.InvariantCulture)}..{s.maxValue.ToString(CultureInfo.InvariantCulture)}]",
                     Dropdown d => Choice(d.value, d.options.Select(o => o.text)),
                     TMP_Dropdown d => Choice(d.value, d.options.Select(o => o.text)),
+                    MeshCollider _ => $"[3D at {Xyz(go.transform.localPosition, "0.00")} rotation {Xyz(go.transform.localEulerAngles, "0")} scale {Xyz(go.transform.localScale, "0.00")}]",
                     Text t when t.text.Length > 0 => Quote(t.text, limit),
                     TMP_Text t when (t.text ?? "").Length > 0 => Quote(t.text, limit),
                     _ => null
@@ -276,6 +280,9 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
             }
             return parts.Count == 0 ? "" : " " + string.Join(" ", parts);
         }
+
+        /// <summary>A 3D object's local placement, as the inspector shows it.</summary>
+        static string Xyz(Vector3 v, string format) => $"({v.x.ToString(format, CultureInfo.InvariantCulture)}, {v.y.ToString(format, CultureInfo.InvariantCulture)}, {v.z.ToString(format, CultureInfo.InvariantCulture)})";
 
         static string Choice(int value, IEnumerable<string> options)
         {
@@ -333,6 +340,25 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
                 throw new Refused($"{PathOf(go)} is not an input field.");
             }
             return $"Typed {Quote(text)} into {PathOf(go)}.";
+        }
+
+        /// <summary>Moves the pointer to "x y" in screen pixels, or onto the object at the path as the main camera sees it.</summary>
+        static string Point(string to)
+        {
+            string[] xy = to.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+                && float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
+            {
+                Input.mousePosition = new Vector3(x, y, 0f);
+            }
+            else
+            {
+                GameObject go = Find(Next(ref to));
+                Camera camera = Camera.main ?? throw new Refused("No main camera sees the object.");
+                Vector3 p = camera.WorldToScreenPoint(go.transform.position);
+                Input.mousePosition = new Vector3(p.x, p.y, 0f);
+            }
+            return $"Pointer at ({Input.mousePosition.x.ToString("0", CultureInfo.InvariantCulture)}, {Input.mousePosition.y.ToString("0", CultureInfo.InvariantCulture)}).";
         }
 
         static string SetToggle(GameObject go, string state)

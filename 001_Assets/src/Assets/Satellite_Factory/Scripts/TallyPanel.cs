@@ -50,6 +50,7 @@ public class TallyPanel : MonoBehaviour
     {
         if (definer.activeSelf)
         {
+            AddValues(new[] { float.Parse(definer_electricityRequired.text), float.Parse(definer_electricityAvailable.text), float.Parse(definer_weight.text), float.Parse(definer_price.text) });
             definer_electricityAvailable.text = "0.0";
             definer_electricityRequired.text = "0.0";
             definer_weight.text = "0.0";
@@ -62,7 +63,7 @@ public class TallyPanel : MonoBehaviour
     /// Adds a set of all stats
     /// </summary>
     /// <param name="values"></param>
-    private void AddValues(float[] values){
+    public void AddValues(float[] values){
         electricityRequired += values[0];
         electricityAvailable += values[1];
         weight += values[2];
@@ -96,7 +97,6 @@ public class TallyPanel : MonoBehaviour
     /// </summary>
     public void Refresh()
     {
-        ClearValues();
         sign_electricityRequired.text = electricityRequired.ToString() + " Watts";
         sign_electricityAvailable.text = electricityAvailable.ToString() + " Watts";
         sign_weight.text = weight.ToString() + " kg";

@@ -163,10 +163,11 @@ public class Workbench : MonoBehaviour
     {
         Wipe();
         SatelliteFactory.Instance.Load(path).transform.parent = transform;
-        transform.GetChild(0).transform.localPosition = Vector3.zero;
-        SatelliteDetails sd = transform.GetChild(0).GetComponent<SatelliteDetails>();
+        transform.GetChild(transform.childCount - 1).transform.localPosition = Vector3.zero;
+        SatelliteDetails sd = transform.GetChild(transform.childCount - 1).GetComponent<SatelliteDetails>();
 
         //refresh the whole panel from scratch
+        TallyPanel.Instance.AddValues(sd.tallyValues);
         TallyPanel.Instance.Refresh();
     }
     public void New(string objectName = "Shapes:Cube")
