@@ -14,27 +14,14 @@ namespace Player
     /// </summary>
     public static class FactoryScene
     {
+        static SatelliteFactory.PartDetails[] parts;
+        static GameObject models;
+
         public static void Build()
         {
             SceneBuilder.Root("EventSystem", typeof(EventSystem));
             var factory = SceneBuilder.Root("SatelliteFactory", typeof(SatelliteFactory)).GetComponent<SatelliteFactory>();
-            factory.partDetails = new[]
-            {
-                Part("Solar panel", SatelliteFactory.PartCategory.Power), Part("Deployable solar array", SatelliteFactory.PartCategory.Power),
-                Part("RTG", SatelliteFactory.PartCategory.Power),
-                Part("Dish antenna", SatelliteFactory.PartCategory.Comms), Part("Patch antenna", SatelliteFactory.PartCategory.Comms),
-                Part("Whip antenna", SatelliteFactory.PartCategory.Comms),
-                Part("Thruster", SatelliteFactory.PartCategory.Motion), Part("Reaction wheel", SatelliteFactory.PartCategory.Motion),
-                Part("Magnetorquer", SatelliteFactory.PartCategory.Motion),
-                Part("Battery", SatelliteFactory.PartCategory.Internals), Part("On-board computer", SatelliteFactory.PartCategory.Internals),
-                Part("Star tracker", SatelliteFactory.PartCategory.Internals),
-                Part("Cube", SatelliteFactory.PartCategory.Shapes), Part("Cylinder", SatelliteFactory.PartCategory.Shapes),
-                Part("Plate", SatelliteFactory.PartCategory.Shapes),
-                Part("1U frame", SatelliteFactory.PartCategory.Cubesat), Part("3U frame", SatelliteFactory.PartCategory.Cubesat),
-                Part("6U frame", SatelliteFactory.PartCategory.Cubesat),
-                Part("Camera", SatelliteFactory.PartCategory.Payload), Part("Spectrometer", SatelliteFactory.PartCategory.Payload),
-                Part("Magnetometer", SatelliteFactory.PartCategory.Payload)
-            };
+            factory.partDetails = Parts();
             SceneBuilder.Root("Managers", typeof(HotkeyManager));
             var bench = SceneBuilder.Root("Workbench", typeof(Workbench)).GetComponent<Workbench>();
             bench.transform.position = new Vector3(2f, 0f, 0f);
@@ -74,7 +61,12 @@ namespace Player
 
             var exploder = SceneBuilder.Child<SatelliteExploder>(canvas, "Exploder");
             SceneBuilder.Set(exploder, "catalogue", catalogue.GetComponent<RectTransform>());
-            SceneBuilder.Child<Toggle>(exploder.gameObject, "explosionModeButton").onValueChanged.AddPersistentListener(exploder.ToggleSlidingMode);
+            // the slider works in the sliding mode, which its toggle sets
+            Toggle mode = SceneBuilder.Child<Toggle>(exploder.gameObject, "explosionModeButton");
+            Slider slider = SceneBuilder.Child<Slider>(exploder.gameObject, "explosionSlider");
+            mode.onValueChanged.AddPersistentListener(exploder.ToggleSlidingMode);
+            mode.onValueChanged.AddPersistentListener(slider.gameObject.SetActive);
+            slider.gameObject.SetActive(false);
 
             GameObject tools = SceneBuilder.Child(canvas, "Tools");
             SceneBuilder.Button(tools, "New", "New").onClick.AddPersistentListener(() => bench.New());
@@ -111,10 +103,40 @@ namespace Player
             SceneBuilder.Activate();
         }
 
+        /// <summary>The parts, made once: their models stand for assets, kept across scene loads as the SatelliteFactory that holds them is.</summary>
+        static SatelliteFactory.PartDetails[] Parts()
+        {
+            if (parts != null && parts[0].model != null)
+            {
+                return parts;
+            }
+            models = new GameObject("[Part models]");
+            models.SetActive(false);
+            Object.DontDestroyOnLoad(models);
+            parts = new[]
+            {
+                Part("Solar panel", SatelliteFactory.PartCategory.Power), Part("Deployable solar array", SatelliteFactory.PartCategory.Power),
+                Part("RTG", SatelliteFactory.PartCategory.Power),
+                Part("Dish antenna", SatelliteFactory.PartCategory.Comms), Part("Patch antenna", SatelliteFactory.PartCategory.Comms),
+                Part("Whip antenna", SatelliteFactory.PartCategory.Comms),
+                Part("Thruster", SatelliteFactory.PartCategory.Motion), Part("Reaction wheel", SatelliteFactory.PartCategory.Motion),
+                Part("Magnetorquer", SatelliteFactory.PartCategory.Motion),
+                Part("Battery", SatelliteFactory.PartCategory.Internals), Part("On-board computer", SatelliteFactory.PartCategory.Internals),
+                Part("Star tracker", SatelliteFactory.PartCategory.Internals),
+                Part("Cube", SatelliteFactory.PartCategory.Shapes), Part("Cylinder", SatelliteFactory.PartCategory.Shapes),
+                Part("Plate", SatelliteFactory.PartCategory.Shapes),
+                Part("1U frame", SatelliteFactory.PartCategory.Cubesat), Part("3U frame", SatelliteFactory.PartCategory.Cubesat),
+                Part("6U frame", SatelliteFactory.PartCategory.Cubesat),
+                Part("Camera", SatelliteFactory.PartCategory.Payload), Part("Spectrometer", SatelliteFactory.PartCategory.Payload),
+                Part("Magnetometer", SatelliteFactory.PartCategory.Payload)
+            };
+            return parts;
+        }
+
         /// <summary>A part with a blank model: a unit cube.</summary>
         static SatelliteFactory.PartDetails Part(string name, SatelliteFactory.PartCategory category)
         {
-            GameObject model = SceneBuilder.Prefab(name, typeof(MeshFilter), typeof(MeshRenderer));
+            GameObject model = SceneBuilder.Child(models, name, typeof(MeshFilter), typeof(MeshRenderer));
             var cube = new Mesh { name = name };
             cube.vertices = new[] { new Vector3(-0.5f, -0.5f, -0.5f), new Vector3(0.5f, 0.5f, 0.5f) };
             cube.RecalculateBounds();

@@ -222,7 +222,8 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
         /// An object that shows nothing itself and has one such child is printed on the child's line (<c>Holder/Panel/Text "..."</c>).</summary>
         static bool Print(GameObject go, int depth, StringBuilder text, int limit, bool always, string prefix = "")
         {
-            if (!go.activeSelf)
+            // a UI panel turned edge-on to the screen (a page turned away) shows nothing
+            if (!go.activeSelf || !always && go.transform is RectTransform && Mathf.Abs((go.transform.rotation * Vector3.forward).z) < 0.01f)
             {
                 return false;
             }

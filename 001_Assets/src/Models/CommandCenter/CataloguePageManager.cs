@@ -83,11 +83,11 @@ public class CataloguePageManager : MonoBehaviour
                     // layout the new part
                     partEntry.anchoredPosition = new Vector2(partEntry.anchoredPosition.x + (partCount % 2 * 240), -120 + -235 * Mathf.FloorToInt(partCount / 2));
                     partCount++;
-
-                    // Reset the page on the first pass
-                    TurnPage(true, true);
                 }
             }
+
+            // Reset the page on the first pass
+            TurnPage(true, true);
         }
     }
     void TurnPage(bool next, bool instant = false)

@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -75,7 +76,7 @@ public class TallyPanel : MonoBehaviour
     /// <returns></returns>
     public string GetValues()
     {
-        return electricityRequired+","+electricityAvailable+","+weight+","+price;
+        return string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", electricityRequired, electricityAvailable, weight, price);
     }
     /// <summary>
     /// Sets all tallies to zero

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -99,7 +100,7 @@ public class Workbench : MonoBehaviour
                 //Write Satellite global attributes...
                 file.WriteLine(satelliteName);
                 file.WriteLine(jsonURL);
-                file.WriteLine(FindObjectOfType<SatelliteExploder>().maximumExplosionDistanceMultiplier);
+                file.WriteLine(FindObjectOfType<SatelliteExploder>().maximumExplosionDistanceMultiplier.ToString(CultureInfo.InvariantCulture));
 
                 //save the tally panel data
                 file.WriteLine(TallyPanel.Instance.GetValues());
@@ -122,9 +123,9 @@ public class Workbench : MonoBehaviour
             //Write part data
             file.WriteLine("{0},{1}",currentGeneration,part.parent.GetSiblingIndex());
             file.WriteLine(part.name.Replace("(Clone)", ""));
-            file.WriteLine("{0},{1},{2}", part.localPosition.x, part.localPosition.y, part.localPosition.z);
-            file.WriteLine("{0},{1},{2},{3}", part.localRotation.x, part.localRotation.y, part.localRotation.z, part.localRotation.w);
-            file.WriteLine("{0},{1},{2}", part.localScale.x, part.localScale.y, part.localScale.z);
+            file.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", part.localPosition.x, part.localPosition.y, part.localPosition.z));
+            file.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", part.localRotation.x, part.localRotation.y, part.localRotation.z, part.localRotation.w));
+            file.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2}", part.localScale.x, part.localScale.y, part.localScale.z));
             loadingWheel.fillAmount = (float)++transformsSavedSoFar / totalTransformsToSave;
             #endregion
         }
@@ -258,6 +259,7 @@ public class Workbench : MonoBehaviour
                     }
                 }
                 //tell the wizard one way or another that the part is done
+                yield return null;
                 telemetryWizard.ClearValues();
                 wizardPartDone = false;
                 wizardItemToAdd = false;
@@ -290,6 +292,10 @@ public class Workbench : MonoBehaviour
             yield return null;
         }
         part.transform.localScale = originalSize;
+        for (int i = 0; i < part.childCount; i++)
+        {
+            part.GetChild(i).localScale = originalChildSizes[i];
+        }
     }
 
     private void HighlightPart(Transform part)

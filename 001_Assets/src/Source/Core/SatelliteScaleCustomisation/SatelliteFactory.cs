@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using System.IO;
+using System.Globalization;
 using UnityEngine.UI;
 using System;
 using Newtonsoft.Json.Linq;
@@ -93,7 +94,7 @@ public class SatelliteFactory : MonoBehaviour
 
         string satelliteName = r.ReadLine();
         string jsonStringURL = r.ReadLine();
-        float maxExplosionDistance = float.Parse(r.ReadLine());
+        float maxExplosionDistance = float.Parse(r.ReadLine(), CultureInfo.InvariantCulture);
         float[] tally = ParseCSVToFloat(r.ReadLine());
 
         Transform root = this.transform;
@@ -172,7 +173,7 @@ public class SatelliteFactory : MonoBehaviour
 
         for (int i = 0; i < entries.Length; i++)
         {
-            parsedData[i] = float.Parse(entries[i]);
+            parsedData[i] = float.Parse(entries[i], CultureInfo.InvariantCulture);
         }
         return parsedData;
     }
@@ -183,7 +184,7 @@ public class SatelliteFactory : MonoBehaviour
 
 
 
-        Vector3 parsedData = new Vector3(float.Parse(entries[0]), float.Parse(entries[1]), float.Parse(entries[2]));
+        Vector3 parsedData = new Vector3(float.Parse(entries[0], CultureInfo.InvariantCulture), float.Parse(entries[1], CultureInfo.InvariantCulture), float.Parse(entries[2], CultureInfo.InvariantCulture));
 
         return parsedData;
     }
@@ -191,7 +192,7 @@ public class SatelliteFactory : MonoBehaviour
     private Quaternion ParseCSVToQuaternion(string readData)
     {
         string[] entries = readData.Split(',');
-        Quaternion parsedData = new Quaternion(float.Parse(entries[0]), float.Parse(entries[1]), float.Parse(entries[2]), float.Parse(entries[3]));
+        Quaternion parsedData = new Quaternion(float.Parse(entries[0], CultureInfo.InvariantCulture), float.Parse(entries[1], CultureInfo.InvariantCulture), float.Parse(entries[2], CultureInfo.InvariantCulture), float.Parse(entries[3], CultureInfo.InvariantCulture));
 
         return parsedData;
     }
