@@ -299,7 +299,7 @@ public class ApiSplashScreen : ApiHandler
         rememberMe = false;
         userNInput = "";
         ApiHandler.RefreshToken = "";
-        EVRAFENSettings.Save();
+        SaveLoginSettings();
         LoginGroup.SetActive(true);
         QuickLogin.SetActive(false);
 
