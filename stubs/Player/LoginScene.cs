@@ -30,7 +30,7 @@ namespace Player
 
             var status = SceneBuilder.Child<PrivedexConnectionTest>(canvas, "ServerStatus");
             status.gameObject.AddComponent<Text>();
-            SceneBuilder.Child(SceneBuilder.Child(status.gameObject, "Icon", typeof(Image)), "Unreachable", typeof(Image));
+            SceneBuilder.Label(SceneBuilder.Child(status.gameObject, "Icon", typeof(Image)), "Unreachable", "\u2715");
             status.privedexGood = "EVRAFEN server reachable";
             status.privedexBad = "EVRAFEN server unreachable";
             SceneBuilder.Set(status, "urlToTest", "/");

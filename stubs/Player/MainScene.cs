@@ -43,6 +43,7 @@ namespace Player
             TimeArea();
             Notifications();
             Settings();
+            Session();
 
             // Areas that later jobs complete: placeholders for now (MainScene.Windows.cs)
             SatelliteCatalogue();
