@@ -28,12 +28,13 @@ namespace Tests.Jobs
 
         static T Shown<T>(string name) where T : Component => GameObject.Find(name).GetComponent<T>();
 
-        /// <summary>Starts the program at the login screen (scene 1), as a new start does. The saved-data files stay where SaveDataPaths
-        /// first put them in this process (a temporary folder, as Scene.LoadMain also sets).</summary>
+        /// <summary>SaveDataPaths takes the saved-data folder once a process: a temporary one, never the user's, whichever test comes first.</summary>
+        public StartLoginSettingsTimeTests() => Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "evrafen-jobs-" + Guid.NewGuid().ToString("N"));
+
+        /// <summary>Starts the program at the login screen (scene 1), as a new start does; user.dat and settings.json stay where SaveDataPaths put them.</summary>
         static void StartAtLogin()
         {
             Scene.Clear();
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "evrafen-jobs-" + Guid.NewGuid().ToString("N"));
             global::Player.Program.RegisterScenes();
             SceneManager.LoadScene(1);
             Scene.RunUntil(() => SceneManager.GetActiveScene().buildIndex == 1);
