@@ -10,6 +10,11 @@ namespace Tests.Program
     /// <summary>The Unity stand-in's scene is shared by the whole process: each test of the "Player" collection starts from an empty one.</summary>
     internal static class Scene
     {
+        /// <summary>The program reads its saved-data folder once (SaveDataPaths): the test run gets a folder of its own.</summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void UseTemporarySavedData() =>
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "evrafen-test-" + Guid.NewGuid().ToString("N"));
+
         internal static void Clear()
         {
             // ApiHandler reads EVRAFEN_API_URL once, when its type initializes: the server stand-in starts before any script runs
@@ -22,13 +27,12 @@ namespace Tests.Program
         }
 
         /// <summary>
-        /// Starts from the login screen (scene 1) with an empty saved-data folder, logs in as the server stand-in's user
+        /// Starts from the login screen (scene 1), logs in as the server stand-in's user
         /// through the player's commands and runs until the main scene (scene 2) is up.
         /// </summary>
         internal static void LoadMain()
         {
             Clear();
-            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "evrafen-test-" + Guid.NewGuid().ToString("N"));
             global::Player.Program.RegisterScenes();
             SceneManager.LoadScene(1);
             RunUntil(() => SceneManager.GetActiveScene().buildIndex == 1);
