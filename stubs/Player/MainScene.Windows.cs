@@ -28,22 +28,10 @@ namespace Player
             Window<CreateEphemerisSatelliteWindow>("CreateEphemerisSatelliteWindow");
         }
 
-        static void GroundStations()
-        {
-            Window<AddGSCatalogue>("AddGSCatalogue");
-            Window<AddCustomGS>("AddCustomGS");
-        }
-
         static void Science()
         {
             Window<AsteroidPanel>("AsteroidPanel");
             Window<StarFieldManager>("StarFieldManager");
-        }
-
-        static void Overpasses()
-        {
-            Window<OverPassInfo>("OverPassInfo");
-            Window<OverPassController>("OverPassController").gameObject.AddComponent<ApiOverpass>();
         }
 
         static void SceneManagement()
