@@ -15,25 +15,6 @@ namespace Player
     /// </summary>
     public static partial class MainScene
     {
-        static void SatelliteCatalogue()
-        {
-            Window<SatelliteCatalogue>("SatelliteCatalogue");
-        }
-
-        static void AddSatellites()
-        {
-            Window<AddSatTLE>("AddSatTLE");
-            Window<AddSatElements>("AddSatElements");
-            Window<AddWalkerConstellation>("AddWalkerConstellation");
-            Window<CreateEphemerisSatelliteWindow>("CreateEphemerisSatelliteWindow");
-        }
-
-        static void Science()
-        {
-            Window<AsteroidPanel>("AsteroidPanel");
-            Window<StarFieldManager>("StarFieldManager");
-        }
-
         static void SceneManagement()
         {
             Window<global::SceneManagement.SceneManager>("SceneManager");
@@ -57,11 +38,6 @@ namespace Player
             Window<TransferWindow>("TransferWindow");
             Window<RangeFanWindow>("RangeFanWindow");
             Window<OrbitPlannerWindow>("OrbitPlannerWindow");
-        }
-
-        static void MeasureMode()
-        {
-            SceneBuilder.Child<MeasureModeManager>(managers, "MeasureModeManager");
         }
 
         static void Diagnostics()

@@ -25,14 +25,15 @@ namespace Player
         const float FrameTime = 1f / 60f;
 
         const string Help = @"Commands (a path is /-separated object names from a root, e.g. Canvas/SceneSelection/SolarSystem,
-or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
+or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named objects; quote a path that holds spaces):
   tree [path]                   the active objects, indented, with what they show
-  click <path>                  click a button, toggle or other click handler (or the first one above the object)
+  click <path> [right|middle]   click a button, toggle or other click handler (or the first one above the object)
   type <path> <text>            type into an input field and press Enter (value changed, submit, end edit)
   toggle <path> on|off          set a toggle
   slider <path> <value>         set a slider
   dropdown <path> <index|text>  choose a dropdown option
   key <KeyCode>                 press a key for one frame
+  mouse <x> <y> | mouse <path>  move the pointer to a screen point, or onto an object as the main camera sees it
   answer <file path>            answer the open file dialog with a path
   cancel                        cancel the open file dialog
   run <seconds>                 run frames for that long
@@ -106,7 +107,7 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
                     case "tree":
                         return Tree(rest.Length == 0 ? null : Find(Next(ref rest)));
                     case "click":
-                        return Click(Find(Next(ref rest)));
+                        return Click(Find(Next(ref rest)), rest);
                     case "type":
                         return TypeInto(Find(Next(ref rest)), rest);
                     case "toggle":
@@ -122,6 +123,8 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
                         }
                         Input.PressKey(key);
                         return $"Pressed {key} for the next frame.";
+                    case "mouse":
+                        return Point(rest);
                     case "answer":
                         return FileDialog.Answer(rest.Trim('"'));
                     case "cancel":
@@ -160,10 +163,13 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
             return word;
         }
 
-        /// <summary>The active object at the path from a root, else the one active object whose path ends with it.</summary>
+        /// <summary>The active object at the path from a root, else the one active object whose path ends with it;
+        /// a path ending in #n takes the n-th of several same-named matches (pooled or cloned items), in tree order.</summary>
         static GameObject Find(string path)
         {
-            path = path.Trim('/');
+            int hash = path.LastIndexOf('#');
+            int nth = hash > 0 && int.TryParse(path.Substring(hash + 1), out int n) && n > 0 ? n : 0;
+            path = (nth > 0 ? path.Substring(0, hash) : path).Trim('/');
             if (path.Length == 0)
             {
                 throw new Refused("No path given.");
@@ -186,9 +192,9 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
             }
             var exact = found.Where(f => f.Key == path).ToList();
             var matches = exact.Count > 0 ? exact : found.Where(f => f.Key.EndsWith("/" + path)).ToList();
-            if (matches.Count == 1)
+            if (nth == 0 && matches.Count == 1 || nth > 0 && nth <= matches.Count)
             {
-                return matches[0].Value;
+                return matches[Math.Max(nth, 1) - 1].Value;
             }
             throw new Refused(matches.Count == 0 ? $"No active object at '{path}'."
                 : $"'{path}' matches {matches.Count} objects: {string.Join(", ", matches.Select(m => m.Key))}.");
@@ -212,6 +218,10 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
             {
                 text.AppendLine(dialog);
             }
+            if (GUIUtility.systemCopyBuffer.Length > 0)
+            {
+                text.AppendLine("Clipboard: " + Quote(GUIUtility.systemCopyBuffer));
+            }
             return text.Length == 0 ? "Nothing active shows anything." : text.ToString().TrimEnd();
         }
 
@@ -219,7 +229,8 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
         /// An object that shows nothing itself and has one such child is printed on the child's line (<c>Holder/Panel/Text "..."</c>).</summary>
         static bool Print(GameObject go, int depth, StringBuilder text, int limit, bool always, string prefix = "")
         {
-            if (!go.activeSelf)
+            // a UI panel turned edge-on to the screen (a page turned away) shows nothing
+            if (!go.activeSelf || !always && go.transform is RectTransform && Mathf.Abs((go.transform.rotation * Vector3.forward).z) < 0.01f)
             {
                 return false;
             }
@@ -265,6 +276,7 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
                     Slider s => $"[slider {s.value.ToString(CultureInfo.InvariantCulture)} in {s.minValue.ToString(CultureInfo.InvariantCulture)}..{s.maxValue.ToString(CultureInfo.InvariantCulture)}]",
                     Dropdown d => Choice(d.value, d.options.Select(o => o.text)),
                     TMP_Dropdown d => Choice(d.value, d.options.Select(o => o.text)),
+                    MeshCollider _ => $"[3D at {Xyz(go.transform.localPosition, "0.00")} rotation {Xyz(go.transform.localEulerAngles, "0")} scale {Xyz(go.transform.localScale, "0.00")}]",
                     Text t when t.text.Length > 0 => Quote(t.text, limit),
                     TMP_Text t when (t.text ?? "").Length > 0 => Quote(t.text, limit),
                     _ => null
@@ -276,6 +288,9 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
             }
             return parts.Count == 0 ? "" : " " + string.Join(" ", parts);
         }
+
+        /// <summary>A 3D object's local placement, as the inspector shows it.</summary>
+        static string Xyz(Vector3 v, string format) => $"({v.x.ToString(format, CultureInfo.InvariantCulture)}, {v.y.ToString(format, CultureInfo.InvariantCulture)}, {v.z.ToString(format, CultureInfo.InvariantCulture)})";
 
         static string Choice(int value, IEnumerable<string> options)
         {
@@ -289,9 +304,13 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
             return "\"" + (s.Length > limit ? s.Substring(0, limit) + "..." : s) + "\"";
         }
 
-        /// <summary>Sends a left click to the click handlers of the object, or of the nearest parent that has some, as Unity's event system does.</summary>
-        static string Click(GameObject go)
+        /// <summary>Sends a click (left, or the given right or middle button) to the click handlers of the object, or of the nearest parent that has some, as Unity's event system does.</summary>
+        static string Click(GameObject go, string button = "")
         {
+            if (!Enum.TryParse(button.Length == 0 ? "Left" : button, true, out PointerEventData.InputButton pressed) || !Enum.IsDefined(pressed) || char.IsDigit(button.FirstOrDefault()))
+            {
+                return $"click takes left, right or middle, not '{button}'.";
+            }
             for (Transform t = go.transform; t != null; t = t.parent)
             {
                 var handlers = t.gameObject.GetComponents<IPointerClickHandler>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToList();
@@ -300,13 +319,13 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
                     continue;
                 }
                 Usable(t.gameObject);
-                var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerEnter = t.gameObject };
+                var data = new PointerEventData(EventSystem.current) { button = pressed, pointerEnter = t.gameObject };
                 foreach (IPointerClickHandler handler in handlers)
                 {
                     handler.OnPointerClick(data);
                 }
                 Toggle toggle = t.GetComponent<Toggle>();
-                return $"Clicked {PathOf(t.gameObject)}" + (toggle != null ? $" (now {(toggle.isOn ? "on" : "off")})." : ".");
+                return $"Clicked {PathOf(t.gameObject)}" + (pressed != PointerEventData.InputButton.Left ? $" with the {button.ToLowerInvariant()} button" : "") + (toggle != null ? $" (now {(toggle.isOn ? "on" : "off")})." : ".");
             }
             return $"{PathOf(go)} has nothing to click.";
         }
@@ -333,6 +352,25 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
                 throw new Refused($"{PathOf(go)} is not an input field.");
             }
             return $"Typed {Quote(text)} into {PathOf(go)}.";
+        }
+
+        /// <summary>Moves the pointer to "x y" in screen pixels, or onto the object at the path as the main camera sees it.</summary>
+        static string Point(string to)
+        {
+            string[] xy = to.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+                && float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
+            {
+                Input.mousePosition = new Vector3(x, y, 0f);
+            }
+            else
+            {
+                GameObject go = Find(Next(ref to));
+                Camera camera = Camera.main ?? throw new Refused("No main camera sees the object.");
+                Vector3 p = camera.WorldToScreenPoint(go.transform.position);
+                Input.mousePosition = new Vector3(p.x, p.y, 0f);
+            }
+            return $"Pointer at ({Input.mousePosition.x.ToString("0", CultureInfo.InvariantCulture)}, {Input.mousePosition.y.ToString("0", CultureInfo.InvariantCulture)}).";
         }
 
         static string SetToggle(GameObject go, string state)
