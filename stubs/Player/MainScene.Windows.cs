@@ -15,18 +15,6 @@ namespace Player
     /// </summary>
     public static partial class MainScene
     {
-        static void GroundStations()
-        {
-            Window<AddGSCatalogue>("AddGSCatalogue");
-            Window<AddCustomGS>("AddCustomGS");
-        }
-
-        static void Overpasses()
-        {
-            Window<OverPassInfo>("OverPassInfo");
-            Window<OverPassController>("OverPassController").gameObject.AddComponent<ApiOverpass>();
-        }
-
         static void SceneManagement()
         {
             Window<global::SceneManagement.SceneManager>("SceneManager");
