@@ -1,4 +1,5 @@
 // The Unity player's part (a stand-in): scene 2's orbit planning: the transfer window, the orbit planner and the range fan, and their parts on the satellite template.
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -47,7 +48,7 @@ namespace Player
             fan.ResetButton = SceneBuilder.Button(fan.gameObject, "ResetButton", "Reset");
             fan.CloseWindowButton = SceneBuilder.Button(fan.gameObject, "CloseWindowButton", "Close");
 
-            GameObject template = satelliteManager.transform.Find("_SatelliteTemplate").gameObject;
+            var template = (GameObject)typeof(SatelliteManager).GetField("template", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(satelliteManager);
             var hohmann = template.GetComponent<Hohmann>();
             hohmann.Button = row;
             // The rendezvous search: departures within the next 6 hours (or up to 2.5 km/s when optimising time), four checks an orbit, no offset
