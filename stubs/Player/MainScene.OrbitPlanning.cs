@@ -47,7 +47,7 @@ namespace Player
             fan.ResetButton = SceneBuilder.Button(fan.gameObject, "ResetButton", "Reset");
             fan.CloseWindowButton = SceneBuilder.Button(fan.gameObject, "CloseWindowButton", "Close");
 
-            GameObject template = satelliteManager.transform.Find("_SatelliteTemplate").gameObject;
+            GameObject template = satelliteTemplate;
             var hohmann = template.GetComponent<Hohmann>();
             hohmann.Button = row;
             // The rendezvous search: departures within the next 6 hours (or up to 2.5 km/s when optimising time), four checks an orbit, no offset

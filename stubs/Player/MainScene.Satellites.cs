@@ -14,6 +14,9 @@ namespace Player
         // The layer the camera tells satellites by
         const int SatelliteLayer = 9;
 
+        /// <summary>The satellite that SatelliteManager copies, for the areas that add their parts to it.</summary>
+        static GameObject satelliteTemplate;
+
         /// <summary>The satellite catalogue (ControlPanel's "From catalogue"): search by name or NORAD id, sort, type filters, the list,
         /// the chosen satellite's elements and TLE with its update, the model choice and the add button.</summary>
         static void SatelliteCatalogue()
@@ -106,7 +109,7 @@ namespace Player
             SceneBuilder.Button(ephemeris.gameObject, "createButton", "Create");
 
             SatelliteTab();
-            SceneBuilder.Set(satelliteManager, "template", SatelliteTemplate());
+            SceneBuilder.Set(satelliteManager, "template", satelliteTemplate = SatelliteTemplate());
             satelliteManager.SatelliteModels = new[] { SceneBuilder.Prefab("ACE") };
         }
 
