@@ -138,9 +138,10 @@ namespace Player
             satellite.hohmannCalcs = hohmann;
             Transform maneuvers = Get<HudManager>().transform.Find("InfoWindow/SatelliteTab/ManeuversTab");
             hohmann.ManeuversTab = maneuvers.gameObject;
-            foreach (Transform control in maneuvers.GetChild(1))
+            foreach (string name in new[] { "Heading", "SelectTargetBtn", "DockingManeuverBtn", "OffsetSlider", "CustomizeSlider", "FrequencySlider" })
             {
-                SceneBuilder.Set(hohmann, control.name, control.GetComponent<Selectable>() ?? (Component)control.GetComponent<Text>());
+                Transform control = maneuvers.GetChild(1).Find(name);
+                SceneBuilder.Set(hohmann, name, control.GetComponent<Selectable>() ?? (Component)control.GetComponent<Text>());
             }
             return template;
         }
