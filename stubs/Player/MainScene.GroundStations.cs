@@ -99,8 +99,9 @@ namespace Player
             var values = new Text[5];
             for (int i = 0; i < labels.Length; i++)
             {
-                labels[i] = SceneBuilder.Child<Text>(info, "Label " + i);
-                values[i] = SceneBuilder.Child<Text>(info, "Value " + i);
+                GameObject row = SceneBuilder.Child(info, "InfoRow" + i);
+                labels[i] = SceneBuilder.Child<Text>(row, "Label");
+                values[i] = SceneBuilder.Child<Text>(row, "Value");
             }
             SceneBuilder.Set(catalogue, "infoLabels", labels);
             SceneBuilder.Set(catalogue, "infoValues", values);
