@@ -21,6 +21,7 @@ namespace Tests.Player
         public void SplashLeadsToLoginAndALoginLoadsTheMainScene()
         {
             Assert.NotNull(TestServer.Url);
+            Tests.Program.Scene.Clear();
             string saved = Path.Combine(Path.GetTempPath(), "evrafen-start-" + Guid.NewGuid().ToString("N"));
             Application.persistentDataPath = saved;
             TextWriter error = Console.Error;
