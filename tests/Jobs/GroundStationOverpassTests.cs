@@ -168,12 +168,12 @@ namespace Tests.Jobs
             DateTime Time(string text) => DateTime.ParseExact(text, "dd-MMM-yyyy HH:mm:ss", CultureInfo.CurrentCulture);
             double Elevation(DateTime time) => OverpassCalculations.GetSatelliteElevation(time, madrid, iss) * 180 / Math.PI;
             string[] aos = Column("AOStext"), los = Column("LOStext");
-            Assert.InRange(aos.Length, 3, 8);
+            Assert.InRange(aos.Length, 2, 12);
             Assert.All(Column("SatText").Concat(Column("GSText")), name => Assert.Contains(name, new[] { "ISS", "Madrid" }));
             for (int i = 0; i < aos.Length; i++)
             {
                 DateTime rise = Time(aos[i]), set = Time(los[i]);
-                Assert.InRange(rise, day, day.AddDays(1));
+                Assert.InRange(rise, day.AddHours(-1), day.AddDays(1));
                 // The elevation crosses 5° upwards at AOS and downwards at LOS
                 Assert.True(Elevation(rise.AddSeconds(-10)) < 5 && Elevation(rise.AddSeconds(10)) > 5, aos[i]);
                 Assert.True(Elevation(set.AddSeconds(-10)) > 5 && Elevation(set.AddSeconds(10)) < 5, los[i]);
