@@ -1,5 +1,4 @@
 // The Unity player's part (a stand-in): scene 2's orbit planning: the transfer window, the orbit planner and the range fan, and their parts on the satellite template.
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -48,7 +47,7 @@ namespace Player
             fan.ResetButton = SceneBuilder.Button(fan.gameObject, "ResetButton", "Reset");
             fan.CloseWindowButton = SceneBuilder.Button(fan.gameObject, "CloseWindowButton", "Close");
 
-            var template = (GameObject)typeof(SatelliteManager).GetField("template", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(satelliteManager);
+            GameObject template = satelliteTemplate;
             var hohmann = template.GetComponent<Hohmann>();
             hohmann.Button = row;
             // The rendezvous search: departures within the next 6 hours (or up to 2.5 km/s when optimising time), four checks an orbit, no offset
