@@ -77,7 +77,7 @@ namespace Player
             var markers = SceneBuilder.Child<SceneObjectManager>(managers, "SceneObjectManager");
             markers.SceneObjectMarkerPrefab = MarkerPrefab();
 
-            // SatelliteManager keeps its object across scene loads (DontDestroyOnLoad): a root of its own
+            // SatelliteManager, made first for the areas to reach; Wire puts it in the solar system
             satelliteManager = SceneBuilder.Root("SatelliteManager", typeof(SatelliteManager)).GetComponent<SatelliteManager>();
 
             solarSystem = SceneBuilder.Root("SolarSystem", typeof(PlanetManager));
@@ -146,6 +146,8 @@ namespace Player
             camera.PlanetTransform = earth;
             camera.SolarSystem = solarSystem.transform;
             SceneBuilder.Set(satelliteManager, "Planets", solarSystem.transform);
+            // The satellites' solar system is SatelliteManager's parent, whose scale is the camera's zoom: it sits there, after the planets
+            satelliteManager.transform.SetParent(solarSystem.transform, false);
             SceneBuilder.Set(Get<GroundStationManager>(), "Planets", solarSystem.transform);
             Get<TargetCursor>().Target = earth;
             Get<EquatorialPlane>().target = earth;
