@@ -1,4 +1,4 @@
-// The Unity player's part (a stand-in): scene 2's HUD: the top navigation, info window, target cursor, mini map, loading bar, quit panel and control panel.
+// The Unity player's part (a stand-in): scene 2's HUD: the top navigation, info window, target cursor, tooltips, mini map, loading bar, quit panel and control panel.
 using EVRAFEN;
 using UnityEngine;
 using UnityEngine.UI;
@@ -7,7 +7,7 @@ namespace Player
 {
     public static partial class MainScene
     {
-        /// <summary>HudManager with its top navigation, the info window (its tabs are the satellite area's), the target cursor and the quit panel;
+        /// <summary>HudManager with its top navigation, the info window (its tabs are the satellite area's), the target cursor, the tooltip box and the quit panel;
         /// the mini map with the ground trace; the loading bar.</summary>
         static void Hud()
         {
@@ -35,6 +35,13 @@ namespace Player
             var cursor = SceneBuilder.Child<TargetCursor>(hud.gameObject, "TargetPointer");
             cursor.gameObject.AddComponent<Image>();
             cursor.gameObject.SetActive(false);
+
+            // The tooltip box that TooltipManager shows over an object with a Tooltip that the pointer rests on
+            var tooltips = SceneBuilder.Child<TooltipManager>(canvas, "Tooltips");
+            tooltips.tooltipBoxCanvas = tooltips.gameObject.AddComponent<Canvas>();
+            tooltips.tooltipBox = SceneBuilder.Child<Image>(tooltips.gameObject, "tooltipBox");
+            tooltips.tooltipTextField = SceneBuilder.Label(tooltips.gameObject, "tooltipTextField", "");
+            tooltips.tooltipTextField.font = new Font();
 
             var quit = SceneBuilder.Child<QuitFunction>(hud.gameObject, "Quit");
             SceneBuilder.Label(quit.gameObject, "Question", "Quit EVRAFEN?");

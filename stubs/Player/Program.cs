@@ -34,6 +34,7 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
   dropdown <path> <index|text>  choose a dropdown option
   key <KeyCode>                 press a key for one frame
   mouse <x> <y> | mouse <path>  move the pointer to a screen point, or onto an object as the main camera sees it
+  hover [path]                  put the pointer over an object (UI raycasts find it, pointer-enter handlers hear it), or off the screen
   answer <file path>            answer the open file dialog with a path
   cancel                        cancel the open file dialog
   run <seconds>                 run frames for that long
@@ -123,6 +124,8 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
                         }
                         Input.PressKey(key);
                         return $"Pressed {key} for the next frame.";
+                    case "hover":
+                        return Hover(rest.Length == 0 ? null : Find(Next(ref rest)));
                     case "mouse":
                         return Point(rest);
                     case "answer":
@@ -352,6 +355,35 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
                 throw new Refused($"{PathOf(go)} is not an input field.");
             }
             return $"Typed {Quote(text)} into {PathOf(go)}.";
+        }
+
+        /// <summary>Puts the pointer over the object, as the event system does when it comes over it: the pointer-exit handlers of the object
+        /// it leaves and the pointer-enter handlers of the object and its parents are told, and UI raycasts find it; null takes it off.</summary>
+        static string Hover(GameObject go)
+        {
+            var data = new PointerEventData(EventSystem.current) { pointerEnter = go, pointerCurrentRaycast = new RaycastResult { gameObject = go } };
+            if (EventSystem.PointerOver != null)
+            {
+                foreach (IPointerExitHandler handler in EventSystem.PointerOver.GetComponentsInParent<IPointerExitHandler>())
+                {
+                    handler.OnPointerExit(data);
+                }
+            }
+            EventSystem.PointerOver = go;
+            if (go == null)
+            {
+                Input.mousePosition = new Vector3(-1f, -1f, 0f);
+                return "The pointer is off the screen.";
+            }
+            // The pointer moves onto the object (UI objects are not laid out: a pixel aside from where it was, if that is the object's point)
+            Vector3 p = go.transform is RectTransform || Camera.main == null ? go.transform.position : Camera.main.WorldToScreenPoint(go.transform.position);
+            Input.mousePosition = new Vector3(p.x + (Input.mousePosition.x == p.x ? 1f : 0f), p.y, 0f);
+            data.position = Input.mousePosition;
+            foreach (IPointerEnterHandler handler in go.GetComponentsInParent<IPointerEnterHandler>())
+            {
+                handler.OnPointerEnter(data);
+            }
+            return $"Pointer over {PathOf(go)}.";
         }
 
         /// <summary>Moves the pointer to "x y" in screen pixels, or onto the object at the path as the main camera sees it.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for Unity's EventSystems: UIBehaviour, the EventSystem (selection; UI raycasts find nothing), pointer data, handler interfaces and EventTrigger.
+// Stand-in for Unity's EventSystems: UIBehaviour, the EventSystem (selection; UI raycasts find only what the player points at), pointer data, handler interfaces and EventTrigger.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -71,10 +71,17 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        /// <summary>Nothing is drawn, so no UI element is ever under the pointer.</summary>
+        /// <summary>The player's hook: the object the pointer is over (the player's hover command).</summary>
+        public static GameObject PointerOver { get; set; }
+
+        /// <summary>Nothing is drawn: a UI raycast finds only the active object the player put the pointer over.</summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
+            if (PointerOver != null && PointerOver.activeInHierarchy)
+            {
+                raycastResults.Add(new RaycastResult { gameObject = PointerOver, screenPosition = eventData.position });
+            }
         }
 
         public bool IsPointerOverGameObject() => false;
