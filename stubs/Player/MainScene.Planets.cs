@@ -47,7 +47,7 @@ namespace Player
             var creator = SceneBuilder.Child<StarFieldCreator>(world, "Starfield");
             creator.gameObject.layer = 17;
             creator.EmptyObject = SceneBuilder.Prefab("Constellation", typeof(MeshFilter), typeof(MeshRenderer));
-            creator.StarInfo = SceneBuilder.Prefab("Star", typeof(StarParameters));
+            creator.StarInfo = SceneBuilder.Prefab("Star", typeof(BoxCollider), typeof(StarParameters));
             creator.StarBillboard = SceneBuilder.Prefab("StarBillboard", typeof(MeshFilter), typeof(MeshRenderer));
         }
 

@@ -35,6 +35,7 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
   key <KeyCode>                 press a key for one frame
   mouse <x> <y> | mouse <path>  move the pointer to a screen point, or onto an object as the main camera sees it
   hover [path]                  put the pointer over an object (UI raycasts find it, pointer-enter handlers hear it), or off the screen
+  scroll <clicks>               turn the mouse wheel for one frame (up is positive)
   answer <file path>            answer the open file dialog with a path
   cancel                        cancel the open file dialog
   run <seconds>                 run frames for that long
@@ -124,6 +125,13 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
                         }
                         Input.PressKey(key);
                         return $"Pressed {key} for the next frame.";
+                    case "scroll":
+                        if (!float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out float clicks))
+                        {
+                            return $"scroll needs a number of clicks, not '{rest}'.";
+                        }
+                        Input.mouseScrollDelta = new Vector2(0f, clicks);
+                        return $"Turned the wheel {rest} for the next frame.";
                     case "hover":
                         return Hover(rest.Length == 0 ? null : Find(Next(ref rest)));
                     case "mouse":
