@@ -38,7 +38,9 @@ namespace Player
 
             var quit = SceneBuilder.Child<QuitFunction>(hud.gameObject, "Quit");
             SceneBuilder.Label(quit.gameObject, "Question", "Quit EVRAFEN?");
-            SceneBuilder.Button(quit.gameObject, "Yes", "Quit").onClick.AddPersistentListener(quit.CloseApp);
+            Button yes = SceneBuilder.Button(quit.gameObject, "Yes", "Quit");
+            yes.onClick.AddPersistentListener(quit.SaveApp);
+            yes.onClick.AddPersistentListener(quit.CloseApp);
             SceneBuilder.Button(quit.gameObject, "No", "Cancel").onClick.AddPersistentListener(() => quit.gameObject.SetActive(false));
             quit.gameObject.SetActive(false);
 
@@ -69,7 +71,8 @@ namespace Player
             GameObject nav = SceneBuilder.Child(panel.gameObject, "Navigation");
             foreach (string toggle in new[] { "sceneMenuToggle:Scene manager", "satelliteMenuToggle:Add satellite", "groundStationMenuToggle:Add ground station", "scienceMenuToggle:Science", "settingsMenuToggle:Settings" })
             {
-                Toggle(nav, toggle.Split(':')[0], toggle.Split(':')[1]).group = panel.GetComponent<ToggleGroup>();
+                // The scene manager's toggle stays out of the group that opening the scene manager turns off
+                Toggle(nav, toggle.Split(':')[0], toggle.Split(':')[1]).group = toggle.StartsWith("scene") ? null : panel.GetComponent<ToggleGroup>();
             }
             SceneBuilder.Button(panel.gameObject, "statusButton", "Status").gameObject.AddComponent<Tooltip>();
 

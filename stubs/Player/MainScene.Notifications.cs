@@ -26,7 +26,7 @@ namespace Player
             SceneBuilder.Set(window, "notificationItemPrefab", NotificationItem(null, "NotificationItem"));
         }
 
-        /// <summary>A notification's view: its button, icons, title, message, severity and age, and the blinking highlight.</summary>
+        /// <summary>A notification's view: its button, icons, title, message, severity, age and unread mark, the blinking highlight; a toast's dismiss button.</summary>
         static GameObject NotificationItem(GameObject parent, string name, params System.Type[] components)
         {
             GameObject item = parent == null ? SceneBuilder.Prefab(name, typeof(Image), typeof(NotificationItemUI)) : SceneBuilder.Child(parent, name, typeof(Image), typeof(NotificationItemUI));
@@ -39,9 +39,15 @@ namespace Player
             {
                 SceneBuilder.Child<TextMeshProUGUI>(item, text);
             }
+            // The unread mark (an icon in the art; a word here, so that the tree shows it)
+            SceneBuilder.Label(item, "readStatusIcon", "Unread");
             GameObject blink = SceneBuilder.Child(item, "blinkHighlight", typeof(Image), typeof(SimpleTween));
             SceneBuilder.Set(item.GetComponent<NotificationItemUI>(), "blinkTween", blink.GetComponent<SimpleTween>());
-            SceneBuilder.Button(item, "dismissButton", "Dismiss");
+            if (parent != null)
+            {
+                // Only the toasts have one
+                SceneBuilder.Button(item, "dismissButton", "Dismiss");
+            }
             return item;
         }
 

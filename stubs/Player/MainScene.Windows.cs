@@ -46,11 +46,6 @@ namespace Player
             Window<OverPassController>("OverPassController").gameObject.AddComponent<ApiOverpass>();
         }
 
-        static void SceneManagement()
-        {
-            Window<global::SceneManagement.SceneManager>("SceneManager");
-        }
-
         static void Telemetry()
         {
             Window<EVRAFEN.Telemetry.TelemetryWindow>("TelemetryWindow");

@@ -65,13 +65,14 @@ namespace Player
         /// <summary>The roots, in Awake order, the managers, the main camera and MainCanvas's own layout.</summary>
         static void Core()
         {
-            SceneBuilder.Root("EventSystem", typeof(EventSystem));
+            // Singletons first: the scripts read Singletons.Instance in their Awake
+            SceneBuilder.Root("EventSystem", typeof(EventSystem), typeof(Singletons));
 
             canvas = SceneBuilder.Root("MainCanvas", typeof(Canvas), typeof(GraphicRaycaster), typeof(MainCanvas));
             mainCanvas = canvas.GetComponent<MainCanvas>();
             Layout();
 
-            managers = SceneBuilder.Root("Managers", typeof(Singletons), typeof(JulianDate), typeof(HotkeyManager), typeof(UIViewportDetection));
+            managers = SceneBuilder.Root("Managers", typeof(JulianDate), typeof(HotkeyManager), typeof(UIViewportDetection));
             SceneBuilder.Child(managers, "LineManager", typeof(LineManager));
             var markers = SceneBuilder.Child<SceneObjectManager>(managers, "SceneObjectManager");
             markers.SceneObjectMarkerPrefab = MarkerPrefab();

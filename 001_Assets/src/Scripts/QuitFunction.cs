@@ -4,7 +4,7 @@ public class QuitFunction : MonoBehaviour
 {
     public void SaveApp()
     {
-
+        FindObjectOfType<SceneManagement.SaveScene>().SaveBeforeQuitting();
     }
     public void CloseApp()
     {

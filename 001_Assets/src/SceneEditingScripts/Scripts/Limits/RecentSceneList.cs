@@ -16,7 +16,7 @@ namespace SceneManagement
 
         internal void Initialize(UnityAction<SceneFileButton> buttonCallback)
         {
-            recentSceneFilePath = SaveDataPaths.RecentScenes.Replace('/', '\\');
+            recentSceneFilePath = SaveDataPaths.RecentScenes.Replace('/', Path.DirectorySeparatorChar);
             this.buttonCallback = buttonCallback;
 
             if(File.Exists(recentSceneFilePath)) {
