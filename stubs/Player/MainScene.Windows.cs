@@ -15,37 +15,6 @@ namespace Player
     /// </summary>
     public static partial class MainScene
     {
-        static void SatelliteCatalogue()
-        {
-            Window<SatelliteCatalogue>("SatelliteCatalogue");
-        }
-
-        static void AddSatellites()
-        {
-            Window<AddSatTLE>("AddSatTLE");
-            Window<AddSatElements>("AddSatElements");
-            Window<AddWalkerConstellation>("AddWalkerConstellation");
-            Window<CreateEphemerisSatelliteWindow>("CreateEphemerisSatelliteWindow");
-        }
-
-        static void GroundStations()
-        {
-            Window<AddGSCatalogue>("AddGSCatalogue");
-            Window<AddCustomGS>("AddCustomGS");
-        }
-
-        static void Science()
-        {
-            Window<AsteroidPanel>("AsteroidPanel");
-            Window<StarFieldManager>("StarFieldManager");
-        }
-
-        static void Overpasses()
-        {
-            Window<OverPassInfo>("OverPassInfo");
-            Window<OverPassController>("OverPassController").gameObject.AddComponent<ApiOverpass>();
-        }
-
         static void Telemetry()
         {
             Window<EVRAFEN.Telemetry.TelemetryWindow>("TelemetryWindow");
@@ -64,11 +33,6 @@ namespace Player
             Window<TransferWindow>("TransferWindow");
             Window<RangeFanWindow>("RangeFanWindow");
             Window<OrbitPlannerWindow>("OrbitPlannerWindow");
-        }
-
-        static void MeasureMode()
-        {
-            SceneBuilder.Child<MeasureModeManager>(managers, "MeasureModeManager");
         }
 
         static void Diagnostics()
