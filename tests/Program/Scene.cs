@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Tests.Support;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -24,6 +26,15 @@ namespace Tests.Program
                 UnityEngine.Object.Destroy(root);
             }
             FrameRunner.Step(0f);
+            // The scripts subscribe to the program's static events (SatelliteManager.BeforeSatelliteDeleted...) once a run, never letting go:
+            // a new scene starts with them empty, as a new run does
+            foreach (Type type in typeof(SatelliteManager).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+            {
+                foreach (EventInfo e in type.GetEvents(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    type.GetField(e.Name, BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
+                }
+            }
         }
 
         /// <summary>
