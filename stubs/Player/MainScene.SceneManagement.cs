@@ -41,9 +41,9 @@ namespace Player
             SceneBuilder.Button(tools, "deleteSelected", "Delete selected").interactable = false;
             GameObject counter = SceneBuilder.Child(tools, "selectedCounter");
             SceneBuilder.Label(counter, "Label", "Selected (show only the selected):");
-            foreach (string kind in new[] { "Sats:sat", "GroundStations:groundStation", "Asteroids:asteroid" })
+            foreach (string kind in new[] { "Sats:sat:Satellites", "GroundStations:groundStation:Ground stations", "Asteroids:asteroid:Asteroids" })
             {
-                Toggle only = Toggle(counter, "filterSelected" + kind.Split(':')[0], kind.Split(':')[0]);
+                Toggle only = Toggle(counter, "filterSelected" + kind.Split(':')[0], kind.Split(':')[2]);
                 only.targetGraphic = only.GetComponent<Image>();
                 SceneBuilder.Child<TextMeshProUGUI>(only.gameObject, kind.Split(':')[1] + "Count");
             }

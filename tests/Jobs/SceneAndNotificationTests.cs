@@ -23,6 +23,9 @@ namespace Tests.Jobs
         static SatData Hst => Sat("HST", "20580", "1 20580U 90037B   26342.21345678  .00004321  00000+0  15432-3 0  9994",
             "2 20580  28.4690  98.7654 0002145 145.6780 214.3456 15.30123456981236");
 
+        static SatData Goes => Sat("GOES 16", "41866", "1 41866U 16071A   26342.50000000 -.00000278  00000+0  00000+0 0  9998",
+            "2 41866   0.0567  87.6540 0000987 263.2100   9.8700  1.00271234 36781");
+
         static SatData Sat(string name, string norad, string line1, string line2) => new SatData { name = name, privedexID = norad, noradID = norad,
             line1 = line1, line2 = line2, objectType = "PAY", planet = 2, groundFOV = 30, spaceFOV = 30 };
 
@@ -96,6 +99,22 @@ namespace Tests.Jobs
             Scene.LoadMain();
             Scene.RunUntil(() => SatelliteManager.Instance.Satellites.Count == 1);
             Assert.Equal("ISS (ZARYA)", Assert.Single(SatelliteManager.Instance.Satellites).Name);
+        }
+
+        [Fact]
+        public void KeplerianSearchFindsTheOrbitsInRangeThoughNoneIsTargeted()
+        {
+            Scene.LoadMain();
+            SatelliteManager.Instance.Load(Iss);
+            SatelliteManager.Instance.Load(Goes);
+            FrameRunner.Run(0.2f, 0.05f);
+            Execute("click sceneMenuToggle");
+            Execute("click enableSearch");
+            Execute("click filterKeplerian");
+            Execute("type semiMajorAxisMin 7000");
+
+            Assert.Equal(new[] { "GOES 16" }, Texts("SatelliteList/content/SceneObjectButton(Clone)/title"));
+            Assert.Equal("1 object", Text("satelliteResultsCount"));
         }
 
         [Fact]

@@ -236,6 +236,7 @@ namespace SceneManagement
                     
                 if (isBasicMatch && filterKeplerian.isOn)                
                 {
+                    sat.UpdateElements();
                     double[] keplerian = { sat.SemiMajor, sat.Eccentricity, sat.Inclination };
                     
                     for (int i = 0; i < orbitalElementsRanges.Length; i++)
