@@ -16,6 +16,11 @@ public class LaunchPatcher : MonoBehaviour
         if (Input.GetKeyDown(KeyCode.R))
         {
             FileInfo updateExeInfo = new FileInfo(Path.Combine(mainAppSubdirectory, $"Patcher/Patcher.exe"));
+            if (!updateExeInfo.Exists)
+            {
+                UnityEngine.Debug.Log("No patcher to start: " + updateExeInfo.FullName + " does not exist.");
+                return;
+            }
 
             ProcessStartInfo startInfo = new ProcessStartInfo(updateExeInfo.FullName)
             {

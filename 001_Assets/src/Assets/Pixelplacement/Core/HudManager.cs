@@ -95,6 +95,7 @@ public class HudManager : MonoBehaviour
 
 	public void ShowDownlinkingWindow(bool isVisible)
 	{
+		downlinkingWindow.gameObject.SetActive(isVisible);
 	}
 
 	public void SetCursorTarget(Transform obj)
