@@ -47,6 +47,7 @@ namespace Player
             login.SceneSelection = selection.gameObject;
             login.loadingwheel = SceneBuilder.Child(canvas, "LoadingWheel", typeof(Image), typeof(LoadingCircle)).GetComponent<Image>();
             login.mainloadingwheel = SceneBuilder.Child(canvas, "ThinkingWheel", typeof(Image), typeof(ThinkingCircle)).GetComponent<Image>();
+            SceneBuilder.Child(canvas, "Patcher", typeof(LaunchPatcher));
 
             GameObject quit = SceneBuilder.Child(canvas, "Quit", typeof(SplashQuit));
             var panel = SceneBuilder.Child<QuitFunction>(quit, "QuitPanel");

@@ -1,5 +1,4 @@
 // The Unity player's part (a stand-in): scene 2's windows of the areas that later jobs complete, as placeholders the core runs with.
-using EVRAFEN.Downlinking;
 using EVRAFEN.EntityContext;
 using EVRAFEN.ObjectCreation.Catalogue;
 using EVRAFEN.ObjectCreation.Custom;
@@ -37,11 +36,6 @@ namespace Player
         {
             Window<SatDiagnostics>("SatDiagnostics");
             Window<ExplodedView>("ExplodedView");
-        }
-
-        static void Downlinking()
-        {
-            Window<DownlinkingWindow>("DownlinkingWindow");
         }
     }
 }

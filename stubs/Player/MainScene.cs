@@ -44,6 +44,7 @@ namespace Player
             Notifications();
             Settings();
             Session();
+            InternetCheck();
 
             // Areas that later jobs complete: placeholders for now (MainScene.Windows.cs)
             SatelliteCatalogue();
