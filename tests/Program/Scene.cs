@@ -26,9 +26,9 @@ namespace Tests.Program
                 UnityEngine.Object.Destroy(root);
             }
             FrameRunner.Step(0f);
-            // The scripts subscribe to the program's static events (SatelliteManager.BeforeSatelliteDeleted...) once a run, never letting go:
-            // a new scene starts with them empty, as a new run does
-            foreach (Type type in typeof(SatelliteManager).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+
+            // The scripts' static events keep the destroyed objects of a scene loaded before: a test starts with none, as a run does
+            foreach (Type type in typeof(MainCanvas).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
             {
                 foreach (EventInfo e in type.GetEvents(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 {
