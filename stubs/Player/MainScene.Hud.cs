@@ -45,7 +45,9 @@ namespace Player
 
             var quit = SceneBuilder.Child<QuitFunction>(hud.gameObject, "Quit");
             SceneBuilder.Label(quit.gameObject, "Question", "Quit EVRAFEN?");
-            SceneBuilder.Button(quit.gameObject, "Yes", "Quit").onClick.AddPersistentListener(quit.CloseApp);
+            Button yes = SceneBuilder.Button(quit.gameObject, "Yes", "Quit");
+            yes.onClick.AddPersistentListener(quit.SaveApp);
+            yes.onClick.AddPersistentListener(quit.CloseApp);
             SceneBuilder.Button(quit.gameObject, "No", "Cancel").onClick.AddPersistentListener(() => quit.gameObject.SetActive(false));
             quit.gameObject.SetActive(false);
 
@@ -76,7 +78,8 @@ namespace Player
             GameObject nav = SceneBuilder.Child(panel.gameObject, "Navigation");
             foreach (string toggle in new[] { "sceneMenuToggle:Scene manager", "satelliteMenuToggle:Add satellite", "groundStationMenuToggle:Add ground station", "scienceMenuToggle:Science", "settingsMenuToggle:Settings" })
             {
-                Toggle(nav, toggle.Split(':')[0], toggle.Split(':')[1]).group = panel.GetComponent<ToggleGroup>();
+                // The scene manager's toggle stays out of the group that opening the scene manager turns off
+                Toggle(nav, toggle.Split(':')[0], toggle.Split(':')[1]).group = toggle.StartsWith("scene") ? null : panel.GetComponent<ToggleGroup>();
             }
             // A menu closes by its window's button too: all the toggles may be off
             panel.GetComponent<ToggleGroup>().allowSwitchOff = true;
