@@ -1,4 +1,5 @@
 // Stand-in for Unity's InputField and Dropdown: they hold their text, options and value, and fire their events when these change.
+// TextMesh Pro's TMP_InputField and TMP_Dropdown build on the same bases, with a TMP_Text in place of a Text.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -6,7 +7,8 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class InputField : Selectable, IPointerClickHandler
+    /// <summary>An input field showing its text in a <typeparamref name="TText"/> (InputField: Text; TMP_InputField: TMP_Text).</summary>
+    public abstract class InputFieldBase<TText> : Selectable, IPointerClickHandler where TText : Graphic
     {
         public enum ContentType
         {
@@ -27,9 +29,9 @@ namespace UnityEngine.UI
         {
         }
 
-        [SerializeField] string m_Text = "";
-        [SerializeField] Text m_TextComponent;
-        [SerializeField] Graphic m_Placeholder;
+        [SerializeField] protected string m_Text = "";
+        [SerializeField] protected TText m_TextComponent;
+        [SerializeField] protected Graphic m_Placeholder;
         [SerializeField] ContentType m_ContentType;
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] SubmitEvent m_OnSubmit = new SubmitEvent();
@@ -49,17 +51,20 @@ namespace UnityEngine.UI
                 m_Text = value;
                 if (m_TextComponent != null)
                 {
-                    m_TextComponent.text = m_ContentType == ContentType.Password ? new string('*', value.Length) : value;
+                    Show(m_ContentType == ContentType.Password ? new string('*', value.Length) : value);
                 }
                 m_OnValueChanged.Invoke(value);
             }
         }
 
-        public Text textComponent
+        public TText textComponent
         {
             get { return m_TextComponent; }
             set { m_TextComponent = value; }
         }
+
+        /// <summary>Puts the shown text into the text component.</summary>
+        protected abstract void Show(string shown);
 
         public Graphic placeholder
         {
@@ -109,7 +114,13 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Dropdown : Selectable
+    public class InputField : InputFieldBase<Text>
+    {
+        protected override void Show(string shown) => m_TextComponent.text = shown;
+    }
+
+    /// <summary>A drop-down showing its chosen option in a <typeparamref name="TText"/> (Dropdown: Text; TMP_Dropdown: TMP_Text).</summary>
+    public abstract class DropdownBase<TText> : Selectable where TText : Graphic
     {
         [Serializable]
         public class OptionData
@@ -135,7 +146,7 @@ namespace UnityEngine.UI
 
         [SerializeField] List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] int m_Value;
-        [SerializeField] Text m_CaptionText;
+        [SerializeField] protected TText m_CaptionText;
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
         public List<OptionData> options
@@ -148,7 +159,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public Text captionText
+        public TText captionText
         {
             get { return m_CaptionText; }
             set { m_CaptionText = value; }
@@ -210,8 +221,16 @@ namespace UnityEngine.UI
         {
             if (m_CaptionText != null)
             {
-                m_CaptionText.text = m_Value < m_Options.Count ? m_Options[m_Value].text : "";
+                Show(m_Value < m_Options.Count ? m_Options[m_Value].text : "");
             }
         }
+
+        /// <summary>Puts the chosen option's text into the caption.</summary>
+        protected abstract void Show(string caption);
+    }
+
+    public class Dropdown : DropdownBase<Text>
+    {
+        protected override void Show(string caption) => m_CaptionText.text = caption;
     }
 }
