@@ -59,11 +59,6 @@ namespace Player
             Window<SystemsAndCommandsWindow>("SystemsAndCommandsWindow");
         }
 
-        static void SpaceWeather()
-        {
-            Window<ApiWeatherScales>("SpaceWeather").gameObject.AddComponent<DataProcessor>();
-        }
-
         static void OrbitPlanning()
         {
             Window<TransferWindow>("TransferWindow");

@@ -267,6 +267,7 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
                     TMP_Dropdown d => Choice(d.value, d.options.Select(o => o.text)),
                     Text t when t.text.Length > 0 => Quote(t.text, limit),
                     TMP_Text t when (t.text ?? "").Length > 0 => Quote(t.text, limit),
+                    ParticleSystem p => p.isPlaying ? "[particles playing]" : "[particles]",
                     _ => null
                 };
                 if (shown != null)

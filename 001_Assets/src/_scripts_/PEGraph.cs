@@ -327,6 +327,7 @@ public class PEGraph : MonoBehaviour
 	void ConvertDataToPixels()
 	{
 		double timeScaleFactor = peUTCPlot.Last().Subtract(peUTCPlot.First()).TotalMinutes;
+		utcScale = LAw2 / timeScaleFactor;
 		
 		utcScaled = new int[peUTCPlot.Count()];
 		
@@ -540,7 +541,7 @@ public class PEGraph : MonoBehaviour
 		long dummy;
 		for (int i=0; i<xCoordsText.Length; i++)
 		{
-			dummy = (long)((ticks2 - ticks1) / LAw2 * (xCoordsTransform[2*i+2].position.x - LAstartx2) + ticks1);
+			dummy = (long)((double)(ticks2 - ticks1) / LAw2 * (xCoordsTransform[2*i+2].position.x - LAstartx2) + ticks1);
 			
 			xCoordsText[i].text = new DateTime(dummy).ToString("HH:mm");
 		}
@@ -904,7 +905,7 @@ public class PEGraph : MonoBehaviour
 		LAstartY = linesArea.transform.position.y - LAheight/2;
 		
 		Vector3 pos = linesArea2.transform.position;
-		pos.x = LAstartX2Initial + (LAwidth/2) - (zoomHorizontalScrollBar.value) * (LAw2 - LAwidth);
+		pos.x = LAstartX2Initial - (zoomHorizontalScrollBar.value) * (LAw2 - LAwidth);
 		linesArea2.transform.position = pos;
 		
 		
@@ -978,7 +979,8 @@ public class PEGraph : MonoBehaviour
 		
 		if (togIsOn)
 		{
-			DP.ReadFilePE();
+			IEnumerator reading = DP.ReadFilePE();
+			while (reading.MoveNext()) { }
 		}
 		
 		ExtractData(0, 0);

@@ -60,7 +60,17 @@ namespace UnityEngine
                 case Coroutine c:
                     return c.done;
                 case CustomYieldInstruction custom:
-                    return !custom.keepWaiting;
+                    try
+                    {
+                        return !custom.keepWaiting;
+                    }
+                    catch (Exception e)
+                    {
+                        // As in Unity, an exception while the instruction is polled ends the coroutine
+                        Debug.LogException(e);
+                        Stop();
+                        return false;
+                    }
                 case AsyncOperation op:
                     return op.isDone;
                 default:

@@ -1,6 +1,9 @@
 // Stand-in for Unity's rendering types: meshes, renderers, materials, shaders, textures and sprites hold their data and draw nothing.
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 
 namespace UnityEngine
 {
@@ -291,7 +294,7 @@ namespace UnityEngine
         RGBA32 = 4
     }
 
-    /// <summary>A texture whose pixels are kept in memory; PNG encoding is not done.</summary>
+    /// <summary>A texture whose pixels are kept in memory and encoded as PNG.</summary>
     public sealed class Texture2D : Texture
     {
         Color[] pixels;
@@ -326,8 +329,62 @@ namespace UnityEngine
         {
         }
 
-        /// <summary>An empty array: there is no image codec here.</summary>
-        public byte[] EncodeToPNG() => new byte[0];
+        /// <summary>The pixels as a PNG image: 8-bit RGBA, Unity's bottom-up rows written top row first.</summary>
+        public byte[] EncodeToPNG()
+        {
+            var raw = new MemoryStream();
+            for (int y = height - 1; y >= 0; y--)
+            {
+                raw.WriteByte(0);
+                for (int x = 0; x < width; x++)
+                {
+                    Color c = pixels[y * width + x];
+                    foreach (float channel in new[] { c.r, c.g, c.b, c.a })
+                    {
+                        raw.WriteByte((byte)Mathf.RoundToInt(Mathf.Clamp01(channel) * 255));
+                    }
+                }
+            }
+            var data = new MemoryStream();
+            using (var zlib = new ZLibStream(data, CompressionLevel.Optimal, true))
+            {
+                raw.WriteTo(zlib);
+            }
+            var header = new byte[13];
+            BinaryPrimitives.WriteInt32BigEndian(header, width);
+            BinaryPrimitives.WriteInt32BigEndian(header.AsSpan(4), height);
+            header[8] = 8;
+            header[9] = 6;
+            var png = new MemoryStream();
+            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+            PngChunk(png, "IHDR", header);
+            PngChunk(png, "IDAT", data.ToArray());
+            PngChunk(png, "IEND", new byte[0]);
+            return png.ToArray();
+        }
+
+        /// <summary>Writes a PNG chunk: length, type, data and the CRC-32 of type and data.</summary>
+        static void PngChunk(Stream png, string type, byte[] data)
+        {
+            var word = new byte[4];
+            BinaryPrimitives.WriteInt32BigEndian(word, data.Length);
+            png.Write(word);
+            byte[] typeAndData = new byte[4 + data.Length];
+            System.Text.Encoding.ASCII.GetBytes(type, 0, 4, typeAndData, 0);
+            data.CopyTo(typeAndData, 4);
+            png.Write(typeAndData);
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in typeAndData)
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++)
+                {
+                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+                }
+            }
+            BinaryPrimitives.WriteUInt32BigEndian(word, ~crc);
+            png.Write(word);
+        }
     }
 
     public sealed class RenderTexture : Texture

@@ -30,11 +30,14 @@ public class ApiWeatherScales : ApiHandler
                 StartCoroutine(RefreshAccessToken());
             else
             { 
-                StartCoroutine(ApiRetrieveSpwxStatus());
+                yield return StartCoroutine(ApiRetrieveSpwxStatus());
 
                 RCurrent.color = HazardScaleColors[ProcessRadioHazard(CurrentWeather.r_hazard)];
                 SCurrent.color = HazardScaleColors[ProcessSolarHazard(CurrentWeather.s_hazard)];
                 GCurrent.color = HazardScaleColors[ProcessGeomagHazard(CurrentWeather.g_hazard)];
+                RMax.color = HazardScaleColors[ProcessRadioHazard(CurrentWeather.r_hazard_max)];
+                SMax.color = HazardScaleColors[ProcessSolarHazard(CurrentWeather.s_hazard_max)];
+                GMax.color = HazardScaleColors[ProcessGeomagHazard(CurrentWeather.g_hazard_max)];
             }
             if (ApiHandler.RefreshNeeded || !ApiHandler.LoggedIn)
                 yield return delay2;

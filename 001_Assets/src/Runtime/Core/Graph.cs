@@ -597,6 +597,11 @@ public class Graph : MonoBehaviour
             string newPath = "ftp://ftp.swpc.noaa.gov/pub/lists/xray/" + GraphDay.ToString("yyyyMMdd") + "_Gs_xr_1m.txt";
             Debug.Log("Downloading data from: " + newPath);
             DP.ReadFileOnline(newPath);
+            if (DP.textfile == null)
+            {
+                SetError("No internet connection: the X-ray data can't be downloaded.");
+                return;
+            }
             StartCoroutine(WaitForDownload(iShortX));
             StartCoroutine(DrawGraphLine());
         }

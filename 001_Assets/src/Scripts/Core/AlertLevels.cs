@@ -211,7 +211,8 @@ public class AlertLevels : MonoBehaviour
     public void GetValue()
     {
         // Update public variables with dailyAlert levels
-        DP.ReadFileAL();
+        IEnumerator reading = DP.ReadFileAL();
+        while (reading.MoveNext()) { }
         
         // Update box graph val
         badgeValues[0] = geoTimeValues[numLines - 1];

@@ -189,6 +189,7 @@ public class DataProcessor : MonoBehaviour
         if (InternetConnection())
         {
             textfile = UnityWebRequest.Get(theURL);
+            textfile.SendWebRequest();
         }
         else
         {

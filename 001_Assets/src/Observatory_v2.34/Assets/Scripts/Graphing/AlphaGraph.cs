@@ -404,7 +404,7 @@ public class AlphaGraph : MonoBehaviour{
 		xMinValue = alphaUTCArray.Min().Ticks;
 		xMaxValue = alphaUTCArray.Max().Ticks;
 		for (int i = 0; i < xCoordsText.Length; i++){
-			long xCoordValueNumber = (long)((((xMaxValue - xMinValue) / LAw2) * (xCoordsTransform[(i * 2) + 2].position.x - LAstartx2)) + xMinValue);
+			long xCoordValueNumber = (long)((((double)(xMaxValue - xMinValue) / LAw2) * (xCoordsTransform[(i * 2) + 2].position.x - LAstartx2)) + xMinValue);
 			xCoordsText[i].text = new DateTime(xCoordValueNumber).ToString("HH:mm");
 		}
 
@@ -669,7 +669,8 @@ public class AlphaGraph : MonoBehaviour{
 		dataPointRedDots[i].SetActive(showLine); //Toggles whether to show the red dot that indicates where the data point is
 
 		if (showLine){
-			DP.ReadFileAlpha();
+			IEnumerator reading = DP.ReadFileAlpha();
+			while (reading.MoveNext()) { }
 		}
 		ExtractData(0, 0);
 		DrawDataLine();
