@@ -38,14 +38,6 @@ namespace Player
             Window<global::SceneManagement.SceneManager>("SceneManager");
         }
 
-        static void Telemetry()
-        {
-            Window<EVRAFEN.Telemetry.TelemetryWindow>("TelemetryWindow");
-            Window<TelemetryDetailsWindow>("TelemetryDetailsWindow");
-            Window<WidgetLayout>("WidgetLayout");
-            Window<SystemsAndCommandsWindow>("SystemsAndCommandsWindow");
-        }
-
         static void OrbitPlanning()
         {
             Window<TransferWindow>("TransferWindow");
@@ -56,12 +48,6 @@ namespace Player
         static void MeasureMode()
         {
             SceneBuilder.Child<MeasureModeManager>(managers, "MeasureModeManager");
-        }
-
-        static void Diagnostics()
-        {
-            Window<SatDiagnostics>("SatDiagnostics");
-            Window<ExplodedView>("ExplodedView");
         }
 
         static void Downlinking()

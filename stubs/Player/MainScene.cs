@@ -99,7 +99,6 @@ namespace Player
             GameObject right = SceneBuilder.Child(dialogs, "DialogRight");
             SceneBuilder.Child(right, "RightUpperContentHolder");
             SceneBuilder.Button(right, "RightUpperFullScreenBtn", "Full screen");
-            dialogs.SetActive(false);
             GameObject fullScreen = SceneBuilder.Child(canvas, "FullScreenHolder");
             SceneBuilder.Child(fullScreen, "FullScreenContentHolder");
             SceneBuilder.Button(fullScreen, "RightUpperRestoreBtn", "Restore");
