@@ -16,44 +16,39 @@ namespace Player
         // The layer ExplodedViewCamera's clicks select parts on
         const int PartLayer = 15;
 
-        /// <summary>The telemetry windows: WidgetLayout (its toolbar, which TelemetryWindow hides, and the grid the pinned widgets go in),
-        /// TelemetryWindow with the pinned-telemetry panel (the grid, layout save and load, maximise) and the graph prefab, the details
-        /// settings with the system panel and item prefabs, and the systems and commands list in the left sidebar.</summary>
+        /// <summary>The pinned-telemetry window (WidgetLayout with its toolbar and the grid the pinned widgets go in, the layout's save and
+        /// load buttons, maximise and close, and the details settings), hidden until an item is pinned; TelemetryWindow, which shows and
+        /// hides it, with the graph prefab; TelemetryDetailsWindow with the system panel and item prefabs; the systems and commands list
+        /// in the left sidebar.</summary>
         static void Telemetry()
         {
-            // WidgetLayout wakes before the windows that read its Instance
-            var layout = Window<WidgetLayout>("WidgetLayout", true);
-            GameObject toolbar = layout.gameObject;
-            SceneBuilder.Child<TextMeshProUGUI>(toolbar, "timestampText");
-            Toggle(toolbar, "useScientificNotationToggle", "Scientific notation");
-            Toggle(toolbar, "roundPrecisionToggle", "Round to 3 decimals");
-            SceneBuilder.Child<TextMeshProUGUI>(SceneBuilder.Button(toolbar, "toggleLayoutBtn", "").gameObject, "toggleLayoutBtnLabel");
-            SceneBuilder.Button(toolbar, "clearAllTelemetryDetails", "Clear all");
-
-            var telemetry = Window<TelemetryWindow>("TelemetryWindow", true);
-            GameObject go = telemetry.gameObject;
-            go.AddComponent<GraphicRaycaster>();
-            go.AddComponent<PanelCursorHandler>();
-            go.AddComponent<DynamicPanelsCanvas>();
-            GameObject main = SceneBuilder.Child(go, "mainWindow", typeof(Image));
+            // TelemetryWindow's main window is WidgetLayout's, which wakes first (TelemetryWindow reads its Instance, then hides it)
+            var layout = Window<WidgetLayout>("PinnedTelemetry", true);
+            GameObject main = layout.gameObject;
+            main.AddComponent<Image>();
             SceneBuilder.Label(main, "Title", "Pinned telemetry");
+            SceneBuilder.Child<TextMeshProUGUI>(main, "timestampText");
+            SceneBuilder.Child<TextMeshProUGUI>(SceneBuilder.Button(main, "toggleLayoutBtn", "").gameObject, "toggleLayoutBtnLabel");
+            SceneBuilder.Button(main, "clearAllTelemetryDetails", "Clear all");
+            SceneBuilder.Child(main, "activeEditBkg", typeof(Image));
             SceneBuilder.Button(main, "loadPinnedTelemetryLayoutBtn", "Load layout");
             SceneBuilder.Button(main, "savePinnedTelemetryLayoutBtn", "Save layout");
             SceneBuilder.Button(main, "maximizeButton", "Maximise");
             SceneBuilder.Button(main, "restoreSizeButton", "Restore");
             SceneBuilder.Button(main, "closeButton", "Close");
             SceneBuilder.Child(main, "loadingCircle", typeof(Image)).SetActive(false);
-            GameObject grid = SceneBuilder.Child(main, "WidgetGrid", typeof(Image));
+            GameObject grid = SceneBuilder.Child(main, "widgetLayout", typeof(Image));
             ((RectTransform)grid.transform).sizeDelta = new Vector2(1200, 700);
-            SceneBuilder.Set(layout, "widgetLayout", grid.transform);
             SceneBuilder.Set(layout, "gridBkg", grid.GetComponent<Image>());
-            SceneBuilder.Set(telemetry, "chartGraphPrefab", TelemetryGraphPrefab());
 
+            // The details settings, whose toggles WidgetLayout shares
             var details = SceneBuilder.Child<TelemetryDetailsWindow>(main, "TelemetryDetailsWindow");
             GameObject settings = details.gameObject;
             Toggle(settings, "useScientificNotationToggle", "Scientific notation");
             Toggle(settings, "roundPrecisionToggle", "Round to 3 decimals");
-            SceneBuilder.Child<TextMeshProUGUI>(settings, "timestampText");
+            SceneBuilder.Set(layout, "useScientificNotationToggle", settings.transform.Find("useScientificNotationToggle").GetComponent<Toggle>());
+            SceneBuilder.Set(layout, "roundPrecisionToggle", settings.transform.Find("roundPrecisionToggle").GetComponent<Toggle>());
+            SceneBuilder.Set(details, "timestampText", main.transform.Find("timestampText").GetComponent<TextMeshProUGUI>());
             GameObject range = SceneBuilder.Child(settings, "expectedUpdateRange", typeof(DateTimeSelection.TimeSpanSelector));
             SceneBuilder.Label(range, "Label", "Expected update within (d h m s)");
             foreach (string field in new[] { "dayInput", "hourInput", "minuteInput", "secondInput" })
@@ -65,6 +60,18 @@ namespace Player
             SceneBuilder.Child(settings, "loadingCircle", typeof(Image)).SetActive(false);
             SceneBuilder.Set(details, "detailsPanelHolder", grid.transform);
             SceneBuilder.Set(details, "telemetryDetailsPanelPrefab", DetailsPanelPrefab());
+
+            var telemetry = Window<TelemetryWindow>("TelemetryWindow", true);
+            telemetry.gameObject.AddComponent<GraphicRaycaster>();
+            telemetry.gameObject.AddComponent<PanelCursorHandler>();
+            telemetry.gameObject.AddComponent<DynamicPanelsCanvas>();
+            SceneBuilder.Set(telemetry, "mainWindow", main);
+            foreach (string field in new[] { "loadPinnedTelemetryLayoutBtn", "savePinnedTelemetryLayoutBtn", "maximizeButton", "restoreSizeButton", "closeButton" })
+            {
+                SceneBuilder.Set(telemetry, field, main.transform.Find(field).GetComponent<Button>());
+            }
+            SceneBuilder.Set(telemetry, "loadingCircle", main.transform.Find("loadingCircle").gameObject);
+            SceneBuilder.Set(telemetry, "chartGraphPrefab", TelemetryGraphPrefab());
 
             SystemsAndCommands();
         }

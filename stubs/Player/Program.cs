@@ -33,6 +33,7 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
   slider <path> <value>         set a slider
   dropdown <path> <index|text>  choose a dropdown option
   key <KeyCode>                 press a key for one frame
+  hover <path>                  move the pointer over an object (pointer enter; the objects it leaves get pointer exit)
   answer <file path>            answer the open file dialog with a path
   cancel                        cancel the open file dialog
   run <seconds>                 run frames for that long
@@ -122,6 +123,8 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
                         }
                         Input.PressKey(key);
                         return $"Pressed {key} for the next frame.";
+                    case "hover":
+                        return Hover(Find(Next(ref rest)));
                     case "answer":
                         return FileDialog.Answer(rest.Trim('"'));
                     case "cancel":
@@ -268,6 +271,8 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
                     Text t when t.text.Length > 0 => Quote(t.text, limit),
                     TMP_Text t when (t.text ?? "").Length > 0 => Quote(t.text, limit),
                     ParticleSystem p => p.isPlaying ? "[particles playing]" : "[particles]",
+                    ChartAndGraph.GraphChartBase g => "[chart " + string.Join(", ", g.DataSource.Categories.Select(c => $"{c.Key}: {c.Value.Points.Count} points"
+                        + (c.Value.Points.Count > 0 ? $" {c.Value.Points.Min(p => p.Y).ToString("G4", CultureInfo.InvariantCulture)}..{c.Value.Points.Max(p => p.Y).ToString("G4", CultureInfo.InvariantCulture)}" : ""))) + "]",
                     _ => null
                 };
                 if (shown != null)
@@ -310,6 +315,37 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
                 return $"Clicked {PathOf(t.gameObject)}" + (toggle != null ? $" (now {(toggle.isOn ? "on" : "off")})." : ".");
             }
             return $"{PathOf(go)} has nothing to click.";
+        }
+
+        /// <summary>The objects under the pointer: the last hovered one and its parents.</summary>
+        static List<GameObject> hovered = new List<GameObject>();
+
+        /// <summary>Moves the pointer over the object: the hovered objects it leaves get pointer exit, it and its parents that the pointer
+        /// was not over yet get pointer enter, as Unity's event system sends them.</summary>
+        static string Hover(GameObject go)
+        {
+            var over = new List<GameObject>();
+            for (Transform t = go.transform; t != null; t = t.parent)
+            {
+                over.Add(t.gameObject);
+            }
+            var data = new PointerEventData(EventSystem.current) { pointerEnter = go };
+            foreach (GameObject left in hovered.Where(h => h != null && !over.Contains(h)))
+            {
+                foreach (IPointerExitHandler handler in left.GetComponents<IPointerExitHandler>())
+                {
+                    handler.OnPointerExit(data);
+                }
+            }
+            foreach (GameObject entered in over.Where(o => !hovered.Contains(o)))
+            {
+                foreach (IPointerEnterHandler handler in entered.GetComponents<IPointerEnterHandler>())
+                {
+                    handler.OnPointerEnter(data);
+                }
+            }
+            hovered = over;
+            return $"Pointer over {PathOf(go)}.";
         }
 
         /// <summary>Types the text into the input field (its value-changed event fires on a change), then submits it and ends the edit.</summary>

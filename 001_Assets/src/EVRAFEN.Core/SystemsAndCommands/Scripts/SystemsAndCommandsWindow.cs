@@ -268,6 +268,12 @@ public class SystemsAndCommandsWindow : MonoBehaviour
 	private void SystemOrCommandSelected(HierarchyItem hierarchyItem)
 	{
 		if (hierarchyItem.GetType() == typeof(HierarchyParent)) ToggleActiveParents(hierarchyItem.Name);
+		else if (hierarchyItem is HierarchyTelemetry telemetryItem)
+		{
+			var telemetryWindow = FindObjectOfType<Telemetry.TelemetryWindow>();
+			telemetryWindow.ToggleWindowVisibility(true);
+			telemetryWindow.PinTelemetryItem(CurrentSatellite, telemetryItem.Metadata);
+		}
 	}
 
 	private void SystemOrCommandAdded(HierarchyItem hierarchyItem)

@@ -11,7 +11,7 @@ public class TelemetryDetailsWindow : MonoBehaviour
 {
     public static TelemetryDetailsWindow Instance;
 
-    private TelemetryWindow telemetryWindow;
+    [SerializeField] private TelemetryWindow telemetryWindow;
 
     [SerializeField] private Toggle useScientificNotationToggle;
     [SerializeField] private Toggle roundPrecisionToggle;

@@ -403,6 +403,11 @@ namespace EVRAFEN.Telemetry
                 return TelemetryData.NominalStatus.Nominal;
             }
 
+            foreach (var metadata in metadataForCADPart)
+            {
+                DetermineTelemetryItemHealth(GetTelemetryItemDataByMetadata(satID, metadata), metadata);
+            }
+
             return DetermineCADPartHealth(metadataForCADPart);
         }
 

@@ -99,6 +99,7 @@ namespace EVRAFEN.Telemetry
 
             closeButton.onClick.AddListener(() =>
             {
+                ToggleWindowVisibility(false);
             });
             widgetWindow.OnWidgetRemoved += RemoveGraph;
             widgetWindow.gameObject.SetActive(false);
@@ -367,7 +368,7 @@ namespace EVRAFEN.Telemetry
             graphProperties.Add(newGraph.Properties);
             newGraph.ZoomAutoCalculate();
             newGraph.ZoomToNominalRange();
-            Widget newWidget = widgetWindow.AddWidget(newGraph.gameObject, setPositionAndSize, layout);
+            Widget newWidget = widgetWindow.AddWidget(newGraph.gameObject, setPositionAndSize, layout, false);
             UpdateGraphSize(newWidget, newWidget.GetSize());
             newWidget.OnWidgetResize += UpdateGraphSize;
             SortGraphs();
