@@ -30,7 +30,7 @@ namespace Player
 
             var status = SceneBuilder.Child<PrivedexConnectionTest>(canvas, "ServerStatus");
             status.gameObject.AddComponent<Text>();
-            SceneBuilder.Child(SceneBuilder.Child(status.gameObject, "Icon", typeof(Image)), "Unreachable", typeof(Image));
+            SceneBuilder.Label(SceneBuilder.Child(status.gameObject, "Icon", typeof(Image)), "Unreachable", "\u2715");
             status.privedexGood = "EVRAFEN server reachable";
             status.privedexBad = "EVRAFEN server unreachable";
             SceneBuilder.Set(status, "urlToTest", "/");
@@ -47,6 +47,7 @@ namespace Player
             login.SceneSelection = selection.gameObject;
             login.loadingwheel = SceneBuilder.Child(canvas, "LoadingWheel", typeof(Image), typeof(LoadingCircle)).GetComponent<Image>();
             login.mainloadingwheel = SceneBuilder.Child(canvas, "ThinkingWheel", typeof(Image), typeof(ThinkingCircle)).GetComponent<Image>();
+            SceneBuilder.Child(canvas, "Patcher", typeof(LaunchPatcher));
 
             GameObject quit = SceneBuilder.Child(canvas, "Quit", typeof(SplashQuit));
             var panel = SceneBuilder.Child<QuitFunction>(quit, "QuitPanel");

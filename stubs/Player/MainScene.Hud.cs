@@ -1,4 +1,4 @@
-// The Unity player's part (a stand-in): scene 2's HUD: the top navigation, info window, target cursor, mini map, loading bar, quit panel and control panel.
+// The Unity player's part (a stand-in): scene 2's HUD: the top navigation, info window, target cursor, tooltips, mini map, loading bar, quit panel and control panel.
 using EVRAFEN;
 using UnityEngine;
 using UnityEngine.UI;
@@ -7,7 +7,7 @@ namespace Player
 {
     public static partial class MainScene
     {
-        /// <summary>HudManager with its top navigation, the info window (its tabs are the satellite area's), the target cursor and the quit panel;
+        /// <summary>HudManager with its top navigation, the info window (its tabs are the satellite area's), the target cursor, the tooltip box and the quit panel;
         /// the mini map with the ground trace; the loading bar.</summary>
         static void Hud()
         {
@@ -36,9 +36,18 @@ namespace Player
             cursor.gameObject.AddComponent<Image>();
             cursor.gameObject.SetActive(false);
 
+            // The tooltip box that TooltipManager shows over an object with a Tooltip that the pointer rests on
+            var tooltips = SceneBuilder.Child<TooltipManager>(canvas, "Tooltips");
+            tooltips.tooltipBoxCanvas = tooltips.gameObject.AddComponent<Canvas>();
+            tooltips.tooltipBox = SceneBuilder.Child<Image>(tooltips.gameObject, "tooltipBox");
+            tooltips.tooltipTextField = SceneBuilder.Label(tooltips.gameObject, "tooltipTextField", "");
+            tooltips.tooltipTextField.font = new Font();
+
             var quit = SceneBuilder.Child<QuitFunction>(hud.gameObject, "Quit");
             SceneBuilder.Label(quit.gameObject, "Question", "Quit EVRAFEN?");
-            SceneBuilder.Button(quit.gameObject, "Yes", "Quit").onClick.AddPersistentListener(quit.CloseApp);
+            Button yes = SceneBuilder.Button(quit.gameObject, "Yes", "Quit");
+            yes.onClick.AddPersistentListener(quit.SaveApp);
+            yes.onClick.AddPersistentListener(quit.CloseApp);
             SceneBuilder.Button(quit.gameObject, "No", "Cancel").onClick.AddPersistentListener(() => quit.gameObject.SetActive(false));
             quit.gameObject.SetActive(false);
 
@@ -69,8 +78,11 @@ namespace Player
             GameObject nav = SceneBuilder.Child(panel.gameObject, "Navigation");
             foreach (string toggle in new[] { "sceneMenuToggle:Scene manager", "satelliteMenuToggle:Add satellite", "groundStationMenuToggle:Add ground station", "scienceMenuToggle:Science", "settingsMenuToggle:Settings" })
             {
-                Toggle(nav, toggle.Split(':')[0], toggle.Split(':')[1]).group = panel.GetComponent<ToggleGroup>();
+                // The scene manager's toggle stays out of the group that opening the scene manager turns off
+                Toggle(nav, toggle.Split(':')[0], toggle.Split(':')[1]).group = toggle.StartsWith("scene") ? null : panel.GetComponent<ToggleGroup>();
             }
+            // A menu closes by its window's button too: all the toggles may be off
+            panel.GetComponent<ToggleGroup>().allowSwitchOff = true;
             SceneBuilder.Button(panel.gameObject, "statusButton", "Status").gameObject.AddComponent<Tooltip>();
 
             GameObject satellites = Menu(panel.gameObject, "AddSatelliteMenu", "addSatelliteMenuCloseButton", "addSatelliteFromCatalogueButton:From catalogue",

@@ -14,6 +14,9 @@ namespace Player
         // The layer the camera tells satellites by
         const int SatelliteLayer = 9;
 
+        /// <summary>The satellite that SatelliteManager copies, for the areas that add their parts to it.</summary>
+        static GameObject satelliteTemplate;
+
         /// <summary>The satellite catalogue (ControlPanel's "From catalogue"): search by name or NORAD id, sort, type filters, the list,
         /// the chosen satellite's elements and TLE with its update, the model choice and the add button.</summary>
         static void SatelliteCatalogue()
@@ -106,17 +109,18 @@ namespace Player
             SceneBuilder.Button(ephemeris.gameObject, "createButton", "Create");
 
             SatelliteTab();
-            SceneBuilder.Set(satelliteManager, "template", SatelliteTemplate());
+            SceneBuilder.Set(satelliteManager, "template", satelliteTemplate = SatelliteTemplate());
             satelliteManager.SatelliteModels = new[] { SceneBuilder.Prefab("ACE") };
         }
 
-        /// <summary>The inactive satellite that SatelliteManager copies (named as Hohmann expects): child 0 the ground sensor, child 1 the
-        /// space sensor (each holding its FOV cone), child 2 the engine's exhaust, and the velocity and longitude-drift vectors.</summary>
+        /// <summary>The inactive satellite that SatelliteManager copies (named as Hohmann expects), kept out of the scene's links: child 0 the
+        /// ground sensor, child 1 the space sensor (each holding its FOV cone), child 2 the engine's exhaust, and the velocity and longitude-drift vectors.</summary>
         static GameObject SatelliteTemplate()
         {
-            GameObject template = SceneBuilder.Child(satelliteManager.gameObject, "_SatelliteTemplate", typeof(Satellite), typeof(Hohmann));
+            GameObject template = SceneBuilder.Prefab("_SatelliteTemplate", typeof(Satellite), typeof(Hohmann));
             template.layer = SatelliteLayer;
             template.SetActive(false);
+            var satellite = template.GetComponent<Satellite>();
             foreach (string sensor in new[] { "GroundSensor", "SpaceSensor" })
             {
                 SceneBuilder.Child(SceneBuilder.Child(template, sensor), sensor + "Cone", typeof(MeshFilter), typeof(MeshRenderer), typeof(FOVCone));
@@ -128,14 +132,16 @@ namespace Player
                 GameObject holder = SceneBuilder.Child(line, "vectorHolder");
                 SceneBuilder.Child(holder, "vector", typeof(LineRenderer));
                 SceneBuilder.Child(holder, "vectorEnd");
+                SceneBuilder.Set(satellite, vector, line.GetComponent<VectorLine3dObject>());
             }
             var hohmann = template.GetComponent<Hohmann>();
-            template.GetComponent<Satellite>().hohmannCalcs = hohmann;
+            satellite.hohmannCalcs = hohmann;
             Transform maneuvers = Get<HudManager>().transform.Find("InfoWindow/SatelliteTab/ManeuversTab");
             hohmann.ManeuversTab = maneuvers.gameObject;
-            foreach (Transform control in maneuvers.GetChild(1))
+            foreach (string name in new[] { "Heading", "SelectTargetBtn", "DockingManeuverBtn", "OffsetSlider", "CustomizeSlider", "FrequencySlider" })
             {
-                SceneBuilder.Set(hohmann, control.name, control.GetComponent<Selectable>() ?? (Component)control.GetComponent<Text>());
+                Transform control = maneuvers.GetChild(1).Find(name);
+                SceneBuilder.Set(hohmann, name, control.GetComponent<Selectable>() ?? (Component)control.GetComponent<Text>());
             }
             return template;
         }

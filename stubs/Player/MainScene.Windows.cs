@@ -1,5 +1,4 @@
 // The Unity player's part (a stand-in): scene 2's windows of the areas that later jobs complete, as placeholders the core runs with.
-using EVRAFEN.Downlinking;
 using EVRAFEN.EntityContext;
 using EVRAFEN.ObjectCreation.Catalogue;
 using EVRAFEN.ObjectCreation.Custom;
@@ -15,44 +14,5 @@ namespace Player
     /// </summary>
     public static partial class MainScene
     {
-        static void GroundStations()
-        {
-            Window<AddGSCatalogue>("AddGSCatalogue");
-            Window<AddCustomGS>("AddCustomGS");
-        }
-
-        static void Science()
-        {
-            Window<AsteroidPanel>("AsteroidPanel");
-            Window<StarFieldManager>("StarFieldManager");
-        }
-
-        static void Overpasses()
-        {
-            Window<OverPassInfo>("OverPassInfo");
-            Window<OverPassController>("OverPassController").gameObject.AddComponent<ApiOverpass>();
-        }
-
-        static void SceneManagement()
-        {
-            Window<global::SceneManagement.SceneManager>("SceneManager");
-        }
-
-        static void OrbitPlanning()
-        {
-            Window<TransferWindow>("TransferWindow");
-            Window<RangeFanWindow>("RangeFanWindow");
-            Window<OrbitPlannerWindow>("OrbitPlannerWindow");
-        }
-
-        static void MeasureMode()
-        {
-            SceneBuilder.Child<MeasureModeManager>(managers, "MeasureModeManager");
-        }
-
-        static void Downlinking()
-        {
-            Window<DownlinkingWindow>("DownlinkingWindow");
-        }
     }
 }

@@ -43,6 +43,8 @@ namespace Player
             TimeArea();
             Notifications();
             Settings();
+            Session();
+            InternetCheck();
 
             // Areas that later jobs complete: placeholders for now (MainScene.Windows.cs)
             SatelliteCatalogue();
@@ -65,18 +67,19 @@ namespace Player
         /// <summary>The roots, in Awake order, the managers, the main camera and MainCanvas's own layout.</summary>
         static void Core()
         {
-            SceneBuilder.Root("EventSystem", typeof(EventSystem));
+            // Singletons first: the scripts read Singletons.Instance in their Awake
+            SceneBuilder.Root("EventSystem", typeof(EventSystem), typeof(Singletons));
 
             canvas = SceneBuilder.Root("MainCanvas", typeof(Canvas), typeof(GraphicRaycaster), typeof(MainCanvas));
             mainCanvas = canvas.GetComponent<MainCanvas>();
             Layout();
 
-            managers = SceneBuilder.Root("Managers", typeof(Singletons), typeof(JulianDate), typeof(HotkeyManager), typeof(UIViewportDetection));
+            managers = SceneBuilder.Root("Managers", typeof(JulianDate), typeof(HotkeyManager), typeof(UIViewportDetection));
             SceneBuilder.Child(managers, "LineManager", typeof(LineManager));
             var markers = SceneBuilder.Child<SceneObjectManager>(managers, "SceneObjectManager");
             markers.SceneObjectMarkerPrefab = MarkerPrefab();
 
-            // SatelliteManager keeps its object across scene loads (DontDestroyOnLoad): a root of its own
+            // SatelliteManager, made first for the areas to reach; Wire puts it in the solar system
             satelliteManager = SceneBuilder.Root("SatelliteManager", typeof(SatelliteManager)).GetComponent<SatelliteManager>();
 
             solarSystem = SceneBuilder.Root("SolarSystem", typeof(PlanetManager));
@@ -144,6 +147,8 @@ namespace Player
             camera.PlanetTransform = earth;
             camera.SolarSystem = solarSystem.transform;
             SceneBuilder.Set(satelliteManager, "Planets", solarSystem.transform);
+            // The satellites' solar system is SatelliteManager's parent, whose scale is the camera's zoom: it sits there, after the planets
+            satelliteManager.transform.SetParent(solarSystem.transform, false);
             SceneBuilder.Set(Get<GroundStationManager>(), "Planets", solarSystem.transform);
             Get<TargetCursor>().Target = earth;
             Get<EquatorialPlane>().target = earth;

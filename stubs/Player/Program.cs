@@ -25,15 +25,17 @@ namespace Player
         const float FrameTime = 1f / 60f;
 
         const string Help = @"Commands (a path is /-separated object names from a root, e.g. Canvas/SceneSelection/SolarSystem,
-or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
+or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named objects; quote a path that holds spaces):
   tree [path]                   the active objects, indented, with what they show
-  click <path>                  click a button, toggle or other click handler (or the first one above the object)
+  click <path> [right|middle]   click a button, toggle or other click handler (or the first one above the object)
   type <path> <text>            type into an input field and press Enter (value changed, submit, end edit)
   toggle <path> on|off          set a toggle
   slider <path> <value>         set a slider
   dropdown <path> <index|text>  choose a dropdown option
   key <KeyCode>                 press a key for one frame
-  hover <path>                  move the pointer over an object (pointer enter; the objects it leaves get pointer exit)
+  mouse <x> <y> | mouse <path>  move the pointer to a screen point, or onto an object as the main camera sees it
+  hover [path]                  put the pointer over an object (UI raycasts find it, pointer-enter handlers hear it), or off the screen
+  scroll <clicks>               turn the mouse wheel for one frame (up is positive)
   answer <file path>            answer the open file dialog with a path
   cancel                        cancel the open file dialog
   run <seconds>                 run frames for that long
@@ -107,7 +109,7 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
                     case "tree":
                         return Tree(rest.Length == 0 ? null : Find(Next(ref rest)));
                     case "click":
-                        return Click(Find(Next(ref rest)));
+                        return Click(Find(Next(ref rest)), rest);
                     case "type":
                         return TypeInto(Find(Next(ref rest)), rest);
                     case "toggle":
@@ -123,8 +125,17 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
                         }
                         Input.PressKey(key);
                         return $"Pressed {key} for the next frame.";
+                    case "scroll":
+                        if (!float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out float clicks))
+                        {
+                            return $"scroll needs a number of clicks, not '{rest}'.";
+                        }
+                        Input.mouseScrollDelta = new Vector2(0f, clicks);
+                        return $"Turned the wheel {rest} for the next frame.";
                     case "hover":
-                        return Hover(Find(Next(ref rest)));
+                        return Hover(rest.Length == 0 ? null : Find(Next(ref rest)));
+                    case "mouse":
+                        return Point(rest);
                     case "answer":
                         return FileDialog.Answer(rest.Trim('"'));
                     case "cancel":
@@ -163,10 +174,13 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
             return word;
         }
 
-        /// <summary>The active object at the path from a root, else the one active object whose path ends with it.</summary>
+        /// <summary>The active object at the path from a root, else the one active object whose path ends with it;
+        /// a path ending in #n takes the n-th of several same-named matches (pooled or cloned items), in tree order.</summary>
         static GameObject Find(string path)
         {
-            path = path.Trim('/');
+            int hash = path.LastIndexOf('#');
+            int nth = hash > 0 && int.TryParse(path.Substring(hash + 1), out int n) && n > 0 ? n : 0;
+            path = (nth > 0 ? path.Substring(0, hash) : path).Trim('/');
             if (path.Length == 0)
             {
                 throw new Refused("No path given.");
@@ -189,9 +203,9 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
             }
             var exact = found.Where(f => f.Key == path).ToList();
             var matches = exact.Count > 0 ? exact : found.Where(f => f.Key.EndsWith("/" + path)).ToList();
-            if (matches.Count == 1)
+            if (nth == 0 && matches.Count == 1 || nth > 0 && nth <= matches.Count)
             {
-                return matches[0].Value;
+                return matches[Math.Max(nth, 1) - 1].Value;
             }
             throw new Refused(matches.Count == 0 ? $"No active object at '{path}'."
                 : $"'{path}' matches {matches.Count} objects: {string.Join(", ", matches.Select(m => m.Key))}.");
@@ -215,6 +229,10 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
             {
                 text.AppendLine(dialog);
             }
+            if (GUIUtility.systemCopyBuffer.Length > 0)
+            {
+                text.AppendLine("Clipboard: " + Quote(GUIUtility.systemCopyBuffer));
+            }
             return text.Length == 0 ? "Nothing active shows anything." : text.ToString().TrimEnd();
         }
 
@@ -222,7 +240,8 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
         /// An object that shows nothing itself and has one such child is printed on the child's line (<c>Holder/Panel/Text "..."</c>).</summary>
         static bool Print(GameObject go, int depth, StringBuilder text, int limit, bool always, string prefix = "")
         {
-            if (!go.activeSelf)
+            // a UI panel turned edge-on to the screen (a page turned away) shows nothing
+            if (!go.activeSelf || !always && go.transform is RectTransform && Mathf.Abs((go.transform.rotation * Vector3.forward).z) < 0.01f)
             {
                 return false;
             }
@@ -268,6 +287,7 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
                     Slider s => $"[slider {s.value.ToString(CultureInfo.InvariantCulture)} in {s.minValue.ToString(CultureInfo.InvariantCulture)}..{s.maxValue.ToString(CultureInfo.InvariantCulture)}]",
                     Dropdown d => Choice(d.value, d.options.Select(o => o.text)),
                     TMP_Dropdown d => Choice(d.value, d.options.Select(o => o.text)),
+                    MeshCollider _ => $"[3D at {Xyz(go.transform.localPosition, "0.00")} rotation {Xyz(go.transform.localEulerAngles, "0")} scale {Xyz(go.transform.localScale, "0.00")}]",
                     Text t when t.text.Length > 0 => Quote(t.text, limit),
                     TMP_Text t when (t.text ?? "").Length > 0 => Quote(t.text, limit),
                     ParticleSystem p => p.isPlaying ? "[particles playing]" : "[particles]",
@@ -283,6 +303,9 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
             return parts.Count == 0 ? "" : " " + string.Join(" ", parts);
         }
 
+        /// <summary>A 3D object's local placement, as the inspector shows it.</summary>
+        static string Xyz(Vector3 v, string format) => $"({v.x.ToString(format, CultureInfo.InvariantCulture)}, {v.y.ToString(format, CultureInfo.InvariantCulture)}, {v.z.ToString(format, CultureInfo.InvariantCulture)})";
+
         static string Choice(int value, IEnumerable<string> options)
         {
             var list = options.ToList();
@@ -295,9 +318,13 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
             return "\"" + (s.Length > limit ? s.Substring(0, limit) + "..." : s) + "\"";
         }
 
-        /// <summary>Sends a left click to the click handlers of the object, or of the nearest parent that has some, as Unity's event system does.</summary>
-        static string Click(GameObject go)
+        /// <summary>Sends a click (left, or the given right or middle button) to the click handlers of the object, or of the nearest parent that has some, as Unity's event system does.</summary>
+        static string Click(GameObject go, string button = "")
         {
+            if (!Enum.TryParse(button.Length == 0 ? "Left" : button, true, out PointerEventData.InputButton pressed) || !Enum.IsDefined(pressed) || char.IsDigit(button.FirstOrDefault()))
+            {
+                return $"click takes left, right or middle, not '{button}'.";
+            }
             for (Transform t = go.transform; t != null; t = t.parent)
             {
                 var handlers = t.gameObject.GetComponents<IPointerClickHandler>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToList();
@@ -306,46 +333,15 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
                     continue;
                 }
                 Usable(t.gameObject);
-                var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, pointerEnter = t.gameObject };
+                var data = new PointerEventData(EventSystem.current) { button = pressed, pointerEnter = t.gameObject };
                 foreach (IPointerClickHandler handler in handlers)
                 {
                     handler.OnPointerClick(data);
                 }
                 Toggle toggle = t.GetComponent<Toggle>();
-                return $"Clicked {PathOf(t.gameObject)}" + (toggle != null ? $" (now {(toggle.isOn ? "on" : "off")})." : ".");
+                return $"Clicked {PathOf(t.gameObject)}" + (pressed != PointerEventData.InputButton.Left ? $" with the {button.ToLowerInvariant()} button" : "") + (toggle != null ? $" (now {(toggle.isOn ? "on" : "off")})." : ".");
             }
             return $"{PathOf(go)} has nothing to click.";
-        }
-
-        /// <summary>The objects under the pointer: the last hovered one and its parents.</summary>
-        static List<GameObject> hovered = new List<GameObject>();
-
-        /// <summary>Moves the pointer over the object: the hovered objects it leaves get pointer exit, it and its parents that the pointer
-        /// was not over yet get pointer enter, as Unity's event system sends them.</summary>
-        static string Hover(GameObject go)
-        {
-            var over = new List<GameObject>();
-            for (Transform t = go.transform; t != null; t = t.parent)
-            {
-                over.Add(t.gameObject);
-            }
-            var data = new PointerEventData(EventSystem.current) { pointerEnter = go };
-            foreach (GameObject left in hovered.Where(h => h != null && !over.Contains(h)))
-            {
-                foreach (IPointerExitHandler handler in left.GetComponents<IPointerExitHandler>())
-                {
-                    handler.OnPointerExit(data);
-                }
-            }
-            foreach (GameObject entered in over.Where(o => !hovered.Contains(o)))
-            {
-                foreach (IPointerEnterHandler handler in entered.GetComponents<IPointerEnterHandler>())
-                {
-                    handler.OnPointerEnter(data);
-                }
-            }
-            hovered = over;
-            return $"Pointer over {PathOf(go)}.";
         }
 
         /// <summary>Types the text into the input field (its value-changed event fires on a change), then submits it and ends the edit.</summary>
@@ -370,6 +366,54 @@ or a unique end of one, e.g. SolarSystem; quote a path that holds spaces):
                 throw new Refused($"{PathOf(go)} is not an input field.");
             }
             return $"Typed {Quote(text)} into {PathOf(go)}.";
+        }
+
+        /// <summary>Puts the pointer over the object, as the event system does when it comes over it: the pointer-exit handlers of the object
+        /// it leaves and the pointer-enter handlers of the object and its parents are told, and UI raycasts find it; null takes it off.</summary>
+        static string Hover(GameObject go)
+        {
+            var data = new PointerEventData(EventSystem.current) { pointerEnter = go, pointerCurrentRaycast = new RaycastResult { gameObject = go } };
+            if (EventSystem.PointerOver != null)
+            {
+                foreach (IPointerExitHandler handler in EventSystem.PointerOver.GetComponentsInParent<IPointerExitHandler>())
+                {
+                    handler.OnPointerExit(data);
+                }
+            }
+            EventSystem.PointerOver = go;
+            if (go == null)
+            {
+                Input.mousePosition = new Vector3(-1f, -1f, 0f);
+                return "The pointer is off the screen.";
+            }
+            // The pointer moves onto the object (UI objects are not laid out: a pixel aside from where it was, if that is the object's point)
+            Vector3 p = go.transform is RectTransform || Camera.main == null ? go.transform.position : Camera.main.WorldToScreenPoint(go.transform.position);
+            Input.mousePosition = new Vector3(p.x + (Input.mousePosition.x == p.x ? 1f : 0f), p.y, 0f);
+            data.position = Input.mousePosition;
+            foreach (IPointerEnterHandler handler in go.GetComponentsInParent<IPointerEnterHandler>())
+            {
+                handler.OnPointerEnter(data);
+            }
+            return $"Pointer over {PathOf(go)}.";
+        }
+
+        /// <summary>Moves the pointer to "x y" in screen pixels, or onto the object at the path as the main camera sees it.</summary>
+        static string Point(string to)
+        {
+            string[] xy = to.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (xy.Length == 2 && float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+                && float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y))
+            {
+                Input.mousePosition = new Vector3(x, y, 0f);
+            }
+            else
+            {
+                GameObject go = Find(Next(ref to));
+                Camera camera = Camera.main ?? throw new Refused("No main camera sees the object.");
+                Vector3 p = camera.WorldToScreenPoint(go.transform.position);
+                Input.mousePosition = new Vector3(p.x, p.y, 0f);
+            }
+            return $"Pointer at ({Input.mousePosition.x.ToString("0", CultureInfo.InvariantCulture)}, {Input.mousePosition.y.ToString("0", CultureInfo.InvariantCulture)}).";
         }
 
         static string SetToggle(GameObject go, string state)

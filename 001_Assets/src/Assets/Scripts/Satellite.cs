@@ -306,7 +306,7 @@ public class Satellite : MonoBehaviour
     {
       CalculateEciCoords(checkEpoch.AddDays(i), tempCoords);
 
-      if (EciCoords.AltitudeKm < Planet.Radius)
+      if (tempCoords.AltitudeKm < Planet.Radius)
       {
         var crashInterval = checkEpoch.AddDays(i - 1);
         var endTime = checkEpoch.AddDays(i);
@@ -315,7 +315,7 @@ public class Satellite : MonoBehaviour
         {
           CalculateEciCoords(crashInterval.AddHours(j), tempCoords);
 
-          if (EciCoords.AltitudeKm < Planet.Radius)
+          if (tempCoords.AltitudeKm < Planet.Radius)
           {
             var startTime = crashInterval.AddHours(j - 1);
             var crashTime = crashInterval.AddHours(j);
@@ -941,6 +941,7 @@ public class Satellite : MonoBehaviour
       return;
     }
 
+    TransferStateManager.CheckStateChange();
     CalculateEciCoords(SatTime, EciCoords);
     
     if (julianTime > CrashTime && !Crashed)
@@ -1272,6 +1273,7 @@ public class Satellite : MonoBehaviour
 
     }
     lastLine = lastLine.Substring(0, offsetLeft) + formattedNumber + lastLine.Substring(offsetLeft + lineLength);
+    lastLine = lastLine.Substring(0, 68) + TLEExtensions.Checksum(lastLine);
 
     return new Zeptomoby.OrbitTools.Tle(tle.Name, tle.Line1, lastLine);
   }
