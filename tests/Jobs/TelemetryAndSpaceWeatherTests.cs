@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using EVRAFEN.Telemetry;
 using Newtonsoft.Json.Linq;
 using Tests.Program;
 using Tests.Support;
@@ -23,6 +24,118 @@ namespace Tests.Jobs
 
         /// <summary>The text shown at the path under the space-weather panel.</summary>
         static string Shown(string path) => Find<ApiWeatherScales>().transform.Find(path).GetComponent<Text>().text;
+
+        /// <summary>From the start: ACE added from the catalogue (the program makes it the ACE demo satellite, whose telemetry it fetches
+        /// from the server), chosen by its marker, and seen in the exploded view with its systems listed.</summary>
+        static Satellite ExplodedAce()
+        {
+            Scene.LoadMain();
+            EvrafenSceneState.ExplodedMode = false;
+            Do("click satelliteMenuToggle");
+            Do("click addSatelliteFromCatalogueButton");
+            Scene.RunUntil(() => Do("click Content/ACE").StartsWith("Clicked"));
+            Do("click AddItemButton");
+            Scene.RunUntil(() => SatelliteManager.Instance.Satellites.Count == 1 && !SatelliteManager.Instance.Satellites[0].IsDemoDataStillLoading);
+            Satellite ace = SatelliteManager.Instance.Satellites[0];
+            Assert.Equal("ace", ace.PrivedexID);
+            Assert.StartsWith("Clicked", Do("click \"ACE/SceneObjectMarker(Clone)\""));
+            Assert.EndsWith("(now on).", Do("click openExplodedView"));
+            Scene.RunUntil(() => Do("click Content/MAG").StartsWith("Clicked"));
+            FrameRunner.Run(0.2f, 0.05f);
+            return ace;
+        }
+
+        static SystemsAndCommandsButton Row(string name) => Find<SystemsAndCommandsWindow>().transform.Find("dataList/Viewport/Content/" + name).GetComponent<SystemsAndCommandsButton>();
+
+        static bool Shows(string path) => Find<SystemsAndCommandsWindow>().transform.Find(path)?.gameObject.activeInHierarchy == true;
+
+        [Fact]
+        public void AnItemOutsideItsAlertLimitIsMarkedAndPinnedAsAGraphAndADetailRowInAlert()
+        {
+            ExplodedAce();
+            // The server's last Bz, -21.37 nT, is below its alert limit (-20); its system and item are marked
+            Assert.True(Shows("dataList/Viewport/Content/MAG/ParentHolder/parentAlertIcon"));
+            Assert.True(Shows("dataList/Viewport/Content/Magnetic Field Bz/ChildHolder/childAlertIcon"));
+            Assert.False(Shows("dataList/Viewport/Content/Power/ParentHolder/parentAlertIcon"));
+
+            Assert.StartsWith("Clicked", Do("click \"Magnetic Field Bz\""));
+            FrameRunner.Run(0.5f, 0.05f);
+            var graph = Find<WidgetLayout>().transform.Find("widgetLayout/Magnetic Field Bz/graph").GetComponent<ChartAndGraph.GraphChartBase>();
+            List<(double X, double Y)> points = graph.DataSource.Categories["Magnetic Field Bz"].Points;
+            Assert.Equal(61, points.Count);
+            Assert.Equal(-21.37, points[^1].Y, 6);
+            TelemetryDetailsItem row = Find<TelemetryDetailsPanel>().GetTelemetryDetailsItems().Single();
+            Assert.Equal("-21.37 nT", row.GetDisplayedValue());
+            Assert.Equal(EVRAFEN.Telemetry.TelemetryData.NominalStatus.Alert, row.Status);
+            Assert.Equal(EVRAFEN.Telemetry.TelemetryData.NominalStatus.Alert, Find<TelemetryDetailsPanel>().Status);
+            LeaveExplodedView();
+        }
+
+        static void LeaveExplodedView()
+        {
+            Assert.EndsWith("(now off).", Do("click openExplodedView"));
+            // The parts collapse, then the view is left
+            Scene.RunUntil(() => !Find<SatDiagnostics>().transform.Find("explodedViewUI").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ASavedLayoutLoadsBackTheSameItems()
+        {
+            ExplodedAce();
+            Do("click \"Magnetic Field Bz\"");
+            Do("click \"Magnetic Field Bt\"");
+            FrameRunner.Run(0.5f, 0.05f);
+            string file = Path.Combine(Path.GetTempPath(), "evrafen-layout-" + Guid.NewGuid().ToString("N") + ".json");
+            try
+            {
+                Do("click savePinnedTelemetryLayoutBtn");
+                Assert.StartsWith("Answered", Do("answer " + file));
+                string[] saved = Pinned();
+                Assert.Equal(new[] { "MAG", "Magnetic Field Bt", "Magnetic Field Bz" }, saved);
+
+                Do("click \"widgetLayout/Magnetic Field Bz/removeBtn\"");
+                Do("click \"widgetLayout/MAG/closePanelBtn\"");
+                FrameRunner.Run(0.2f, 0.05f);
+                Assert.Equal(new[] { "Magnetic Field Bt" }, Pinned());
+
+                Do("click loadPinnedTelemetryLayoutBtn");
+                Assert.StartsWith("Answered", Do("answer " + file));
+                FrameRunner.Run(0.5f, 0.05f);
+                Assert.Equal(saved, Pinned());
+                Assert.Equal(2, Find<TelemetryDetailsPanel>().GetTelemetryDetailsItems().Count);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+            LeaveExplodedView();
+        }
+
+        /// <summary>The names of the widgets shown in the pinned-telemetry grid, sorted.</summary>
+        static string[] Pinned() => Find<WidgetLayout>().transform.Find("widgetLayout").Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name).OrderBy(n => n, StringComparer.Ordinal).ToArray();
+
+        [Fact]
+        public void HoveringASystemSelectsItsPartWhoseBoxListsItsTelemetryUntilTheViewIsLeft()
+        {
+            ExplodedAce();
+            var view = Find<ExplodedView>();
+            Assert.True(view.transform.GetChild(0).gameObject.activeSelf);
+
+            Assert.StartsWith("Pointer over", Do("hover Content/MAG"));
+            Assert.Equal("MAG", view.SelectedPart.name);
+            var box = Find<EVRAFEN.Telemetry.SatellitePartInfoBox>();
+            string[] rows = box.GetComponentsInChildren<InfoBoxTelemetryItem>().Select(item => string.Join(" ", item.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text))).ToArray();
+            Assert.Equal(new[] { "Magnetic Field Bt 23.52 nT", "Magnetic Field Bz -21.37 nT" }, rows);
+
+            Do("hover Content/SIS");
+            FrameRunner.Run(0.1f, 0.05f);
+            Assert.Equal("SIS", view.SelectedPart.name);
+            Assert.Single(box.GetComponentsInChildren<InfoBoxTelemetryItem>());
+
+            LeaveExplodedView();
+            Assert.Equal(0, view.transform.childCount);
+            Assert.False(box.gameObject.activeInHierarchy);
+        }
 
         [Fact]
         public void TheScalesShowTheServersCurrentValuesAndDayMaximaInTheirHazardColours()
