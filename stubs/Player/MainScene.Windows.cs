@@ -14,23 +14,5 @@ namespace Player
     /// </summary>
     public static partial class MainScene
     {
-        static void Telemetry()
-        {
-            Window<EVRAFEN.Telemetry.TelemetryWindow>("TelemetryWindow");
-            Window<TelemetryDetailsWindow>("TelemetryDetailsWindow");
-            Window<WidgetLayout>("WidgetLayout");
-            Window<SystemsAndCommandsWindow>("SystemsAndCommandsWindow");
-        }
-
-        static void SpaceWeather()
-        {
-            Window<ApiWeatherScales>("SpaceWeather").gameObject.AddComponent<DataProcessor>();
-        }
-
-        static void Diagnostics()
-        {
-            Window<SatDiagnostics>("SatDiagnostics");
-            Window<ExplodedView>("ExplodedView");
-        }
     }
 }

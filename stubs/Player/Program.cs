@@ -290,6 +290,9 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
                     MeshCollider _ => $"[3D at {Xyz(go.transform.localPosition, "0.00")} rotation {Xyz(go.transform.localEulerAngles, "0")} scale {Xyz(go.transform.localScale, "0.00")}]",
                     Text t when t.text.Length > 0 => Quote(t.text, limit),
                     TMP_Text t when (t.text ?? "").Length > 0 => Quote(t.text, limit),
+                    ParticleSystem p => p.isPlaying ? "[particles playing]" : "[particles]",
+                    ChartAndGraph.GraphChartBase g => "[chart " + string.Join(", ", g.DataSource.Categories.Select(c => $"{c.Key}: {c.Value.Points.Count} points"
+                        + (c.Value.Points.Count > 0 ? $" {c.Value.Points.Min(p => p.Y).ToString("G4", CultureInfo.InvariantCulture)}..{c.Value.Points.Max(p => p.Y).ToString("G4", CultureInfo.InvariantCulture)}" : ""))) + "]",
                     _ => null
                 };
                 if (shown != null)
