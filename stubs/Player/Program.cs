@@ -82,6 +82,8 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
             }
             FrameRunner.Shutdown();
             Console.WriteLine("Player closed.");
+            // The player's process ends with it, as Unity's does, worker threads included (OverPassController's)
+            Environment.Exit(0);
         }
 
         /// <summary>The scenes that the scripts load, by build index and name.</summary>
