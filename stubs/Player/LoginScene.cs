@@ -56,7 +56,12 @@ namespace Player
             SceneBuilder.Button(panel.gameObject, "No", "Cancel").onClick.AddPersistentListener(() => panel.gameObject.SetActive(false));
             panel.gameObject.SetActive(false);
 
-            SceneBuilder.Root("EventSystem", typeof(EventSystem));
+            // The launcher's ISS, a blank placeholder whose solar panels turn slowly
+            GameObject iss = SceneBuilder.Root("ISS");
+            SceneBuilder.Child(iss, "SolarPanels", typeof(MeshFilter), typeof(MeshRenderer), typeof(ISSPanelRotator));
+
+            // Tab moves from the selected field to the next one (right, else below)
+            SceneBuilder.Root("EventSystem", typeof(EventSystem), typeof(InputNavigator));
             SceneBuilder.Activate();
         }
     }

@@ -9,7 +9,7 @@ namespace Player
     public static partial class MainScene
     {
         /// <summary>The downlinking window: its own object is its main window (the HUD shows and hides it), the close button, the pill tabs
-        /// and the two tabs, the files tab with its preview dialog prefab. The tabs hold only fields: nothing fills their lists.</summary>
+        /// and the two tabs, the files tab with its preview dialog prefab, each tab's list with its row prefab. The tabs hold only fields: nothing fills their lists.</summary>
         static void Downlinking()
         {
             var window = Window<DownlinkingWindow>("DownlinkingWindow");
@@ -23,6 +23,8 @@ namespace Player
             SceneBuilder.Child<TextMeshProUGUI>(SceneBuilder.Child(downlinks.gameObject, "noDownlinks"), "Text").text = "No downlinks";
             SceneBuilder.Child(downlinks.gameObject, "loadingIndicator").SetActive(false);
             SceneBuilder.Child(downlinks.gameObject, "errorIndicator").SetActive(false);
+            GameObject downlinkList = SearchList<DownlinkList>(downlinks.gameObject, "downlinkList", "DownlinkListItem");
+            downlinkList.GetComponent<DownlinkList>().prefabSource.prefabName.AddComponent<DownlinkListItem>();
 
             var files = SceneBuilder.Child<FilesTab>(window.gameObject, "filesTab");
             SceneBuilder.Child<TextMeshProUGUI>(files.gameObject, "tabHeader").text = "Files";
@@ -32,6 +34,8 @@ namespace Player
                 SceneBuilder.Child(files.gameObject, indicator).SetActive(false);
             }
             SceneBuilder.Set(files, "filePreviewDialog", FilePreviewPrefab());
+            GameObject filesList = SearchList<FilesList>(files.gameObject, "filesList", "FilesListItem");
+            filesList.GetComponent<FilesList>().prefabSource.prefabName.AddComponent<FilesListItem>();
             files.gameObject.SetActive(false);
 
             // The HUD's button shows from the start; a new selection hides it (HudManager.NewSelection) and nothing shows it again

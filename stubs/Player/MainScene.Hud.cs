@@ -34,6 +34,8 @@ namespace Player
 
             var cursor = SceneBuilder.Child<TargetCursor>(hud.gameObject, "TargetPointer");
             cursor.gameObject.AddComponent<Image>();
+            // Clicks pass through the ring's transparent middle to the target
+            cursor.gameObject.AddComponent<UIAlphaMask>();
             cursor.gameObject.SetActive(false);
 
             // The tooltip box that TooltipManager shows over an object with a Tooltip that the pointer rests on
@@ -42,6 +44,8 @@ namespace Player
             tooltips.tooltipBox = SceneBuilder.Child<Image>(tooltips.gameObject, "tooltipBox");
             tooltips.tooltipTextField = SceneBuilder.Label(tooltips.gameObject, "tooltipTextField", "");
             tooltips.tooltipTextField.font = new Font();
+            // Tab moves from the selected control to the one below it (Shift+Tab above)
+            SceneBuilder.Child(canvas, "TabNavigation", typeof(TabNavigation));
 
             var quit = SceneBuilder.Child<QuitFunction>(hud.gameObject, "Quit");
             SceneBuilder.Label(quit.gameObject, "Question", "Quit EVRAFEN?");

@@ -80,6 +80,7 @@ namespace Player
             shows.GetComponent<MeshRenderer>().material = new Material(Shader.Find("Unlit/Color"));
             SceneBuilder.Set(mark.GetComponent<OverpassMark>(), "MarkInteraction", shows.GetComponent<OverpassMarkInteraction>());
             SceneBuilder.Set(controller, "OverPassMark", mark);
+            OverpassMacros(root, controller);
         }
 
         /// <summary>The ruler over the rows (TimeLine): zoom label (with its tooltip), zoom buttons and slider, the ten-minute and minute

@@ -23,6 +23,8 @@ namespace Player
             GameObject earth = Planet("Earth", 6378.137, 6356.752, 5.9722e24m, 1.00000261, 0.01671123, -0.00001531, 100.46457166, 102.93768193, 0.0, 0.00000562, -0.00004392, -0.01294668, 35999.37244981, 0.32327364, 0.0, 23.44f, 23.9345);
             GameObject clouds = SceneBuilder.Child(earth.transform.GetChild(0).gameObject, "Clouds", typeof(MeshFilter), typeof(MeshRenderer));
             SceneBuilder.Set(solarSystem.GetComponent<PlanetManager>(), "earthClouds", clouds);
+            // The clouds drift over the surface
+            clouds.AddComponent<FakePlanetRotation>().Direction = Vector3.up;
             Planet("Mars", 3396.2, 3376.2, 6.4171e23m, 1.52371034, 0.09339410, 1.84969142, -4.55343205, -23.94362959, 49.55953891, 0.00001847, 0.00007882, -0.00813131, 19140.30268499, 0.44441088, -0.29257343, 25.19f, 24.6229);
             Planet("Jupiter", 71492, 66854, 1.8982e27m, 5.20288700, 0.04838624, 1.30439695, 34.39644051, 14.72847983, 100.47390909, -0.00011607, -0.00013253, -0.00183714, 3034.74612775, 0.21252668, 0.20469106, 3.13f, 9.925);
             Planet("Saturn", 60268, 54364, 5.6834e26m, 9.53667594, 0.05386179, 2.48599187, 49.95424423, 92.59887831, 113.66242448, -0.00125060, -0.00050991, 0.00193609, 1222.49362201, -0.41897216, -0.28867794, 26.73f, 10.656);
@@ -31,6 +33,19 @@ namespace Player
             Planet("Pluto", 1188.3, 1188.3, 1.303e22m, 39.48211675, 0.24882730, 17.14001206, 238.92903833, 224.06891629, 110.30393684, -0.00031596, 0.00005170, 0.00004818, 145.20780515, -0.04062942, -0.01183482, 122.53f, 153.29);
             Axes();
             StarField();
+            Sunlight(sun, earth);
+        }
+
+        /// <summary>The sunlight, which stays at the Sun and turns to the camera's target; Earth's atmosphere, a shell around its model lit
+        /// from that light; the ring of the geostationary orbit around Earth.</summary>
+        static void Sunlight(GameObject sun, GameObject earth)
+        {
+            GameObject light = SceneBuilder.Child(world, "SunLight", typeof(FollowTarget), typeof(SunLightRotation));
+            light.GetComponent<FollowTarget>().pos = sun;
+            var atmosphere = SceneBuilder.Child(earth.transform.GetChild(0).gameObject, "Atmosphere", typeof(MeshFilter), typeof(MeshRenderer), typeof(Atmosphere)).GetComponent<Atmosphere>();
+            atmosphere.transform.localScale = Vector3.one * atmosphere.atmosphereScale;
+            atmosphere.Sun = light.transform;
+            SceneBuilder.Child<GeoOrbitLine>(world, "GeoOrbitLine").Earth = earth.transform;
         }
 
         /// <summary>The reference axes and the equatorial plane, which the camera moves to its target.</summary>

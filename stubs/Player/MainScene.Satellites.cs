@@ -225,7 +225,20 @@ namespace Player
         static void SatelliteSensors(GameObject content)
         {
             var sensors = content.AddComponent<SatelliteSensors>();
-            SceneBuilder.Child(content, "AntennaEncryption");
+            // The antenna encryption items that SatelliteHardwareTab names (a label, the choice, its switch, the update status)
+            GameObject encryption = SceneBuilder.Child(content, "AntennaEncryption");
+            GameObject label = SceneBuilder.Child(encryption, "antennaEncryptionLabel", typeof(ContentItemWithText));
+            SceneBuilder.Label(label, "Label", "Antenna encryption");
+            SceneBuilder.Label(label, "Value", "");
+            GameObject choice = SceneBuilder.Child(encryption, "antennaEncryptionDropdown", typeof(ContentItemWithDropdown));
+            SceneBuilder.Label(choice, "Label", "Encryption");
+            SceneBuilder.Dropdown(choice, "Dropdown");
+            GameObject on = SceneBuilder.Child(encryption, "antennaEncryptionToggle", typeof(ContentItemWithToggle));
+            SceneBuilder.Label(on, "Label", "Encrypted");
+            SceneBuilder.Child(on, "Toggle", typeof(Image), typeof(Toggle));
+            GameObject status = SceneBuilder.Child(encryption, "antennaEncryptionUpdateStatus", typeof(ContentItemWithText));
+            SceneBuilder.Label(status, "Label", "Status");
+            SceneBuilder.Label(status, "Value", "");
             GameObject sensor = SceneBuilder.Child(content, "Sensors");
             SceneBuilder.Child(sensor, "sensorDropdown", typeof(Image), typeof(Dropdown));
             Toggle(sensor, "sensorEnabledToggle", "Shown");

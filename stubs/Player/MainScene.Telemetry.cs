@@ -180,7 +180,7 @@ namespace Player
         /// its item rows, made from the item prefab (name, value, age, remove, label popup).</summary>
         static GameObject DetailsPanelPrefab()
         {
-            GameObject panel = SceneBuilder.Prefab("TelemetryDetailsPanel", typeof(RectTransform), typeof(Image), typeof(TelemetryDetailsPanel));
+            GameObject panel = SceneBuilder.Prefab("TelemetryDetailsPanel", typeof(RectTransform), typeof(Image), typeof(TelemetryDetailsPanel), typeof(MouseRaycastInteraction));
             ((RectTransform)panel.transform).sizeDelta = new Vector2(300, 80);
             SceneBuilder.Child<TextMeshProUGUI>(panel, "label");
             SceneBuilder.Button(panel, "closePanelBtn", "Close");

@@ -59,6 +59,7 @@ namespace Player
             MeasureMode();
             Diagnostics();
             Downlinking();
+            Macros();
 
             Wire();
             SceneBuilder.Activate();
