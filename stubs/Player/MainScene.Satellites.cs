@@ -79,9 +79,11 @@ namespace Player
             CreateControls(tle.gameObject, "createSat");
 
             var elements = Window<AddSatElements>("AddSatElements");
+            float row = 0f;
             foreach (string field in new[] { "nameInput", "semimajorInput", "eccentricityInput", "inclinationInput", "raanInput", "argPerigeeInput", "meanAnomInput", "groundFovInput" })
             {
-                Field(elements.gameObject, field, "");
+                // A row each, top to bottom (Tab moves down them)
+                Field(elements.gameObject, field, "").transform.localPosition = new Vector3(0f, row -= 40f, 0f);
             }
             CreateControls(elements.gameObject, "createSat");
 

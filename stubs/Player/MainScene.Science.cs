@@ -50,6 +50,9 @@ namespace Player
             {
                 toggle.isOn = true;
             }
+            // The asteroids' switch (StarsAndAsteroids shows or hides AsteroidManager with its asteroids)
+            var asteroidSwitch = SceneBuilder.Child<StarsAndAsteroids>(stars.gameObject, "StarsAndAsteroids");
+            asteroidSwitch.AsteroidToggle = Toggle(asteroidSwitch.gameObject, "AsteroidToggle", "Asteroids");
             SceneBuilder.Child(stars.gameObject, "InteractionBlocker", typeof(Image));
             stars.Starcam = mainCamera.transform.Find("StarCamera").GetComponent<Camera>();
             stars.StarCursor = Get<TargetCursor>().gameObject;

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-    /// <summary>J19, the small jobs: the downlinking window, the internet check (F8), the build text ("="), the patcher key (R), quit.</summary>
+    /// <summary>J19, the small jobs: the downlinking window, the internet check (F8), the build text ("="), the patcher key (R), quit; the star field window's asteroid switch (J16).</summary>
     [Collection("Player")]
     public class SmallJobsTests
     {
@@ -122,6 +122,19 @@ namespace Tests.Jobs
             {
                 typeof(FrameRunner).GetProperty(nameof(FrameRunner.QuitRequested)).SetValue(null, false);
             }
+        }
+
+        [Fact]
+        public void AsteroidToggleOfTheStarFieldWindowHidesAndShowsTheAsteroids()
+        {
+            Scene.LoadMain();
+            Do("click scienceMenuToggle");
+            Do("click openStarCatalogueButton");
+            FrameRunner.Step(0.05f);
+            Do("toggle AsteroidToggle off");
+            Assert.False(AsteroidManager.Instance.gameObject.activeSelf);
+            Do("toggle AsteroidToggle on");
+            Assert.True(AsteroidManager.Instance.gameObject.activeSelf);
         }
     }
 }
