@@ -117,7 +117,7 @@ namespace Tests.Jobs
             Assert.Equal(period, iss.Orbit.Period.TotalMinutes, 3);
             RunUntil(() => Now > departure.AddMinutes(1), 30);
             double a = Math.Pow(398600.4418 * Math.Pow(iss.Orbit.Period.TotalSeconds / (2 * Math.PI), 2), 1.0 / 3);
-            Assert.Equal(previewed, a, 0);
+            Assert.Equal(previewed, a, 0.5);
             Assert.True(a > 7000, "The burn raised the orbit");
         }
 
@@ -139,7 +139,7 @@ namespace Tests.Jobs
             TextMeshProUGUI text = line.Marker.GetComponentInChildren<TextMeshProUGUI>(true);
             for (int i = 0; i < 2; i++)
             {
-                Assert.Equal((iss.EciPosition - ship.EciPosition).magnitude, line.Distance, 0);
+                Assert.Equal((iss.EciPosition - ship.EciPosition).magnitude, line.Distance, 0.5);
                 Assert.Equal(line.GetDistanceString(), text.text);
                 bool approaching = Vector3.Dot((Vector3)(ship.EciPosition - iss.EciPosition), (Vector3)(ship.EciVelocity - iss.EciVelocity)) < 0;
                 Assert.Equal(approaching ? new Color(1f, 0.22f, 0.22f) : new Color(0.34f, 0.94f, 0f), text.color);

@@ -146,7 +146,8 @@ namespace Tests.Jobs
             Assert.Equal(1, (sat.EciPosition - p1).magnitude / chord, 2);
             Assert.NotEqual(u1, sat.transform.position);
             string altitude = GameObject.Find("Altitude").transform.Find("Value").GetComponent<Text>().text;
-            Assert.Equal(sat.Altitude, double.Parse(altitude.Replace(" km", "")), 0);
+            // (the window shows the altitude of the frame before)
+            Assert.Equal(sat.Altitude, double.Parse(altitude.Replace(" km", "")), 0.5);
 
             Ok("click eciEcefToggle", "Clicked");
             Assert.Equal(earth.GetChild(0), orbit.transform.parent);
