@@ -86,7 +86,7 @@ namespace Tests.Jobs
             Ok("type speedMultiplierInputField 1000", "Typed");
             RunUntil(() => Now > arrival.AddMinutes(1), 60);
             Assert.Equal("Maneuever Completed", heading.text);
-            Assert.Equal(ship.Orbit.Period.TotalSeconds, iss.Orbit.Period.TotalSeconds, 1);
+            Assert.Equal(ship.Orbit.Period.TotalSeconds, iss.Orbit.Period.TotalSeconds, 0.1);
             // The target's elements, its mean anomaly taken from where it is at the arrival
             Assert.Equal(ship.Orbit.TleLine2.Substring(0, 43), iss.Orbit.TleLine2.Substring(0, 43));
             Assert.Equal(ship.Orbit.TleLine2.Substring(52, 11), iss.Orbit.TleLine2.Substring(52, 11));
