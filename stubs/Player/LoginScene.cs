@@ -23,11 +23,7 @@ namespace Player
             SceneBuilder.Label(SceneBuilder.Child(group, "saveToggle", typeof(Toggle)), "Label", "Remember me");
             login.EVRAFENSimpleButton = SceneBuilder.Button(group, "LoginButton", "Log in");
             SceneBuilder.Child<Text>(group, "LoginOutputMessage");
-            // The form's rows, top to bottom (Tab moves down them)
-            for (int i = 0; i < group.transform.childCount; i++)
-            {
-                group.transform.GetChild(i).localPosition = new Vector3(0f, -40f * (i + 1), 0f);
-            }
+            SceneBuilder.Rows(group);
             GameObject quick = SceneBuilder.Child(login.gameObject, "QuickLogin");
             SceneBuilder.Child<Text>(quick, "quickLoginText");
             SceneBuilder.Button(quick, "QuickLoginButton", "Log in").onClick.AddPersistentListener(login.ApiLogin);

@@ -79,12 +79,11 @@ namespace Player
             CreateControls(tle.gameObject, "createSat");
 
             var elements = Window<AddSatElements>("AddSatElements");
-            float row = 0f;
             foreach (string field in new[] { "nameInput", "semimajorInput", "eccentricityInput", "inclinationInput", "raanInput", "argPerigeeInput", "meanAnomInput", "groundFovInput" })
             {
-                // A row each, top to bottom (Tab moves down them)
-                Field(elements.gameObject, field, "").transform.localPosition = new Vector3(0f, row -= 40f, 0f);
+                Field(elements.gameObject, field, "");
             }
+            SceneBuilder.Rows(elements.gameObject);
             CreateControls(elements.gameObject, "createSat");
 
             var walker = Window<AddWalkerConstellation>("AddWalkerConstellation");
