@@ -20,7 +20,8 @@ namespace Player
             //      name    equatorial, polar radius km, mass kg, a AU        e           I deg        L deg          peri deg      node deg      a/cy         e/cy         I/cy         L/cy               peri/cy      node/cy      tilt    day h
             Planet("Mercury", 2440.5, 2438.3, 3.3011e23m, 0.38709927, 0.20563593, 7.00497902, 252.25032350, 77.45779628, 48.33076593, 0.00000037, 0.00001906, -0.00594749, 149472.67411175, 0.16047689, -0.12534081, 0.03f, 1407.6);
             Planet("Venus", 6051.8, 6051.8, 4.8675e24m, 0.72333566, 0.00677672, 3.39467605, 181.97909950, 131.60246718, 76.67984255, 0.00000390, -0.00004107, -0.00078890, 58517.81538729, 0.00268329, -0.27769418, 177.4f, 5832.6);
-            GameObject earth = Planet("Earth", 6378.137, 6356.752, 5.9722e24m, 1.00000261, 0.01671123, -0.00001531, 100.46457166, 102.93768193, 0.0, 0.00000562, -0.00004392, -0.01294668, 35999.37244981, 0.32327364, 0.0, 23.44f, 23.9345);
+            // Earth's mass gives, with the code's G, the GM of WGS-72 (398600.8 km³/s²), by which the orbit tools move the TLEs
+            GameObject earth = Planet("Earth", 6378.137, 6356.752, 5.97237072e24m, 1.00000261, 0.01671123, -0.00001531, 100.46457166, 102.93768193, 0.0, 0.00000562, -0.00004392, -0.01294668, 35999.37244981, 0.32327364, 0.0, 23.44f, 23.9345);
             GameObject clouds = SceneBuilder.Child(earth.transform.GetChild(0).gameObject, "Clouds", typeof(MeshFilter), typeof(MeshRenderer));
             SceneBuilder.Set(solarSystem.GetComponent<PlanetManager>(), "earthClouds", clouds);
             // The clouds drift over the surface

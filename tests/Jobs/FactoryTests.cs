@@ -79,6 +79,11 @@ namespace Tests.Jobs
             Do("click SaveValues");
             string[] shown = { "4.5 Watts", "7.2 Watts", "1.75 kg", "20500 USD" };
             Assert.Equal(shown, Signs());
+            // Values that are not numbers add nothing
+            Do("click DefineValues");
+            Define("abc", "abc", "abc", "abc");
+            Do("click SaveValues");
+            Assert.Equal(shown, Signs());
 
             Save("Sat-tally");
             Do("click Wipe");

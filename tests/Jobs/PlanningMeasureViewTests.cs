@@ -81,7 +81,13 @@ namespace Tests.Jobs
             Ok("click TransferRow(Clone)#1");
             Ok("click ExecuteBtn");
             Assert.Equal("Awaiting transfer window", heading.text);
-            DateTime arrival = iss.hohmannCalcs.currentTransfer.arrival;
+            Hohmann.TransferData transfer = iss.hohmannCalcs.currentTransfer;
+            DateTime arrival = transfer.arrival;
+            // The first burn is taken from the ISS's own velocity at the departure
+            var departing = new Zeptomoby.OrbitTools.EciTime();
+            iss.CalculateEciCoords(transfer.departure, departing);
+            Assert.Equal((transfer.departureVelocity - departing.Velocity).magnitude, transfer.deltaVStartMag, 6);
+            Assert.Equal(transfer.deltaVStartMag.ToString("f2"), row.GetChild(2).GetComponent<Text>().text);
             Assert.NotEqual(ship.Orbit.Period, iss.Orbit.Period);
             Ok("type speedMultiplierInputField 1000", "Typed");
             RunUntil(() => Now > arrival.AddMinutes(1), 60);
@@ -90,6 +96,7 @@ namespace Tests.Jobs
             // The target's elements, its mean anomaly taken from where it is at the arrival
             Assert.Equal(ship.Orbit.TleLine2.Substring(0, 43), iss.Orbit.TleLine2.Substring(0, 43));
             Assert.Equal(ship.Orbit.TleLine2.Substring(52, 11), iss.Orbit.TleLine2.Substring(52, 11));
+            Assert.InRange((iss.EciPosition - ship.EciPosition).magnitude, 0, 5);
         }
 
         [Fact]
@@ -119,6 +126,8 @@ namespace Tests.Jobs
             double a = Math.Pow(398600.4418 * Math.Pow(iss.Orbit.Period.TotalSeconds / (2 * Math.PI), 2), 1.0 / 3);
             Assert.Equal(previewed, a, 0.5);
             Assert.True(a > 7000, "The burn raised the orbit");
+            // The tank lost the fuel that the plan showed, though the frames (5 s each) passed the burn within one
+            Assert.Equal(10 - 5.11, iss.engines[Engine.DefaultEngines.MainPropulsion].Propellant_Kg, 0.02);
         }
 
         [Fact]
@@ -137,6 +146,7 @@ namespace Tests.Jobs
             Run(0.2f);
             MeasurementLine line = UnityEngine.Object.FindObjectsOfType<MeasurementLine>().Single();
             TextMeshProUGUI text = line.Marker.GetComponentInChildren<TextMeshProUGUI>(true);
+            Assert.True(text.gameObject.activeInHierarchy, "The line's marker shows its distance");
             for (int i = 0; i < 2; i++)
             {
                 Assert.Equal((iss.EciPosition - ship.EciPosition).magnitude, line.Distance, 0.5);

@@ -115,6 +115,20 @@ namespace Tests.Jobs
 
             Assert.Equal(new[] { "GOES 16" }, Texts("SatelliteList/content/SceneObjectButton(Clone)/title"));
             Assert.Equal("1 object", Text("satelliteResultsCount"));
+
+            // The GEO longitude filter: a range around the untargeted GEO satellite's sub-point keeps it, one beside it does not
+            Execute("click filterKeplerian");
+            Execute("click filterGEOLongitude");
+            Satellite goes = SatelliteManager.Instance.Satellites.Single(s => s.Name == "GOES 16");
+            double longitude = (Math.Atan2(goes.EciPosition.y, goes.EciPosition.x) - JulianDate.Instance.LiveGmst()) * 180 / Math.PI;
+            longitude = (longitude + 540) % 360 - 180;
+            Execute($"type longitudeFrom {longitude - 5:0.#}");
+            Execute($"type longitudeTo {longitude + 5:0.#}");
+            Assert.Equal("1 object", Text("satelliteResultsCount"));
+            double beside = longitude > 0 ? longitude - 20 : longitude + 10;
+            Execute($"type longitudeFrom {beside:0.#}");
+            Execute($"type longitudeTo {beside + 10:0.#}");
+            Assert.Equal("0 objects", Text("satelliteResultsCount"));
         }
 
         [Fact]

@@ -155,11 +155,12 @@ namespace Tests.Jobs
                 Assert.StartsWith("showAxis [toggle on]", Do("tree showAxis"));
 
                 Do("toggle showAxis off");
+                Do("toggle showEarthCloudCover off");
                 Do("toggle isolateSelectedPlanet on");
                 Do("dropdown toastNotificationLocationDropdown Bottom Left");
                 Assert.Null(GameObject.Find("SolarSystem/Mars/Model"));
                 var json = JObject.Parse(File.ReadAllText(SaveDataPaths.UserSettings));
-                Assert.Equal(new[] { false, true, true }, new[] { (bool)json["ShowAxis"], (bool)json["ShowEarthCloudLayer"], (bool)json["IsolateSelectedPlanet"] });
+                Assert.Equal(new[] { false, false, true }, new[] { (bool)json["ShowAxis"], (bool)json["ShowEarthCloudLayer"], (bool)json["IsolateSelectedPlanet"] });
                 Assert.Equal("BottomLeft", (string)json["ToastNotificationLocation"]);
 
                 // A new start reads them back (the login scene loads settings.json)
@@ -170,6 +171,12 @@ namespace Tests.Jobs
                 Assert.False(EVRAFENSettings.ShowAxis);
                 Assert.True(EVRAFENSettings.IsolateSelectedPlanet);
                 Assert.Equal(ToastNotification.Locations.BottomLeft, EVRAFENSettings.ToastNotificationLocation);
+                // and the main scene starts from them: no clouds, only the targeted planet's model
+                Scene.LoadMain();
+                Assert.False(MainCanvas.Instance.AxisObject.activeSelf);
+                Assert.Null(GameObject.Find("Clouds"));
+                Assert.Null(GameObject.Find("SolarSystem/Mars/Model"));
+                Assert.NotNull(GameObject.Find("SolarSystem/Earth/Model"));
             }
             finally
             {

@@ -1204,6 +1204,12 @@ public class Satellite : MonoBehaviour
   {
     if (hohmannCalcs.state != Hohmann.STATES.DISABLED)
     {
+      // The states went from awaiting the departure to completed between two frames: the tank is still full
+      if (firstRun)
+      {
+        startPropellant = engines[Engine.DefaultEngines.MainPropulsion].Propellant_Kg;
+      }
+      firstRun = true;
       engines[Engine.DefaultEngines.MainPropulsion].endManuever();
       engines[Engine.DefaultEngines.MainPropulsion].Propellant_Kg = startPropellant - currentTransfer.firstBurnPropellant - currentTransfer.secondBurnPropellant;
       if (Selected())

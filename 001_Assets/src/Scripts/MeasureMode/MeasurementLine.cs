@@ -246,6 +246,7 @@ public class MeasurementLine : MonoBehaviour
         Marker.SetBackgroundOpacity(0.6f);
         Marker.SetTextScale(1.2f);
         Marker.ToggleIcon(false);
+        Marker.ToggleText(true);
 
         Marker.ToggleMouseInteraction(false);
         Marker.ToggleVisibility(false);

@@ -34,6 +34,12 @@ public class PlanetManager : MonoBehaviour
         planets = GetComponentsInChildren<Planet>(true);
     }
 
+    private void Start()
+    {
+        ToggleEarthCloudCover(EVRAFENSettings.ShowEarthCloudCover);
+        ToggleIsolatedView(EVRAFENSettings.IsolateSelectedPlanet);
+    }
+
     /// <summary>
     /// Moves the solar system so that the given heliocentric position is at the scene's origin
     /// </summary>

@@ -222,11 +222,12 @@ namespace SceneManagement
                 {
                     if (sat.IsGEO())
                     {
+                        sat.SubPoint();
                         double satLongitude = sat.Longitude;
                         if (satLongitude >= longitudeStart && satLongitude <= longitudeEnd) 
                             isBasicMatch = true;
-                        else if (longitudeEnd < longitudeStart) 
-                            isBasicMatch = satLongitude >= longitudeStart || satLongitude <= longitudeEnd;
+                        else
+                            isBasicMatch = longitudeEnd < longitudeStart && (satLongitude >= longitudeStart || satLongitude <= longitudeEnd);
                     }
                     else
                     {

@@ -51,7 +51,9 @@ public class TallyPanel : MonoBehaviour
     {
         if (definer.activeSelf)
         {
-            AddValues(new[] { float.Parse(definer_electricityRequired.text), float.Parse(definer_electricityAvailable.text), float.Parse(definer_weight.text), float.Parse(definer_price.text) });
+            // A field that is not a number adds nothing
+            float Value(InputField field) => float.TryParse(field.text, out float value) ? value : 0f;
+            AddValues(new[] { Value(definer_electricityRequired), Value(definer_electricityAvailable), Value(definer_weight), Value(definer_price) });
             definer_electricityAvailable.text = "0.0";
             definer_electricityRequired.text = "0.0";
             definer_weight.text = "0.0";

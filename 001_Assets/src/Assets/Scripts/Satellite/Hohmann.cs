@@ -1073,9 +1073,10 @@ public class Hohmann : MonoBehaviour
 		var newPos = Position;
 		var newVel = Velocity;
 		OrbitUpdate.UVPropagate(ref newPos, ref newVel, DepartureTime, ArrivalTime, parent.Planet.GM_Km);
-		endSat.CalculateEciCoords(ArrivalTime.AddSeconds(offset), tempCoordsA);
+		var targetCoords = new EciTime();
+		endSat.CalculateEciCoords(ArrivalTime.AddSeconds(offset), targetCoords);
 		// Calculate the difference between our ending position, and the target's position:
-		var targetPos = tempCoordsA.Position;
+		var targetPos = targetCoords.Position;
 		return (newPos - targetPos).magnitude <= 1;            
 	}
 

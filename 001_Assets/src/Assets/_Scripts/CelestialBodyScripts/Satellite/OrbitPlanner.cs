@@ -379,6 +379,7 @@ public class OrbitPlanner : MonoBehaviour
             departure.AddSeconds(a),
             selectedBurnVel, selectedBurnVel.magnitude, new Vector(0, 0, 0),
             0, tempCoords.Position, finalVel, 0);
+        newManeuver.firstBurnPropellant = Sat.engines[Engine.DefaultEngines.MainPropulsion].GetFuelForDeltaV(selectedBurnVel.magnitude);
 
         Sat.PruneTransferStatesAfter(departure);
         Sat.AssignManeuver(newManeuver, initialTLE, false, false);
