@@ -153,8 +153,8 @@ namespace Player
         }
 
         /// <summary>One graph window of the space weather (Graph, PEGraph or AlphaGraph, on the window's object): its legend, the lines in
-        /// the zoomable lines area with the grid, the axes (tick and label by turns), the data point callout, the zoom, grid and range
-        /// windows, the loading and error panels, and the toolbar (zoom, grid, range, data point, screenshot).</summary>
+        /// the zoomable lines area with the grid, the axes (tick and label by turns), the data point callout, the zoom and grid windows, the
+        /// range window (open), the loading and error panels, and the toolbar (zoom, grid, range, data point, screenshot).</summary>
         static T SpaceWeatherGraph<T>(GameObject graphWindow, string name, string windowField, string togglesField, GameObject toggles, string[] series) where T : MonoBehaviour
         {
             T graph = SceneBuilder.Child<T>(graphWindow, name);
@@ -239,6 +239,8 @@ namespace Player
             density.onValueChanged.AddPersistentListener(Handler<float>(graph, "UpdateGrid"));
             grid.SetActive(false);
 
+            // The range window is open, as the scene holds it: the graph's Awake (when a toggle first opens GraphWindow) takes the date
+            // fields of its active children only; the range button then hides and shows it
             SceneBuilder.Button(go, "RangeButton", "Range").onClick.AddPersistentListener(Handler(graph, "OnRangeButtonClicked"));
             GameObject range = SceneBuilder.Child(go, "rangeOptionsWindow", typeof(Image));
             SceneBuilder.Label(range, "titleRangeText", "");
@@ -248,7 +250,6 @@ namespace Player
                 SceneBuilder.Child<InputField>(dates, field);
             }
             SceneBuilder.Button(range, "ApplyRange", "Apply").onClick.AddPersistentListener(Handler(graph, "OnRangeChanged"));
-            range.SetActive(false);
 
             SceneBuilder.Button(go, "DataPointButton", "Data point").onClick.AddPersistentListener(Handler(graph, "OnDataPointButtonClicked"));
             SceneBuilder.Button(go, "SaveButton", "Screenshot").onClick.AddPersistentListener(Handler(graph, "OnSaveButtonClicked"));

@@ -33,7 +33,10 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
   slider <path> <value>         set a slider
   dropdown <path> <index|text>  choose a dropdown option
   key <KeyCode>                 press a key for one frame
-  mouse <x> <y> | mouse <path>  move the pointer to a screen point, or onto an object as the main camera sees it
+  down <KeyCode>, up <KeyCode>  hold a key or mouse button down, release it (the UI object under the pointer hears the
+                                mouse button's pointer-down; the one that heard it, its pointer-up)
+  axis <name> <value>           hold an input axis (Horizontal, Vertical, Camera Roll, ...) at the value; 0 sets it at rest
+  mouse <x> <y> | mouse <path>  move the pointer to a screen point, or onto an object as the camera that shows it sees it
   hover [path]                  put the pointer over an object (UI raycasts find it, pointer-enter handlers hear it), or off the screen
   scroll <clicks>               turn the mouse wheel for one frame (up is positive)
   answer <file path>            answer the open file dialog with a path
@@ -121,12 +124,22 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
                     case "dropdown":
                         return SetDropdown(Find(Next(ref rest)), rest);
                     case "key":
-                        if (!Enum.TryParse(rest, true, out KeyCode key) || !Enum.IsDefined(key) || rest.Length == 0 || char.IsDigit(rest[0]))
-                        {
-                            return $"Unknown key '{rest}'. Keys: {string.Join(", ", Enum.GetNames<KeyCode>().Skip(1))}.";
-                        }
+                        KeyCode key = KeyOf(rest);
                         Input.PressKey(key);
                         return $"Pressed {key} for the next frame.";
+                    case "down":
+                        return Hold(KeyOf(rest));
+                    case "up":
+                        return Release(KeyOf(rest));
+                    case "axis":
+                        int space = rest.LastIndexOf(' ');
+                        if (space < 1 || !float.TryParse(rest.Substring(space + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out float axisValue))
+                        {
+                            return $"axis needs a name and a value (axis Horizontal 1), not '{rest}'.";
+                        }
+                        string axis = rest.Substring(0, space).Trim('"');
+                        Input.SetAxis(axis, axisValue);
+                        return axisValue == 0 ? $"{axis} is at rest." : $"{axis} is held at {axisValue.ToString(CultureInfo.InvariantCulture)} (axis {axis} 0 sets it at rest).";
                     case "scroll":
                         if (!float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out float clicks))
                         {
@@ -257,7 +270,10 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
                     printed.Add(child.gameObject);
                 }
             }
-            if (shows.Length == 0 && !always && printed.Count == 1)
+            // an image's colour is shown on an object printed for what it shows or holds
+            Graphic image = (Graphic)go.GetComponent<Image>() ?? go.GetComponent<RawImage>();
+            string colour = image != null && image.enabled && Colour(image).Length > 0 ? $" [image{Colour(image)}]" : "";
+            if (shows.Length == 0 && !always && printed.Count == 1 && colour.Length == 0)
             {
                 return Print(printed[0], depth, text, limit, false, prefix + go.name + "/");
             }
@@ -265,7 +281,7 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
             {
                 return false;
             }
-            text.Append(' ', depth * 2).Append(prefix).Append(go.name).Append(shows).AppendLine().Append(children);
+            text.Append(' ', depth * 2).Append(prefix).Append(go.name).Append(colour).Append(shows).AppendLine().Append(children);
             return true;
         }
 
@@ -290,8 +306,8 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
                     Dropdown d => Choice(d.value, d.options.Select(o => o.text)),
                     TMP_Dropdown d => Choice(d.value, d.options.Select(o => o.text)),
                     MeshCollider _ => $"[3D at {Xyz(go.transform.localPosition, "0.00")} rotation {Xyz(go.transform.localEulerAngles, "0")} scale {Xyz(go.transform.localScale, "0.00")}]",
-                    Text t when t.text.Length > 0 => Quote(t.text, limit),
-                    TMP_Text t when (t.text ?? "").Length > 0 => Quote(t.text, limit),
+                    Text t when t.enabled && t.text.Length > 0 => Quote(t.text, limit) + Colour(t),
+                    TMP_Text t when t.enabled && (t.text ?? "").Length > 0 => Quote(t.text, limit) + Colour(t),
                     ParticleSystem p => p.isPlaying ? "[particles playing]" : "[particles]",
                     ChartAndGraph.GraphChartBase g => "[chart " + string.Join(", ", g.DataSource.Categories.Select(c => $"{c.Key}: {c.Value.Points.Count} points"
                         + (c.Value.Points.Count > 0 ? $" {c.Value.Points.Min(p => p.Y).ToString("G4", CultureInfo.InvariantCulture)}..{c.Value.Points.Max(p => p.Y).ToString("G4", CultureInfo.InvariantCulture)}" : ""))) + "]",
@@ -303,6 +319,13 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
                 }
             }
             return parts.Count == 0 ? "" : " " + string.Join(" ", parts);
+        }
+
+        /// <summary>A text's or image's colour where it is not the default white (the scripts set it; the scenes leave it white): #RRGGBB, with AA if not opaque.</summary>
+        static string Colour(Graphic g)
+        {
+            Color32 c = g.color;
+            return g.color == Color.white ? "" : $" #{c.r:X2}{c.g:X2}{c.b:X2}" + (c.a < 255 ? $"{c.a:X2}" : "");
         }
 
         /// <summary>A 3D object's local placement, as the inspector shows it.</summary>
@@ -370,6 +393,62 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
             return $"Typed {Quote(text)} into {PathOf(go)}.";
         }
 
+        static KeyCode KeyOf(string name)
+        {
+            if (!Enum.TryParse(name, true, out KeyCode key) || !Enum.IsDefined(key) || name.Length == 0 || char.IsDigit(name[0]))
+            {
+                throw new Refused($"Unknown key '{name}'. Keys: {string.Join(", ", Enum.GetNames<KeyCode>().Skip(1))}.");
+            }
+            return key;
+        }
+
+        /// <summary>The UI object that heard each held mouse button's pointer-down, which hears its pointer-up.</summary>
+        static readonly Dictionary<KeyCode, GameObject> pressed = new Dictionary<KeyCode, GameObject>();
+
+        /// <summary>Holds a key or mouse button down; a mouse button's pointer-down goes to the nearest object, from the one under the
+        /// pointer up, that handles it, as Unity's event system sends it.</summary>
+        static string Hold(KeyCode key)
+        {
+            Input.HoldKey(key);
+            string said = $"Holding {key} down (up {key} releases it).";
+            GameObject over = key >= KeyCode.Mouse0 ? EventSystem.PointerOver : null;
+            for (Transform t = over != null ? over.transform : null; t != null; t = t.parent)
+            {
+                var handlers = t.gameObject.GetComponents<IPointerDownHandler>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToList();
+                if (handlers.Count > 0)
+                {
+                    pressed[key] = t.gameObject;
+                    handlers.ForEach(h => h.OnPointerDown(PointerData(key)));
+                    return said + $" Pointer down on {PathOf(t.gameObject)}.";
+                }
+            }
+            return said;
+        }
+
+        static string Release(KeyCode key)
+        {
+            Input.ReleaseKey(key);
+            if (pressed.Remove(key, out GameObject go) && go != null)
+            {
+                foreach (IPointerUpHandler handler in go.GetComponents<IPointerUpHandler>())
+                {
+                    handler.OnPointerUp(PointerData(key));
+                }
+                return $"Released {key}. Pointer up on {PathOf(go)}.";
+            }
+            return $"Released {key}.";
+        }
+
+        static PointerEventData PointerData(KeyCode button) => new PointerEventData(EventSystem.current)
+        {
+            button = (PointerEventData.InputButton)(button - KeyCode.Mouse0), position = Input.mousePosition, pointerEnter = EventSystem.PointerOver,
+            pointerCurrentRaycast = new RaycastResult { gameObject = EventSystem.PointerOver }
+        };
+
+        /// <summary>The camera that shows the object: the exploded view's parts are seen by its own camera, the rest by the main camera.</summary>
+        static Camera Seeing(GameObject go) => go.GetComponentInParent<ExplodedView>() != null
+            ? UnityEngine.Object.FindObjectOfType<ExplodedViewCamera>()?.GetComponent<Camera>() : Camera.main;
+
         /// <summary>Puts the pointer over the object, as the event system does when it comes over it: the pointer-exit handlers of the object
         /// it leaves and the pointer-enter handlers of the object and its parents are told, and UI raycasts find it; null takes it off.</summary>
         static string Hover(GameObject go)
@@ -389,7 +468,7 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
                 return "The pointer is off the screen.";
             }
             // The pointer moves onto the object (UI objects are not laid out: a pixel aside from where it was, if that is the object's point)
-            Vector3 p = go.transform is RectTransform || Camera.main == null ? go.transform.position : Camera.main.WorldToScreenPoint(go.transform.position);
+            Vector3 p = go.transform is RectTransform || Seeing(go) == null ? go.transform.position : Seeing(go).WorldToScreenPoint(go.transform.position);
             Input.mousePosition = new Vector3(p.x + (Input.mousePosition.x == p.x ? 1f : 0f), p.y, 0f);
             data.position = Input.mousePosition;
             foreach (IPointerEnterHandler handler in go.GetComponentsInParent<IPointerEnterHandler>())
@@ -399,7 +478,7 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
             return $"Pointer over {PathOf(go)}.";
         }
 
-        /// <summary>Moves the pointer to "x y" in screen pixels, or onto the object at the path as the main camera sees it.</summary>
+        /// <summary>Moves the pointer to "x y" in screen pixels, or onto the object at the path as the camera that shows it sees it.</summary>
         static string Point(string to)
         {
             string[] xy = to.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -411,7 +490,7 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
             else
             {
                 GameObject go = Find(Next(ref to));
-                Camera camera = Camera.main ?? throw new Refused("No main camera sees the object.");
+                Camera camera = Seeing(go) ?? throw new Refused("No camera sees the object.");
                 Vector3 p = camera.WorldToScreenPoint(go.transform.position);
                 Input.mousePosition = new Vector3(p.x, p.y, 0f);
             }

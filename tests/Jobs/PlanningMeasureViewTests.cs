@@ -192,6 +192,15 @@ namespace Tests.Jobs
             Ok("scroll 1", "Turned");
             Run(0.05f);
             Assert.Equal(1.05f, CameraControl.Scale, 4);
+            // A drag with the right button held turns the view about its target
+            Quaternion facing = Camera.main.transform.rotation;
+            Ok("down Mouse1", "Holding");
+            Run(0.05f);
+            Ok("mouse 1060 540", "Pointer");
+            Run(0.05f);
+            Ok("up Mouse1", "Released");
+            Run(0.05f);
+            Assert.True(Quaternion.Angle(facing, Camera.main.transform.rotation) > 1, "The camera turned");
             Ok("hover editToggle", "Pointer");
             Run(0.5f);
             Assert.Equal("Edit this satellite", GameObject.Find("MainCanvas/Tooltips/tooltipTextField").GetComponent<Text>().text);

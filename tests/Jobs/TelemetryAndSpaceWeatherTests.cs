@@ -85,6 +85,17 @@ namespace Tests.Jobs
             Do("click \"Magnetic Field Bz\"");
             Do("click \"Magnetic Field Bt\"");
             FrameRunner.Run(0.5f, 0.05f);
+            // In edit mode the Bz graph is dragged by its highlight: pressed, moved, released
+            Vector2 before = BzPosition();
+            Do("click toggleLayoutBtn");
+            Do("hover \"Magnetic Field Bz/Highlight\"");
+            Assert.EndsWith("Pointer down on MainCanvas/Windows/PinnedTelemetry/widgetLayout/Magnetic Field Bz/Highlight.", Do("down Mouse0"));
+            Do("mouse 600 200");
+            FrameRunner.Run(0.2f, 0.05f);
+            Do("up Mouse0");
+            Do("click toggleLayoutBtn");
+            Vector2 dragged = BzPosition();
+            Assert.NotEqual(before, dragged);
             string file = Path.Combine(Path.GetTempPath(), "evrafen-layout-" + Guid.NewGuid().ToString("N") + ".json");
             try
             {
@@ -102,6 +113,7 @@ namespace Tests.Jobs
                 Assert.StartsWith("Answered", Do("answer " + file));
                 FrameRunner.Run(0.5f, 0.05f);
                 Assert.Equal(saved, Pinned());
+                Assert.Equal(dragged, BzPosition());
                 Assert.Equal(2, Find<TelemetryDetailsPanel>().GetTelemetryDetailsItems().Count);
             }
             finally
@@ -110,6 +122,8 @@ namespace Tests.Jobs
             }
             LeaveExplodedView();
         }
+
+        static Vector2 BzPosition() => Find<WidgetLayout>().transform.Find("widgetLayout/Magnetic Field Bz").GetComponent<Widget>().GetPosition();
 
         /// <summary>The names of the widgets shown in the pinned-telemetry grid, sorted.</summary>
         static string[] Pinned() => Find<WidgetLayout>().transform.Find("widgetLayout").Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name).OrderBy(n => n, StringComparer.Ordinal).ToArray();
@@ -197,6 +211,19 @@ namespace Tests.Jobs
             Do("slider PEGraph/zoomInOptionsWindow/zoomSlider 0.5");
             Assert.InRange(graph.lines[0].points2[^1].x, 1080, 1120);
             Assert.Equal("02:00", Shown(axes + "xCoordsParent/XLabel4"));
+
+            // The range window's day, month and year fields and its Apply: the graph's own messages in its error window
+            const string range = "PEGraph/rangeOptionsWindow/";
+            string Apply(string day, string month, string year)
+            {
+                Do($"type {range}dateInputs/Day {day}");
+                Do($"type {range}dateInputs/Month {month}");
+                Do($"type {range}dateInputs/Year {year}");
+                Assert.StartsWith("Clicked", Do($"click {range}ApplyRange"));
+                return Shown("GraphWindow/PEGraph/errorWindow/errorText");
+            }
+            Assert.Equal("Please enter a valid date (DD/MM/YYYY).", Apply("31", "2", "2020"));
+            Assert.Equal("Data is only available from 21/01/2015. Please insert a later start date.", Apply("20", "1", "2015"));
         }
     }
 }

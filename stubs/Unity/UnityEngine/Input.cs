@@ -1,4 +1,4 @@
-// Stand-in for Unity's Input and KeyCode: the player presses keys and mouse buttons for one frame and sets the pointer and axes.
+// Stand-in for Unity's Input and KeyCode: the player presses keys and mouse buttons for one frame or holds them, and sets the pointer and axes.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -25,7 +25,21 @@ namespace UnityEngine
             releaseAfterFrame.Add(key);
         }
 
-        /// <summary>Sets an axis ("Mouse ScrollWheel", "Horizontal", ...) for the next frame.</summary>
+        /// <summary>Presses a key or mouse button and holds it down until it is released.</summary>
+        public static void HoldKey(KeyCode key)
+        {
+            down.Add(key);
+            held.Add(key);
+        }
+
+        /// <summary>Releases a held key or mouse button: it reads as released during the next frame.</summary>
+        public static void ReleaseKey(KeyCode key)
+        {
+            held.Remove(key);
+            up.Add(key);
+        }
+
+        /// <summary>Sets an axis ("Horizontal", "Camera Roll", ...) until it is set again; 0 is at rest.</summary>
         public static void SetAxis(string axisName, float value) => axes[axisName] = value;
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
@@ -42,7 +56,7 @@ namespace UnityEngine
 
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float value) ? value : 0f;
 
-        /// <summary>Called by the frame runner after each frame: presses become releases for one frame; axes go back to rest.</summary>
+        /// <summary>Called by the frame runner after each frame: presses become releases for one frame.</summary>
         internal static void EndFrame()
         {
             up.Clear();
@@ -53,7 +67,6 @@ namespace UnityEngine
                 up.Add(key);
             }
             releaseAfterFrame.Clear();
-            axes.Clear();
             mouseScrollDelta = Vector2.zero;
         }
     }
