@@ -129,6 +129,8 @@ namespace Tests.Jobs
             Execute($"type longitudeFrom {beside:0.#}");
             Execute($"type longitudeTo {beside + 10:0.#}");
             Assert.Equal("0 objects", Text("satelliteResultsCount"));
+            // and the mini map (Earth targeted) shows no satellite's sub-point
+            Assert.Null(GameObject.Find("satelliteIcon"));
         }
 
         [Fact]

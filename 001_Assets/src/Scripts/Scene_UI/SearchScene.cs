@@ -275,6 +275,19 @@ namespace SceneManagement
          
                 return isMatch;
             }, isCumulative);
+
+            // The sub-points worked out above moved the mini map's satellite icon: back to the targeted satellite's, or hidden
+            if (filterGEOLongitude.isOn)
+            {
+                if (CameraControl.SatTarget != null)
+                {
+                    CameraControl.SatTarget.SubPoint();
+                }
+                else
+                {
+                    GroundTrace.Instance.HideTracePoints();
+                }
+            }
             
             satList.UpdateSelectionHeader();
             RefreshObjectCount(satList.ObjectCount, satelliteResultsCount);
