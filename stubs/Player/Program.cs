@@ -272,7 +272,8 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
             }
             // an image's colour is shown on an object printed for what it shows or holds
             Graphic image = (Graphic)go.GetComponent<Image>() ?? go.GetComponent<RawImage>();
-            string colour = image != null && image.enabled && Colour(image).Length > 0 ? $" [image{Colour(image)}]" : "";
+            string colour = image != null && image.enabled ? Colour(image) : "";
+            colour = colour.Length > 0 ? $" [image{colour}]" : "";
             if (shows.Length == 0 && !always && printed.Count == 1 && colour.Length == 0)
             {
                 return Print(printed[0], depth, text, limit, false, prefix + go.name + "/");
@@ -350,23 +351,33 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
             {
                 return $"click takes left, right or middle, not '{button}'.";
             }
-            for (Transform t = go.transform; t != null; t = t.parent)
+            (GameObject target, List<IPointerClickHandler> handlers) = Nearest<IPointerClickHandler>(go);
+            if (target == null)
             {
-                var handlers = t.gameObject.GetComponents<IPointerClickHandler>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToList();
-                if (handlers.Count == 0)
-                {
-                    continue;
-                }
-                Usable(t.gameObject);
-                var data = new PointerEventData(EventSystem.current) { button = pressed, pointerEnter = t.gameObject };
-                foreach (IPointerClickHandler handler in handlers)
-                {
-                    handler.OnPointerClick(data);
-                }
-                Toggle toggle = t.GetComponent<Toggle>();
-                return $"Clicked {PathOf(t.gameObject)}" + (pressed != PointerEventData.InputButton.Left ? $" with the {button.ToLowerInvariant()} button" : "") + (toggle != null ? $" (now {(toggle.isOn ? "on" : "off")})." : ".");
+                return $"{PathOf(go)} has nothing to click.";
             }
-            return $"{PathOf(go)} has nothing to click.";
+            Usable(target);
+            var data = new PointerEventData(EventSystem.current) { button = pressed, pointerEnter = target };
+            foreach (IPointerClickHandler handler in handlers)
+            {
+                handler.OnPointerClick(data);
+            }
+            Toggle toggle = target.GetComponent<Toggle>();
+            return $"Clicked {PathOf(target)}" + (pressed != PointerEventData.InputButton.Left ? $" with the {button.ToLowerInvariant()} button" : "") + (toggle != null ? $" (now {(toggle.isOn ? "on" : "off")})." : ".");
+        }
+
+        /// <summary>The object, or its nearest parent, that has enabled handlers of the event, with them, as Unity's event system finds it; none if no object has.</summary>
+        static (GameObject, List<T>) Nearest<T>(GameObject go)
+        {
+            for (Transform t = go != null ? go.transform : null; t != null; t = t.parent)
+            {
+                var handlers = t.gameObject.GetComponents<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToList();
+                if (handlers.Count > 0)
+                {
+                    return (t.gameObject, handlers);
+                }
+            }
+            return (null, null);
         }
 
         /// <summary>Types the text into the input field (its value-changed event fires on a change), then submits it and ends the edit.</summary>
@@ -411,18 +422,14 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
         {
             Input.HoldKey(key);
             string said = $"Holding {key} down (up {key} releases it).";
-            GameObject over = key >= KeyCode.Mouse0 ? EventSystem.PointerOver : null;
-            for (Transform t = over != null ? over.transform : null; t != null; t = t.parent)
+            (GameObject target, List<IPointerDownHandler> handlers) = Nearest<IPointerDownHandler>(key >= KeyCode.Mouse0 ? EventSystem.PointerOver : null);
+            if (target == null)
             {
-                var handlers = t.gameObject.GetComponents<IPointerDownHandler>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToList();
-                if (handlers.Count > 0)
-                {
-                    pressed[key] = t.gameObject;
-                    handlers.ForEach(h => h.OnPointerDown(PointerData(key)));
-                    return said + $" Pointer down on {PathOf(t.gameObject)}.";
-                }
+                return said;
             }
-            return said;
+            pressed[key] = target;
+            handlers.ForEach(h => h.OnPointerDown(PointerData(key)));
+            return said + $" Pointer down on {PathOf(target)}.";
         }
 
         static string Release(KeyCode key)
@@ -468,7 +475,8 @@ or a unique end of one, e.g. SolarSystem; path#n takes the n-th of same-named ob
                 return "The pointer is off the screen.";
             }
             // The pointer moves onto the object (UI objects are not laid out: a pixel aside from where it was, if that is the object's point)
-            Vector3 p = go.transform is RectTransform || Seeing(go) == null ? go.transform.position : Seeing(go).WorldToScreenPoint(go.transform.position);
+            Camera camera = go.transform is RectTransform ? null : Seeing(go);
+            Vector3 p = camera == null ? go.transform.position : camera.WorldToScreenPoint(go.transform.position);
             Input.mousePosition = new Vector3(p.x + (Input.mousePosition.x == p.x ? 1f : 0f), p.y, 0f);
             data.position = Input.mousePosition;
             foreach (IPointerEnterHandler handler in go.GetComponentsInParent<IPointerEnterHandler>())
