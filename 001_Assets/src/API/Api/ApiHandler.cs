@@ -15,7 +15,7 @@ public class TelemetryStreamDataPointConverter : JsonConverter
 
     public override bool CanConvert(Type objectType)
     {
-        return typeof(TelemetryStreamDataPoint).GetType().IsAssignableFrom(objectType.GetType());
+        return typeof(TelemetryStreamDataPoint).IsAssignableFrom(objectType);
     }
 
     public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
