@@ -192,8 +192,7 @@ public class ApiSplashScreen : ApiHandler
     {
         userNInput = UserField.text;
         rememberMe = saveToggle.isOn;
-        if (saveToggle.isOn == true)
-            SaveLoginSettings();
+        SaveLoginSettings();
     }
 
     private IEnumerator LoadALevel(int levelIndex )
@@ -313,7 +312,7 @@ public class ApiSplashScreen : ApiHandler
     {
         SettingsData settingsData = new SettingsData();
         settingsData.userName = userNInput;
-        settingsData.refreshToken = ApiHandler.RefreshToken;
+        settingsData.refreshToken = rememberMe ? ApiHandler.RefreshToken : "";
         settingsData.rememberMe = rememberMe;
 
         SaveDataHandler.SaveBinaryData(SaveDataPaths.UserDatFile, settingsData);
