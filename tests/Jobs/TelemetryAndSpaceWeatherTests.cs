@@ -162,7 +162,7 @@ namespace Tests.Jobs
             // The NOAA scales: R from the long X-ray flux (W/m2), S from the >10 MeV protons (pfu), G from Kp; colour 0 is "no data"
             int Level(double value, params double[] steps) => value <= 0 ? 0 : 1 + steps.Count(step => value >= step);
             int R(string key) => Level((double)status[key], 1e-5, 5e-5, 1e-4, 1e-3, 2e-3);
-            int S(string key) => Level((double)status[key], 10, 1000, 1e4, 1e5, 1e6);
+            int S(string key) => Level((double)status[key], 10, 100, 1000, 1e4, 1e5);
             int G(string key) => Level((double)status[key], 5, 6, 7, 8, 9);
             Assert.Equal(scales.HazardScaleColors[R("r_hazard")], scales.RCurrent.color);
             Assert.Equal(scales.HazardScaleColors[R("r_hazard_max")], scales.RMax.color);

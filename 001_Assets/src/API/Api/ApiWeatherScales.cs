@@ -90,19 +90,19 @@ public class ApiWeatherScales : ApiHandler
         if (value > 0  && value < 10)
         {
             return 1;
-        }if (value >= 10 && value < 1000)
+        }if (value >= 10 && value < 100)
         {
             return 2;
-        }if (value >= 1000 && value < 10000)
+        }if (value >= 100 && value < 1000)
         {
             return 3;
-        }if (value >= 10000 && value < 100000)
+        }if (value >= 1000 && value < 10000)
         {
             return 4;
-        }if (value >= 100000 && value < 1000000)
+        }if (value >= 10000 && value < 100000)
         {
             return 5;
-        }if (value >= 1000000)
+        }if (value >= 100000)
         {
             return 6;
         }
