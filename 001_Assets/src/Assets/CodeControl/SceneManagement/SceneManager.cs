@@ -96,6 +96,7 @@ namespace SceneManagement
             objectLists.OnTabChanged += (int activeTab) =>
             {
                 deleteSelected.interactable = GetSelectedItems(activeTab) > 0;
+                lastSelectedIndex = null;
                 sceneSearcher.ChangeTab(activeTab);
             };
 
