@@ -71,7 +71,7 @@ public class OverpassRadialGraph : EVRAFEN.Graphing.TextureGraph
         elevation = 1 - elevation / 90;
 
         //1. Convert from polar to Carthesian
-        var x = Mathf.Cos((asimuth + 90) * Mathf.Deg2Rad) * (elevation);
+        var x = Mathf.Cos((90 - asimuth) * Mathf.Deg2Rad) * (elevation);
         var y = Mathf.Sin((asimuth + 90) * Mathf.Deg2Rad) * (elevation);
 
         x = EVRAFEN.Utilities.MathUtils.LinearTransform(x, -1, 1, 0, radius * 2);
