@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -139,15 +140,15 @@ namespace EVRAFEN.ObjectCreation.Catalogue
 
 
             int epochYear = int.Parse(line1.Substring(18, 2));
-            double epochDay = double.Parse(line1.Substring(20, 11));
+            double epochDay = double.Parse(line1.Substring(20, 11), CultureInfo.InvariantCulture);
             epochDate = DateTime.FromOADate(Initialize(2000 + epochYear, epochDay) - 2415018.5).ToString();
 
-            inclination = double.Parse(line2.Substring(8, 8)).ToString();
-            rightAscension = double.Parse(line2.Substring(17, 8)).ToString();
+            inclination = double.Parse(line2.Substring(8, 8), CultureInfo.InvariantCulture).ToString();
+            rightAscension = double.Parse(line2.Substring(17, 8), CultureInfo.InvariantCulture).ToString();
             eccentricity = (double.Parse(line2.Substring(26, 7))/10000000).ToString();
-            argumentPedigree = double.Parse(line2.Substring(34, 8)).ToString();
-            meanAnomaly = double.Parse(line2.Substring(43, 8)).ToString();
-            meanMotion = double.Parse(line2.Substring(52, 11)).ToString();
+            argumentPedigree = double.Parse(line2.Substring(34, 8), CultureInfo.InvariantCulture).ToString();
+            meanAnomaly = double.Parse(line2.Substring(43, 8), CultureInfo.InvariantCulture).ToString();
+            meanMotion = double.Parse(line2.Substring(52, 11), CultureInfo.InvariantCulture).ToString();
          }
          else
          {
