@@ -5,6 +5,7 @@ using UnityEngine.Networking;
 using System;
 using System.IO;
 using System.Linq;
+using System.Globalization;
 
 public class DataProcessor : MonoBehaviour
 {
@@ -64,7 +65,7 @@ public class DataProcessor : MonoBehaviour
                     peg.PE_UTCFull.Add(MakeDateTime(values[0]));
                     for (int i = 0; i < 10; i++)
                     {
-                        peg.peFullLists[i].Add(double.Parse(values[i + 1]));
+                        peg.peFullLists[i].Add(double.Parse(values[i + 1], CultureInfo.InvariantCulture));
                     }
                 }
                 if (peg.PE_UTCFull.Count() > 3)
@@ -75,9 +76,11 @@ public class DataProcessor : MonoBehaviour
                     if (diff > twoMinutes)
                     {
                         peg.PE_UTCFull.Remove(lastTime);
+                        var lastValues = new double[10];
                         for (int i = 0; i < 10; i++)
                         {
-                            peg.peFullLists[i].Remove(peg.peFullLists[i].Last());
+                            lastValues[i] = peg.peFullLists[i].Last();
+                            peg.peFullLists[i].RemoveAt(peg.peFullLists[i].Count() - 1);
                         }
                         var rf = (int)((lastTime.Subtract(secondTime).Ticks) / (twoMinutes.Ticks));
                         for (int i = 1; i < rf; i++)
@@ -88,6 +91,11 @@ public class DataProcessor : MonoBehaviour
                             {
                                 peg.peFullLists[j].Add(peg.peFullLists[j][peg.peFullLists[j].Count() - 1]);
                             }
+                        }
+                        peg.PE_UTCFull.Add(lastTime);
+                        for (int i = 0; i < 10; i++)
+                        {
+                            peg.peFullLists[i].Add(lastValues[i]);
                         }
                     }
                 }
@@ -124,7 +132,7 @@ public class DataProcessor : MonoBehaviour
                     ag.alphaUTCFull.Add(MakeDateTime(values[0]));
                     for (int i = 0; i < 6; i++)
                     {
-                        ag.alphaFullLists[i].Add(double.Parse(values[i + 1]));
+                        ag.alphaFullLists[i].Add(double.Parse(values[i + 1], CultureInfo.InvariantCulture));
                     }
                 }
                 index++;
@@ -155,7 +163,7 @@ public class DataProcessor : MonoBehaviour
                     // make sure to NOT readd dates!!
                     for (int j = 6; j < 8; j++)
                     {
-                        ag.alphaFullLists[j].Add(double.Parse(values[j - 5]));
+                        ag.alphaFullLists[j].Add(double.Parse(values[j - 5], CultureInfo.InvariantCulture));
                     }
                 }
                 if (ag.alphaUTCFull.Count() > 3)
@@ -264,7 +272,7 @@ public class DataProcessor : MonoBehaviour
                    hour,
                    min,
                    0);
-        shortxray = double.Parse(values[6]);
-        longxray = double.Parse(values[7]);
+        shortxray = double.Parse(values[6], CultureInfo.InvariantCulture);
+        longxray = double.Parse(values[7], CultureInfo.InvariantCulture);
     }
 }
