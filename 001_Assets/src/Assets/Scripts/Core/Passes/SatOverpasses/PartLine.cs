@@ -37,6 +37,7 @@ public class PartLine : MonoBehaviour {
     StopAllCoroutines();
     linePoints.active = true;
     var pRend = selPart.gameObject.GetComponent<Renderer>();
+    if (pRend == null) return;
     if (pRend != null) {
       if (infoBox.position.x > Screen.width / 2) {
         points[0] = leftP;
