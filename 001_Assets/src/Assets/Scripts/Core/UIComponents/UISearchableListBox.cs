@@ -180,6 +180,10 @@ namespace EVRAFEN.UIComponents
             // Search Highlighting
             public void ToggleSearchHighlighting(bool isEnabled)
             {
+                if (isEnabled && !searchHighlightingEnabled && sourceList != null)
+                {
+                    ResetSearchResultMatchIndices();
+                }
                 searchHighlightingEnabled = isEnabled;
             }
 
@@ -272,7 +276,8 @@ namespace EVRAFEN.UIComponents
             {
                 if (itemsToDisplay.Count > 0)
                 {
-                    currentFilter = query;
+                    Predicate<T2> previousFilter = currentFilter;
+                    currentFilter = a => previousFilter(a) && query(a);
                     itemsToDisplay = itemsToDisplay.FindAll(i => query(sourceList[i]));
                 }
             }
