@@ -30,6 +30,11 @@ public class ExplodedViewCamera : MonoBehaviour
         mainCamControl = HudManager.Instance.mainCamera;
     }
 
+    private void OnDestroy()
+    {
+        CameraControl.OnLateUpdate -= UpdateTransform;
+    }
+
     private void Update()
     {
         if (Input.GetMouseButtonDown(0) && UIViewportDetection.Instance.IsOverViewport)
