@@ -466,6 +466,8 @@ public class ApiHandler :  MonoBehaviour
 				{
 					Debug.Log(e);
 					Debug.Log("Possible error deserializing api result as: "+typeof(T).FullName);
+					onError?.Invoke(www);
+					break;
 				}
 			}
 
@@ -643,8 +645,8 @@ public class ApiHandler :  MonoBehaviour
 	        {
 		        Debug.Log("This is what went wrong: "+loginWww.error);
 		        returnedErrorMessage = loginWww.error;
-		        //Checking the error message is a kind of slow to confirm, but there may be a better way.  
-		        if (String.Compare(loginWww.error, "401 UNAUTHORIZED") == 1)
+		        //Checking the response code tells a rejected login apart from a missing host.
+		        if (loginWww.responseCode == 401)
 		        {
 			        LoginResult = ErrorCodes.LOGIN_401_BAD_PW;
 		        }
@@ -725,8 +727,8 @@ public class ApiHandler :  MonoBehaviour
 			        LoggedIn = false;
 			        Debug.Log("This is what went wrong: "+refreshWww.error);
 			        returnedErrorMessage = refreshWww.error;
-			        //Checking the error message is a kind of slow to confirm, but there may be a better way.  
-			        if (String.Compare(refreshWww.error, "401 UNAUTHORIZED") == 1)
+			        //Checking the response code tells a rejected login apart from a missing host.
+			        if (refreshWww.responseCode == 401)
 			        {
 				        LoginResult = ErrorCodes.LOGIN_401_BAD_PW;
 			        }
