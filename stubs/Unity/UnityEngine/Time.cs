@@ -10,6 +10,9 @@ namespace UnityEngine
 
         public static float fixedTime => time;
 
+        /// <summary>The physics step, Unity's default.</summary>
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+
         public static int frameCount { get; private set; }
 
         internal static void BeginFrame(float frameSeconds)

@@ -98,9 +98,9 @@ namespace EVRAFEN.Graphing {
                 CreateBox(currentPoint, PointRadius, drawnPoints.Colors[i]);
 
                 // Keep track of seconds passed ->
-                // If enough time has passed (i.e. more than fixedTime has passed) send an update
+                // If enough time has passed (i.e. more than fixedDeltaTime has passed) send an update
                 timeCount += Time.deltaTime;
-                if (timeCount > Time.fixedTime) {
+                if (timeCount > Time.fixedDeltaTime) {
                     // update progress in percentages
                     var percent = (float) Math.Round((float) i / (drawnPoints.Positions.Count - 1) * 100f);
                     OnDrawingPercentUpdated?.Invoke(percent);
