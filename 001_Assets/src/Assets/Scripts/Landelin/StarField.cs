@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using UnityEngine.UI;
 using EVRAFEN;
 
@@ -85,10 +86,10 @@ public class StarFieldCreator : MonoBehaviour
         {
             string[] parts = lines[i].Trim().Split(',');
             // StarParameters Definition
-            magnitude = float.Parse(parts[13]);
-            absoluteMagnitude = float.Parse(parts[14]);
-            rarad = float.Parse(parts[23]);
-            decrad = float.Parse(parts[24]);
+            magnitude = float.Parse(parts[13], CultureInfo.InvariantCulture);
+            absoluteMagnitude = float.Parse(parts[14], CultureInfo.InvariantCulture);
+            rarad = float.Parse(parts[23], CultureInfo.InvariantCulture);
+            decrad = float.Parse(parts[24], CultureInfo.InvariantCulture);
             constellation = parts[29];
             // right ascension and declination
 
@@ -128,7 +129,7 @@ public class StarFieldCreator : MonoBehaviour
             Param.AbsoluteMagnitude = parts[14];
             Param.ColorIndex = parts[16];
             float temp;
-            float.TryParse(parts[16], out temp);
+            float.TryParse(parts[16], NumberStyles.Float, CultureInfo.InvariantCulture, out temp);
             Param.color = BVget(temp);
             if (string.IsNullOrEmpty(parts[16]))
             {
