@@ -182,7 +182,8 @@ public class OrbitalRangeFan : MonoBehaviour
         if (!ignoreSliderUpdate)
         {
             ignoreSliderUpdate = true;
-            SMASlider.value = (float) (defSMA / (maxDV - Math.Abs(defInc)));
+            double smaShare = maxDV - Math.Abs(defInc);
+            SMASlider.value = smaShare != 0 ? (float) (defSMA / smaShare) : 0f;
         }
         else
         {
@@ -200,7 +201,8 @@ public class OrbitalRangeFan : MonoBehaviour
         if (!ignoreSliderUpdate)
         {
             ignoreSliderUpdate = true;
-            incSlider.value = (float) (defInc / (maxDV - Math.Abs(defSMA)));
+            double incShare = maxDV - Math.Abs(defSMA);
+            incSlider.value = incShare != 0 ? (float) (defInc / incShare) : 0f;
         }
         else
         {
