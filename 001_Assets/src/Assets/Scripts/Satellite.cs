@@ -1264,7 +1264,7 @@ public class Satellite : MonoBehaviour
     double newValue = newMeanAnomaly;
     var lineLength = 8;
     var offsetLeft = 43;
-    var formattedNumber = string.Format("{0:000.0000}", newValue);
+    var formattedNumber = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:000.0000}", newValue);
     if (formattedNumber.Length < lineLength)
     {
       var amount = lineLength - formattedNumber.Length;
