@@ -66,6 +66,11 @@ namespace Tests.Jobs
             Load();
             Satellite iss = Add("ISS", IssLine1, IssLine2);
             Satellite ship = Add("Progress", ShipLine1, ShipLine2);
+            // A satellite deleted leaves the transfer window's buttons to the others
+            Add("Spare", ShipLine1, ShipLine2);
+            Ok("click " + Marker("SatelliteManager/Spare") + " right");
+            Ok("click EntityContextMenu/ContextMenuButton(Clone)#2");
+            Run(0.1f);
             Ok("click " + Marker("SatelliteManager/ISS"));
             Ok("click ManeuversTab/TabButton");
             Ok("click DockingManeuverBtn");

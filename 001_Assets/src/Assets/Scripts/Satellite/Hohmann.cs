@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.Events;
 using Zeptomoby.OrbitTools;
 
 public class Hohmann : MonoBehaviour
@@ -215,6 +216,8 @@ public class Hohmann : MonoBehaviour
 	private const double TOL = 0.000001;
 	private double selectedRowId;
 	public STATES state;
+	private UnityAction selectTargetAction, executeAction, swapOptimizeAction, dockingManeuverAction;
+	private UnityAction<float> customizeAction, offsetAction, frequencyAction;
 
 
 	public void Awake()
@@ -229,7 +232,7 @@ public class Hohmann : MonoBehaviour
 		Heading = transferWindow.Heading;
 		orbitLine = LineManager.Instance.CreatePoints(new Vector3[0], new int[0], new Color[0]);
 
-		SelectTargetBtn.onClick.AddListener(delegate {
+		SelectTargetBtn.onClick.AddListener(selectTargetAction = delegate {
 			if (CameraControl.SatTarget != parent) { return; }
 			ClearTable();
 			if (orbitLine != null) orbitLine.SetActive(false);
@@ -261,7 +264,7 @@ public class Hohmann : MonoBehaviour
 			SelectTargetBtn.transform.GetChild(0).GetComponent<UnityEngine.UI.Text>().text = "Select Target";
 		});
 
-		executeBtn.onClick.AddListener(delegate
+		executeBtn.onClick.AddListener(executeAction = delegate
 		{
 			if (CameraControl.SatTarget != parent) { return; }
 			if (selectedTransfer == null) { return; }
@@ -282,7 +285,7 @@ public class Hohmann : MonoBehaviour
 
 		});
 
-		swapOptimize.onClick.AddListener(delegate
+		swapOptimize.onClick.AddListener(swapOptimizeAction = delegate
 		{
 			if (CameraControl.SatTarget != parent) { return; }
 			var currentlyOptimizingTime = swapOptimize.transform.GetChild(0).GetComponent<UnityEngine.UI.Text>().text == "Optimize Time";
@@ -301,21 +304,21 @@ public class Hohmann : MonoBehaviour
 			}
 		});
 
-		CustomizeSlider.onValueChanged.AddListener(delegate (float foo)
+		CustomizeSlider.onValueChanged.AddListener(customizeAction = delegate (float foo)
 		{
 			if (CameraControl.SatTarget != parent) { return; }
 			UpdateCustomizeSlider();
 			NeedsUpdate = true;
 		});
 
-		OffsetSlider.onValueChanged.AddListener(delegate (float foo)
+		OffsetSlider.onValueChanged.AddListener(offsetAction = delegate (float foo)
 		{
 			if (CameraControl.SatTarget != parent) { return; }
 			UpdateOffsetSlider();
 			NeedsUpdate = true;
 		});
 
-		FrequencySlider.onValueChanged.AddListener(delegate (float foo)
+		FrequencySlider.onValueChanged.AddListener(frequencyAction = delegate (float foo)
 		{
 			if (CameraControl.SatTarget != parent) { return; }
 			var currentlyOptimizingFuel = swapOptimize.transform.GetChild(0).GetComponent<UnityEngine.UI.Text>().text != "Optimize Time";
@@ -323,7 +326,7 @@ public class Hohmann : MonoBehaviour
 			NeedsUpdate = true;
 		});
 
-		DockingManeuverBtn.onClick.AddListener(delegate
+		DockingManeuverBtn.onClick.AddListener(dockingManeuverAction = delegate
 		{
 			if (CameraControl.SatTarget != parent) { return; }
 			ClearTable();
@@ -1287,12 +1290,12 @@ public class Hohmann : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		DockingManeuverBtn.onClick.RemoveAllListeners();
-		executeBtn.onClick.RemoveAllListeners();
-		swapOptimize.onClick.RemoveAllListeners();
-		SelectTargetBtn.onClick.RemoveAllListeners();
-		FrequencySlider.onValueChanged.RemoveAllListeners();
-		CustomizeSlider.onValueChanged.RemoveAllListeners();
-		OffsetSlider.onValueChanged.RemoveAllListeners();
+		DockingManeuverBtn.onClick.RemoveListener(dockingManeuverAction);
+		executeBtn.onClick.RemoveListener(executeAction);
+		swapOptimize.onClick.RemoveListener(swapOptimizeAction);
+		SelectTargetBtn.onClick.RemoveListener(selectTargetAction);
+		FrequencySlider.onValueChanged.RemoveListener(frequencyAction);
+		CustomizeSlider.onValueChanged.RemoveListener(customizeAction);
+		OffsetSlider.onValueChanged.RemoveListener(offsetAction);
 	}
 }
