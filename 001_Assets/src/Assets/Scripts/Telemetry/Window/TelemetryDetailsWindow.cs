@@ -231,7 +231,9 @@ public class TelemetryDetailsWindow : MonoBehaviour
             pinnedTelemetryItems.Add(new TelemetryWindow.PinnedTelemetryItem(satellite, telemItemToPin));
         }
 
-        FetchACETelemetryItem(telemItemToPin);
+        var telemetryData = TelemetryDataManager.GetTelemetryItemDataByMetadata("ace", telemItemToPin);
+        UpdateDataWindowWithLatestData(telemItemToPin, telemetryData, setPositionAndSize, layout);
+        ToggleLoading(false);
     }
 
     private void FetchACETelemetryItem(TelemetryMetadata metadata)
