@@ -11,6 +11,7 @@ public class UITabNavigator : MonoBehaviour
     void Start()
     {
         eventSystem = EventSystem.current;
+        orderedSelectables.AddRange(GetComponentsInChildren<Selectable>());
     }
 
     void Update()
