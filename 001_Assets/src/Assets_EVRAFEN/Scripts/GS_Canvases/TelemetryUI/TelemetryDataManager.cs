@@ -48,6 +48,10 @@ namespace EVRAFEN.Telemetry
         internal TelemetrySample GetLatestSample()
         {
             TelemetrySample telemSample = new TelemetrySample();
+            if (sampleTimes.Count == 0)
+            {
+                return telemSample;
+            }
             string sampleTime = sampleTimes[^1];
             telemSample.HasValidData = sampleTime.IsValidIso8601();
 
