@@ -27,6 +27,9 @@ public class API_Utilities : MonoBehaviour
 	{
 
 		bool isOk = true;
+		if ((sslPolicyErrors & (SslPolicyErrors.RemoteCertificateNameMismatch | SslPolicyErrors.RemoteCertificateNotAvailable)) != SslPolicyErrors.None) {
+			return false;
+		}
 		// If there are errors in the certificate chain, look at each error to determine the cause.
 		if (sslPolicyErrors != SslPolicyErrors.None) {
 			for (int i=0; i<chain.ChainStatus.Length; i++) {
