@@ -104,6 +104,8 @@ public class Alert
         {
             OTGlobals.listOfAlerts.Clear();
             File.WriteAllText(alertLogDirectory, "");
+            jsonList.Clear();
+            jsonList.Add(this);
         }
 
         string newData = JsonConvert.SerializeObject(jsonList);
