@@ -18,7 +18,7 @@ public static class Category
 
     static class CategoryNames
     {
-        public static string[] Names = {"Friend", "Foe", "Neutral", "Unknown"};
+        public static string[] Names = {"Friend", "Foe", "Neutral", "Unknown", "Comms Down"};
     }
     
     public static Color getColor(int theId)
