@@ -235,7 +235,7 @@ public class GroundStationInfoWindow : MonoBehaviour
             index = infoRowsProperties.Count + i;
 
             infoRowsLabels[index].text = infoRowsTrackingValues[i].Item1;
-            infoRowsMiddleCol[index].text = String.Empty;
+            infoRowsMiddleCol[index].text = (this.proposedTrack != null) ? infoRowsTrackingValues[i].Item3 : String.Empty;
             infoRowsLastCol[index].text = infoRowsTrackingValues[i].Item2;
         }
 
