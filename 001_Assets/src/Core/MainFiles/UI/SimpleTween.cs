@@ -141,7 +141,7 @@ public class SimpleTween : MonoBehaviour
 
         while (percent < 1f)
         {
-            percent = t / duration;
+            percent = duration > 0f ? t / duration : 1f;
             
             if (Easing == TweenEasing.Smooth)
             {
