@@ -341,16 +341,17 @@ public class SettingsWindow : MonoBehaviour
         resolutionDropdown.AddOptions(resolutionDropdownOptions);
         windowModeDropdown.AddOptions(WindowModeList);
 
-        resolutionDropdown.onValueChanged.AddListener(delegate { HandleSettingChange(); });
-        windowModeDropdown.onValueChanged.AddListener(delegate { HandleSettingChange(); });
+        resolutionDropdown.onValueChanged.AddListener(delegate { HandleSettingChange(); ApplyVideoSettings(); });
+        windowModeDropdown.onValueChanged.AddListener(delegate { HandleSettingChange(); ApplyVideoSettings(); });
         displayModeDropdown.onValueChanged.AddListener(delegate
         {
             RestoreWindowPosition();
             HandleSettingChange();
+            ApplyVideoSettings();
             RefreshDisplayModeUI();
         });
 
-        vSyncToggle.onValueChanged.AddListener(delegate { HandleSettingChange(); });
+        vSyncToggle.onValueChanged.AddListener(delegate { HandleSettingChange(); ApplyVideoSettings(); });
     }
     
     private void RefreshVideoTabUI()
@@ -528,8 +529,6 @@ public class SettingsWindow : MonoBehaviour
     {
         revertChangesButton.interactable = true;
         EVRAFENSettings.Save();
-
-        ApplyVideoSettings();
     }
 
     private void ApplySavedSettings(bool shouldUpdateScene)
