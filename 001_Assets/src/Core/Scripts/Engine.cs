@@ -76,7 +76,7 @@ public class Engine
     public double hasRequiredFuel(double deltaV)
     {
         // standard enginttr calculations here  mass_initial / mass_final = Exp (deltaV / (ISP * g))
-        double final_mass_kg = parent.dry_mass_kg * Mathf.Exp((float)(-deltaV / (ISP_s * gAtAltitude(parent.Altitude))));
+        double final_mass_kg = parent.dry_mass_kg * Mathf.Exp((float)(-deltaV / (ISP_s * 0.00980665)));
         double updatedMass = parent.dry_mass_kg - final_mass_kg;
         return updatedMass;
     }
