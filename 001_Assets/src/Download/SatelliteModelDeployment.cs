@@ -45,7 +45,7 @@ public class SatelliteModelDeployment : MonoBehaviour
             stage.Value.SetActive(false);
 
             //Save positions as well
-            var meshFilters = stage.Value.GetComponentsInChildren<MeshFilter>();
+            var meshFilters = stage.Value.GetComponentsInChildren<MeshFilter>(true);
             Dictionary<string, Vector3> positions = new Dictionary<string, Vector3>();
             for (int i = 0; i < meshFilters.Length; i++)
             {
