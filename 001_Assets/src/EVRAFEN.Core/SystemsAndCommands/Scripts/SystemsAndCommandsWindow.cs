@@ -396,7 +396,8 @@ public class SystemsAndCommandsWindow : MonoBehaviour
 					if (listItems[i] is HierarchyTelemetry item && item.Metadata == metadata)
 					{
 						var parentIndex = listItems.IndexOf(item.ParentItem);
-						item.ParentItem.HasAlert = item.HasAlert = metadata.Status != EVRAFEN.Telemetry.TelemetryData.NominalStatus.Nominal;
+						item.HasAlert = metadata.Status != EVRAFEN.Telemetry.TelemetryData.NominalStatus.Nominal;
+						item.ParentItem.HasAlert = listItems.Any(other => other is HierarchyTelemetry sibling && sibling.ParentItem == item.ParentItem && sibling.HasAlert);
 						
                         dataList.UpdateRectTransform(i);
                         dataList.UpdateRectTransform(parentIndex);
