@@ -12,9 +12,19 @@ public class AsteroidPanel : MonoBehaviour
 
     private void Awake()
     {
-        AsteroidManager.AfterAsteroidCreated += (asteroid, shouldRefresh) => { if (shouldRefresh) UpdateButtonStates(); };
-        AsteroidManager.AfterAsteroidDeleted += shouldRefresh => { if (shouldRefresh) UpdateButtonStates(); };
+        AsteroidManager.AfterAsteroidCreated += OnAsteroidCreated;
+        AsteroidManager.AfterAsteroidDeleted += OnAsteroidDeleted;
     }
+
+    private void OnDestroy()
+    {
+        AsteroidManager.AfterAsteroidCreated -= OnAsteroidCreated;
+        AsteroidManager.AfterAsteroidDeleted -= OnAsteroidDeleted;
+    }
+
+    private void OnAsteroidCreated(Asteroid asteroid, bool shouldRefresh) { if (shouldRefresh) UpdateButtonStates(); }
+
+    private void OnAsteroidDeleted(bool shouldRefresh) { if (shouldRefresh) UpdateButtonStates(); }
 
     void Start()
     {
