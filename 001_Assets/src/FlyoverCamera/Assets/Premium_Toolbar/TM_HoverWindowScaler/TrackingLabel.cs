@@ -75,7 +75,7 @@ public class TrackingLabel : MonoBehaviour
     private void SetSize()
     {
         float size = MathUtils.LinearTransform(objectSqrDistToCam, minDistance, maxDistance, maxSize, minSize);
-        size = Mathf.Clamp(size, minDistance, maxSize);
+        size = Mathf.Clamp(size, minSize, maxSize);
         transform.localScale = Vector3.one * size;
     }
 
