@@ -354,8 +354,8 @@ public class AlphaGraph : MonoBehaviour{
 
 		SetCoordinateValues();
 
-		yMinValue = double.Parse(yCoordsText[0].text);
-		yMaxValue = double.Parse(yCoordsText[yCoordsText.Length - 1].text);
+		yMinValue = LimitValues[0];
+		yMaxValue = LimitValues[1];
 
 		yMinPixel = (double)yCoordsTransform[2].transform.position.y;
 		yMaxPixel = (double)yCoordsTransform[yCoordsTransform.Length - 1].transform.position.y;
@@ -597,7 +597,10 @@ public class AlphaGraph : MonoBehaviour{
 			SetError("Dates must not be in the future.");
 		}
 		if (safeToChange){
-			DP.ReadFileAlpha();
+			IEnumerator reading = DP.ReadFileAlpha();
+			while (reading.MoveNext()) { }
+			ExtractData(0, 0);
+			DrawDataLine();
 			rangeOptionsWindow.SetActive(false);
 		}
 	}
