@@ -249,11 +249,11 @@ public class Graph : MonoBehaviour
             FindGraphLimits();
 
             double position2_x = Input.mousePosition.x;
-            if (position2_x < LAstartX - LAwidth / 2)
+            if (position2_x < LAstartX)
             {
                 position2_x = xMinPixel;
             } //stop DataPoint from overflowing
-            if (position2_x > LAstartX + LAwidth / 2)
+            if (position2_x > LAstartX + LAwidth)
             {
                 position2_x = xMaxPixel;
             }//stop DataPoint from overflowing
