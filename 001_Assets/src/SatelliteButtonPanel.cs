@@ -26,6 +26,7 @@ public class SatelliteButtonPanel : MonoBehaviour
         existingSat = MainCanvas.Instance.SatelliteManager.SatelliteModels;
 
         defaultCol = blankButtonPrefab.colors;
+        highlightedCol = defaultCol;
 
         highlightedCol.normalColor = new Color(0.0f,0.7f,0.0f,1.0f);
         highlightedCol.highlightedColor = highlightedCol.normalColor;
