@@ -809,8 +809,11 @@ public class CameraControl : MonoBehaviour
         {
             if (selectingManeuverOrigin)
             {
-                print(t.GetComponent<Satellite>().name);
-                SatTarget.hohmannCalcs.endSat = t.GetComponent<Satellite>();
+                Satellite endSat = t.GetComponent<Satellite>();
+                if (endSat == null)
+                    return;
+                print(endSat.name);
+                SatTarget.hohmannCalcs.endSat = endSat;
                 SatTarget.hohmannCalcs.enabled = true;
                 SatTarget.hohmannCalcs.SelectForManuever();
                 return;
