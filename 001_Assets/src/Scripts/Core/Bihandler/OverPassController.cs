@@ -1679,7 +1679,7 @@ public class OverPassController : MonoBehaviour
 
            mark = GetNextOverpassMarksByTime(startingTime, groundstations, satellite); //only get passes with AOS after or on our current time stamp
 
-           while (mark != null)
+           while (mark != null && mark.AOS < startingTime)
            {
                mark = GetNextOverpassMarksByTime(mark.AOS.AddSeconds(1), groundstations, satellite);
            }
