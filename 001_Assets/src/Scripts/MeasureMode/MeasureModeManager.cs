@@ -263,6 +263,7 @@ public class MeasureModeManager : MonoBehaviour
 
     public void DeleteLinesWithTarget(Transform target)
     {
+        if (targetA != null && targetA == target) ClearTargets(true);
         List<MeasurementLine> linesToDelete = new();
         for (int i = measurementLines.Count - 1; i >= 0; i--)
         {
