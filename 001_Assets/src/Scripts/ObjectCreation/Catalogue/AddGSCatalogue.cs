@@ -290,10 +290,10 @@ namespace EVRAFEN.ObjectCreation.Catalogue
 
 		private bool PassFilterByLocation(GroundStationResult gs)
 		{
-			var latStart = double.Parse(filterLatitudeStart.text);
-			var latEnd = double.Parse(filterLatitudeEnd.text);
-			var longStart = double.Parse(filterLongitudeStart.text);
-			var longEnd = double.Parse(filterLongitudeEnd.text);
+			double.TryParse(filterLatitudeStart.text, out var latStart);
+			double.TryParse(filterLatitudeEnd.text, out var latEnd);
+			double.TryParse(filterLongitudeStart.text, out var longStart);
+			double.TryParse(filterLongitudeEnd.text, out var longEnd);
 
 			return (!filterLatitude.isOn || (latStart <= gs.latitude && gs.latitude <= latEnd)) &&
 					(!filterLongitude.isOn || (longStart <= gs.longitude && gs.longitude <= longEnd));
