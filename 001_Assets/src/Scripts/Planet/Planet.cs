@@ -293,10 +293,10 @@ public class Planet : MonoBehaviour
             p = a_now * 149597870 * (1 - e_now * e_now); // kilometers
             r = a_now * 149597870 * (1 - e_now * Cos_Deg(M));
 
+            nu = 2 * Atan_Deg(Math.Sqrt((1 + e_now) / (1 - e_now)) * Tan_Deg(M / 2));
+
             he_on_rp = (Math.Sqrt(1.32712440018E+11 * p) * e_now) / (r * p) * Sin_Deg(nu);
             h_on_r = Math.Sqrt(1.32712440018E+11 * p) / r;
-
-            nu = 2 * Atan_Deg(Math.Sqrt((1 + e_now) / (1 - e_now)) * Tan_Deg(M / 2));
             double nu_prime = Cos_Deg(omega + nu);
             double mu_prime = Sin_Deg(omega + nu);
 
@@ -426,7 +426,7 @@ public class Planet : MonoBehaviour
         double time = _JD.JulianNumber();
 
         // Day is time lap.  one day per second.
-        int stepsPerDay = (int)(OrbitalPeriod() * (1.15741e-05 / OrbitSteps));
+        int stepsPerDay = Math.Min((int)(OrbitalPeriod() * (1.15741e-05 / OrbitSteps)), OrbitPoints.Length - 1);
         double seconds = (OrbitalPeriod() * 1.15741e-05) / 2;
 
         // This is the max min range where orbit points are pre-correct
