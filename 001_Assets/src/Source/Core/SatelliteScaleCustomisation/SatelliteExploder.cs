@@ -75,7 +75,13 @@ public class SatelliteExploder : MonoBehaviour
             {
                 Transform child = target.GetChild(i);
 
-                Vector3 startPosition = originalLocalPositions[child];
+                Vector3 startPosition;
+                if (!originalLocalPositions.TryGetValue(child, out startPosition))
+                {
+                    if (child.childCount > 0)
+                        UpdateExplosion(child, value, depth + 1);
+                    continue;
+                }
 
                 float depthStart = depth * 1f / (maxDepth * 1f);
                 float depthFinish = depthStart + 1f / maxDepth;
