@@ -57,7 +57,7 @@ public class SizeChecker : MonoBehaviour
             }
 
             safety++;
-        } while (hasFit != CheckIfModelFitsInBox() && safety < MAX_WHILE_LOOPS);
+        } while (hasFit == CheckIfModelFitsInBox() && safety < MAX_WHILE_LOOPS);
 
         if (safety == MAX_WHILE_LOOPS)
         {
@@ -70,11 +70,11 @@ public class SizeChecker : MonoBehaviour
         hasFit=CheckIfModelFitsInBox();//true model fits in box
         do
         {
-            model.transform.localScale = Vector3.Lerp(smallestRecordedScale, biggestRecordedScale, normalisedAmount);
+            model.transform.localScale = hasFit ? Vector3.Lerp(biggestRecordedScale, smallestRecordedScale, normalisedAmount) : Vector3.Lerp(smallestRecordedScale, biggestRecordedScale, normalisedAmount);
             normalisedAmount += 0.1f;
 
             safety++;
-        } while (safety < MAX_WHILE_LOOPS && hasFit != CheckIfModelFitsInBox());
+        } while (safety < MAX_WHILE_LOOPS && !CheckIfModelFitsInBox());
 
         if (safety == MAX_WHILE_LOOPS)
         {
