@@ -113,6 +113,10 @@ public class TelemetryDetailsPanel : MonoBehaviour
             offNominalPanel.color = TelemetryDetailsWindow.DataAlertColor;
             offNominalPanel.gameObject.SetActive(true);
         }
+        else if (detailItem.Status != Status)
+        {
+            CheckNominalStatus();
+        }
     }
     private void SetOutOfExpectedRangeStatus(TelemetryDetailsItem detailItem)
     {
