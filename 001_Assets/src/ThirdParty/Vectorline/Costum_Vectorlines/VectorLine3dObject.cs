@@ -23,15 +23,17 @@ public class VectorLine3dObject : MonoBehaviour
 
     Color color = Color.cyan;
 
-    private const float length = 5f;
+    private float length = 5f;
 
-    private const float thickness = 500f;
+    private float thickness = 500f;
 
     private Camera cam;
    
     public void Init(float length, float thickness, Color color, float labelOffset, Camera cam)
     {
         this.cam = cam;
+        this.length = length;
+        this.thickness = thickness;
         this.labelOffset = new Vector2(0,labelOffset);
         this.label.color= color;
         LineRenderer vectorRenderer = vector.GetComponent<LineRenderer>();
