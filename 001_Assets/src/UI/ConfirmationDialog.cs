@@ -76,7 +76,7 @@ public class ConfirmationDialog : MonoBehaviour
 
     private void CloseWindow()
     {
-        this.onClosed();
+        this.onClosed?.Invoke();
         Destroy(base.gameObject);
     }
 
