@@ -56,10 +56,10 @@ public class ManipulateWindows : MonoBehaviour
     public void EditToggle()
     {
         // Check if windows are opened
-        bool flag = true;
+        bool flag = false;
         for (int i = 0; i < windowsToOpen.Count; i++)
         {
-            if (windowsToOpen[i].activeSelf == false) flag = false;
+            if (windowsToOpen[i].activeSelf == true) flag = true;
         }
 
         if (flag)
