@@ -35,7 +35,7 @@ public class TimeConverterWindow : MonoBehaviour
             switch ((TimeFormat)option)
             {
                 case TimeFormat.Iso8601:
-                    fromTime.contentType = TMP_InputField.ContentType.Alphanumeric;
+                    fromTime.contentType = TMP_InputField.ContentType.Standard;
                     break;
                 case TimeFormat.Unix:
                     fromTime.contentType = TMP_InputField.ContentType.IntegerNumber;
