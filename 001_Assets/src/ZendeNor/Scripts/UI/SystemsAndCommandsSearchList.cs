@@ -72,9 +72,11 @@ public class SystemsAndCommandsSearchList : UISearchableListBox<HierarchyItem>
         }
 
         //Call event when adding a system from inside a config preset.
+        button.OnAdded.RemoveAllListeners();
         button.OnAdded.AddListener(() => { OnItemAddClick(sourceItem); } );
 
         //Set button on-click to use method when this item is selected.
+        button.UIButton.onClick.RemoveAllListeners();
         button.UIButton.onClick.AddListener(() =>
         {
             //Call event from external
