@@ -871,7 +871,10 @@ public class PEGraph : MonoBehaviour
 		
 		if (canContinue)
 		{
-			DP.ReadFilePE();
+			IEnumerator reading = DP.ReadFilePE();
+			while (reading.MoveNext()) { }
+			ExtractData(0, 0);
+			DrawDataLine();
 			rangeOptionsWindow.SetActive(false);
 		}
 		
