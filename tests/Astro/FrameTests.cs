@@ -49,6 +49,7 @@ namespace Tests.Astro
             Assert.Equal(90, west.Azimuth.Degrees, 4);
             Assert.Equal(Math.Atan((Math.Cos(gamma) - Re / GeoRadius) / Math.Sin(gamma)) * 180 / Math.PI, west.Elevation.Degrees, 4);
             Assert.Equal(Math.Sqrt(GeoRadius * GeoRadius + Re * Re - 2 * GeoRadius * Re * Math.Cos(gamma)), west.RangeKm, 3);
+            Assert.Equal(0, west.RangeRatePerSec.Value, 6);
         }
 
         [Fact]

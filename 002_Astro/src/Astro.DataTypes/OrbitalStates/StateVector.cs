@@ -116,9 +116,9 @@ namespace Astro.DataTypes
 
 		public AzElRange ToAzElRange(LLA site)
 		{
-			var transform = FrameConverter.GetTransform(ReferenceFrame, ReferenceFrame.ITRF, EpochUtc);
-			var pos = Position.TransformBy(transform);
-			var vel = Velocity.TransformBy(transform);
+			var itrf = TransformTo(ReferenceFrame.ITRF);
+			var pos = itrf.Position;
+			var vel = itrf.Velocity;
 
 			return FrameConverter.ITRFToAzElRange(site, pos, new Vector3D?(vel), 6378.1366, 0.081819221456);
 		}
