@@ -48,11 +48,11 @@ namespace Astro.DataTypes
 
 			DMeanMotion = gcTLELine1[6].Value == "-" ? -double.Parse(gcTLELine1[7].Value) : double.Parse(gcTLELine1[7].Value);
 
-			//Exponents of the DDMeanMotion ignore assumed decimal.
-			DDMeanMotion = gcTLELine1[8].Value == "-" ? -double.Parse(gcTLELine1[9].Value) * Math.Pow(10, int.Parse(gcTLELine1[10].Value))
-													 : double.Parse(gcTLELine1[9].Value) * Math.Pow(10, int.Parse(gcTLELine1[10].Value));
-			BStar = gcTLELine1[11].Value == "-" ? -double.Parse(gcTLELine1[12].Value) * Math.Pow(10, int.Parse(gcTLELine1[13].Value))
-											   : double.Parse(gcTLELine1[12].Value) * Math.Pow(10, int.Parse(gcTLELine1[13].Value));
+			//Mantissas of the DDMeanMotion and BStar have an assumed decimal at beginning.
+			DDMeanMotion = gcTLELine1[8].Value == "-" ? -double.Parse("." + gcTLELine1[9].Value) * Math.Pow(10, int.Parse(gcTLELine1[10].Value))
+													 : double.Parse("." + gcTLELine1[9].Value) * Math.Pow(10, int.Parse(gcTLELine1[10].Value));
+			BStar = gcTLELine1[11].Value == "-" ? -double.Parse("." + gcTLELine1[12].Value) * Math.Pow(10, int.Parse(gcTLELine1[13].Value))
+											   : double.Parse("." + gcTLELine1[12].Value) * Math.Pow(10, int.Parse(gcTLELine1[13].Value));
 
 			Line2 = line2;
 			Inclination = Angle.FromDegrees(double.Parse(gcTLELine2[2].Value));
