@@ -23,9 +23,9 @@ namespace Astro.DataTypes.Utils
 		/// <param name="state">The state vector.</param>
 		/// <param name="uncertainties">The sigma vector.</param>
 		protected Measurement(DateTime t, Vector<double> state, Vector<double> uncertainties)
-			: this(t, state, Matrix<double>.Build.DenseDiagonal(state.Count, state.Count, i => uncertainties[i])) 
+			: this(t, state, Matrix<double>.Build.DenseDiagonal(state.Count, state.Count, i => uncertainties[i] * uncertainties[i])) 
 		{
-			Uncertainties = uncertainties;
+			Uncertainties = Covariance.Diagonal();
 		}
 
 		/// <summary>
