@@ -231,7 +231,7 @@ namespace Astro.Maneuvers
 
                         for (int j = 0; j < efoundPk.Count; j++)
                         {
-                            var value = efoundPk[j].fPeak;
+                            var value = Math.Abs(efoundPk[j].fPeak);
                             var time = efoundPk[j].fStamp;
 
                             if (value > largestValuef)
