@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using Astro.DataTypes;
@@ -83,7 +84,8 @@ namespace Astro.Utils.Parsers
 
                 // If we haven't identified total number of satellites, and yet we have valid ephemeris,
                 // then this is the first line. Add in all the components of the Ephemeris List
-                if (totalSpacecraft < 0 && (ms.Count - 1) % 6 == 0 && ms.Count - 1 > 0)
+                if (totalSpacecraft < 0 && (ms.Count - 1) % 6 == 0 && ms.Count - 1 > 0
+                    && double.TryParse(bn(ms[0].Value), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _))
                 {
                     totalSpacecraft = (ms.Count - 1) / 6;
                     for (int i = 0; i < totalSpacecraft; i++)
@@ -98,18 +100,18 @@ namespace Astro.Utils.Parsers
                 if (totalSpacecraft <= 0) { continue; }
                 
                 // Get Timestamp for this line
-                if (!double.TryParse(bn(ms[0].Value), out double lineTime)) { continue; }
+                if (!double.TryParse(bn(ms[0].Value), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double lineTime)) { continue; }
 
                 DateTime dT = start.Add(TimeSpan.FromSeconds(lineTime));
                 for (int i = 0; i < totalSpacecraft; i++)
                 {
                     pVector[i].Add((new StateVector(
-                        double.Parse(bn(ms[1 + i * 6].Value)),
-                        double.Parse(bn(ms[2 + i * 6].Value)),
-                        double.Parse(bn(ms[3 + i * 6].Value)),
-                        double.Parse(bn(ms[4 + i * 6].Value)),
-                        double.Parse(bn(ms[5 + i * 6].Value)),
-                        double.Parse(bn(ms[6 + i * 6].Value)),
+                        double.Parse(bn(ms[1 + i * 6].Value), CultureInfo.InvariantCulture),
+                        double.Parse(bn(ms[2 + i * 6].Value), CultureInfo.InvariantCulture),
+                        double.Parse(bn(ms[3 + i * 6].Value), CultureInfo.InvariantCulture),
+                        double.Parse(bn(ms[4 + i * 6].Value), CultureInfo.InvariantCulture),
+                        double.Parse(bn(ms[5 + i * 6].Value), CultureInfo.InvariantCulture),
+                        double.Parse(bn(ms[6 + i * 6].Value), CultureInfo.InvariantCulture),
                         dT,
                         frame)));
                 }
