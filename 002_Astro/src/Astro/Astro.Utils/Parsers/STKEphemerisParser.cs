@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using Astro.DataTypes;
@@ -76,13 +77,13 @@ namespace Astro.Utils.Parsers
                 var ms = EphemerisRegex.Match(line).Groups;
                 eVector[totalSpacecraft].Frame = frame;
                 pVector.Add(new StateVector(
-                        double.Parse(ms[2].Value) / 1000.0,
-                        double.Parse(ms[3].Value) / 1000.0,
-                        double.Parse(ms[4].Value) / 1000.0,
-                        double.Parse(ms[5].Value) / 1000.0, 
-                        double.Parse(ms[6].Value) / 1000.0,
-                        double.Parse(ms[7].Value) / 1000.0,
-                        dtZeroSecond.Add(TimeSpan.FromSeconds(double.Parse(ms[1].Value))),
+                        double.Parse(ms[2].Value, CultureInfo.InvariantCulture) / 1000.0,
+                        double.Parse(ms[3].Value, CultureInfo.InvariantCulture) / 1000.0,
+                        double.Parse(ms[4].Value, CultureInfo.InvariantCulture) / 1000.0,
+                        double.Parse(ms[5].Value, CultureInfo.InvariantCulture) / 1000.0, 
+                        double.Parse(ms[6].Value, CultureInfo.InvariantCulture) / 1000.0,
+                        double.Parse(ms[7].Value, CultureInfo.InvariantCulture) / 1000.0,
+                        dtZeroSecond.Add(TimeSpan.FromSeconds(double.Parse(ms[1].Value, CultureInfo.InvariantCulture))),
                         frame));
             }
             return eVector;
