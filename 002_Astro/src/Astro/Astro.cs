@@ -143,7 +143,7 @@ namespace Astro.Communications
             var pgain_tm = 21.0 / Transmitter.Frequency / Transmitter.Diameter;
 
             double rgt_ideal = -159.59 + 20 * Math.Log10(dia_t) + 20 * Math.Log10(Transmitter.Frequency * 1E+9) + 10 * Math.Log10(Transmitter.Efficiency);
-            double rgt_offset = -12 * (Transmitter.PointingError.Degrees / pgain_tm);
+            double rgt_offset = -12 * Math.Pow(Transmitter.PointingError.Degrees / pgain_tm, 2);
 
             double rgain_t = rgt_ideal + rgt_offset;
 
@@ -173,12 +173,12 @@ namespace Astro.Communications
             // calculate Eb/N0, link margin and BER
             line.EbN0 = rpout_w              // transmit power
                 + line.TransmitterLineLoss   // transmitter coax loss
-                + rgain_t                    // transmitter gain
+                + rgt_ideal                  // transmitter ideal gain
                 + rgt_offset                 // transmitter pointing loss
                 + rgr_offset                 // receiver pointing loss
                 + rloss_fs                   // free space path loss
                 + line.PropPolarizationLoss  // polarization loss
-                + rgain_r                    // receiver antenna gain
+                + rgr_ideal                  // receiver ideal antenna gain
                 + 228.6                      // Boltzmann's constant
                 - 10 * Math.Log10(Receiver.SystemNoiseTemp) // noise temp
                 - 10 * Math.Log10(Transmitter.Bandwidth) // bandwidth
