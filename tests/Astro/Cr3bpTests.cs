@@ -26,10 +26,10 @@ namespace Tests.Astro
             Vector3D moon = sim.Moon.GetPosition(Epoch, ReferenceFrame.J2000);
             double d = moon.Length;
 
-            // L1 is the root of the collinear equation at 0.8491 of the way to the Moon (mu = 0.01215);
+            // L1 lies the Hill radius, (m2 / 3 m1)^(1/3) of the distance, short of the Moon, measured from the Earth;
             // L4 and L5 make equilateral triangles with the Earth and the Moon
             var points = system.FindLagrangePoints(ReferenceFrame.J2000, Epoch);
-            Assert.Equal(0.8491, points.L1.Length / d, 0.0085);
+            Assert.Equal(1 - Math.Cbrt(system.MassRatio / 3), points.L1.Length / d, 1e-9);
             Assert.True(points.L1.AngleTo(moon).Degrees < 1e-6);
             foreach (var l in new[] { points.L4, points.L5 })
             {
@@ -42,6 +42,8 @@ namespace Tests.Astro
             var synodicMoon = Vector<double>.Build.DenseOfArray(new[] { 1 - mu, 0, 0, 0, 0, 0 });
             var mapped = system.MapSynodicToStateVector(synodicMoon, Epoch, ReferenceFrame.J2000);
             Assert.True((mapped.Position - moon).Length < 1e-3);
+            Vector3D moonVelocity = sim.Moon.GetVelocity(Epoch, ReferenceFrame.J2000);
+            Assert.True((mapped.Velocity - moonVelocity).Length < 0.1 * moonVelocity.Length);
             Assert.True((system.MapSVToSynodic(mapped) - synodicMoon).L2Norm() < 1e-9);
 
             // one sidereal month is one revolution (2 pi) at the mean distance; the distance of the day moves it by < 12 %

@@ -99,7 +99,7 @@ namespace Astro.CelestialBodies
             double y_l45 = Math.Sqrt(3) / 2.0 * rpp;
 
             // L{ 1 2 3 4 5 } lagrange point, r = {x, y, z} in inertial
-            var l1_r_xyz = bcenter + x_hat.ScaleBy(rl1);
+            var l1_r_xyz = pos_pri + x_hat.ScaleBy(rl1);
             var l2_r_xyz = bcenter + x_hat.ScaleBy(rl2);
             var l3_r_xyz = bcenter - x_hat.ScaleBy(rl3);
             var l4_r_xyz = pos_pri + x_hat.ScaleBy(x_l45) + y_hat
@@ -195,24 +195,34 @@ namespace Astro.CelestialBodies
             // and position is in kilometers.
             var Rri = GetRotatingToPrimaryInertial(ReferenceFrame.J2000, utc);
 
-            // multiply by the state vector
-            var r = Rri * synodicState;
-
-            // scale based on the characteristic length
+            // scale based on the characteristic length and time
             double rscale = GetCharacteristicLengthKm(utc);
+            double vscale = rscale * NormalizeTime(TimeSpan.FromSeconds(1), utc);
 
-            r = r.Multiply(rscale);
+            var dimState = Vector<double>.Build.DenseOfArray(new[]
+            {
+                synodicState[0] * rscale,
+                synodicState[1] * rscale,
+                synodicState[2] * rscale,
+                synodicState[3] * vscale,
+                synodicState[4] * vscale,
+                synodicState[5] * vscale,
+            });
+
+            // multiply by the state vector
+            var r = Rri * dimState;
 
             Vector3D bcenter_eci = FindBarycenter(ReferenceFrame.J2000, utc);
+            Vector3D bvel_eci = FindBarycenterVelocity(ReferenceFrame.J2000, utc);
             r += Vector<double>.Build
                 .DenseOfArray(new[]
                 {
                     bcenter_eci.X,
                     bcenter_eci.Y,
                     bcenter_eci.Z,
-                    0.0,
-                    0.0,
-                    0.0,
+                    bvel_eci.X,
+                    bvel_eci.Y,
+                    bvel_eci.Z,
                 });
 
             return new StateVector(r[0], r[1], r[2], r[3], r[4], r[5],
@@ -227,6 +237,7 @@ namespace Astro.CelestialBodies
 
             // get the barycenter position vector in the simulation frame
             var bcenter = FindBarycenter(ReferenceFrame.J2000, utc);
+            var bvel = FindBarycenterVelocity(ReferenceFrame.J2000, utc);
 
             // shift the state vector so it is wrt the barycenter
             var inertial = eci.ToVector();
@@ -236,9 +247,9 @@ namespace Astro.CelestialBodies
                     inertial[0] - bcenter.X,
                     inertial[1] - bcenter.Y,
                     inertial[2] - bcenter.Z,
-                    inertial[3],
-                    inertial[4],
-                    inertial[5],
+                    inertial[3] - bvel.X,
+                    inertial[4] - bvel.Y,
+                    inertial[5] - bvel.Z,
                 });
 
             // get the reverse transform
@@ -247,7 +258,25 @@ namespace Astro.CelestialBodies
             // get the normalized cartesian data
             double rscale = GetCharacteristicLengthKm(utc);
 
-            return (Rir * inertial_wrt_bcenter).Divide(rscale);
+            double vscale = rscale * NormalizeTime(TimeSpan.FromSeconds(1), utc);
+
+            var s = Rir * inertial_wrt_bcenter;
+            return Vector<double>.Build.DenseOfArray(new[]
+            {
+                s[0] / rscale,
+                s[1] / rscale,
+                s[2] / rscale,
+                s[3] / vscale,
+                s[4] / vscale,
+                s[5] / vscale,
+            });
+        }
+
+        private Vector3D FindBarycenterVelocity(ReferenceFrame frame, DateTime utc)
+        {
+            var v1 = Primary.GetVelocity(utc, frame);
+            var v2 = Secondary.GetVelocity(utc, frame);
+            return v1 + (v2 - v1).ScaleBy(1.0 / (1.0 + 1 / MassRatio));
         }
 
         public double NormalizeTime(TimeSpan tspan, DateTime utc)
