@@ -52,7 +52,13 @@ namespace Astro.Maneuvers {
         /// <summary>
         /// Combines maneuvers that occur at the same time.
         /// </summary>
-        public void Consolidate() => _seq.Join(_seq, m => m.DateTimeUtc, m => m.DateTimeUtc, (m1, m2) => new Maneuver(m1.DateTimeUtc, m1.DeltaV + m2.DeltaV, ReferenceFrame.J2000));
+        public void Consolidate() {
+            var combined = _seq.GroupBy(m => m.DateTimeUtc)
+                .Select(g => g.Count() == 1 ? g.First() : new Maneuver(g.Key, g.Select(m => m.DeltaV).Aggregate((a, b) => a + b), ReferenceFrame.J2000))
+                .ToList();
+            _seq.Clear();
+            _seq.AddRange(combined);
+        }
 
         #endregion Public methods
 
