@@ -31,8 +31,8 @@ namespace Astro.Maneuvers {
             var lastRes = double.MaxValue;
             T propagator;
             Vector3D v0, vf, δv0, δvf;
+            var lastGuess = initialGuess;
             do {
-                var lastGuess = initialGuess;
                 propagator = (T) typeof(T).GetConstructor(new[] {typeof(StateVector)})?.Invoke(new object[] {initialGuess});
                 var final = propagator.Propagate(tof);
                 var finalPosGuess = final.Position;
@@ -71,6 +71,7 @@ namespace Astro.Maneuvers {
                         numPartials[2].ToVector());
 
                 var corrVel = v + r.TransformBy(partialMatrix.Inverse());
+                lastGuess = initialGuess;
                 initialGuess = new StateVector(initialPos, corrVel, epoch, frame);
             } while (lastRes > tol);
             propagator = (T) typeof(T).GetConstructor(new[] {typeof(StateVector)})?.Invoke(new object[] {initialGuess});
