@@ -76,7 +76,7 @@ namespace Astro.OrbitDetermination
             Vector3D r2 = ob2.Position;
             Vector3D r3 = ob3.Position;
             Angle theta = GetObAngles(r1, r2, r3).thcop;
-            if (theta.Degrees > 1) return false;
+            if (Math.Abs(theta.Degrees) > 1) return false;
             return true;
         }
 
