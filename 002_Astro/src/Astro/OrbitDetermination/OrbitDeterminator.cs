@@ -62,15 +62,17 @@ namespace Astro.OrbitDetermination
             };
 
             // trigger update when new observation added
-            _obset.ObservationAdded += (ob) =>
+            _obset.ObservationAdded += OnObservationAdded;
+        }
+
+        private void OnObservationAdded(Observation ob)
+        {
+            if(_obset.CheckSize())
             {
-                if(_obset.CheckSize())
-                {
-                    if (!_iodComplete) TryIod(_obset);
-                    _ukf.Predict(_ode, ob.DateTimeUtc.Subtract(BaseStateVector.EpochUtc).TotalSeconds, ProcessNoiseCovariance);
-                    _ukf.Update(new Measurement[] { ob });
-                }
-            };
+                if (!_iodComplete) TryIod(_obset);
+                _ukf.Predict(_ode, ob.DateTimeUtc.Subtract(BaseStateVector.EpochUtc).TotalSeconds, ProcessNoiseCovariance);
+                _ukf.Update(new Measurement[] { ob });
+            }
         }
 
         /// <summary>
@@ -84,9 +86,15 @@ namespace Astro.OrbitDetermination
                 if(value.CheckSize())
                 {
                     TryIod(value);
-                    for (int i = 0; i < value.Count; i++) _ukf.Update(new Measurement[] { value[i] });
+                    for (int i = 0; i < value.Count; i++)
+                    {
+                        _ukf.Predict(_ode, value[i].DateTimeUtc.Subtract(BaseStateVector.EpochUtc).TotalSeconds, ProcessNoiseCovariance);
+                        _ukf.Update(new Measurement[] { value[i] });
+                    }
                 }
+                _obset.ObservationAdded -= OnObservationAdded;
                 _obset = value;
+                _obset.ObservationAdded += OnObservationAdded;
             }
         }
 
