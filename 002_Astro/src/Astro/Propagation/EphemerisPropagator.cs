@@ -135,6 +135,8 @@ namespace Astro.Propagation
                 Ephemeris.FindLast(sv => sv.EpochUtc <= utc);
             var next =
                 Ephemeris.Find(sv => sv.EpochUtc > utc);
+            if (next.EpochUtc <= utc)
+                return new StateVector(before.Position, before.Velocity, utc, ReferenceFrame);
 
             var t1 = before.EpochUtc;
             var t2 = next.EpochUtc;
