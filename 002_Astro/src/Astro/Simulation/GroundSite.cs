@@ -238,9 +238,10 @@ namespace Astro.Simulation
 					visibility = Visibility.VisibleRadarSun;
 				else
 				{
-					Angle sep = Angle.FromRadians(System.Math.Asin(sunVec.CrossProduct(PositionITRF).Length / sunVec.Length / PositionITRF.Length));
-					double finalPosition = PositionITRF.Length * System.Math.Cos(sep.Radians - Math.PI / 2);
-					if (finalPosition > Parent.EquatorialRadius)
+					Vector3D satPos = sat.GetPosition(utc, ReferenceFrame.ITRF);
+					Angle sep = Angle.FromRadians(System.Math.Asin(sunVec.CrossProduct(satPos).Length / sunVec.Length / satPos.Length));
+					double finalPosition = satPos.Length * System.Math.Cos(sep.Radians - Math.PI / 2);
+					if (satPos.DotProduct(sunVec) > 0 || finalPosition > Parent.EquatorialRadius)
 						visibility = Visibility.VisibleOptical;
 					else
 						visibility = Visibility.VisibleRadarNight;
@@ -273,7 +274,7 @@ namespace Astro.Simulation
 			{
 				for (DateTime t2 = start; t2 <= end; t2 = t2.Add(step))
 				{
-					try { visibility = GetVisibility(t, t2); } catch (Exception) { visible = false; break; }
+					try { visibility = GetVisibility(t, t2); } catch (Exception) { if (visible) { overpasses[count].LOS = t2; count++; } visible = false; break; }
 
 					if (visibility.Item1 != Visibility.NotVisible && !visible)
 					{
@@ -457,8 +458,8 @@ namespace Astro.Simulation
 				gmst = TimeConverter.GetGMST(jdSetUtc) + Angle.FromDegrees(90);
 				Angle set = MathUtils.WrapOneRevUnsigned(hourAngle + rightAscen - gmst);
 
-				times.Add((SunRiseSet.Sunrise, t.AddSeconds(rise.Degrees / 360 * 86400)));
-				times.Add((SunRiseSet.Sunset, t.AddSeconds(set.Degrees / 360 * 86400)));
+				times.Add((SunRiseSet.Sunrise, t.Date.AddSeconds(rise.Degrees / 360 * 86400)));
+				times.Add((SunRiseSet.Sunset, t.Date.AddSeconds(set.Degrees / 360 * 86400)));
 			}
 			return times.OrderBy(t => t.Item2).ToList();
 		}
