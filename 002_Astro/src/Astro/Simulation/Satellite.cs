@@ -238,7 +238,7 @@ namespace Astro.Simulation
             // Using position or velocity?
             var positionToUse = isVelocity ? GetVelocity(utc, ReferenceFrame.J2000) : GetPosition(utc, ReferenceFrame.J2000);
 
-            return positionToUse.TransformBy(C) - primaryPosJ2K.TransformBy(C);
+            return primaryPosJ2K.TransformBy(C) - positionToUse.TransformBy(C);
         }
 
         /// <summary>
