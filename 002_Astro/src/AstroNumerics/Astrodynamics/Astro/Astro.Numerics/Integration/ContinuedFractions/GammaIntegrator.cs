@@ -56,7 +56,7 @@ namespace Astro.Numerics.Integration.ContinuedFractions
 
 				n++;
 
-			} while (Abs(delta - 1.0) < 2.22e-16);
+			} while (Abs(delta - 1.0) >= 2.22e-16 && n < a.Length);
 
 
 
@@ -129,11 +129,11 @@ namespace Astro.Numerics.Integration.ContinuedFractions
 						a[i] = 1.0;
 					else
 					{
-						a[2 * i - 1] = -(p - 1 + n) * x;
-						a[2 * n] = n * x;
+						if (i % 2 == 1) a[i] = -(p - 1 + (i + 1) / 2) * x;
+						else a[i] = (i / 2) * x;
 					}
 
-					b[i] = p - 1 + n;
+					b[i] = p + i;
 				}
 
 				
@@ -145,9 +145,9 @@ namespace Astro.Numerics.Integration.ContinuedFractions
 					if (i == 0)
 						a[i] = 1.0;
 					else
-						a[i] = -(n - 1) * (n - p - 1);
+						a[i] = -i * (i - p);
 
-					b[i] = x + 2 * n - 1.0 - p;
+					b[i] = x + 2 * (i + 1) - 1.0 - p;
 				}
 			}
 			else
@@ -166,7 +166,7 @@ namespace Astro.Numerics.Integration.ContinuedFractions
 				throw new ArgumentException("p must be positive.");
 
 			double dn = DK[0];
-			for (int i = 0; i < DK.Length; i++)
+			for (int i = 1; i < DK.Length; i++)
 			{
 				dn += DK[i] / (p - 1.0 + i);
 			}
@@ -202,9 +202,11 @@ namespace Astro.Numerics.Integration.ContinuedFractions
 
 			double gam_p_yval, maxVal, log_gam_p_yval;
 
+			p = Convert.ToDouble(p);
+
 			//Solve Gamma(p, mu*x) incomplete version
-			double gam_p_x = Gamma((int)p, mu * x, 20);
-			double gam_p_y = Gamma((int)p, mu * y);
+			double gam_p_x = Gamma((int)(double)p, mu * x, 20);
+			double gam_p_y = Gamma((int)(double)p, mu * y);
 
 			double log_gam_p_x = -mu * x + (double)p * Log(x);
 			double log_gam_p_y;
@@ -241,7 +243,7 @@ namespace Astro.Numerics.Integration.ContinuedFractions
 				else if((double)p >= mx && (double)p < my)
 				{
 					deltai = 1.0;
-					logdelta = Log(Pugh((int)p)); ;
+					logdelta = Pugh((int)(double)p); ;
 
 					maxVal = Max(log_gam_p_x, log_gam_p_y);
 					logb = maxVal;
@@ -306,29 +308,29 @@ namespace Astro.Numerics.Integration.ContinuedFractions
 			romberg[0, 0] = ((y - x) / 2.0) * (cc(x, mu, p, y) + cc(y, mu, p, y));
 			h[0] = 0;
 
-			int i = 0;
+			int i = 1;
 
 			do
 			{
-				h[i] = (y - x) / Pow(2.0, n);
+				h[i] = (y - x) / Pow(2.0, i);
 
 				double r = 0;
-				for(int j = 1; j < Pow(2.0, n) - 1.0; j++)
+				for(int j = 1; j <= Pow(2.0, i - 1); j++)
 				{
 					r += cc(x + ((2*j - 1)*h[i]), mu, p, y);
 				}
 
-				romberg[i, 0] = (0.0 * romberg[i - 1, 0]) + (h[i] * r);
+				romberg[i, 0] = (0.5 * romberg[i - 1, 0]) + (h[i] * r);
 
-				for (int j = 1; j < n; j++)
-					romberg[n, j] = (Pow(4.0, j)*romberg[n, j - 1] - romberg[n - 1, j - 1]) / (Pow(4.0, n) - 1.0);
+				for (int j = 1; j <= i; j++)
+					romberg[i, j] = (Pow(4.0, j)*romberg[i, j - 1] - romberg[i - 1, j - 1]) / (Pow(4.0, j) - 1.0);
 
 				i++;
 
 
-			} while ((Abs(romberg[i, i] - romberg[i, i - 1]) / Abs(romberg[i, i])) > tol*2.22e-16 && i < n);
+			} while ((Abs(romberg[i - 1, i - 1] - romberg[i - 1, i - 2]) / Abs(romberg[i - 1, i - 1])) > tol*2.22e-16 && i < n);
 
-			return romberg[n, n];
+			return romberg[i - 1, i - 1];
 		}
 
 
