@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Astro.DataTypes;
 using Astro.Propagation;
 using Astro.Utils.Enums;
@@ -52,6 +53,35 @@ namespace Tests.Astro
                 var sv = prop.Propagate(Epoch.AddSeconds(t));
                 Assert.True((sv.Position - Circular(t)).Length < 0.01, "t = " + t);
                 Assert.InRange(sv.Velocity.Length, 7.545, 7.547);
+            }
+        }
+
+        [Fact]
+        public void SegmentsAfterACovarianceBlockAndSpacecraftAfterTheFirstAreRead()
+        {
+            string data = Path.Combine(AppContext.BaseDirectory, "Astro", "Data"), file = Path.Combine(Path.GetTempPath(), "evrafen-" + Guid.NewGuid().ToString("N"));
+            // a CCSDS file whose second segment follows a covariance block and gives whole-second epochs
+            string[] oem = File.ReadAllLines(Path.Combine(data, "circular.oem"));
+            File.WriteAllLines(file + ".oem", oem.Concat(new[] { "COVARIANCE_START", "EPOCH = 2024-03-01T00:09:00.000", "COVARIANCE_STOP" })
+                .Concat(oem.Skip(4).Select(line => line.Replace(".000 ", " "))));
+            // a FreeFlyer file with a second spacecraft on each line
+            File.WriteAllLines(file + ".ffephem", File.ReadAllLines(Path.Combine(data, "circular.ffephem"))
+                .Select(line => line.Length > 0 && char.IsDigit(line[0]) ? line + line.Substring(line.IndexOf('\t')) : line));
+            try
+            {
+                var segments = Ephemeris.ParseFromFile(file + ".oem");
+                Assert.Equal(2, segments.Count);
+                Assert.Equal(segments[0].Ephemerides[4].Position, segments[1].Ephemerides[4].Position);
+                Assert.Equal(Epoch.AddMinutes(9), segments[1].StopTime);
+
+                var spacecraft = Ephemeris.ParseFromFile(file + ".ffephem");
+                Assert.Equal(2, spacecraft.Count);
+                Assert.Equal(spacecraft[0].Ephemerides[4].Position, spacecraft[1].Ephemerides[4].Position);
+            }
+            finally
+            {
+                File.Delete(file + ".oem");
+                File.Delete(file + ".ffephem");
             }
         }
 

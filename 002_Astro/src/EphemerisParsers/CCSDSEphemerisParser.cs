@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using Astro.DataTypes;
@@ -10,8 +11,8 @@ namespace Astro.Utils.Parsers {
     internal class CCSDSEphemerisParser : EphemerisParser {
         public override EphemerisSource EphemSource => EphemerisSource.CCSDS;
 
-        protected override Regex DateTimeRegex { get; } = new Regex(@"(\d{4})-(\d{2})-(\d{2})T(\d{2}):(\d{2}):(\d{2}).(\d{3})");
-        protected override Regex EphemerisRegex { get; } = new Regex(@"\d{4}-\d{2}-\d{2}T\d{2}:\d{2}:\d{2}.\d{0,6}\s+([^a-df-zA-DF-Z]\S+)\s+([^a-df-zA-DF-Z]\S+)\s+([^a-df-zA-DF-Z]\S+)\s+([^a-df-zA-DF-Z]\S+)\s+([^a-df-zA-DF-Z]\S+)\s+([^a-df-zA-DF-Z]\S+)");
+        protected override Regex DateTimeRegex { get; } = new Regex(@"(\d{4})-(\d{2})-(\d{2})T(\d{2}):(\d{2}):(\d{2})(?:\.(\d{0,6}))?");
+        protected override Regex EphemerisRegex { get; } = new Regex(@"\d{4}-\d{2}-\d{2}T\d{2}:\d{2}:\d{2}(?:\.\d{0,6})?\s+([^a-df-zA-DF-Z]\S+)\s+([^a-df-zA-DF-Z]\S+)\s+([^a-df-zA-DF-Z]\S+)\s+([^a-df-zA-DF-Z]\S+)\s+([^a-df-zA-DF-Z]\S+)\s+([^a-df-zA-DF-Z]\S+)");
         protected override Regex VersionRegex { get; } = new Regex(@"CCSDS_OEM_VERS\s=\s(.+)");
         protected override Regex NameRegex { get; } = new Regex(@"OBJECT_NAME\s+=\s(\S+)");
         protected override Regex StartTimeRegex { get; } = new Regex(@"START_TIME\s+=\s(\d{4})-(\d{2})-(\d{2})T(\d{2}):(\d{2}):(\S{6})");
@@ -30,10 +31,20 @@ namespace Astro.Utils.Parsers {
             var metaStart = new Regex("(META.START)");
             var metaStop = new Regex("(META.STOP)");
             var covarianceStart = new Regex("(COVARIANCE.START)");
+            var covarianceStop = new Regex("(COVARIANCE.STOP)");
+            var inCovariance = false;
 
             while (reader.ReadLine() is { } line) {
-                if (covarianceStart.IsMatch(line))
-                    break;
+                if (covarianceStart.IsMatch(line)) {
+                    inCovariance = true;
+                    continue;
+                }
+
+                if (inCovariance) {
+                    if (covarianceStop.IsMatch(line))
+                        inCovariance = false;
+                    continue;
+                }
 
                 if (line.Contains("COMMENT"))
                     continue;
@@ -70,8 +81,8 @@ namespace Astro.Utils.Parsers {
                 if (parts.Count != 7)
                     continue;
 
-                vectors.Add(new StateVector(double.Parse(parts[1]?.Value), double.Parse(parts[2]?.Value), double.Parse(parts[3]?.Value), double.Parse(parts[4]?.Value), double.Parse(parts[5]?.Value),
-                    double.Parse(parts[6]?.Value), ParseDateTime(line), cref));
+                vectors.Add(new StateVector(double.Parse(parts[1]?.Value, CultureInfo.InvariantCulture), double.Parse(parts[2]?.Value, CultureInfo.InvariantCulture), double.Parse(parts[3]?.Value, CultureInfo.InvariantCulture), double.Parse(parts[4]?.Value, CultureInfo.InvariantCulture), double.Parse(parts[5]?.Value, CultureInfo.InvariantCulture),
+                    double.Parse(parts[6]?.Value, CultureInfo.InvariantCulture), ParseDateTime(line), cref));
             }
 
             if (vectors.Count > 0)
@@ -118,7 +129,7 @@ namespace Astro.Utils.Parsers {
             var hour = int.Parse(datetime[4].Value);
             var minute = int.Parse(datetime[5].Value);
             var second = int.Parse(datetime[6].Value);
-            var millisecond = int.Parse(datetime[7].Value);
+            var millisecond = int.Parse(datetime[7].Value.PadRight(3, '0').Substring(0, 3));
             var kind = DateTimeKind.Utc;
 
             return new DateTime(year, month, day, hour, minute, second, millisecond, kind);
