@@ -479,7 +479,7 @@ namespace Astro {
                 case 3:
                     return (z - Math.Sin(z)) / Math.Pow(z, 3.0);
                 case 4:
-                    return (Math.Cos(z) - (1.0 - z / 2.0)) / Math.Pow(z, 4.0);
+                    return (Math.Cos(z) - (1.0 - z * z / 2.0)) / Math.Pow(z, 4.0);
                 default:
                     return 0.0;
                 }
@@ -491,11 +491,11 @@ namespace Astro {
                 case 1:
                     return Math.Sinh(z) / z;
                 case 2:
-                    return (1.0 - Math.Cosh(z)) / Math.Pow(z, 2.0);
+                    return (Math.Cosh(z) - 1.0) / Math.Pow(z, 2.0);
                 case 3:
-                    return (z - Math.Sinh(z)) / Math.Pow(z, 3.0);
+                    return (Math.Sinh(z) - z) / Math.Pow(z, 3.0);
                 case 4:
-                    return (Math.Cosh(z) - (1.0 - z / 2.0)) / Math.Pow(z, 4.0);
+                    return (Math.Cosh(z) - (1.0 + z * z / 2.0)) / Math.Pow(z, 4.0);
                 default:
                     return 0.0;
                 }
@@ -503,6 +503,11 @@ namespace Astro {
 
             // z is close to 0
             switch (order) {
+            case 0:
+            case 1:
+                return 1.0;
+            case 4:
+                return 1.0 / 24.0;
             case 2:
                 return 1.0 / 2.0;
             case 3:
