@@ -13,7 +13,7 @@ namespace Astro.Propagation.ForceModels
             
         }
 
-        protected override bool IsFrameIndependent => true;
+        protected override bool IsFrameIndependent => false;
 
         protected override Vector3D ComputeForceModel(DateTime t, Vector3D r, Vector3D v)
         {
