@@ -29,6 +29,7 @@ namespace Astro.Propagation.ForceModels
         public Vector3D GetAcceleration(StateVector sv)
         {
             ReferenceFrame frame = sv.ReferenceFrame;
+            if (IsFrameIndependent) ForceModelFrame = frame;
             sv = sv.TransformTo(ForceModelFrame);
             DateTime t = sv.EpochUtc;
             Vector3D r = sv.Position;
