@@ -57,7 +57,7 @@ namespace Astro.Propagation.Numerical
 
                 foreach (ForceModel perturbation in Perturbations)
                 {
-                    a += perturbation.GetAcceleration(utc, r0, v0, frame);
+                    a += perturbation.GetAcceleration(t0.AddSeconds(ks.S), ks.R, ks.V, frame);
                 }
                 // N is the perturbing torque
                 Vector3D N = ks.R.CrossProduct(a);
@@ -171,7 +171,7 @@ namespace Astro.Propagation.Numerical
                 R = fuk.R;
                 V = fuk.V;
                 CoordinateSystemABC = fuk.CoordinateSystemABC;
-                CoordinateSystemIJK = GetCoordinateSystemIJK(R, V);
+                CoordinateSystemIJK = new[] { eI, eJ, eK };
                 CoordinateSystemABC = GetCoordinateSystemABC(UP, UQ, WP, WQ, LI, LJ, CoordinateSystemIJK);
             }
 
@@ -193,7 +193,7 @@ namespace Astro.Propagation.Numerical
             public static (Vector3D R, Vector3D V, UnitVector3D[] CoordinateSystemABC) FukushimaToCartesian(double up, double uq, double wp, double wq, double li, double lj, UnitVector3D eI, UnitVector3D eJ, UnitVector3D eK)
             {
                 double g = 2 * Math.Abs(up * wq - uq * wp);
-                double bb = Math.Sqrt(Math.Pow(g, 2) - Math.Pow(li, 2) + Math.Pow(lj, 2));
+                double bb = Math.Sqrt(Math.Pow(g, 2) - Math.Pow(li, 2) - Math.Pow(lj, 2));
 
                 UnitVector3D e = (eI.ScaleBy(li) + eJ.ScaleBy(lj) + eK.ScaleBy(bb)).ScaleBy(1 / g).Normalize();
                 Vector3D n = eI.ScaleBy(bb) - eK.ScaleBy(li);
@@ -309,7 +309,7 @@ namespace Astro.Propagation.Numerical
             {
 
                 double g = 2 * Math.Abs(up * wq - uq * wp);
-                double bb = Math.Sqrt(Math.Pow(g, 2) - Math.Pow(li, 2) + Math.Pow(lj, 2));
+                double bb = Math.Sqrt(Math.Pow(g, 2) - Math.Pow(li, 2) - Math.Pow(lj, 2));
                 Vector3D eAp = ijk[0].ScaleBy(li) + ijk[1].ScaleBy(lj) + ijk[2].ScaleBy(bb);
                 UnitVector3D eA = eAp.Normalize();
                 Vector3D eBp = ijk[0].ScaleBy(bb) - ijk[2].ScaleBy(li);
