@@ -66,7 +66,7 @@ namespace Astro.Propagation.Utils
         {
             TimeUtils.CheckTimeSpan(start, end, step);
             Ephemeris ephemeris = new Ephemeris(ReferenceFrame, SolarSystem.Earth, EphemerisSource.DalvaRex);
-            for (DateTime dt = start; dt <= end; dt = dt.Add(step))
+            for (DateTime dt = start; step < TimeSpan.Zero ? dt >= end : dt <= end; dt = dt.Add(step))
             {
                 try
                 {
