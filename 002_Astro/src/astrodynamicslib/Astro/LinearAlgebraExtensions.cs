@@ -77,13 +77,13 @@ namespace Astro
                 }
             }
 
-            return q *= 0.5/Math.Sqrt(w);
+            return new Quaternion(q.ImagZ, q.Real, q.ImagX, q.ImagY) * (0.5/Math.Sqrt(w));
         }
 
 
         public static Vector3D TransformBy(this Vector3D v, Quaternion q)
         {
-            var theta = q.Arg;
+            var theta = q.Real;
             var qv = new Vector3D(q.ImagX, q.ImagY, q.ImagZ);
 
 
