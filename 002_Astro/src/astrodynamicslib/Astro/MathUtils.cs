@@ -68,7 +68,7 @@ namespace Astro
 
         public static Vector<double> Lerp(double tout, double t, Vector<double> xout, double dt, Vector<double> x1)
         {
-            var tempx = x1 - xout;
+            var tempx = xout - x1;
             return x1 + tempx * ((dt - t) / (tout - t));
         }
 
