@@ -13,7 +13,7 @@ namespace Tests.Astro
     using Satellite = global::Astro.Simulation.Satellite;
     using Sun = global::Astro.CelestialBodies.SolarSystem.Sun;
 
-    // L8: the Earth-Moon CR3BP system of a solar-system simulation, and the Sun-Earth eclipse.
+    // The Earth-Moon CR3BP system of a solar-system simulation, and the Sun-Earth eclipse.
     public class Cr3bpTests
     {
         private static readonly DateTime Epoch = new DateTime(2024, 3, 1, 0, 0, 0, DateTimeKind.Utc);

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests.Astro
 {
-    // L1: the three files hold one circular orbit (a = 7000 km, i = 30 deg) sampled every minute from
+    // The three files hold one circular orbit (a = 7000 km, i = 30 deg) sampled every minute from
     // 2024-03-01T00:00Z: STK over 0-4 min (in m), CCSDS over 5-9 min, FreeFlyer over 10-14 min.
     public class EphemerisTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests.Astro
 {
-    // L4: frames and time, LLA, AzElRange, RaDec, elements and TLE.
+    // Frames and time, LLA, AzElRange, RaDec, elements and TLE.
     public class FrameTests
     {
         private const double GeoRadius = 42164.17, Re = 6378.137;

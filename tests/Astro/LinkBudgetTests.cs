@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests.Astro
 {
     using Satellite = global::Astro.Simulation.Satellite;
-    // L10: a 12 GHz downlink from a geostationary satellite to a dish straight below it.
+    // A 12 GHz downlink from a geostationary satellite to a dish straight below it.
     public class LinkBudgetTests
     {
         private static double Db(double x) => 10 * Math.Log10(x);

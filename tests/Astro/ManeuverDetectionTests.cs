@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.Astro
 {
-    // L6: a daily TLE history whose orbit is raised by 10 km between the TLEs of day 19 and day 20.
+    // A daily TLE history whose orbit is raised by 10 km between the TLEs of day 19 and day 20.
     public class ManeuverDetectionTests
     {
         [Fact]

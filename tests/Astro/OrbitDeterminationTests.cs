@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests.Astro
 {
-    // L5: Gibbs, Herrick-Gibbs, Lambert and the OrbitDeterminator on a known two-body orbit.
+    // Gibbs, Herrick-Gibbs, Lambert and the OrbitDeterminator on a known two-body orbit.
     public class OrbitDeterminationTests
     {
         private static readonly DateTime Epoch = new DateTime(2024, 3, 1, 0, 0, 0, DateTimeKind.Utc);

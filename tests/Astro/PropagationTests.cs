@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests.Astro
 {
     using Sun = global::Astro.CelestialBodies.SolarSystem.Sun;
-    // L3: numerical (Cowell, DormandPrince853, force models), ballistic (Vinti) and Fukushima propagation.
+    // Numerical (Cowell, DormandPrince853, force models), ballistic (Vinti) and Fukushima propagation.
     public class PropagationTests
     {
         private const double Mu = 398600.4418, Re = 6378.1366, J2 = 0.00108262999;

@@ -10,7 +10,7 @@ namespace Tests.Astro
 {
     using Satellite = global::Astro.Simulation.Satellite;
 
-    // L9: a solar-system simulation with a ground site and two satellites in 500 km circular orbits
+    // A solar-system simulation with a ground site and two satellites in 500 km circular orbits
     // that both pass straight over the site at the same time, 1 km apart in height.
     public class SimulationTests
     {

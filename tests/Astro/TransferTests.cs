@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests.Astro
 {
-    // L7: impulsive transfers flown through a two-body propagator, and the single-shooting targeter.
+    // Impulsive transfers flown through a two-body propagator, and the single-shooting targeter.
     public class TransferTests
     {
         private const double Mu = 398600.4418;

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-    /// <summary>J18, the satellite factory (scene 3), driven through the player's commands.</summary>
+    /// <summary>The satellite factory (scene 3), driven through the player's commands.</summary>
     [Collection("Player")]
     public class FactoryTests : IDisposable
     {

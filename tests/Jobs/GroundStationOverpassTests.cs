@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-    /// <summary>J8 ground stations and J9 overpasses, typed through the player in the main scene.</summary>
+    /// <summary>Ground stations and overpasses, typed through the player in the main scene.</summary>
     [Collection("Player")]
     public class GroundStationOverpassTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-    /// <summary>J14 orbit planning, J15 measure mode, J16 camera and 3D view: typed through the player in the main scene.</summary>
+    /// <summary>Orbit planning, measure mode, camera and 3D view: typed through the player in the main scene.</summary>
     [Collection("Player")]
     public class PlanningMeasureViewTests
     {

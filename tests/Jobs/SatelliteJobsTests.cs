@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-    /// <summary>J5 satellite catalogue, J6 adding satellites, J7 satellites in the scene: typed through the player in the main scene.</summary>
+    /// <summary>The satellite catalogue, adding satellites, satellites in the scene: typed through the player in the main scene.</summary>
     [Collection("Player")]
     public class SatelliteJobsTests
     {

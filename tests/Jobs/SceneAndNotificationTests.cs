@@ -12,7 +12,7 @@ using static global::Player.Program;
 
 namespace Tests.Jobs
 {
-    /// <summary>J10 scene management and J11 notifications, from the main scene as a user works them.</summary>
+    /// <summary>Scene management and notifications, from the main scene as a user works them.</summary>
     [Collection("Player")]
     public class SceneAndNotificationTests : IDisposable
     {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-    /// <summary>J19, the small jobs: the downlinking window, the internet check (F8), the build text ("="), the patcher key (R), quit; the star field window's asteroid switch (J16).</summary>
+    /// <summary>The small jobs: the downlinking window, the internet check (F8), the build text ("="), the patcher key (R), quit; the star field window's asteroid switch (J16).</summary>
     [Collection("Player")]
     public class SmallJobsTests
     {

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-    /// <summary>J1 start-up, J2 log in, J3 settings and J4 time, from the login screen or the main scene, through the player's commands.</summary>
+    /// <summary>Start-up, log in, settings and time, from the login screen or the main scene, through the player's commands.</summary>
     [Collection("Player")]
     public class StartLoginSettingsTimeTests
     {

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Tests.Jobs
 {
-    /// <summary>J12 telemetry, J13 space weather and J17 exploded-view diagnostics, from the start, through the player's commands.</summary>
+    /// <summary>Telemetry, space weather and exploded-view diagnostics, from the start, through the player's commands.</summary>
     [Collection("Player")]
     public class TelemetryAndSpaceWeatherTests
     {
