@@ -21,7 +21,7 @@ namespace Astro {
         public static DateTime FindClosestTime(DateTime time, params DateTime[] times) {
             var arr = new List<DateTime>();
             arr.AddRange(times);
-            return (DateTime)FindClosestTime(time, arr);
+            return FindClosestTime(time, arr);
         }
 
         /// <summary> Finds the time that is closest to the target time. </summary>

@@ -174,7 +174,7 @@ namespace Astro.Maneuvers
 
 
 
-                var efoundPk = new List<(double fStamp, double fPeak)>();
+                var foundPeaks = new List<(double fStamp, double fPeak)>();
 
                 bool isFound = false;
 
@@ -220,36 +220,36 @@ namespace Astro.Maneuvers
                     if(Math.Abs(filteredPeaks[i]) >= sigma * mulSigma)
                     {
                         isFound = true;
-                        efoundPk.Add((timeStamps[i], filteredPeaks[i]));
+                        foundPeaks.Add((timeStamps[i], filteredPeaks[i]));
 
                     }
 
                     if(Math.Abs(filteredPeaks[i]) < sigma * mulSigma & isFound == true)
                     {
-                        double largestValuef = double.MinValue;
-                        double corTimef = 0;
+                        double largestValue = double.MinValue;
+                        double peakTime = 0;
 
-                        for (int j = 0; j < efoundPk.Count; j++)
+                        for (int j = 0; j < foundPeaks.Count; j++)
                         {
-                            var value = Math.Abs(efoundPk[j].fPeak);
-                            var time = efoundPk[j].fStamp;
+                            var value = Math.Abs(foundPeaks[j].fPeak);
+                            var time = foundPeaks[j].fStamp;
 
-                            if (value > largestValuef)
+                            if (value > largestValue)
                             {
-                                largestValuef = value;
-                                corTimef = time;
+                                largestValue = value;
+                                peakTime = time;
                             }
                         }
 
-                        if(pk.Times.Contains(corTimef) == false)
-                            pk.Times.Add(corTimef);
+                        if(pk.Times.Contains(peakTime) == false)
+                            pk.Times.Add(peakTime);
 
                         
 
 
 
                         isFound = false;
-                        efoundPk = new List<(double fStamp, double fPeak)>();
+                        foundPeaks = new List<(double fStamp, double fPeak)>();
                     }
                 }
                 peaks.Add(pk);

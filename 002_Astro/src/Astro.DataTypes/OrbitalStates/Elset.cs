@@ -120,7 +120,7 @@ namespace Astro.DataTypes
 			inc: Inclination,
 			raan: RAAN,
 			e: Eccentricity,
-			penum: ArgOfPeriapsis,
+			argPerigee: ArgOfPeriapsis,
 			meanAnom: MeanAnom,
 			revDay: OrbitUtils.GetMeanMotionRevDay(SemiMajorAxisKm, mu)
 		);

@@ -285,10 +285,10 @@ namespace Astro.CelestialBodies
             double m2 = Secondary.Mass;
             double gconst = 6.67408E-11;
 
-            double chop = GetCharacteristicLengthKm(utc);
-            double chot = Math.Sqrt(Math.Pow(chop * 1000, 3) / (gconst * (m1 + m2)));
+            double lengthKm = GetCharacteristicLengthKm(utc);
+            double timeSeconds = Math.Sqrt(Math.Pow(lengthKm * 1000, 3) / (gconst * (m1 + m2)));
 
-            return tspan.TotalSeconds / chot;
+            return tspan.TotalSeconds / timeSeconds;
         }
 
         public double GetCharacteristicLengthKm(DateTime utc)

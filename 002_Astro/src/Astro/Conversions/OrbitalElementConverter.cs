@@ -67,17 +67,17 @@ namespace Astro.Conversions
         /// <param name="inc">Inclination.</param>
         /// <param name="raan">Right ascension of the ascending node.</param>
         /// <param name="e">Eccentricity.</param>
-        /// <param name="penum">Argument of perigee.</param>
+        /// <param name="argPerigee">Argument of perigee.</param>
         /// <param name="meanAnom">Mean anomaly.</param>
         /// <param name="revDay">Mean motion in revolutions per day.</param>
-        public static TLE CreateTLE(DateTime utc, Angle inc, Angle raan, double e, Angle penum, Angle meanAnom, double revDay)
+        public static TLE CreateTLE(DateTime utc, Angle inc, Angle raan, double e, Angle argPerigee, Angle meanAnom, double revDay)
         {
             CultureInfo ic = CultureInfo.InvariantCulture;
             double day = utc.DayOfYear + utc.TimeOfDay.TotalDays;
             long ecc = Math.Min(9999999, (long)Math.Round(e * 1E7));
             string line1 = string.Format(ic, "1 00000U 00000A   {0:00}{1:000.00000000}  .00000000  00000-0  00000-0 0    1", utc.Year % 100, day);
             string line2 = string.Format(ic, "2 00000 {0,8:0.0000} {1,8:0.0000} {2:0000000} {3,8:0.0000} {4,8:0.0000} {5,11:0.00000000}    0",
-                Deg(inc), Deg(raan), ecc, Deg(penum), Deg(meanAnom), revDay);
+                Deg(inc), Deg(raan), ecc, Deg(argPerigee), Deg(meanAnom), revDay);
             return new TLE(line1 + Checksum(line1), line2 + Checksum(line2));
         }
 

@@ -53,21 +53,21 @@ namespace Astro.DataTypes {
 
             // this method also converts to the ECEF
             var (itrfPos, itrfVel) = FrameConverter.AzElRangeToITRF(aer, site);
-            Vector3D ecefPos;
-            Vector3D? ecefVel;
+            Vector3D pos;
+            Vector3D? vel;
             Matrix<double> trans;
             if (frame != ReferenceFrame.ITRF && itrfVel.HasValue) {
-                (ecefPos, ecefVel) = FrameConverter.ITRFToJ2000(t, itrfPos, itrfVel.Value);
+                (pos, vel) = FrameConverter.ITRFToJ2000(t, itrfPos, itrfVel.Value);
                 trans = FrameConverter.GetTransform(ReferenceFrame.J2000, frame, t);
-                ecefPos = ecefPos.TransformBy(trans);
-                ecefVel = ecefVel.Value.TransformBy(trans);
+                pos = pos.TransformBy(trans);
+                vel = vel.Value.TransformBy(trans);
             } else {
                 trans = FrameConverter.GetTransform(ReferenceFrame.ITRF, frame, t);
-                ecefPos = itrfPos.TransformBy(trans);
-                ecefVel = itrfVel?.TransformBy(trans);
+                pos = itrfPos.TransformBy(trans);
+                vel = itrfVel?.TransformBy(trans);
             }
-            Position = ecefPos;
-            Velocity = ecefVel;
+            Position = pos;
+            Velocity = vel;
             Frame = frame;
         }
 

@@ -51,8 +51,7 @@ namespace Astro.OrbitDetermination
                     r2.ScaleBy((dt23 - dt12) * ((1 / dt12 / dt23) + (mu / 12 / Math.Pow(r2.Length, 3)))) +
                     r3.ScaleBy(dt12 * ((1 / dt23 / dt13) + (mu / 12 / Math.Pow(r3.Length, 3))))
                 );
-            var sv = new StateVector(ob2.Position, v2, ob2.DateTimeUtc, ob2.Frame);
-            return sv;
+            return new StateVector(ob2.Position, v2, ob2.DateTimeUtc, ob2.Frame);
         }
 
         /// <summary>
@@ -91,8 +90,7 @@ namespace Astro.OrbitDetermination
             Vector3D S = num2.CrossProduct(r2);
             double num3 = Math.Sqrt(mu / (num1.Length * num2.Length));
             Vector3D v2 = ((S.ScaleBy(num3 / r2.Length)) + (D.ScaleBy(num3)));
-            var sv = new StateVector(r2, v2, ob2.DateTimeUtc, ob2.Frame);
-            return sv;
+            return new StateVector(r2, v2, ob2.DateTimeUtc, ob2.Frame);
         }
 
         /// <summary>

@@ -141,8 +141,8 @@ namespace Astro.Propagation
             var t1 = before.EpochUtc;
             var t2 = next.EpochUtc;
             var timeDelta = t2.Subtract(t1).TotalSeconds;
-            var bNage = utc.Subtract(t1).TotalSeconds; //"between-ness"
-            var weightedBetweenness = bNage / timeDelta;
+            var elapsedSeconds = utc.Subtract(t1).TotalSeconds; //"between-ness"
+            var weightedBetweenness = elapsedSeconds / timeDelta;
 
             var f1 = (next.Position - before.Position).ScaleBy(weightedBetweenness);
             var f2 = (next.Velocity - before.Velocity).ScaleBy(weightedBetweenness);

@@ -240,8 +240,8 @@ namespace Astro.Simulation
 				{
 					Vector3D satPos = sat.GetPosition(utc, ReferenceFrame.ITRF);
 					Angle sep = Angle.FromRadians(System.Math.Asin(sunVec.CrossProduct(satPos).Length / sunVec.Length / satPos.Length));
-					double finalPosition = satPos.Length * System.Math.Cos(sep.Radians - Math.PI / 2);
-					if (satPos.DotProduct(sunVec) > 0 || finalPosition > Parent.EquatorialRadius)
+					double distanceFromSunLine = satPos.Length * System.Math.Cos(sep.Radians - Math.PI / 2);
+					if (satPos.DotProduct(sunVec) > 0 || distanceFromSunLine > Parent.EquatorialRadius)
 						visibility = Visibility.VisibleOptical;
 					else
 						visibility = Visibility.VisibleRadarNight;
@@ -339,8 +339,8 @@ namespace Astro.Simulation
 
 			CheckForPlanet();
 			var transform = GetFrameTransform(ReferenceFrame.ITRF, ReferenceFrame.J2000, launchTimeUtc);
-			UnitVector3D north = (UnitVector3D)North.TransformBy(transform).Normalize();
-			UnitVector3D nadir = (UnitVector3D)Nadir.TransformBy(transform).Normalize();
+			UnitVector3D north = North.TransformBy(transform).Normalize();
+			UnitVector3D nadir = Nadir.TransformBy(transform).Normalize();
 			Vector3D pos = GetPosition(launchTimeUtc, ReferenceFrame.J2000).ScaleBy((orbitAltitudeKm + Parent.EquatorialRadius) / Parent.EquatorialRadius);
 			Vector3D vel = north.Rotate(nadir, azimuth).ScaleBy(Math.Sqrt(Parent.Mu / pos.Length));
 			return new StateVector(pos, vel, launchTimeUtc, ReferenceFrame.J2000).TransformTo(frame);

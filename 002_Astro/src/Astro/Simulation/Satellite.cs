@@ -225,7 +225,7 @@ namespace Astro.Simulation
         public Vector3D GetRIC(Vector3D targetVector, ReferenceFrame targetFrame, DateTime utc, bool isVelocity = false)
         {
             // Convert target vector to J2000
-            Vector3D primaryPosJ2K = targetVector.TransformBy(GetFrameTransform(targetFrame, ReferenceFrame.J2000, utc));
+            Vector3D targetJ2K = targetVector.TransformBy(GetFrameTransform(targetFrame, ReferenceFrame.J2000, utc));
 
             // Primary state
             StateVector primarySvJ2K = new StateVector(GetPosition(utc, ReferenceFrame.J2000), GetVelocity(utc, ReferenceFrame.J2000), utc, ReferenceFrame.J2000);
@@ -236,9 +236,9 @@ namespace Astro.Simulation
             Matrix<double> C = OrbitUtils.GetCartesianToRSW(primarySvJ2K);
 
             // Using position or velocity?
-            var positionToUse = isVelocity ? GetVelocity(utc, ReferenceFrame.J2000) : GetPosition(utc, ReferenceFrame.J2000);
+            var primaryJ2K = isVelocity ? GetVelocity(utc, ReferenceFrame.J2000) : GetPosition(utc, ReferenceFrame.J2000);
 
-            return primaryPosJ2K.TransformBy(C) - positionToUse.TransformBy(C);
+            return targetJ2K.TransformBy(C) - primaryJ2K.TransformBy(C);
         }
 
         /// <summary>
@@ -334,26 +334,26 @@ namespace Astro.Simulation
                     // Calculate distance
                     Vector3D pPosAtTime = pStateAtTime.Position;
                     Vector3D sPosAtTime = sStateAtTime.Position;
-                    double distanceckm = (pPosAtTime - sPosAtTime).Length;
+                    double distanceKm = (pPosAtTime - sPosAtTime).Length;
 
                     // Begin conjunction mode
-                    if (distanceckm <= conjunctionThresholdKm && !isCjn)
+                    if (distanceKm <= conjunctionThresholdKm && !isCjn)
                     {
                         isCjn = true;
                         cjnStart = pStateAtTime.EpochUtc;
                     }
 
                     // POCA
-                    if (distanceckm < poca)
+                    if (distanceKm < poca)
                     {
-                        poca = distanceckm;
+                        poca = distanceKm;
                         toca = pStateAtTime.EpochUtc;
                         primaryStateAtToca = pStateAtTime;
                         secondaryStateAtToca = sStateAtTime;
                     }
 
                     // End of conjunction
-                    if (distanceckm > conjunctionThresholdKm && isCjn)
+                    if (distanceKm > conjunctionThresholdKm && isCjn)
                     {
                         cjnEnd = pStateAtTime.EpochUtc;
                         GetConjunctions_AddConjunction(secSat);

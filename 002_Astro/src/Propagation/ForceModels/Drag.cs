@@ -22,14 +22,12 @@ namespace Astro.Propagation.ForceModels
             Vector3D V = v - omegaE;
 
 
-            double theta = 6378.1366 * (1 - Math.Pow(0.08181819 * r.Z / r.Length, 2));
+            double surfaceRadiusKm = 6378.1366 * (1 - Math.Pow(0.08181819 * r.Z / r.Length, 2));
 
-            double h = r.Length - theta;
+            double h = r.Length - surfaceRadiusKm;
             double rho0 = 0.6 *  Math.Exp(-(h - 175) * (29.4 - 0.012 * h) / 915);
             double Cd = 3.36131e-9;
-            Vector3D aDrag = V.ScaleBy(-rho0 * Cd * V.Length);
-
-            return aDrag;
+            return V.ScaleBy(-rho0 * Cd * V.Length);
         }
     }
 }

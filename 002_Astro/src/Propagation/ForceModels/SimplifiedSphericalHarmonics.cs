@@ -33,11 +33,11 @@ namespace Astro.Propagation.ForceModels
         {
 
             double re = 6378.1366;
-            double C2 = 1082.62999e-6;
-            double C3 = -2.53215e-6;
-            double C4 = -1.61099e-6;
-            double C5 = -0.21e-6;
-            double C6 = 0.646e-6;
+            double C2 = Astro.CelestialBodies.SolarSystem.Earth.J2;
+            double C3 = Astro.CelestialBodies.SolarSystem.Earth.J3;
+            double C4 = Astro.CelestialBodies.SolarSystem.Earth.J4;
+            double C5 = Astro.CelestialBodies.SolarSystem.Earth.J5;
+            double C6 = Astro.CelestialBodies.SolarSystem.Earth.J6;
 
             double i = 0;
             double j = 0;

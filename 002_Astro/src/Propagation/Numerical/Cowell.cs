@@ -42,8 +42,7 @@ namespace Astro.Propagation.Numerical
                 Vector3D r = sv.Position;
                 Vector3D rd = sv.Velocity;
                 Vector3D rdd = r.ScaleBy(-Mu / Math.Pow(r.Length, 3)) + a;
-                Vector<double> v = Vector<double>.Build.DenseOfArray(new double[] { rd.X, rd.Y, rd.Z, rdd.X, rdd.Y, rdd.Z });
-                return v;
+                return Vector<double>.Build.DenseOfArray(new double[] { rd.X, rd.Y, rd.Z, rdd.X, rdd.Y, rdd.Z });
 
             }, init, span);
 

@@ -84,7 +84,7 @@ namespace Astro.Propagation.Numerical
 
                 double gamma = ks.R.Length * xB * aC * ks.LJ / (2 * L * A.Length);
 
-                Vector<double> f = Vector<double>.Build.DenseOfArray(new[] { ks.WP + gamma * ks.UQ,
+                return Vector<double>.Build.DenseOfArray(new[] { ks.WP + gamma * ks.UQ,
                         ks.WQ - gamma * ks.UP,
                 ks.K / 2 * ks.UP + gamma * ks.WQ + ks.R.Length / 2 * alphaP,
                 ks.K / 2 * ks.UQ - gamma * ks.WP + ks.R.Length / 2 * alphaQ,
@@ -92,8 +92,6 @@ namespace Astro.Propagation.Numerical
                 ks.R.Length * Nj,
                 2 * (ks.WP * alphaP + ks.WQ * alphaQ),
                 ks.R.Length });
-
-                return f;
 
             }, init, new IntegrationSpan(0, EqOverRange));
 

@@ -28,8 +28,8 @@ namespace Astro.Numerics.Integration.Utils
                 double ratio = y0[i] / scale[i];
                 d0 += ratio * ratio;
 
-                var tmpVec = yDot0[i] * scale[i];
-                d1 += tmpVec * tmpVec;
+                var scaledRate = yDot0[i] * scale[i];
+                d1 += scaledRate * scaledRate;
             }
 
             double h0;

@@ -85,7 +85,7 @@ namespace Astro.Utils.Parsers
                 // If we haven't identified total number of satellites, and yet we have valid ephemeris,
                 // then this is the first line. Add in all the components of the Ephemeris List
                 if (totalSpacecraft < 0 && (ms.Count - 1) % 6 == 0 && ms.Count - 1 > 0
-                    && double.TryParse(bn(ms[0].Value), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _))
+                    && double.TryParse(TrimTrailingComma(ms[0].Value), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _))
                 {
                     totalSpacecraft = (ms.Count - 1) / 6;
                     for (int i = 0; i < totalSpacecraft; i++)
@@ -100,18 +100,18 @@ namespace Astro.Utils.Parsers
                 if (totalSpacecraft <= 0) { continue; }
                 
                 // Get Timestamp for this line
-                if (!double.TryParse(bn(ms[0].Value), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double lineTime)) { continue; }
+                if (!double.TryParse(TrimTrailingComma(ms[0].Value), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double lineTime)) { continue; }
 
                 DateTime dT = start.Add(TimeSpan.FromSeconds(lineTime));
                 for (int i = 0; i < totalSpacecraft; i++)
                 {
                     pVector[i].Add((new StateVector(
-                        double.Parse(bn(ms[1 + i * 6].Value), CultureInfo.InvariantCulture),
-                        double.Parse(bn(ms[2 + i * 6].Value), CultureInfo.InvariantCulture),
-                        double.Parse(bn(ms[3 + i * 6].Value), CultureInfo.InvariantCulture),
-                        double.Parse(bn(ms[4 + i * 6].Value), CultureInfo.InvariantCulture),
-                        double.Parse(bn(ms[5 + i * 6].Value), CultureInfo.InvariantCulture),
-                        double.Parse(bn(ms[6 + i * 6].Value), CultureInfo.InvariantCulture),
+                        double.Parse(TrimTrailingComma(ms[1 + i * 6].Value), CultureInfo.InvariantCulture),
+                        double.Parse(TrimTrailingComma(ms[2 + i * 6].Value), CultureInfo.InvariantCulture),
+                        double.Parse(TrimTrailingComma(ms[3 + i * 6].Value), CultureInfo.InvariantCulture),
+                        double.Parse(TrimTrailingComma(ms[4 + i * 6].Value), CultureInfo.InvariantCulture),
+                        double.Parse(TrimTrailingComma(ms[5 + i * 6].Value), CultureInfo.InvariantCulture),
+                        double.Parse(TrimTrailingComma(ms[6 + i * 6].Value), CultureInfo.InvariantCulture),
                         dT,
                         frame)));
                 }
@@ -169,6 +169,6 @@ namespace Astro.Utils.Parsers
         }
 
         /// A utility function that ignores comma separation on the Ephemeris
-        internal static string bn(string s) => s.EndsWith(",") ? s.Remove(s.Length - 1) : s;
+        internal static string TrimTrailingComma(string s) => s.EndsWith(",") ? s.Remove(s.Length - 1) : s;
     }
 }

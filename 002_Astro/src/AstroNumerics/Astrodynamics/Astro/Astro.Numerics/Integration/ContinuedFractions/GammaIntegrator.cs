@@ -287,7 +287,7 @@ namespace Astro.Numerics.Integration.ContinuedFractions
 			return (gam_p_yval, log_gam_p_yval);
 		}
 
-		private static double cc(double s, double mu, double p, double y)
+		private static double Integrand(double s, double mu, double p, double y)
 		{
 			return Pow(s, p - 1.0) * Exp(-mu * s + mu * y - p * Log(y));
 
@@ -305,7 +305,7 @@ namespace Astro.Numerics.Integration.ContinuedFractions
 			double[,] romberg = new double[n, n];
 			double[] h = new double[n];
 
-			romberg[0, 0] = ((y - x) / 2.0) * (cc(x, mu, p, y) + cc(y, mu, p, y));
+			romberg[0, 0] = ((y - x) / 2.0) * (Integrand(x, mu, p, y) + Integrand(y, mu, p, y));
 			h[0] = 0;
 
 			int i = 1;
@@ -317,7 +317,7 @@ namespace Astro.Numerics.Integration.ContinuedFractions
 				double r = 0;
 				for(int j = 1; j <= Pow(2.0, i - 1); j++)
 				{
-					r += cc(x + ((2*j - 1)*h[i]), mu, p, y);
+					r += Integrand(x + ((2*j - 1)*h[i]), mu, p, y);
 				}
 
 				romberg[i, 0] = (0.5 * romberg[i - 1, 0]) + (h[i] * r);
