@@ -9,10 +9,11 @@ using Astro.Propagation;
 using Astro.Propagation.Utils;
 using Astro.Utils.Enums;
 using Elset = Astro.DataTypes.Elset;
+using Astro.Utils;
 
 namespace Astro {
     public static class OrbitUtils {
-        private const double MuEarth = 398600.4418;
+        private const double MuEarth = Constants.MuKm;
         private const double TwoPi = 6.283185307179586;
         private const double PlanetRadiusKm = 6378.1366;
         private const double J2 = 0.00108262999;

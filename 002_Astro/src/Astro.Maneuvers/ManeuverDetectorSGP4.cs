@@ -7,6 +7,7 @@ using MathNet.Numerics.Statistics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Astro.Utils;
 
 namespace Astro.Maneuvers
 {
@@ -114,8 +115,8 @@ namespace Astro.Maneuvers
                 var svCur = propCur.Propagate(cur.Epoch);
                 var svPrev = propPrev.Propagate(cur.Epoch);
 
-                var eltCur = svCur.ToElset(398600.4418, ReferenceFrame.J2000);
-                var eltPrev = svPrev.ToElset(398600.4418, ReferenceFrame.J2000);
+                var eltCur = svCur.ToElset(Constants.MuKm, ReferenceFrame.J2000);
+                var eltPrev = svPrev.ToElset(Constants.MuKm, ReferenceFrame.J2000);
 
                 var aCur = eltCur.SemiMajorAxisKm;
                 var aPrev = eltPrev.SemiMajorAxisKm;
@@ -123,8 +124,8 @@ namespace Astro.Maneuvers
                 var incCur = eltCur.Inclination.Degrees;
                 var incPrev = eltPrev.Inclination.Degrees;
 
-                var engCur = OrbitUtils.GetEnergy(svCur.Position.Length, svCur.Velocity.Length, 398600.4418) / 1e6; ;
-                var engPrev = OrbitUtils.GetEnergy(svPrev.Position.Length, svPrev.Velocity.Length, 398600.4418) / 1e6; ;
+                var engCur = OrbitUtils.GetEnergy(svCur.Position.Length, svCur.Velocity.Length, Constants.MuKm) / 1e6; ;
+                var engPrev = OrbitUtils.GetEnergy(svPrev.Position.Length, svPrev.Velocity.Length, Constants.MuKm) / 1e6; ;
 
                 var current = cur.Epoch;
                 var difference = (current - _tles[0].Epoch).TotalSeconds;

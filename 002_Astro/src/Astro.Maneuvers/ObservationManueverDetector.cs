@@ -2,6 +2,7 @@ using System;
 using Astro.DataTypes;
 using Astro.Maneuvers.Utils;
 using Astro.OrbitDetermination;
+using Astro.Utils;
 
 
 namespace Astro.Maneuvers
@@ -42,9 +43,9 @@ namespace Astro.Maneuvers
                     try
                     {
                         if (ObservationSet.IsDense)
-                            sv = IOD.HerrickGibbs(ObservationSet, 398600.4418);
+                            sv = IOD.HerrickGibbs(ObservationSet, Constants.MuKm);
                         else 
-                            sv = IOD.Gibbs(ObservationSet, 398600.4418) ;
+                            sv = IOD.Gibbs(ObservationSet, Constants.MuKm) ;
 
                     }
                     catch (Exception)
@@ -63,9 +64,9 @@ namespace Astro.Maneuvers
                     try
                     {
                         if (ObservationSet.IsDense)
-                            _lastIod = IOD.HerrickGibbs(ObservationSet, 398600.4418);
+                            _lastIod = IOD.HerrickGibbs(ObservationSet, Constants.MuKm);
                         else 
-                            _lastIod = IOD.Gibbs(ObservationSet, 398600.4418);
+                            _lastIod = IOD.Gibbs(ObservationSet, Constants.MuKm);
 
                     }
                     catch (Exception)

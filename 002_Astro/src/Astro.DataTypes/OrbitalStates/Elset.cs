@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Spatial.Euclidean;
 using MathNet.Spatial.Units;
+using Astro.Utils;
 
 namespace Astro.DataTypes
 {
@@ -105,7 +106,7 @@ namespace Astro.DataTypes
 		/// </summary>
 		/// <param name="mu">Gravitational param of central body (default: 398600.4418).</param>
 		/// <returns>An OrbitalState.</returns>
-		public StateVector ToStateVector(double mu = 398600.4418)
+		public StateVector ToStateVector(double mu = Constants.MuKm)
 		{
 			(Vector3D position, Vector3D velocity) = OrbitalElementConverter.KeplerianToCartesian(new double[]
 			{ 
@@ -115,7 +116,7 @@ namespace Astro.DataTypes
 			return new StateVector(position, velocity, EpochUtc, ReferenceFrame);
 		}
 
-		public TLE ToTLE(double mu = 398600.4418) => OrbitalElementConverter.CreateTLE(
+		public TLE ToTLE(double mu = Constants.MuKm) => OrbitalElementConverter.CreateTLE(
 			utc: EpochUtc,
 			inc: Inclination,
 			raan: RAAN,

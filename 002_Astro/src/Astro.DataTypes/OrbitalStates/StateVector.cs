@@ -5,6 +5,7 @@ using Astro.Utils.Enums;
 using MathNet.Spatial.Euclidean;
 using MathNet.Spatial.Units;
 using Newtonsoft.Json;
+using Astro.Utils;
 
 namespace Astro.DataTypes
 {
@@ -95,7 +96,7 @@ namespace Astro.DataTypes
 		/// <param name="mu">Gravitational param of central body (default: 398600.4418).</param>
 		/// <param name="frame">Reference frame of the resulting Element Set.</param>
 		/// <returns></returns>
-		public Elset ToElset(double mu = 398600.4418, ReferenceFrame frame = ReferenceFrame.J2000)
+		public Elset ToElset(double mu = Constants.MuKm, ReferenceFrame frame = ReferenceFrame.J2000)
 		{
 			//Transform to the requested frame.
 			var transform = FrameConverter.GetTransform(ReferenceFrame, frame, EpochUtc);

@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using Astro.Utils;
 
 namespace Astro.DataTypes
 {
@@ -63,12 +64,12 @@ namespace Astro.DataTypes
 			MeanMotionRevDay = double.Parse(gcTLELine2[7].Value);
 			RevNumAtEpoch = int.Parse(gcTLELine2[8].Value);
 			//Calculate Period
-			Period = OrbitUtils.GetPeriod(OrbitUtils.GetSemiMajorAxis(Angle.FromRadians(MeanMotionRevDay * 2* Math.PI / 86400), 398600.4418), 398600.4418);
+			Period = OrbitUtils.GetPeriod(OrbitUtils.GetSemiMajorAxis(Angle.FromRadians(MeanMotionRevDay * 2* Math.PI / 86400), Constants.MuKm), Constants.MuKm);
 		}
 
 		//Get information from TLE
 		[JsonProperty("orbital_regimes")]
-		public List<OrbitalRegime> OrbitalRegimes => OrbitUtils.DetermineRegimes(ToElset(), 398600.4418, 6378.1366);
+		public List<OrbitalRegime> OrbitalRegimes => OrbitUtils.DetermineRegimes(ToElset(), Constants.MuKm, 6378.1366);
 		
 		/// <summary>
 		/// The reference frame of the TLE.
@@ -84,7 +85,7 @@ namespace Astro.DataTypes
 		{
 			double interval = MeanMotionRevDay * (2 * Math.PI) / (24 * 60 * 60);
 			return new Elset(
-				semiMajorAxis: OrbitUtils.GetSemiMajorAxis(Angle.FromRadians(interval), 398600.4418),
+				semiMajorAxis: OrbitUtils.GetSemiMajorAxis(Angle.FromRadians(interval), Constants.MuKm),
 				eccentricity: Eccentricity,
 				inclination: Inclination.Degrees,
 				raan: RAAN.Degrees,

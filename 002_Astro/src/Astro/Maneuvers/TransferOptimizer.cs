@@ -9,6 +9,7 @@ using Astro.Utils.Enums;
 using MathNet.Numerics.Distributions;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Spatial.Euclidean;
+using Astro.Utils;
 
 
 namespace Astro.Maneuvers {
@@ -116,7 +117,7 @@ namespace Astro.Maneuvers {
         }
         
         private Vector<double> InitializeProblem(StateVector initialState, StateVector finalState, double impulseLimitKms, TimeSpan maxTime, bool rendezvous = true) {
-            const double μ = 398600.4418;
+            const double μ = Constants.MuKm;
             var initialElset = initialState.ToElset(μ, ReferenceFrame.J2000);
             var finalElset = finalState.ToElset(μ, ReferenceFrame.J2000);
             var maxDv = impulseLimitKms;
@@ -218,7 +219,7 @@ namespace Astro.Maneuvers {
 
         // Two-body coast of an elliptic orbit: advances the mean anomaly and solves Kepler's equation by Newton.
         private static StateVector Coast(StateVector s, DateTime utc) {
-            const double μ = 398600.4418;
+            const double μ = Constants.MuKm;
             var oe = OrbitalElementConverter.CartesianToKeplerian(s.Position, s.Velocity, μ);
             double e = oe[1], E0 = 2 * Math.Atan(Math.Sqrt((1 - e) / (1 + e)) * Math.Tan(oe[5] * Math.PI / 360));
             double M = Math.IEEERemainder(E0 - e * Math.Sin(E0) + Math.Sqrt(μ / Math.Pow(oe[0], 3)) * (utc - s.EpochUtc).TotalSeconds, 2 * Math.PI);

@@ -4,6 +4,7 @@ using Astro.DataTypes;
 using Astro.Utils.Enums;
 using MathNet.Spatial.Euclidean;
 using Newtonsoft.Json.Linq;
+using Astro.Utils;
 
 namespace Astro.Maneuvers {
     /// <summary>
@@ -24,7 +25,7 @@ namespace Astro.Maneuvers {
         /// <param name="mu">Standard gravitational parameter.</param>
         /// <returns>The minimum Δv maneuver.</returns>
         public static ManeuverSequence SelectMinEnergyTransfer(StateVector s0, StateVector s1, double maxT,
-            double mu = 398600.4418) {
+            double mu = Constants.MuKm) {
             var e1 = s1.ToElset(mu);
             var raT = e1.SemiMajorAxisKm;
             var periRatio = raT / s0.Position.Length;
@@ -50,7 +51,7 @@ namespace Astro.Maneuvers {
         /// <param name="mu">The standard gravitational parameter.</param>
         /// <returns>The Δv required to go from <c>s0</c> to <c>s1</c>.</returns>
         public static ManeuverSequence HohmannTransfer(StateVector initialState, double targetSma,
-            double mu = 398600.4418) {
+            double mu = Constants.MuKm) {
             var maneuverSequence = new ManeuverSequence();
             var r1Vec = initialState.Position;
             var v0Vec = initialState.Velocity;
@@ -92,7 +93,7 @@ namespace Astro.Maneuvers {
         /// <param name="mu">The standard gravitational parameter.</param>
         /// <returns></returns>
         public static ManeuverSequence BiellipticTransfer(StateVector initialState, double targetSma, double apoapsis,
-            double mu = 398600.4418) {
+            double mu = Constants.MuKm) {
             var maneuverSequence = new ManeuverSequence();
             var r0Vec = initialState.Position;
             var v0Vec = initialState.Velocity;
@@ -134,7 +135,7 @@ namespace Astro.Maneuvers {
         /// <param name="mu">The standard gravitational parameter.</param>
         /// <returns>The required maneuver to be coplanar.</returns>
         public static Maneuver PhasingManeuver(StateVector chase, StateVector target,
-            double mu = 398600.4418) {
+            double mu = Constants.MuKm) {
             var elset0 = chase.ToElset(mu);
             var elset1 = target.ToElset(mu);
             var raT = elset1.SemiMajorAxisKm;

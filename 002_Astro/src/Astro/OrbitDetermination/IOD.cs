@@ -3,6 +3,7 @@ using MathNet.Spatial.Euclidean;
 using MathNet.Spatial.Units;
 using Astro.DataTypes;
 using Astro.OrbitDetermination.Utils;
+using Astro.Utils;
 
 namespace Astro.OrbitDetermination
 {
@@ -23,7 +24,7 @@ namespace Astro.OrbitDetermination
         /// <param name="ob2">Observation at time 2.</param>
         /// <param name="ob3">Observation at time 3.</param>
         /// <param name="mu">(km^3/s^2). The gravitational parameter of the central body, default is Earth.</param>
-        public static StateVector HerrickGibbs(Observation ob1, Observation ob2, Observation ob3, double mu = 398600.4418)
+        public static StateVector HerrickGibbs(Observation ob1, Observation ob2, Observation ob3, double mu = Constants.MuKm)
         {
             Vector3D r1 = ob1.Position;
             Vector3D r2 = ob2.Position;
@@ -63,7 +64,7 @@ namespace Astro.OrbitDetermination
         /// <param name="ob2">Observation at time 2.</param>
         /// <param name="ob3">Observation at time 3.</param>
         /// <param name="mu">(km^3/s^2). The gravitational parameter of the central body, default is Earth.</param>
-        public static StateVector Gibbs(Observation ob1, Observation ob2, Observation ob3, double mu = 398600.4418)
+        public static StateVector Gibbs(Observation ob1, Observation ob2, Observation ob3, double mu = Constants.MuKm)
         {
             Vector3D r1 = ob1.Position;
             Vector3D r2 = ob2.Position;
@@ -98,7 +99,7 @@ namespace Astro.OrbitDetermination
         /// </summary>
         /// <param name="obset">Observation set containing at least three observations.</param>
         /// <param name="mu">(km^3/s^2). The gravitational parameter of the central body, default is Earth.</param>
-        public static StateVector HerrickGibbs(ObservationSet obset, double mu = 398600.4418)
+        public static StateVector HerrickGibbs(ObservationSet obset, double mu = Constants.MuKm)
         {
             obset.CheckSize(true);
             var (ob1, ob2, ob3) = obset.GetLatestThreeObs();
@@ -111,7 +112,7 @@ namespace Astro.OrbitDetermination
         /// </summary>
         /// <param name="obset">Observation set containing at least three observations.</param>
         /// <param name="mu">(km^3/s^2). The gravitational parameter of the central body, default is Earth.</param>
-        public static StateVector Gibbs(ObservationSet obset, double mu = 398600.4418)
+        public static StateVector Gibbs(ObservationSet obset, double mu = Constants.MuKm)
         {
             obset.CheckSize(true);
             var (ob1, ob2, ob3) = obset.GetLatestThreeObs();

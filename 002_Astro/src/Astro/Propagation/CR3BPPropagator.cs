@@ -6,6 +6,7 @@ using MathNet.Numerics.LinearAlgebra;
 using MathNet.Spatial.Euclidean;
 using System;
 using Astro.Utils.Enums;
+using Astro.Utils;
 
 namespace Astro.Propagation
 {
@@ -24,7 +25,7 @@ namespace Astro.Propagation
 
 		public CR3BPPropagator(Elset elset, CR3BPSystem sys,
 			Integrator intr = null) :
-			this(elset.ToStateVector(398600.4418), sys, intr)
+			this(elset.ToStateVector(Constants.MuKm), sys, intr)
 		{
 
 		}

@@ -84,7 +84,7 @@ namespace Astro.Simulation
         public NumericalPropagator NumericalPropagator { get; set; }
 
         [JsonProperty("mu_gravitational_parameter_km3_s2")]
-        public double Mu => Parent?.Mu ?? 398600.4418;
+        public double Mu => Parent?.Mu ?? Constants.MuKm;
 
         [JsonProperty("semi_major_axis_km")]
         public double SemiMajorAxisKm => SimElset.SemiMajorAxisKm;
@@ -182,7 +182,7 @@ namespace Astro.Simulation
             DataOrigin = DataOrigin.Propagator;
             BasePropagator = prop;
             SimStateVector = prop.BaseStateVector;
-            SimElset = SimStateVector.ToElset(398600.4418, ReferenceFrame.J2000);
+            SimElset = SimStateVector.ToElset(Constants.MuKm, ReferenceFrame.J2000);
         }
 
         /// <summary>
@@ -198,7 +198,7 @@ namespace Astro.Simulation
         /// <summary>
         /// Initialize an earth satellite using an elset.
         /// </summary>
-        public Satellite(Elset elset) : this(elset.ToStateVector(398600.4418)) => DataOrigin = DataOrigin.Elset;
+        public Satellite(Elset elset) : this(elset.ToStateVector(Constants.MuKm)) => DataOrigin = DataOrigin.Elset;
 
         /// <summary>
         /// Initialize an earth satellite using an ephemeris.
@@ -496,7 +496,7 @@ namespace Astro.Simulation
                 if (Parent is Earth)
                 {
                     // Base earth perturbation
-                    NumericalPropagator.Perturbations.Add(new SimplifiedSphericalHarmonics(398600.4418));
+                    NumericalPropagator.Perturbations.Add(new SimplifiedSphericalHarmonics(Constants.MuKm));
                     NumericalPropagator.Perturbations.Add(new Drag());
 
                     // Check for existence of planets in system
@@ -599,7 +599,7 @@ namespace Astro.Simulation
         {
             // Update sim state vector
             SimStateVector = TryGetExistingState(utc);
-            SimElset = SimStateVector.ToElset(398600.4418, ReferenceFrame.J2000);
+            SimElset = SimStateVector.ToElset(Constants.MuKm, ReferenceFrame.J2000);
 
             base.OnTimeUpdated(utc);
         }

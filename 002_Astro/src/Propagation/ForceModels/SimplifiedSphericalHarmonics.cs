@@ -21,7 +21,7 @@ namespace Astro.Propagation.ForceModels
         /// Default constructor.
         /// </summary>
         /// <param name="mu">Defaults to Earth's</param>
-        public SimplifiedSphericalHarmonics(double mu = 398600.4418)
+        public SimplifiedSphericalHarmonics(double mu = Constants.MuKm)
         {
             Mu = mu;
             ForceModelFrame = ReferenceFrame.ITRF;

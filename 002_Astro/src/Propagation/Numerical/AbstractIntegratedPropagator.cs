@@ -5,6 +5,7 @@ using Astro.Propagation.ForceModels;
 using Astro.Numerics.Integration.Utils;
 using Astro.Numerics.Integration;
 using MathNet.Numerics.LinearAlgebra;
+using Astro.Utils;
 
 namespace Astro.Propagation.Numerical
 {
@@ -29,7 +30,7 @@ namespace Astro.Propagation.Numerical
             Integrator = intr ?? new DormandPrince853 { AbsoluteToleranceVec = Vector<double>.Build.DenseOfArray(new[] { 1e-6, 1e-6, 1e-6, 0.001, 0.001, 0.001 }), RelativeToleranceVec = Vector<double>.Build.DenseOfArray(new[] { 1e-6, 1e-6, 1e-6, 0.001, 0.001, 0.001 }) };
         }
 
-        public AbstractIntegratedPropagator(Elset elset, Integrator intr = null) : this(elset.ToStateVector(398600.4418), intr) { }
+        public AbstractIntegratedPropagator(Elset elset, Integrator intr = null) : this(elset.ToStateVector(Constants.MuKm), intr) { }
 
     }
 }

@@ -124,7 +124,7 @@ namespace Astro.Propagation.Numerical
             /// <param name="r"><see cref="Vector3D"/> containing position vector <see cref="StateVector.Position"/></param>
             /// <param name="v"><see cref="Vector3D"/> containing velocity vector <see cref="StateVector.Velocity"/></param>
             /// <param name="mu">Earth's Gravitational parameter</param>
-            public KSVariables(Vector3D r, Vector3D v, double mu = 398600.4418)
+            public KSVariables(Vector3D r, Vector3D v, double mu = Constants.MuKm)
             {
                 R = r;
                 V = v;
@@ -222,7 +222,7 @@ namespace Astro.Propagation.Numerical
             /// <param name="v"><see cref="Vector3D"/> containing velocity vector <see cref="StateVector.Velocity"/></param>
             /// <param name="mu">Earth's Gravitational parameter</param>
             /// <returns>A <see cref="KSVariables"/> containing all the Fukushima's elements</returns>
-            public static KSVariables CartesianToFukushima(Vector3D r, Vector3D v, double mu = 398600.4418)
+            public static KSVariables CartesianToFukushima(Vector3D r, Vector3D v, double mu = Constants.MuKm)
             {
                 UnitVector3D[] cs = GetCoordinateSystemIJK(r, v);
 

@@ -15,7 +15,7 @@ namespace Astro.Propagation.Utils
         /// <summary>
         /// Gravitational parameter
         /// </summary>
-        public double Mu { get; set; } = 398600.4418;
+        public double Mu { get; set; } = Constants.MuKm;
 
         /// <summary>
         /// Propagates the date time <see cref="System.DateTime"/> into a <see cref="StateVector"/> using the 
@@ -33,7 +33,7 @@ namespace Astro.Propagation.Utils
         /// <summary>
         /// Retrieves the <see cref="Elset"/> stored into this <see cref="Propagator"/>
         /// </summary>
-        public Elset Elset => BaseStateVector.ToElset(398600.4418, ReferenceFrame.J2000);
+        public Elset Elset => BaseStateVector.ToElset(Constants.MuKm, ReferenceFrame.J2000);
 
         /// <summary>
         /// Retrieves the UTC time of the <see cref="StateVector"/> used as a base for the propagation.

@@ -1,4 +1,5 @@
 using Astro.DataTypes;
+using Astro.Utils;
 
 namespace Astro.Propagation.Utils
 {
@@ -22,7 +23,7 @@ namespace Astro.Propagation.Utils
         /// <param name="elset"><see cref="Elset"/> object</param>
         public VectorPropagator(Elset elset)
         {
-            BaseStateVector = elset.ToStateVector(398600.4418);
+            BaseStateVector = elset.ToStateVector(Constants.MuKm);
         }
 
 
