@@ -10,7 +10,7 @@ public class ApiWeatherScales : ApiHandler
 
     public Color[] HazardScaleColors = new Color[7];
 
-    private readonly WaitForSeconds delay2 = new WaitForSeconds(60);
+    private readonly WaitForSeconds delay60 = new WaitForSeconds(60);
     private readonly WaitForSeconds delay10 = new WaitForSeconds(10);
 
     protected override void Start()
@@ -40,7 +40,7 @@ public class ApiWeatherScales : ApiHandler
                 GMax.color = HazardScaleColors[ProcessGeomagHazard(CurrentWeather.g_hazard_max)];
             }
             if (ApiHandler.RefreshNeeded || !ApiHandler.LoggedIn)
-                yield return delay2;
+                yield return delay60;
             else
                 yield return delay10;
 

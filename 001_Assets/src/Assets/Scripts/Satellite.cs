@@ -278,9 +278,9 @@ public class Satellite : MonoBehaviour
     Planet = PlanetTransform.GetComponent<Planet>();
 
     velocityVector.gameObject.SetActive(false);
-    velocityVector.Init(5.0f, 500, velocityVectorColor, 40f, cam);
+    velocityVector.Init(vectorLength, vectorThickness, velocityVectorColor, vectorLabelOffset, cam);
     longitudeDriftVector.gameObject.SetActive(false);
-    longitudeDriftVector.Init(5.0f, 500, longitudeDriftVectorColor, 40f, cam);
+    longitudeDriftVector.Init(vectorLength, vectorThickness, longitudeDriftVectorColor, vectorLabelOffset, cam);
 
     TransferStateManager = new TransferStateManager(this);
     TransferStateManager.InsertState(new TransferStateManager.TransferState(Orbit.Tle, DateTime.MinValue, null), false);
@@ -777,11 +777,11 @@ public class Satellite : MonoBehaviour
     argPerigee = argPerigee * 57.2957795130823;
     MeanAnomaly = MeanAnomaly * 57.2957795130823;
     
-    var orbitnumber = "0000";
+    var satelliteNumber = "0000";
 
     var line1 = TLEExtensions.CreateTLELine1(time);
     if (double.IsNaN(MeanAnomaly)) MeanAnomaly = 0;
-    var line2 = TLEExtensions.CreateTLELine2(orbitnumber, 
+    var line2 = TLEExtensions.CreateTLELine2(satelliteNumber, 
       inclination, RAAN, 
       eccentricity, argPerigee, 
       MeanAnomaly, Astro.OrbitUtils.GetMeanMotionRevDay(semiDist, 398600.4418), 
@@ -1261,24 +1261,23 @@ public class Satellite : MonoBehaviour
     }
 
     string lastLine = tle.Line2;
-    double newValue = newMeanAnomaly;
-    var lineLength = 8;
-    var offsetLeft = 43;
-    var formattedNumber = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:000.0000}", newValue);
-    if (formattedNumber.Length < lineLength)
+    var fieldWidth = 8;
+    var fieldStart = 43;
+    var formattedNumber = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:000.0000}", newMeanAnomaly);
+    if (formattedNumber.Length < fieldWidth)
     {
-      var amount = lineLength - formattedNumber.Length;
+      var amount = fieldWidth - formattedNumber.Length;
       for (var i = 0; i < amount; i++)
       {
         formattedNumber = " " + formattedNumber;
       }
     }
-    else if (formattedNumber.Length > lineLength)
+    else if (formattedNumber.Length > fieldWidth)
     {
-      formattedNumber = formattedNumber.Substring(0, lineLength);
+      formattedNumber = formattedNumber.Substring(0, fieldWidth);
 
     }
-    lastLine = lastLine.Substring(0, offsetLeft) + formattedNumber + lastLine.Substring(offsetLeft + lineLength);
+    lastLine = lastLine.Substring(0, fieldStart) + formattedNumber + lastLine.Substring(fieldStart + fieldWidth);
     lastLine = lastLine.Substring(0, 68) + TLEExtensions.Checksum(lastLine);
 
     return new Zeptomoby.OrbitTools.Tle(tle.Name, tle.Line1, lastLine);
@@ -1618,7 +1617,7 @@ public class Satellite : MonoBehaviour
 
   public void SubPoint()
   {
-    double flatteningCoeff = 0.0066943799901413165;
+    double eccentricitySquared = 0.0066943799901413165;
     double r = Math.Sqrt(EciPosition.x * EciPosition.x + EciPosition.y * EciPosition.y);
 
     Latitude = Math.Atan2(EciPosition.z, r);
@@ -1630,9 +1629,9 @@ public class Satellite : MonoBehaviour
     {
       phi = Latitude;
       var sinPhi = Math.Sin(phi);
-      C = 1 / Math.Sqrt(1 - flatteningCoeff * (sinPhi * sinPhi)); // This is the ellipsoidal parameter for the oblate earth.
+      C = 1 / Math.Sqrt(1 - eccentricitySquared * (sinPhi * sinPhi)); // This is the ellipsoidal parameter for the oblate earth.
 
-      Latitude = Math.Atan2(EciPosition.z + planetSemiMajorAxisKm * C * flatteningCoeff * sinPhi, r);
+      Latitude = Math.Atan2(EciPosition.z + planetSemiMajorAxisKm * C * eccentricitySquared * sinPhi, r);
 
       if (Math.Abs(Latitude - phi) < 1E-7)
       {

@@ -19,14 +19,14 @@ public class StarParameters : MonoBehaviour
         double rightascensiont = Math.Round(double.Parse(RightAscension), 4);
         int rh = Mathf.FloorToInt((float)rightascensiont);
         double rm = (rightascensiont - rh) * 60;
-        int rot = Mathf.FloorToInt((float)rm);
-        double rs = (rm - rot) * 60;
+        int raMinutes = Mathf.FloorToInt((float)rm);
+        double rs = (rm - raMinutes) * 60;
         return Name + "\n\n" +
         ID + "\n\n" +
         Magnitude + "\n\n" +
         AbsoluteMagnitude + "\n\n" +
         ColorIndex + "\n\n" +
-        rh.ToString() + ":" + rot.ToString("00") + ":" + rs.ToString("00") + "\n\n" +
+        rh.ToString() + ":" + raMinutes.ToString("00") + ":" + rs.ToString("00") + "\n\n" +
         Declination + "°" + "\n\n" +
         Constellation;
     }

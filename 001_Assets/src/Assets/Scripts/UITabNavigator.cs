@@ -49,17 +49,17 @@ public class UITabNavigator : MonoBehaviour
     private Selectable FindNextSelectable(int currentSelectableIndex, bool isNavigateBackward)
     {
         Selectable nextSelectable = null;
-        int currentSelectableIndexCount = orderedSelectables.Count;
+        int selectableCount = orderedSelectables.Count;
         if (orderedSelectables.Count > 1) 
         {
             if (isNavigateBackward) {
                 if (currentSelectableIndex == 0) {
-                    nextSelectable = orderedSelectables[currentSelectableIndexCount - 1];
+                    nextSelectable = orderedSelectables[selectableCount - 1];
                 } else {
                     nextSelectable = orderedSelectables[currentSelectableIndex - 1];
                 }
             } else {
-                if (currentSelectableIndex == currentSelectableIndexCount - 1) {
+                if (currentSelectableIndex == selectableCount - 1) {
                     nextSelectable = orderedSelectables[0];
                 } else {
                     nextSelectable = orderedSelectables[currentSelectableIndex + 1];

@@ -8,22 +8,22 @@ public class GSCatalogueSearchList : UISearchableListBox<GroundStationResult>
 
     protected override RectTransform InstantiateNextItem(int itemIndex)
     {
-        RectTransform ibj = base.InstantiateNextItem(itemIndex);
+        RectTransform item = base.InstantiateNextItem(itemIndex);
 
         // Store info from datasource
         string name = DataSource.Get(itemIndex).gs_name;
         string id = DataSource.Get(itemIndex).gs_id.ToString();
 
         // Get text objects
-        Text nameText = ibj.transform.GetChild(0).GetComponent<Text>();
-        Text IDText = ibj.transform.GetChild(1).GetComponent<Text>();
+        Text nameText = item.transform.GetChild(0).GetComponent<Text>();
+        Text IDText = item.transform.GetChild(1).GetComponent<Text>();
 
         // Set text fields for all of the various texts
-        ibj.name = name;
+        item.name = name;
         nameText.text = name;
         IDText.text = id;
            
-        return ibj;
+        return item;
     }
 
     protected override void ItemSelected(int itemIndex, Button itemButton)

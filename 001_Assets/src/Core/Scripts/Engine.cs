@@ -77,8 +77,7 @@ public class Engine
     {
         // standard enginttr calculations here  mass_initial / mass_final = Exp (deltaV / (ISP * g))
         double final_mass_kg = parent.dry_mass_kg * Mathf.Exp((float)(-deltaV / (ISP_s * 0.00980665)));
-        double updatedMass = parent.dry_mass_kg - final_mass_kg;
-        return updatedMass;
+        return parent.dry_mass_kg - final_mass_kg;
     }
 
     /// <summary>
@@ -96,11 +95,11 @@ public class Engine
      
     public double GetRemainingDeltaV()
     {
-        double x = ISP_s * 0.00980665;
+        double exhaustVelocity = ISP_s * 0.00980665;
         double initial_mass_kg = parent.dry_mass_kg + Propellant_Kg;
         double final_mass_kg = parent.dry_mass_kg;
 
-        return x * System.Math.Log(initial_mass_kg / final_mass_kg);
+        return exhaustVelocity * System.Math.Log(initial_mass_kg / final_mass_kg);
     }
 
     /// <summary>

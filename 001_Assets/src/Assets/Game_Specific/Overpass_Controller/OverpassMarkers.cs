@@ -62,8 +62,7 @@ public class OverpassMarkers : MonoBehaviour
         }
         else
         {
-            var temp = Instantiate(OverPassMark, transform);
-            NewMark = temp.GetComponent<OverpassMark>();
+            NewMark = Instantiate(OverPassMark, transform).GetComponent<OverpassMark>();
             NewMark.name = "Mark " + overpassMarks.Count;
             overpassMarks.Add(NewMark);
         }

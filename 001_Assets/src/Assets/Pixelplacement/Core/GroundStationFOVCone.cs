@@ -91,8 +91,8 @@ public class GroundStationFOVCone : MonoBehaviour
 		{
 			for (int j = 0; j <= azSweepNumSteps; j++)
 			{
-				vertices.Add(GenerateVecFromAzEl((float)azMin + (float)azSweepArcStep * j,
-												 (float)elMin + (float)elSweepArcStep * i) * (float)range);
+				vertices.Add(GenerateVecFromAzEl((float)azMin + azSweepArcStep * j,
+												 (float)elMin + elSweepArcStep * i) * (float)range);
 			}
 		}
 
@@ -202,12 +202,12 @@ public class GroundStationFOVCone : MonoBehaviour
 		var (elSweepArcStep, elSweepNumSteps) = CalculateArcStepAndCount(elMin, elMax);
 
 		// Generate lines for the top and bottom of the shell
-		GenerateLinePoints(vertices, indices, azSweepNumSteps, (int index) => GenerateVecFromAzEl((float)azMin + (float)azSweepArcStep * index, (float)elMin) * (float)range);
-		GenerateLinePoints(vertices, indices, azSweepNumSteps, (int index) => GenerateVecFromAzEl((float)azMin + (float)azSweepArcStep * index, (float)elMax) * (float)range);
+		GenerateLinePoints(vertices, indices, azSweepNumSteps, (int index) => GenerateVecFromAzEl((float)azMin + azSweepArcStep * index, (float)elMin) * (float)range);
+		GenerateLinePoints(vertices, indices, azSweepNumSteps, (int index) => GenerateVecFromAzEl((float)azMin + azSweepArcStep * index, (float)elMax) * (float)range);
 		if (Math.Abs(azMax - azMin) % 360 > double.Epsilon)
 		{
-			GenerateLinePoints(vertices, indices, elSweepNumSteps, (int index) => GenerateVecFromAzEl((float)azMin, (float)elMin + (float)elSweepArcStep * index) * (float)range);
-			GenerateLinePoints(vertices, indices, elSweepNumSteps, (int index) => GenerateVecFromAzEl((float)azMax, (float)elMin + (float)elSweepArcStep * index) * (float)range);
+			GenerateLinePoints(vertices, indices, elSweepNumSteps, (int index) => GenerateVecFromAzEl((float)azMin, (float)elMin + elSweepArcStep * index) * (float)range);
+			GenerateLinePoints(vertices, indices, elSweepNumSteps, (int index) => GenerateVecFromAzEl((float)azMax, (float)elMin + elSweepArcStep * index) * (float)range);
 		}
 	}
 

@@ -60,7 +60,7 @@ public class ApiHandler :  MonoBehaviour
 	public string ApiRequestToString(UnityWebRequest request)
 	{
         var body = request.downloadHandler?.text;
-        var virtualBody = body == null ? "No response body received" : $"Response body:\n<size=10>{body}</size>";
+        var bodyText = body == null ? "No response body received" : $"Response body:\n<size=10>{body}</size>";
         
         var statusLine = $"Status code: {request.responseCode} {request.result} {request.error}";
 		var apiUrl = "API request to: " + request.url;
@@ -68,7 +68,7 @@ public class ApiHandler :  MonoBehaviour
 		return StringUtils.Multiline(
 			apiUrl,
 			statusLine,
-			virtualBody
+			bodyText
 		);
 	}
 	

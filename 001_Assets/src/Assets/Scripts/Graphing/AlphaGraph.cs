@@ -340,8 +340,7 @@ public class AlphaGraph : MonoBehaviour{
 
 	// Finds Day/Time of mouse position on X axis
 	public int FindIndex(DateTime tme){
-		int index = (int)((tme.Ticks - alphaUTCFull.Min().Ticks)/(alphaUTCFull[1].Ticks-alphaUTCFull[0].Ticks));
-		return index;
+		return (int)((tme.Ticks - alphaUTCFull.Min().Ticks)/(alphaUTCFull[1].Ticks-alphaUTCFull[0].Ticks));
 	}
 
 	// find lower and upper limit values of the graph area

@@ -418,8 +418,6 @@ public class OrbitalRangeFan : MonoBehaviour
     {
         List<int> triangles = new List<int>();
 
-        List<Vector3> seconds = verts;
-
         for (int i = 2; i < verts.Count; i++)
         {
             if (i % 2 == 0)
@@ -437,8 +435,8 @@ public class OrbitalRangeFan : MonoBehaviour
         }
 
         int length = verts.Count;
-        seconds.AddRange(verts);
-        for (int i = length + 2; i < seconds.Count; i++)
+        verts.AddRange(verts);
+        for (int i = length + 2; i < verts.Count; i++)
         {
             if ((i - length) % 2 == 1)
             {

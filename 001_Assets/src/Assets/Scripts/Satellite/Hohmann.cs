@@ -75,7 +75,7 @@ public class Hohmann : MonoBehaviour
 		}
 
 		public TransferData CloneWithMetadata(string metadata) {
-			var newData = new TransferData(this.departure, this.arrival, this.deltaVStart, this.deltaVStartMag, this.deltaVEnd, this.deltaVEndMag, this.departurePosition, this.departureVelocity, this.offset) {
+			return new TransferData(this.departure, this.arrival, this.deltaVStart, this.deltaVStartMag, this.deltaVEnd, this.deltaVEndMag, this.departurePosition, this.departureVelocity, this.offset) {
 				button = this.button,
 				requiredPropellant = this.requiredPropellant,
 				firstBurnPropellant = this.firstBurnPropellant,
@@ -86,7 +86,6 @@ public class Hohmann : MonoBehaviour
 				targetSatName = this.targetSatName,
 				key = this.key
 			};
-			return newData;
 		}
 
 		/// <summary>
@@ -304,21 +303,21 @@ public class Hohmann : MonoBehaviour
 			}
 		});
 
-		CustomizeSlider.onValueChanged.AddListener(customizeAction = delegate (float foo)
+		CustomizeSlider.onValueChanged.AddListener(customizeAction = delegate (float value)
 		{
 			if (CameraControl.SatTarget != parent) { return; }
 			UpdateCustomizeSlider();
 			NeedsUpdate = true;
 		});
 
-		OffsetSlider.onValueChanged.AddListener(offsetAction = delegate (float foo)
+		OffsetSlider.onValueChanged.AddListener(offsetAction = delegate (float value)
 		{
 			if (CameraControl.SatTarget != parent) { return; }
 			UpdateOffsetSlider();
 			NeedsUpdate = true;
 		});
 
-		FrequencySlider.onValueChanged.AddListener(frequencyAction = delegate (float foo)
+		FrequencySlider.onValueChanged.AddListener(frequencyAction = delegate (float value)
 		{
 			if (CameraControl.SatTarget != parent) { return; }
 			var currentlyOptimizingFuel = swapOptimize.transform.GetChild(0).GetComponent<UnityEngine.UI.Text>().text != "Optimize Time";
@@ -772,11 +771,11 @@ public class Hohmann : MonoBehaviour
 		double step;
 		if (minimizeFuel) {
 			var latestDeparture = Julian.TimeNow().AddHours(CustomizeSlider.value * 24);
-			var NumOrbits = (parent.Orbit.Period.TotalSeconds) / numUpdates;
+			var stepSeconds = (parent.Orbit.Period.TotalSeconds) / numUpdates;
 			
 			start = 0;
 			end = latestDeparture.Subtract(earliestDeparture).TotalSeconds;
-			step = NumOrbits;
+			step = stepSeconds;
 		} else {
 			// minimizing time.
 			var startT = 0.0;
@@ -920,7 +919,7 @@ public class Hohmann : MonoBehaviour
 	private TransferData SamePlanetTransfer(DateTime startTime, double offsetDist, double maxDV = -1)
 	{
 		// Apply the optimizer to maximize our propellant.
-		var Ф = (3 - System.Math.Sqrt(5)) / 2;
+		var goldenSectionRatio = (3 - System.Math.Sqrt(5)) / 2;
 		// Calculates: Delta-V x Delta-x
 		double t1;
 		double dt;
@@ -928,8 +927,8 @@ public class Hohmann : MonoBehaviour
 		if (maxDV < 0) {
 			// Minimize delta-V:
 			// Create a guess from the two sats' period.
-			var t1Guess = Ф * (parent.Orbit.Period.TotalSeconds);
-			var dt_guess = Ф * endSat.Orbit.Period.TotalSeconds;
+			var t1Guess = goldenSectionRatio * (parent.Orbit.Period.TotalSeconds);
+			var dt_guess = goldenSectionRatio * endSat.Orbit.Period.TotalSeconds;
 			var result = NelderMeadOptimizer.RunOptimization((point) =>
 			{
 				return CalculateDeltaVForTransfer(point.x, point.y, point.y - point.x, startTime, offsetDist);
@@ -938,9 +937,9 @@ public class Hohmann : MonoBehaviour
 			t2 = result[1];
 			dt = t2 - t1;
 		} else {
-			var t1Guess = Ф * (parent.Orbit.Period.TotalSeconds);
+			var t1Guess = goldenSectionRatio * (parent.Orbit.Period.TotalSeconds);
 			// In this case, we ride the speed limit, maxDV, to get the best transfer orbit and minimize for time.
-			var dtGuess = Ф * endSat.Orbit.Period.TotalSeconds - t1Guess;
+			var dtGuess = goldenSectionRatio * endSat.Orbit.Period.TotalSeconds - t1Guess;
 			var result = NelderMeadOptimizer.RunOptimization((point) =>
 			{
 				double time = point.x;

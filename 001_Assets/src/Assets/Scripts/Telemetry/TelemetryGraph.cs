@@ -730,12 +730,12 @@ namespace EVRAFEN.Telemetry
             var rightVal = (float)MathUtils.LinearTransform(right, xMin, xMax, 0, 1);
 
             leftVal = Mathf.Clamp01(leftVal);
-            var topVal2 = Mathf.Clamp01(rightVal);
+            var rightValClamped = Mathf.Clamp01(rightVal);
 
-            float rangePosY = leftVal * graphWidth;
-            float scale = topVal2 - leftVal;
+            float rangePosX = leftVal * graphWidth;
+            float scale = rightValClamped - leftVal;
 
-            rangeArea.anchoredPosition = new Vector2(rangePosY, 0);
+            rangeArea.anchoredPosition = new Vector2(rangePosX, 0);
             rangeArea.sizeDelta = new Vector2(-(1 - scale) * graphWidth, rangeArea.sizeDelta.y);
         }
 

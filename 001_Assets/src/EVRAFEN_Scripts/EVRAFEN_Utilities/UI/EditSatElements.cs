@@ -100,10 +100,10 @@ public class EditSatElements : MonoBehaviour
 
         string tleLine1 = satellite.TLELine1;
 
-        string epochStuff = satellite.Orbit.TleLine2.Substring(2, 5);
+        string satelliteNumber = satellite.Orbit.TleLine2.Substring(2, 5);
 
         string tleLine2 = CreateTLELine2(
-             epochStuff,
+             satelliteNumber,
              inclination,
              rightAscension,
              eccentricity,

@@ -88,7 +88,7 @@ namespace EVRAFEN.UIComponents
             private Predicate<T2> currentFilter = (T2 a) => true;
 
             // A full count of all items in source list for sorting purposes
-            private List<int> sourceCount;
+            private List<int> sortedSourceIndices;
 
             public int SourceListCount { get { return sourceList.Count; } }
 
@@ -101,7 +101,7 @@ namespace EVRAFEN.UIComponents
             public void Load(ref List<T2> list)
             {
                 sourceList = list;
-                sourceCount = new List<int>(Enumerable.Range(0, sourceList.Count));
+                sortedSourceIndices = new List<int>(Enumerable.Range(0, sourceList.Count));
 
                 if (searchHighlightingEnabled)
                 {
@@ -208,16 +208,16 @@ namespace EVRAFEN.UIComponents
             public void SortByProp(Func<T2, IComparable> GetProp, bool SortDesc)
             {
                 // Sorting list of size 1 is not neccessary
-                if (sourceCount.Count > 1)
+                if (sortedSourceIndices.Count > 1)
                 {
                     // 2 seperate foreach cases to avoid running an if within a foreach loop
                     if (SortDesc)
                     {
-                        sourceCount.Sort((ItemIndex1, ItemIndex2) => GetProp(sourceList[ItemIndex2]).CompareTo(GetProp(sourceList[ItemIndex1])));
+                        sortedSourceIndices.Sort((ItemIndex1, ItemIndex2) => GetProp(sourceList[ItemIndex2]).CompareTo(GetProp(sourceList[ItemIndex1])));
                     }
                     else
                     {
-                        sourceCount.Sort((ItemIndex1, ItemIndex2) => GetProp(sourceList[ItemIndex1]).CompareTo(GetProp(sourceList[ItemIndex2])));
+                        sortedSourceIndices.Sort((ItemIndex1, ItemIndex2) => GetProp(sourceList[ItemIndex1]).CompareTo(GetProp(sourceList[ItemIndex2])));
                     }
                     Filter(currentFilter);
                 }
@@ -232,27 +232,27 @@ namespace EVRAFEN.UIComponents
             public void SortByProp(Func<T2, string> GetProp, bool SortDesc)
             {
                 // Sorting list of size 1 is not neccessary
-                if (sourceCount.Count > 1)
+                if (sortedSourceIndices.Count > 1)
                 {
                     KeyValuePair<string, int>[] keyValuePairs = sourceList.Select((Item, i) => new KeyValuePair<string, int>(GetProp(Item), i)).ToArray();
 
                     EVRAFEN.Utilities.StringSort.KeyValueStringSort.Sort(keyValuePairs);
 
-                    sourceCount.Clear();
+                    sortedSourceIndices.Clear();
 
                     // 2 seperate foreach cases to avoid running an if within a foreach loop
                     if (SortDesc)
                     {
                         Array.ForEach(keyValuePairs, delegate (KeyValuePair<string, int> KeyValue)
                         {
-                            sourceCount.Insert(0, KeyValue.Value);
+                            sortedSourceIndices.Insert(0, KeyValue.Value);
                         });
                     }
                     else
                     {
                         Array.ForEach(keyValuePairs, delegate (KeyValuePair<string, int> KeyValue)
                         {
-                            sourceCount.Add(KeyValue.Value);
+                            sortedSourceIndices.Add(KeyValue.Value);
                         });
                     }
                     Filter(currentFilter);
@@ -266,7 +266,7 @@ namespace EVRAFEN.UIComponents
             public void Filter(Predicate<T2> query)
             {
                 currentFilter = query;
-                itemsToDisplay = sourceCount.FindAll(i => query(sourceList[i]));
+                itemsToDisplay = sortedSourceIndices.FindAll(i => query(sourceList[i]));
             }
 
             /// <summary>
@@ -287,7 +287,7 @@ namespace EVRAFEN.UIComponents
             /// </summary>
             public void ResetDisplayedList()
             {
-                itemsToDisplay = new List<int>(sourceCount);
+                itemsToDisplay = new List<int>(sortedSourceIndices);
             }
 
             public void ResetSearchResultMatchIndices()

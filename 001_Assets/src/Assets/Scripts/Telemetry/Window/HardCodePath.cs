@@ -56,9 +56,9 @@ public class HardCodePath : MonoBehaviour
         }
         else if (currentTime > dep && currentTime < arr)
         {
-            double constant = currentTime - dep;
-            double constant2 = arr - dep;
-            iTween.PutOnPath(this.gameObject, points.ToArray(), (float)(constant / constant2));
+            double elapsed = currentTime - dep;
+            double duration = arr - dep;
+            iTween.PutOnPath(this.gameObject, points.ToArray(), (float)(elapsed / duration));
         }
         else
         {

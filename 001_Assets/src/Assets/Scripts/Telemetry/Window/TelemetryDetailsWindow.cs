@@ -183,8 +183,7 @@ public class TelemetryDetailsWindow : MonoBehaviour
         }
 
         Debug.Log("This is ACE, fetching telemetry for system \"" + systemToPin + "\"");
-        var telemetryData1 = TelemetryDataManager.GetSystemData("ace", satellite.TelemetryMetadata, systemToPin);
-        UpdateSystemData(satellite, telemItemsInSystem, telemetryData1);
+        UpdateSystemData(satellite, telemItemsInSystem, TelemetryDataManager.GetSystemData("ace", satellite.TelemetryMetadata, systemToPin));
 
     }
 

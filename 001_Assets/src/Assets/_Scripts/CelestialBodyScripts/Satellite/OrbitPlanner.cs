@@ -361,14 +361,14 @@ public class OrbitPlanner : MonoBehaviour
         orbitAtDeparture.Propagate(departure, tempCoords);
         Vector finalVel = tempCoords.Velocity + selectedBurnVel;
 
-        Tle initialTLE = Sat.CreateTLE(tempCoords.Position, finalVel, out double a, out double e, departure.ToOADate());
+        Tle initialTLE = Sat.CreateTLE(tempCoords.Position, finalVel, out double period, out double semiMajorAxis, departure.ToOADate());
 
-        if (double.IsNaN(a)) {
+        if (double.IsNaN(period)) {
             infoLabel.text = "Hyperbolic trajectories are currently not supported.";
             DontRefreshInfoTextTil = DateTime.Now.AddSeconds(2);
             return;
         }
-        if (e >= 100_000) {
+        if (semiMajorAxis >= 100_000) {
             infoLabel.text = "Final semi-major axis cannot be greater than 100,000 km.";
             DontRefreshInfoTextTil = DateTime.Now.AddSeconds(2);
             return;
@@ -376,7 +376,7 @@ public class OrbitPlanner : MonoBehaviour
 
         Hohmann.TransferData newManeuver = new Hohmann.TransferData(
             departure,
-            departure.AddSeconds(a),
+            departure.AddSeconds(period),
             selectedBurnVel, selectedBurnVel.magnitude, new Vector(0, 0, 0),
             0, tempCoords.Position, finalVel, 0);
         newManeuver.firstBurnPropellant = Sat.engines[Engine.DefaultEngines.MainPropulsion].GetFuelForDeltaV(selectedBurnVel.magnitude);
@@ -402,14 +402,14 @@ public class OrbitPlanner : MonoBehaviour
         double vmag = velI.magnitude;
         double mu = Sat.Planet.GM_Km;
 
-        double w = (-mu * rmag) / ((rmag * vmag * vmag) - 2 * mu);
-        double a = w*w*w;
-        if (a < 0) {
-            a *= -1;
+        double semiMajorAxis = (-mu * rmag) / ((rmag * vmag * vmag) - 2 * mu);
+        double semiMajorAxisCubed = semiMajorAxis*semiMajorAxis*semiMajorAxis;
+        if (semiMajorAxisCubed < 0) {
+            semiMajorAxisCubed *= -1;
         }
 
-        double meanMotion = Math.Sqrt(mu / a);
-        hyperbolic = w < 0;
+        double meanMotion = Math.Sqrt(mu / semiMajorAxisCubed);
+        hyperbolic = semiMajorAxis < 0;
         return (2 * Math.PI) / meanMotion;
     }
 
@@ -496,7 +496,7 @@ public class OrbitPlanner : MonoBehaviour
     }
     private Vector3 PlanetFrameToWorldFrameWRTPlanet(Vector pos)
     {
-        return (Vector3)(Sat.Planet.Obl * new Vector3((float)pos.x, (float)pos.z, (float)pos.y)) / 20_000f;
+        return (Sat.Planet.Obl * new Vector3((float)pos.x, (float)pos.z, (float)pos.y)) / 20_000f;
     }
 
     private Vector3 V(Vector v)

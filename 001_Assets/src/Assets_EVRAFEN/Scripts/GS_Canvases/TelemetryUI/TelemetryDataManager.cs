@@ -354,8 +354,7 @@ namespace EVRAFEN.Telemetry
             foreach (var metadata in allMetadataForCADPart)
             {
                 string telemID = metadata.ID;
-                TelemetryMetadata telemMetadata = metadata;
-                telemMetadata.PrivedexID ??= satID;
+                metadata.PrivedexID ??= satID;
 
                 if (allTelemetryForSat.ContainsKey(telemID))
                 {
@@ -511,10 +510,9 @@ namespace EVRAFEN.Telemetry
 
             foreach (var telemItem in incomingData.Keys)
             {
-                string telemItemHandle = telemItem;
                 TelemetryItemValuesByDateTime telemetryByTime = new TelemetryItemValuesByDateTime();
 
-                foreach (KeyValuePair<string, object> data in incomingData[telemItemHandle].data)
+                foreach (KeyValuePair<string, object> data in incomingData[telemItem].data)
                 {
                     string time = data.Key;
 
@@ -528,7 +526,7 @@ namespace EVRAFEN.Telemetry
                     }
                 }
 
-                combinedTelemetryForSatByTime.Add(telemItemHandle, telemetryByTime);
+                combinedTelemetryForSatByTime.Add(telemItem, telemetryByTime);
             }
 
             return combinedTelemetryForSatByTime;

@@ -117,7 +117,7 @@ namespace EVRAFEN.ObjectCreation.Catalogue
          string inclination = "";
          string rightAscension = "";
          string eccentricity = "";
-         string argumentPedigree = "";
+         string argumentOfPerigee = "";
          string meanAnomaly = "";
          string meanMotion = "";
 
@@ -141,12 +141,12 @@ namespace EVRAFEN.ObjectCreation.Catalogue
 
             int epochYear = int.Parse(line1.Substring(18, 2));
             double epochDay = double.Parse(line1.Substring(20, 11), CultureInfo.InvariantCulture);
-            epochDate = DateTime.FromOADate(Initialize(2000 + epochYear, epochDay) - 2415018.5).ToString();
+            epochDate = DateTime.FromOADate(JulianDateFromYearAndDay(2000 + epochYear, epochDay) - 2415018.5).ToString();
 
             inclination = double.Parse(line2.Substring(8, 8), CultureInfo.InvariantCulture).ToString();
             rightAscension = double.Parse(line2.Substring(17, 8), CultureInfo.InvariantCulture).ToString();
             eccentricity = (double.Parse(line2.Substring(26, 7))/10000000).ToString();
-            argumentPedigree = double.Parse(line2.Substring(34, 8), CultureInfo.InvariantCulture).ToString();
+            argumentOfPerigee = double.Parse(line2.Substring(34, 8), CultureInfo.InvariantCulture).ToString();
             meanAnomaly = double.Parse(line2.Substring(43, 8), CultureInfo.InvariantCulture).ToString();
             meanMotion = double.Parse(line2.Substring(52, 11), CultureInfo.InvariantCulture).ToString();
          }
@@ -162,7 +162,7 @@ namespace EVRAFEN.ObjectCreation.Catalogue
             ("Inclination", inclination),
             ("Right ascension", rightAscension),
             ("Eccentricity", eccentricity),
-            ("Argument of perigee", argumentPedigree),
+            ("Argument of perigee", argumentOfPerigee),
             ("Mean anomaly", meanAnomaly),
             ("Mean motion", meanMotion),
          };
@@ -174,7 +174,7 @@ namespace EVRAFEN.ObjectCreation.Catalogue
          }
       }
 
-      double Initialize(int year, double doy)
+      double JulianDateFromYearAndDay(int year, double doy)
       {
          if (year < 1900 || year > 2100)
             throw new ArgumentOutOfRangeException(nameof(year));
@@ -185,9 +185,8 @@ namespace EVRAFEN.ObjectCreation.Catalogue
          int lastCentury = year / 100;
          int intsurplus = 2 - lastCentury + (lastCentury / 4);
          int intdays = (int)(365.25 * year);
-         double fracdays = doy;
 
-         return (intdays + 428 + 1720994.5 + intsurplus + fracdays);
+         return (intdays + 428 + 1720994.5 + intsurplus + doy);
       }
 
       IEnumerator UpdateSelectedSatTle()

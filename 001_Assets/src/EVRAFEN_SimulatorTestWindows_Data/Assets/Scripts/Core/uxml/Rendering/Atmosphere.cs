@@ -40,9 +40,9 @@ public class Atmosphere : MonoBehaviour
     /// <param name="mat"></param>
     private void InitMaterial(Material mat)
     {
-        Vector3 invWaveLength = new Vector3(1 / Mathf.Pow((float)m_waveLength.x, 4)
-            , 1 / Mathf.Pow((float)m_waveLength.y, 4)
-            , 1 / Mathf.Pow((float)m_waveLength.z, 4));
+        Vector3 invWaveLength = new Vector3(1 / Mathf.Pow(m_waveLength.x, 4)
+            , 1 / Mathf.Pow(m_waveLength.y, 4)
+            , 1 / Mathf.Pow(m_waveLength.z, 4));
 
         mat.SetVector("v3InvWavelength", invWaveLength);
         mat.SetFloat("fKrESun", m_kr * m_ESun);

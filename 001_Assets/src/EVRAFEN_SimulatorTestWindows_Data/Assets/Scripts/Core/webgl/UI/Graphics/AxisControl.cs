@@ -34,15 +34,15 @@ public class AxisControl : MonoBehaviour
 
     private SceneObjectMarker CreateMarker()
     {
-        SceneObjectMarker orbitPathMarker = SceneObjectManager.Instance.CreateMarker(transform, SceneObjectManager.MarkerGroup.Misc).GetComponent<SceneObjectMarker>();
-        orbitPathMarker.SetTextColor(color);
-        orbitPathMarker.SetTextScale(1.5f);
-        orbitPathMarker.ToggleMouseInteraction(false);
-        orbitPathMarker.ToggleIcon(false);
-        orbitPathMarker.ToggleBackground(false);
-        orbitPathMarker.TogglePinnedToPoint(true);
+        SceneObjectMarker axisMarker = SceneObjectManager.Instance.CreateMarker(transform, SceneObjectManager.MarkerGroup.Misc).GetComponent<SceneObjectMarker>();
+        axisMarker.SetTextColor(color);
+        axisMarker.SetTextScale(1.5f);
+        axisMarker.ToggleMouseInteraction(false);
+        axisMarker.ToggleIcon(false);
+        axisMarker.ToggleBackground(false);
+        axisMarker.TogglePinnedToPoint(true);
 
-        return orbitPathMarker;
+        return axisMarker;
     }
 
     public void SetAxesSize(float lineLength = lineLengthDefault)

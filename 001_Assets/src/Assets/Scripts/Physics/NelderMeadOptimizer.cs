@@ -96,19 +96,19 @@ public class Point
         {
             // 1. Order according to the values at the vertices
             // fo to f(n+1)
-            Point first = simplex[2];
+            Point worst = simplex[2];
             Point second = simplex[1];
-            Point worst = simplex[0];
+            Point best = simplex[0];
 
             // 2. Calculate x0, the centroid of all points except x(n+1).
             // x0 = (x1 + x2 + . . . + xn)/n
-            Point centroid = Centroid(worst, second);
+            Point centroid = Centroid(best, second);
 
             // 3. Reflection - reflect worst value to reflected point xr through centroid
             // xr = x0 + α(x0 − x(n+1)) α = 1.0
-            Point reflected = Reflect(first, centroid);
+            Point reflected = Reflect(worst, centroid);
             reflected.value = function(reflected);
-            if (reflected < worst) {
+            if (reflected < best) {
                 // 4. Expanding - expand reflected point to extended point xe
                 // xe = x0 + γ(xr − x0) γ = 2.0
                 Point expanded = Expand(reflected, centroid);
@@ -133,7 +133,7 @@ public class Point
                 // xc = x0 + β(xr − x0) β = 0.25
                 Point contracted = Contract(reflected, centroid);
                 contracted.value = function(contracted);
-                if (contracted <= first)
+                if (contracted <= worst)
                 {
                     simplex[2] = contracted;
                 }
@@ -143,7 +143,7 @@ public class Point
                     // e.g. xi = x1 + δ(xi − x1) i=0/1/2/.../n+1 δ = 0.25
                     for (int i = 1; i < 3; i++)
                     {
-                        Point p = Shrink(simplex[i], worst);
+                        Point p = Shrink(simplex[i], best);
                         p.value = function(p);
                         simplex[i] = p;
                     }
