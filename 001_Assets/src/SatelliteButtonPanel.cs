@@ -84,8 +84,8 @@ public class SatelliteButtonPanel : MonoBehaviour
         
     }
 
-    public GameObject EvtenoGetSelected()
+    public GameObject GetSelectedSatellitePrefab()
     {
-        return (GameObject)(Resources.Load<GameObject>("SatellitePrefabs/" + selectedSatelliteIndex));
+        return Resources.Load<GameObject>("SatellitePrefabs/" + selectedSatelliteIndex);
     }
 }

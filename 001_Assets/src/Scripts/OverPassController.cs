@@ -764,7 +764,7 @@ public class OverPassController : MonoBehaviour
         RemoveOverpassMarkersBasedOnSatellite(index);
         if (isVisible && CalculationType == OverpassCalculationType.EVRAFEN)
         {
-            PassCheck(PropagatedTime.AddHours(-48), 96, null, SatellitesToUpdate);
+            PassCheck(PropagatedTime.AddHours(-48), maxNumOverpassCalculationHours, null, SatellitesToUpdate);
         }
     }
 
@@ -801,7 +801,7 @@ public class OverPassController : MonoBehaviour
             
             RemoveOverpassMarkersBasedOnSatellite(index);
             DateTime timeToStartChecking = PropagatedTime.AddHours(-48);
-            PassCheck(timeToStartChecking, 96, null, new List<Satellite>{satellite});
+            PassCheck(timeToStartChecking, maxNumOverpassCalculationHours, null, new List<Satellite>{satellite});
         }
     }
     
@@ -819,7 +819,7 @@ public class OverPassController : MonoBehaviour
             int index = sceneGroundStations.IndexOf(groundStation);
             overpassHolder.transform.GetChild(index).GetComponent<OverpassTextureGroup>().RemoveAllMarkers();
             DateTime timeToStartChecking = PropagatedTime.AddHours(-48);
-            PassCheck(timeToStartChecking, 96, new List<GroundStation> {groundStation});
+            PassCheck(timeToStartChecking, maxNumOverpassCalculationHours, new List<GroundStation> {groundStation});
         }
     }
 
@@ -865,7 +865,7 @@ public class OverPassController : MonoBehaviour
         LatestOverpassesTime = startTime.AddHours(48);
 
         // ReSharper disable once Unity.InefficientMultithreading
-        PassCheck(EarliestOverpassesTime, 96, null, null);
+        PassCheck(EarliestOverpassesTime, maxNumOverpassCalculationHours, null, null);
     }
 
     public void ToggleAllSatOverpassVisibility(bool shouldBeVisible)
@@ -899,7 +899,7 @@ public class OverPassController : MonoBehaviour
         
         if (shouldBeVisible && CalculationType == OverpassCalculationType.EVRAFEN)
         {
-            PassCheck(PropagatedTime.AddHours(-48), 96, null, SatellitesToUpdate);
+            PassCheck(PropagatedTime.AddHours(-48), maxNumOverpassCalculationHours, null, SatellitesToUpdate);
         }
     }
 
@@ -985,8 +985,7 @@ public class OverPassController : MonoBehaviour
                 {
                     foreach (var groundStation in groundStations)
                     {
-                        GroundStation obj = groundStation;
-                        lock (obj)
+                        lock (groundStation)
                         {
                             groundStation.CalculatePositionAndVelocity(passDateTime, i);
                         }
@@ -997,8 +996,7 @@ public class OverPassController : MonoBehaviour
             {
                 foreach (GroundStation groundStation in sceneGroundStations)
                 {
-                    GroundStation obj = groundStation;
-                    lock (obj)
+                    lock (groundStation)
                     {
                         groundStation.CalculatePositionAndVelocity(passDateTime, i);
                     }
@@ -1019,8 +1017,7 @@ public class OverPassController : MonoBehaviour
                 {
                     foreach (Satellite sat in sceneSatellites)
                     {
-                        Satellite obj = sat;
-                        lock (obj)
+                        lock (sat)
                         {
                             sat.AddOverpassPos(passDateTime, i, tempCoords);
                         }
@@ -1129,24 +1126,24 @@ public class OverPassController : MonoBehaviour
     
     private DateTime RecheckStartTime(DateTime startTime)
     {
-        DateTime orangeTime = startTime;
+        DateTime checkedStartTime = startTime;
         if (Math.Abs((PastTime - startTime).TotalHours) < 48 || Math.Abs((FutureTime - startTime).TotalHours) < 48)
         {   //Within range
-            orangeTime = startTime;
+            checkedStartTime = startTime;
         }
         else
         {   //Out of range
             if ((PastTime - startTime).TotalHours < -24)
             {
-                orangeTime = PastTime;
+                checkedStartTime = PastTime;
             }
             if ((FutureTime - startTime).TotalHours > 24)
             {
-                orangeTime = FutureTime;
+                checkedStartTime = FutureTime;
             }
         }
 
-        return orangeTime;
+        return checkedStartTime;
     }
 
     public void CalculatePasses(DateTime startTime, double durationHours, int iterationCount, List<GroundStation> groundStations, List<Satellite> satellites, Action<int, int> onCalculationProgressUpdated = null, CancellationToken cancellationToken = default, bool updateUI = true)
@@ -1329,7 +1326,7 @@ public class OverPassController : MonoBehaviour
         // if a new sats/gs queued, add them as necessary 
         if(CalculationType == OverpassCalculationType.EVRAFEN)
         {
-            PassCheck(PropagatedTime.AddHours(-48), 96, queuedGroundStations.ToList(), queuedSatellites.ToList());
+            PassCheck(PropagatedTime.AddHours(-48), maxNumOverpassCalculationHours, queuedGroundStations.ToList(), queuedSatellites.ToList());
         }
 
         QueuedAssetsForCalculation = QueuedAssetsForCalculation.Except(queuedAssetsForCalculation).ToHashSet();
@@ -1346,7 +1343,7 @@ public class OverPassController : MonoBehaviour
         if (updateOverpasses)
         {
             DateTime timeToStartChecking = PropagatedTime.AddHours(-48);
-            PassCheck(timeToStartChecking, 96, null, new List<Satellite>{satellite});
+            PassCheck(timeToStartChecking, maxNumOverpassCalculationHours, null, new List<Satellite>{satellite});
         }
     }
     
@@ -1489,7 +1486,7 @@ public class OverPassController : MonoBehaviour
         if (updateOverpasses)
         {
             DateTime timeToStartChecking = PropagatedTime.AddHours(-48);
-            PassCheck(timeToStartChecking, 96, new List<GroundStation>{groundStation});
+            PassCheck(timeToStartChecking, maxNumOverpassCalculationHours, new List<GroundStation>{groundStation});
         }
         
         return newButton.gameObject;

@@ -499,14 +499,12 @@ public class SceneObjectMarker : MonoBehaviour, IPointerClickHandler, IPointerEn
         Vector3 viewportPoint = cam.WorldToViewportPoint(WorldPosition);
         bool isInViewportX = viewportPoint.x >= 0 && viewportPoint.x <= 1;
         bool isInViewportY = viewportPoint.y >= 0 && viewportPoint.y <= 1;
-        bool isInViewport = isInViewportX && isInViewportY && (viewportPoint.z > 0);
-        return isInViewport;
+        return isInViewportX && isInViewportY && (viewportPoint.z > 0);
     }
 
     private bool CheckIsUnoccluded()
     {
-        bool isUnoccluded = !Physics.Linecast(camTransform.position, WorldPosition, out RaycastHit hit, ~LayerOcclusionBlacklist) || (hit.transform == transform);
-        return isUnoccluded;
+        return !Physics.Linecast(camTransform.position, WorldPosition, out RaycastHit hit, ~LayerOcclusionBlacklist) || (hit.transform == transform);
     }
 
     public void SetTextColor(Color color)

@@ -28,14 +28,14 @@ public class TelemetryWizard : MonoBehaviour
     /// <summary>
     /// Sets the title of the wizard window
     /// </summary>
-    /// <param name="x">String to assign to be the title</param>
+    /// <param name="title">String to assign to be the title</param>
     /// <param name="partNumber">This part's number - part of the wizard gui</param>
     /// <param name="totalParts">Number of parts to fill values with - part of the wizard gui</param>
-    public void SetTitle(string x, int partNumber, int totalParts)
+    public void SetTitle(string title, int partNumber, int totalParts)
     {
-        if(x.Length > 0)
+        if(title.Length > 0)
         {
-            transform.GetChild(0).GetComponent<Text>().text = "Adding to "+x;
+            transform.GetChild(0).GetComponent<Text>().text = "Adding to "+title;
         }
         else
         {

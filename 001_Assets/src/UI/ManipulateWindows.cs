@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using EVRAFEN.Utilities;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -37,13 +38,13 @@ public class ManipulateWindows : MonoBehaviour
     public void ToggleWindows()
     {
         // Check if windows are opened
-        bool flag = true;
+        bool allOpen = true;
         for (int i = 0; i < windowsToOpen.Count; i++)
         {
-            if (windowsToOpen[i].activeSelf == false) flag = false;
+            if (windowsToOpen[i].activeSelf == false) allOpen = false;
         }
 
-        if (flag)
+        if (allOpen)
         {
             CloseAllWindows();
         }
@@ -56,13 +57,13 @@ public class ManipulateWindows : MonoBehaviour
     public void EditToggle()
     {
         // Check if windows are opened
-        bool flag = false;
+        bool anyOpen = false;
         for (int i = 0; i < windowsToOpen.Count; i++)
         {
-            if (windowsToOpen[i].activeSelf == true) flag = true;
+            if (windowsToOpen[i].activeSelf == true) anyOpen = true;
         }
 
-        if (flag)
+        if (anyOpen)
         {
             CloseAllWindows();
         }
@@ -71,8 +72,8 @@ public class ManipulateWindows : MonoBehaviour
             // Open stars and bodies edit
             switch (CameraControl.CurrentTarget.gameObject.layer)
             {
-                case 9: windowsToOpen[0].SetActive(true); break;
-                case 10: windowsToOpen[1].SetActive(true); break;
+                case (int)Layer.Satellite: windowsToOpen[0].SetActive(true); break;
+                case (int)Layer.GroundStation: windowsToOpen[1].SetActive(true); break;
                 default:
                     break;
             }

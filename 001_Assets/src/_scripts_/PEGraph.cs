@@ -331,7 +331,7 @@ public class PEGraph : MonoBehaviour
 		
 		utcScaled = new int[peUTCPlot.Count()];
 		
-		Vector2 dummy;
+		Vector2 point;
 		
 		for (int i=0; i<peUTCPlot.Count(); i++)
 			utcScaled[i] = (int)(peUTCPlot[i].Subtract(peUTCPlot.First()).TotalMinutes * utcScale);
@@ -347,10 +347,10 @@ public class PEGraph : MonoBehaviour
 				{
 					pScaled[j] = (int)(LAheight / (LimitValues[1] - LimitValues[0]) * (pePlotLists[i][j] - LimitValues[0]));
 					
-					dummy.x = utcScaled[j];
-					dummy.y = pScaled [j];
+					point.x = utcScaled[j];
+					point.y = pScaled [j];
 					
-					lines[i].points2.Add(dummy);
+					lines[i].points2.Add(point);
 				}
 			}
 		}
@@ -471,9 +471,7 @@ public class PEGraph : MonoBehaviour
 		DateTime tstart = DateTime.MaxValue;
 		Int64    dTime  = tstart.Ticks;
 		
-		int index = (int)((time.Ticks - peUTCPlot.Min().Ticks) / (peUTCPlot[1].Ticks - peUTCPlot[0].Ticks));
-		
-		return index;
+		return (int)((time.Ticks - peUTCPlot.Min().Ticks) / (peUTCPlot[1].Ticks - peUTCPlot[0].Ticks));
 	}
 	#endregion
 
@@ -538,12 +536,12 @@ public class PEGraph : MonoBehaviour
 		
 		LAstartx2 = linesArea2.transform.position.x;
 		
-		long dummy;
+		long tickValue;
 		for (int i=0; i<xCoordsText.Length; i++)
 		{
-			dummy = (long)((double)(ticks2 - ticks1) / LAw2 * (xCoordsTransform[2*i+2].position.x - LAstartx2) + ticks1);
+			tickValue = (long)((double)(ticks2 - ticks1) / LAw2 * (xCoordsTransform[2*i+2].position.x - LAstartx2) + ticks1);
 			
-			xCoordsText[i].text = new DateTime(dummy).ToString("HH:mm");
+			xCoordsText[i].text = new DateTime(tickValue).ToString("HH:mm");
 		}
 		
 		
@@ -704,28 +702,28 @@ public class PEGraph : MonoBehaviour
 	{
 		pointsList.Clear();
 		
-		Vector2 dummy;
+		Vector2 point;
 		
 		for (int i=0; i<LAwidth; i += (gridPixels))
 		{
-			dummy.x = i;
-			dummy.y = 0;
-			pointsList.Add(dummy);
+			point.x = i;
+			point.y = 0;
+			pointsList.Add(point);
 			
-			dummy.x = i;
-			dummy.y = LAheight;
-			pointsList.Add(dummy);
+			point.x = i;
+			point.y = LAheight;
+			pointsList.Add(point);
 		}
 		
 		for (int i=0; i<LAheight; i += (gridPixels))
 		{
-			dummy.x = 0;
-			dummy.y = i;
-			pointsList.Add(dummy);
+			point.x = 0;
+			point.y = i;
+			pointsList.Add(point);
 			
-			dummy.x = LAwidth;
-			dummy.y = i;
-			pointsList.Add(dummy);
+			point.x = LAwidth;
+			point.y = i;
+			pointsList.Add(point);
 		}
 		
 		return pointsList;
@@ -812,11 +810,11 @@ public class PEGraph : MonoBehaviour
 		
 		Destroy(SaveImage);
 		
-		string dummy     = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory), "ScreenShot.png");
+		string filePath     = Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory), "ScreenShot.png");
 		
 		try
 		{
-			File.WriteAllBytes(dummy, byteArray);
+			File.WriteAllBytes(filePath, byteArray);
 		}
 		catch (ArgumentException)
 		{

@@ -450,10 +450,10 @@ public class Graph : MonoBehaviour
     /// <param name="time"></param>
     public int FindIndex(DateTime time)
     {
-        long timeCtoArrayC = time.Ticks;
-        long beginningC = UTC_xray.Min().Ticks;//first value
+        long timeTicks = time.Ticks;
+        long startTicks = UTC_xray.Min().Ticks;//first value
 
-        return (int)((timeCtoArrayC - beginningC) / (UTC_xray[1].Ticks - UTC_xray[0].Ticks));
+        return (int)((timeTicks - startTicks) / (UTC_xray[1].Ticks - UTC_xray[0].Ticks));
     }
 
     #endregion

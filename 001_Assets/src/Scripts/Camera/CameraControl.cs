@@ -639,7 +639,7 @@ public class CameraControl : MonoBehaviour
             RaycastHit hit;
             if (isSatellite && Physics.Raycast(Cam.ScreenPointToRay(Input.mousePosition), out hit))
             {
-                if (hit.transform.gameObject.layer == 9)
+                if (hit.transform.gameObject.layer == (int)Layer.Satellite)
                 {
                     SecondaryClick(hit.transform.GetComponent<Satellite>());
                 }
@@ -777,7 +777,7 @@ public class CameraControl : MonoBehaviour
 
         if (CurrentTarget == t) //Useful for focusing on satellite from grid panel
         {
-            if (CurrentTarget.gameObject.layer == 9)
+            if (CurrentTarget.gameObject.layer == (int)Layer.Satellite)
             {
                 Hudm.ShowInfoWindow(true);
             }
@@ -920,7 +920,7 @@ public class CameraControl : MonoBehaviour
                 break;
 
             //satellites
-            case 9:
+            case (int)Layer.Satellite:
                 //set the previous satellite target's hohmann button to be back on when de-selecting it
                 Satellite prevSat = SatTarget; //store prevSat
                 if(prevSat != null && prevSat.hohmannCalcs != null) prevSat.hohmannCalcs.DockingManeuverBtn.enabled = true;
@@ -965,7 +965,7 @@ public class CameraControl : MonoBehaviour
                 break;
 
             //ground stations
-            case 10:
+            case (int)Layer.GroundStation:
                 GSTarget = t.GetComponent<GroundStation>();
 
                 PlanetTransform = GSTarget.PlanetTransform.parent;

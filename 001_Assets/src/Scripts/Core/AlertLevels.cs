@@ -341,7 +341,7 @@ public class AlertLevels : MonoBehaviour
     }
     
     public void SetEVRAFENCursor() {
-        Cursor.SetCursor((Texture2D) null, Vector2.zero, CursorMode.Auto);
+        Cursor.SetCursor(null, Vector2.zero, CursorMode.Auto);
     }
 
     public void SetGraphCursor()

@@ -72,7 +72,7 @@ namespace EVRAFEN.Core.Data.Overpass
             var rho = satellitePosition - surfacePos;
             var south = topS.x * rho.x + topS.y * rho.y - topS.z * rho.z;
             var azimuth = Math.Atan2(-topE.x * rho.x + -topE.y * rho.y, south);
-            return azimuth = (azimuth + Math.PI) % (2 * Math.PI); // Convert to range from 0 to 2 PI
+            return (azimuth + Math.PI) % (2 * Math.PI); // Convert to range from 0 to 2 PI
         }
 
         /// <summary>
@@ -161,7 +161,7 @@ namespace EVRAFEN.Core.Data.Overpass
 
         private static bool IsGroundstationVisible(DateTime time, GroundStation groundStation, Satellite satellite, out double satDot)
         {
-            var gmst = JulianDate.ToGmst(time.ToOADate() + 2415018.5, 24);
+            var gmst = JulianDate.ToGmst(time.ToJulianDay(), 24);
             groundStation.CalculateSurfaceProperties(time, out _, out var surfacePos, out _);
             satellite.CalculateEciCoords(time, tempCoords);
             var satellitePosition = tempCoords.Position;
@@ -260,8 +260,7 @@ namespace EVRAFEN.Core.Data.Overpass
             var satellitePosition = satellite.GetOverpassPos(timeIndex);
             var normalPositionLmst = groundStation.GetNormalPositionLmst(timeIndex);
             var surfacePositionLmst = groundStation.GetSurfacePositionLmst(timeIndex);
-            var elevation = CalculateSatelliteElevation(satellitePosition, surfacePositionLmst, normalPositionLmst);
-            return elevation;
+            return CalculateSatelliteElevation(satellitePosition, surfacePositionLmst, normalPositionLmst);
         }
 
         public static double GetSatelliteElevation(DateTime time, GroundStation groundStation, Satellite satellite)
@@ -269,8 +268,7 @@ namespace EVRAFEN.Core.Data.Overpass
             satellite.CalculateEciCoords(time, tempCoords);
             var satellitePosition = tempCoords.Position;
             groundStation.CalculateSurfaceProperties(time, out var normalPosLmst, out var surfacePosLmst, out _);
-            var elevation = CalculateSatelliteElevation(satellitePosition, surfacePosLmst, normalPosLmst);
-            return elevation;
+            return CalculateSatelliteElevation(satellitePosition, surfacePosLmst, normalPosLmst);
         }
 
         public delegate DateTime CalculateStartTimeFunction(DateTime startTime);
@@ -490,8 +488,7 @@ namespace EVRAFEN.Core.Data.Overpass
         private static double GetRelativeSatelliteElevation(DateTime time, GroundStation groundStation, Satellite satellite, bool gsConstrainFOV, bool satConstrainFOV)
         {
             var elevation = GetSatelliteElevation(time, groundStation, satellite);
-            var relativeElevation = ConvertElevationToRelativeElevation(time, groundStation, satellite, elevation, gsConstrainFOV, satConstrainFOV, out var tempSatDot);
-            return relativeElevation;
+            return ConvertElevationToRelativeElevation(time, groundStation, satellite, elevation, gsConstrainFOV, satConstrainFOV, out var tempSatDot);
         }
 
         private static double GetSatelliteDirection(DateTime time, GroundStation groundStation, Satellite satellite, bool gsConstrainFOV, bool satConstrainFOV)
@@ -568,9 +565,9 @@ namespace EVRAFEN.Core.Data.Overpass
 
             while (startTime <= passData.LOS)
             {
-                var gd = IsGroundstationVisible(startTime, passData.GroundStation, passData.Satellite, out var groundStationDot);
+                var isVisible = IsGroundstationVisible(startTime, passData.GroundStation, passData.Satellite, out var groundStationDot);
 
-                if (gd)
+                if (isVisible)
                 {
                     passData.GroundStationVisible = true;
                     break;

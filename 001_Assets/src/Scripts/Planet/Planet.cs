@@ -177,15 +177,13 @@ public class Planet : MonoBehaviour
 
         // Some version for calcularing J2 in is Oblateness ^^
 
-        double J2 = (2.0 / 3.0) * (Flatness * (1.0 - Flatness / 2.0) - (TermOneHalf / 2.0) * (1.0 - (2.0 / 7.0) * Flatness + (11.0 / 49.0) * Flatness * Flatness));
-        return J2;
+        return (2.0 / 3.0) * (Flatness * (1.0 - Flatness / 2.0) - (TermOneHalf / 2.0) * (1.0 - (2.0 / 7.0) * Flatness + (11.0 / 49.0) * Flatness * Flatness));
     }
 
     public static double CalculateJn(double eccentricity, double n, double J2)
     {
 
-        double output = (3.0 * Math.Pow(eccentricity, 2 * n)) / ((2 * n + 1) * (2 * n + 3)) * (1 - n + 5 * n * (J2 / Math.Pow(eccentricity, 2)));
-        return output;
+        return (3.0 * Math.Pow(eccentricity, 2 * n)) / ((2 * n + 1) * (2 * n + 3)) * (1 - n + 5 * n * (J2 / Math.Pow(eccentricity, 2)));
     }
 
     // Plug in mean Anomaly, you get Eccentric Anomaly.

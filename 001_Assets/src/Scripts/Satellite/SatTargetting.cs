@@ -292,7 +292,7 @@ public class SatTargetting : MonoBehaviour
             return;
         }
 
-        Vector3 nextFuturePos = aSat.UnityVelocity / (float) 15.0;
+        Vector3 nextFuturePos = aSat.UnityVelocity / 15f;
         Vector3 sunPos = Vector3.zero - nextFuturePos;
         Ray ray = new Ray(aSat.transform.position, -sunPos);
         List<int> notInLOSVictims = new List<int>();
@@ -301,7 +301,7 @@ public class SatTargetting : MonoBehaviour
             notInLOSVictims.Add(_listOfAllSats[i].GetInstanceID());
         }
        
-        RaycastHit[] listOfHits = Physics.SphereCastAll(ray, (float) (0.005));
+        RaycastHit[] listOfHits = Physics.SphereCastAll(ray, 0.005f);
         
         for (int i = 0; i < listOfHits.Length; i++)
         {

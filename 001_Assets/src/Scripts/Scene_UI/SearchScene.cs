@@ -79,9 +79,9 @@ namespace SceneManagement
                 searchPanel.SetActive(isEnablingSearch);
                 windowLayout.preferredWidth = isEnablingSearch ? PaneOpenWidth : PaneClosedWidth;
                 enableSearch.targetGraphic.color = isEnablingSearch ? SceneManager.ActiveColor : Color.white;
-                satelliteResultsCount.text = $"{satList.ObjectCount} {GetObjectCount(satList.ObjectCount)}";
-                groundStationResultsCount.text = $"{stationList.ObjectCount} {GetObjectCount(stationList.ObjectCount)}";
-                asteroidResultsCount.text = $"{asteroidList.ObjectCount} {GetObjectCount(asteroidList.ObjectCount)}";
+                satelliteResultsCount.text = $"{satList.ObjectCount} {GetObjectNoun(satList.ObjectCount)}";
+                groundStationResultsCount.text = $"{stationList.ObjectCount} {GetObjectNoun(stationList.ObjectCount)}";
+                asteroidResultsCount.text = $"{asteroidList.ObjectCount} {GetObjectNoun(asteroidList.ObjectCount)}";
             });
 
             void FilterByType(bool c) => FilterSatellites();
@@ -174,7 +174,7 @@ namespace SceneManagement
             });
         }
 
-        private string GetObjectCount(int numObjects) => numObjects == 1 ? "object" : "objects";
+        private string GetObjectNoun(int numObjects) => numObjects == 1 ? "object" : "objects";
 
         /// <summary>
         /// Update satellite search results based on search query or filters.
@@ -352,7 +352,7 @@ namespace SceneManagement
         
         internal void RefreshAsteroidCount() => RefreshObjectCount(asteroidList.ObjectCount, asteroidResultsCount);
 
-        private void RefreshObjectCount(int filteredObjectCount, TextMeshProUGUI resultsCount) => resultsCount.text = $"{filteredObjectCount} {GetObjectCount(numObjects: filteredObjectCount)}";
+        private void RefreshObjectCount(int filteredObjectCount, TextMeshProUGUI resultsCount) => resultsCount.text = $"{filteredObjectCount} {GetObjectNoun(numObjects: filteredObjectCount)}";
 
         private bool IsLongitudeFilterValid(double startLongitude, double endLongitude) => filterGEOLongitude.isOn && !double.IsNaN(startLongitude) && !double.IsNaN(endLongitude);
     }

@@ -77,14 +77,14 @@ namespace EVRAFEN.Utilities {
 
         public static DateTime FindDateTimeBisection(DateTime startTime, DateTime endTime,
             Func<DateTime, double> calculateYMethod) {
-            double ydiff, testy1;
+            double minIntervalSeconds, yMid;
 
-            // set ydiff != 0
-            ydiff = 1;
+            // set minIntervalSeconds != 0
+            minIntervalSeconds = 1;
 
             // get target num of seconds
-            var s = endTime.Subtract(startTime).TotalSeconds;
-            while (s >= ydiff) {
+            var remainingSeconds = endTime.Subtract(startTime).TotalSeconds;
+            while (remainingSeconds >= minIntervalSeconds) {
                 // get new mid point
                 var timespan = (endTime - startTime).Ticks / 2;
                 var testDate = startTime.Add(new TimeSpan(timespan));
@@ -93,12 +93,12 @@ namespace EVRAFEN.Utilities {
                 testDate = testDate.StripMillis();
 
                 // iterate between points
-                if (testDate.Subtract(startTime).TotalSeconds < ydiff) break;
-                var y1 = calculateYMethod.Invoke(startTime);
-                testy1 = calculateYMethod.Invoke(testDate);
+                if (testDate.Subtract(startTime).TotalSeconds < minIntervalSeconds) break;
+                var yStart = calculateYMethod.Invoke(startTime);
+                yMid = calculateYMethod.Invoke(testDate);
 
                 // is the value between start and mid point then set mid point to end
-                if (y1 * testy1 < 0) {
+                if (yStart * yMid < 0) {
                     endTime = testDate;
                 }
 
@@ -107,7 +107,7 @@ namespace EVRAFEN.Utilities {
                     startTime = testDate;
                 }
 
-                s = endTime.Subtract(startTime).TotalSeconds;
+                remainingSeconds = endTime.Subtract(startTime).TotalSeconds;
             }
 
             return startTime;

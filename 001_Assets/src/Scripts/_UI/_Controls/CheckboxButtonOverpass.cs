@@ -50,7 +50,7 @@ public class CheckboxButtonOverpass : MonoBehaviour, IPointerEnterHandler, IPoin
     }
 
     /// <summary>
-    /// Highlights certain characters in the TextMeshPro with a tint color provided in EVRAFEN_Utilities.cs.
+    /// Highlights certain characters in the TextMeshPro with a tint color provided in TextHighlightExtensions.DefaultHighlightColor.
     /// </summary>
     internal void HighlightCharacters(bool[] indices)
     {

@@ -5,9 +5,9 @@ using TMPro;
 public class TimeLine : MonoBehaviour
 {
     public Rect RangeWindow = new Rect();
-    GameObject[] TickMarks = new GameObject[48];
-    Image[] TickMarkImages = new Image[48];
-    TMP_Text[] tickMarkLabels = new TMP_Text[48];
+    GameObject[] TickMarks = new GameObject[maxNumDisplayedHours];
+    Image[] TickMarkImages = new Image[maxNumDisplayedHours];
+    TMP_Text[] tickMarkLabels = new TMP_Text[maxNumDisplayedHours];
     Rect UV = new Rect(0, 0, 1, 1);
     Vector3 Pos = Vector3.zero;
     Color HourTickLineColor = new Color(0f, 0.75f, 1);
@@ -172,17 +172,17 @@ public class TimeLine : MonoBehaviour
     void RefreshZoomLevelLabel()
     {
         float hoursInWindow = 24f / ZoomLevel;
-        int timeFormat = (int)hoursInWindow;
-        string timeTense = "hr";
+        int windowLength = (int)hoursInWindow;
+        string timeUnit = "hr";
 
         if (hoursInWindow % 1 != 0)
         {
-            timeFormat = (int)(hoursInWindow * 60f);
-            timeTense = "min";
+            windowLength = (int)(hoursInWindow * 60f);
+            timeUnit = "min";
         }
 
-        ZoomLevelLabel.text = string.Format("{0} {1}", timeFormat, timeTense);
-        ZoomLevelLabelTooltip.toolTipText = string.Format("Viewing {0} {1} Window", timeFormat, timeTense);
+        ZoomLevelLabel.text = string.Format("{0} {1}", windowLength, timeUnit);
+        ZoomLevelLabelTooltip.toolTipText = string.Format("Viewing {0} {1} Window", windowLength, timeUnit);
     }
 
     public bool IsZoomedOut()

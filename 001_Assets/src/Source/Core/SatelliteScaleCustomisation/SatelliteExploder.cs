@@ -36,11 +36,11 @@ public class SatelliteExploder : MonoBehaviour
         UpdateExplosion(satellite, explosionSlider.value);
     }
 
-    public void ToggleSlidingMode(bool x)
+    public void ToggleSlidingMode(bool isSlidingMode)
     {
-        catalogue.gameObject.SetActive(!x);
+        catalogue.gameObject.SetActive(!isSlidingMode);
 
-        if (x)
+        if (isSlidingMode)
         {
             SetupExploder();
         }

@@ -55,7 +55,7 @@ public class SatelliteFactory : MonoBehaviour
 
     public GameObject InstantiateAndCalibrate(PartDetails prefab)
     {
-        GameObject target = UnityEngine.Object.Instantiate(prefab.model) as GameObject;
+        GameObject target = UnityEngine.Object.Instantiate(prefab.model);
         target.name = prefab.Key();
         target.AddComponent<MeshCollider>().convex = true;
 
@@ -99,8 +99,8 @@ public class SatelliteFactory : MonoBehaviour
 
         Transform root = this.transform;
 
-        bool rootSpawned = true;
-        int dataPackLength = 0;
+        bool isFirstPart = true;
+        int previousDepth = 0;
 
         while (!r.EndOfStream)
         {
@@ -111,19 +111,19 @@ public class SatelliteFactory : MonoBehaviour
 
             //populate root node with details
 
-            if(rootSpawned)
+            if(isFirstPart)
             {
                 instantiated.AddComponent<SatelliteDetails>().SetDetails(satelliteName, jsonStringURL, maxExplosionDistance, tally);
                 instantiated.transform.parent = this.transform;
                 root = instantiated.transform;
-                rootSpawned = false;
+                isFirstPart = false;
             }
 
-            if(hierarchy[0] == dataPackLength)
+            if(hierarchy[0] == previousDepth)
             {
                 instantiated.transform.parent = root.parent;
             }
-            else if(hierarchy[0] > dataPackLength)
+            else if(hierarchy[0] > previousDepth)
             {
                 instantiated.transform.parent = root;
             }
@@ -131,7 +131,7 @@ public class SatelliteFactory : MonoBehaviour
             {
                 instantiated.transform.parent = root.parent;
                 
-                for(int i = 0; i < dataPackLength - hierarchy[0]; i++)
+                for(int i = 0; i < previousDepth - hierarchy[0]; i++)
                 {
                     instantiated.transform.parent = instantiated.transform.parent.parent;
                 }
@@ -142,7 +142,7 @@ public class SatelliteFactory : MonoBehaviour
             instantiated.transform.localScale = ParseCSVToVector3(r.ReadLine());
 
             root = instantiated.transform;
-            dataPackLength = hierarchy[0];
+            previousDepth = hierarchy[0];
         }
 
         r.Close();
@@ -184,17 +184,13 @@ public class SatelliteFactory : MonoBehaviour
 
 
 
-        Vector3 parsedData = new Vector3(float.Parse(entries[0], CultureInfo.InvariantCulture), float.Parse(entries[1], CultureInfo.InvariantCulture), float.Parse(entries[2], CultureInfo.InvariantCulture));
-
-        return parsedData;
+        return new Vector3(float.Parse(entries[0], CultureInfo.InvariantCulture), float.Parse(entries[1], CultureInfo.InvariantCulture), float.Parse(entries[2], CultureInfo.InvariantCulture));
     }
 
     private Quaternion ParseCSVToQuaternion(string readData)
     {
         string[] entries = readData.Split(',');
-        Quaternion parsedData = new Quaternion(float.Parse(entries[0], CultureInfo.InvariantCulture), float.Parse(entries[1], CultureInfo.InvariantCulture), float.Parse(entries[2], CultureInfo.InvariantCulture), float.Parse(entries[3], CultureInfo.InvariantCulture));
-
-        return parsedData;
+        return new Quaternion(float.Parse(entries[0], CultureInfo.InvariantCulture), float.Parse(entries[1], CultureInfo.InvariantCulture), float.Parse(entries[2], CultureInfo.InvariantCulture), float.Parse(entries[3], CultureInfo.InvariantCulture));
     }
 
     [Serializable]

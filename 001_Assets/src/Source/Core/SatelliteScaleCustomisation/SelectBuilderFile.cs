@@ -38,7 +38,7 @@ public class SelectBuilderFile : MonoBehaviour
         for (int i = 0; i < allFiles.Count; i++)
         {
             int tempI = i;
-            Button newButton = (Instantiate(fileButtonPrefab, parentTransform) as GameObject).GetComponent<Button>();
+            Button newButton = Instantiate(fileButtonPrefab, parentTransform).GetComponent<Button>();
             newButton.transform.GetChild(0).GetComponent<Text>().text = allFiles[i].Name;
             newButton.GetComponent<RectTransform>().anchoredPosition += new Vector2(0, -26 * x);
 

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 public class SizeChecker : MonoBehaviour
 {
     Collider[] allColliders;
-    Vector3[] ones;
+    Vector3[] unitChildPositions;
     const float PRECISION = 10;
 
     LayerMask allLayersButSizeChecker;
@@ -15,11 +15,11 @@ public class SizeChecker : MonoBehaviour
         allLayersButSizeChecker = ~(1 << LayerMask.NameToLayer("SizeChecker"));
 
         allColliders = new Collider[transform.childCount];
-        ones = new Vector3[transform.childCount];
+        unitChildPositions = new Vector3[transform.childCount];
         for (int i=0;i < transform.childCount; i++)
         {
             allColliders[i] = transform.GetChild(i).GetComponent<Collider>();
-            ones[i] = transform.GetChild(i).position;
+            unitChildPositions[i] = transform.GetChild(i).position;
         }
     }
 
@@ -31,7 +31,7 @@ public class SizeChecker : MonoBehaviour
 
         for (int i = 0; i < transform.childCount; i++)
         {
-            transform.GetChild(i).position = ones[i] * width;
+            transform.GetChild(i).position = unitChildPositions[i] * width;
             transform.GetChild(i).localScale = Vector3.one * width;
         }
 
@@ -86,17 +86,17 @@ public class SizeChecker : MonoBehaviour
 
     bool CheckIfModelFitsInBox()
     {
-       bool hasOverlaps = true;
+       bool fits = true;
 
         for (int i = 0; i < allColliders.Length; i++)
         {
            if(Physics.CheckBox(allColliders[i].bounds.center, allColliders[i].bounds.extents, allColliders[i].transform.rotation, allLayersButSizeChecker))
             {
-                hasOverlaps = false;
+                fits = false;
             }
         }
 
-        print(hasOverlaps);
-        return hasOverlaps;
+        print(fits);
+        return fits;
     }
 }

@@ -15,7 +15,7 @@ public class Sun : MonoBehaviour
 
     private JulianDate julianDate;
 
-    private const double consRad = 0.0174532925199433;
+    private const double degToRad = 0.0174532925199433;
 
     void Start()
     {
@@ -54,13 +54,13 @@ public class Sun : MonoBehaviour
         MeanAnom = Rev(MeanAnom);
         MeanLongitude = longitudePeri + MeanAnom;
 
-        double eccentricAnomaly = (57.2957795130823  * ecc);
+        double eccentricityDegrees = (57.2957795130823  * ecc);
 
-        double E = MeanAnom + eccentricAnomaly * SinDeg(MeanAnom) * (1.0 + ecc * CosDeg(MeanAnom));
+        double E = MeanAnom + eccentricityDegrees * SinDeg(MeanAnom) * (1.0 + ecc * CosDeg(MeanAnom));
 
         double xv = CosDeg(E) - ecc;
         double yv = SinDeg(E) * Math.Sqrt(1.0 - ecc * ecc);
-        double trueAnomaly = Math.Sqrt(xv * xv + yv * yv);
+        double radius = Math.Sqrt(xv * xv + yv * yv);
 
         double v = Math.Atan2(yv, xv) * 57.2957801818847656;  // Real longitude from true anomaly
 
@@ -69,8 +69,8 @@ public class Sun : MonoBehaviour
 
         // Position in orbital plane
         // Assuming z 0
-        double x = trueAnomaly * CosDeg(longitude);
-        double y = trueAnomaly * SinDeg(longitude);
+        double x = radius * CosDeg(longitude);
+        double y = radius * SinDeg(longitude);
 
         // Ecliptic 
         double xEquatorial = x;
@@ -81,12 +81,12 @@ public class Sun : MonoBehaviour
 
     double SinDeg(double degrees)
     {
-        return Math.Sin(consRad * degrees);
+        return Math.Sin(degToRad * degrees);
     }
 
     double CosDeg(double degrees)
     {
-        return Math.Cos(consRad * degrees);
+        return Math.Cos(degToRad * degrees);
     }
 
     private double Rev (double value)

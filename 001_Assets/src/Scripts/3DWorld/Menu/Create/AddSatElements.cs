@@ -236,7 +236,7 @@ namespace EVRAFEN.ObjectCreation.Custom
                 // Calculate the TLEs.
                 line1 = TLEExtensions.CreateTLELine1(jd),
                 line2 = TLEExtensions.CreateTLELine2("0000", inclination, rightAscension, eccentricity, argPerigee,
-                    meanAnomaly, OrbitUtils.GetMeanMotionRevDay(semiMajorAxis, 398600.4418), 56353, 7),
+                    meanAnomaly, OrbitUtils.GetMeanMotionRevDay(semiMajorAxis, Astro.Utils.Constants.MuKm), 56353, 7),
 
                 groundFOV = groundFov,
                 spaceFOV = spaceFov,

@@ -46,7 +46,7 @@ namespace EVRAFEN.ObjectCreation.Custom
             {
                 name = name,
                 line1 = TLEExtensions.CreateTLELine1(epoch),
-                line2 = TLEExtensions.CreateTLELine2("0000", inclination, rightAscension, eccentricity, argPerigee, meanAnomaly%360, OrbitUtils.GetMeanMotionRevDay(semimajorAxis, 398600.4418), 56353, 7),
+                line2 = TLEExtensions.CreateTLELine2("0000", inclination, rightAscension, eccentricity, argPerigee, meanAnomaly%360, OrbitUtils.GetMeanMotionRevDay(semimajorAxis, Astro.Utils.Constants.MuKm), 56353, 7),
                 groundFOV = fov,
                 spaceFOV = defaultSpaceFov,
                 planet = parentPlanet.PlanetNumber,

@@ -29,13 +29,13 @@ public class UIStringSearchList : UISearchableListBox<string>
         RectTransform NewBtn = base.InstantiateNextItem(ItemIndex);
 
         // get the original data index
-        string song = DataSource.Get(ItemIndex);
+        string itemText = DataSource.Get(ItemIndex);
 
         // Get the button's child text object that displays the item's text
-        Text SongName = NewBtn.GetChild(0).GetComponent<Text>();
+        Text itemLabel = NewBtn.GetChild(0).GetComponent<Text>();
 
-        NewBtn.name = song;
-        SongName.text = song;
+        NewBtn.name = itemText;
+        itemLabel.text = itemText;
 
         return NewBtn;
     }

@@ -92,7 +92,7 @@ namespace SceneManagement
 
         void SelectFile(SceneFileButton fileButton)
         {
-            string filePath = fileButton.FileDirectory;
+            string filePath = fileButton.FilePath;
             if (!File.Exists(filePath))
             {
                 dialogueConfirm = () =>
@@ -156,7 +156,7 @@ namespace SceneManagement
             FileBrowser.ShowSaveDialog(onSave, onCanceled, FileBrowser.PickMode.Files, false, PlayerPrefs.GetString(LastSaveDirectory, savedScenes), "Scene.json", "Save Scene As", "Save Scene");
         }
 
-        void SaveSceneTo(string directory)
+        void SaveSceneTo(string filePath)
         {
             if (sceneFile == null)
             {
@@ -168,9 +168,9 @@ namespace SceneManagement
                 sceneFile.groundStations = GroundStationManager.Instance.Save();
             }
 
-            SaveDataHandler.SaveDataToJson(directory, sceneFile, Formatting.Indented, NullValueHandling.Include);
-            recentSceneList.CreateRecentScene(directory);
-            PlayerPrefs.SetString(LastSaveDirectory, directory);
+            SaveDataHandler.SaveDataToJson(filePath, sceneFile, Formatting.Indented, NullValueHandling.Include);
+            recentSceneList.CreateRecentScene(filePath);
+            PlayerPrefs.SetString(LastSaveDirectory, filePath);
             Close();
         }
 
@@ -193,11 +193,11 @@ namespace SceneManagement
             FileBrowser.ShowLoadDialog(onLoad, onCanceled, FileBrowser.PickMode.Files, false, AreObjectsInScene(), PlayerPrefs.GetString(LastLoadDirectory, savedScenes), null, "Load Scene", "Load Scene", message);
         }
 
-        void VerifyFile(string directory)
+        void VerifyFile(string filePath)
         {
             if (sceneFile.satellites.Count == 0 && sceneFile.groundStations.Count == 0)
             {
-                SceneV1 scene = SaveDataHandler.LoadOldSceneData(directory);
+                SceneV1 scene = SaveDataHandler.LoadOldSceneData(filePath);
                 sceneFile.satellites = scene.Satellite;
                 sceneFile.groundStations = scene.Groundstation;
             }
@@ -206,10 +206,10 @@ namespace SceneManagement
         /// <summary>
         /// Load Scene After Confirmation
         /// </summary>
-        /// <param name="directory"></param>
-        void LoadSceneFrom(string directory, bool showConfirmation=false)
+        /// <param name="filePath"></param>
+        void LoadSceneFrom(string filePath, bool showConfirmation=false)
         {
-            sceneFile = SaveDataHandler.LoadSavedSceneData(directory);
+            sceneFile = SaveDataHandler.LoadSavedSceneData(filePath);
 
             if (sceneFile == null)
             {
@@ -225,9 +225,9 @@ namespace SceneManagement
                     selectedFile = null;
                 }
 
-                VerifyFile(directory);
-                recentSceneList.CreateRecentScene(directory);
-                PlayerPrefs.SetString(LastLoadDirectory, directory);
+                VerifyFile(filePath);
+                recentSceneList.CreateRecentScene(filePath);
+                PlayerPrefs.SetString(LastLoadDirectory, filePath);
                 ClearScene(false);
                 Close();
                 StartCoroutine(LoadObjects());

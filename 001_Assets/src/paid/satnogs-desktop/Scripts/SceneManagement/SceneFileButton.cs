@@ -10,19 +10,19 @@ namespace SceneManagement
     [RequireComponent(typeof(Tooltip))]
     internal class SceneFileButton : Button
     {
-        internal string FileDirectory;
+        internal string FilePath;
 
         ColorBlock unselectedColors;
         ColorBlock selectedColors;
 
-        internal void Initialize(string directory, UnityAction<SceneFileButton> callback)
+        internal void Initialize(string filePath, UnityAction<SceneFileButton> callback)
         {
             SetColors();
 
-            FileDirectory = directory;
-            string fileName = Path.GetFileNameWithoutExtension(directory);
+            FilePath = filePath;
+            string fileName = Path.GetFileNameWithoutExtension(filePath);
             transform.GetChild(0).GetComponent<TextMeshProUGUI>().text = fileName;
-            GetComponent<Tooltip>().toolTipText = $"{fileName} ({FileDirectory})".Replace("/", "\\");
+            GetComponent<Tooltip>().toolTipText = $"{fileName} ({FilePath})".Replace("/", "\\");
             onClick.AddListener
                 (
                     () =>

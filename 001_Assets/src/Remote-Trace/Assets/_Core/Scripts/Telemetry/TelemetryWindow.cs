@@ -276,17 +276,17 @@ namespace EVRAFEN.Telemetry
         internal void UpdatePinnedGraphWidget(Widget widget)
         {
             TelemetryGraph graph = widget.GetComponent<TelemetryGraph>();
-            TelemetryDetailsPanel witem = widget.GetComponent<TelemetryDetailsPanel>();
+            TelemetryDetailsPanel detailsPanel = widget.GetComponent<TelemetryDetailsPanel>();
             if (graph != null && graph.Properties.Metadata != null)
             {
                 PinnedTelemetryLayout.SetPinnedGraphItemWidgetDetails(graph.Properties.Metadata, widget);
             }
-            if (witem != null)
+            if (detailsPanel != null)
             {
-                var pitems = witem.GetTelemetryDetailsItems();
-                foreach (var pitem in pitems)
+                var detailsItems = detailsPanel.GetTelemetryDetailsItems();
+                foreach (var detailsItem in detailsItems)
                 {
-                    PinnedTelemetryLayout.SetPinnedDetailItemWidgetDetails(pitem.Metadata, widget);
+                    PinnedTelemetryLayout.SetPinnedDetailItemWidgetDetails(detailsItem.Metadata, widget);
                 }
             }
         }
@@ -420,7 +420,7 @@ namespace EVRAFEN.Telemetry
 
             foreach (var item in allTelemMetadata)
             {
-                if (systemName == "Unknown")
+                if (systemName == HierarchyParent.UnknownSystemName)
                 {
                     if (string.IsNullOrEmpty(item.Value.System) || item.Value.System == TelemetryMetadata.UnknownSystemName)
                     {

@@ -117,7 +117,7 @@ public class TelemetryDetailsItem : MonoBehaviour
         {
             valueText.text = "-";
 
-            if (metadata != null && metadata.Units != "unknown")
+            if (metadata != null && metadata.Units != TelemetryMetadata.UnknownUnits)
                 valueText.text += " " + metadata.Units;
 
             // Mark that there's no current value to deal with and cache existing one.
@@ -169,7 +169,7 @@ public class TelemetryDetailsItem : MonoBehaviour
             valueText.text = CurrentValue;
         }
 
-        if (metadata != null && metadata.Units != "unknown")
+        if (metadata != null && metadata.Units != TelemetryMetadata.UnknownUnits)
             valueText.text += " " + metadata.Units;
 
         valueHolder.preferredWidth = valueText.GetPreferredValues().x;
