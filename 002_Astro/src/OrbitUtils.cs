@@ -80,8 +80,9 @@ namespace Astro {
             return MathUtils.WrapOneRevUnsigned(Angle.FromRadians(ap));
         }
 
-        public static Angle GetTrueAnomaly(Vector3D r, Vector3D e) {
-            return MathUtils.WrapOneRevUnsigned(Angle.FromRadians(Math.Acos(e.DotProduct(r) / (r.Length * e.Length))));
+        public static Angle GetTrueAnomaly(Vector3D r, Vector3D v, Vector3D e) {
+            var ta = Math.Acos(e.DotProduct(r) / (r.Length * e.Length));
+            return MathUtils.WrapOneRevUnsigned(Angle.FromRadians(r.DotProduct(v) < 0.0 ? TwoPi - ta : ta));
         }
 
         public static Angle GetTrueAnomaly(double e, Angle M) {
@@ -102,7 +103,8 @@ namespace Astro {
         }
 
         public static Angle GetEccentricAnomaly(double e, Angle f) {
-            return MathUtils.WrapOneRevUnsigned(Angle.FromRadians(Math.Acos((e + Math.Cos(f.Radians)) / (1.0 + e * Math.Cos(f.Radians)))));
+            var ea = Math.Acos((e + Math.Cos(f.Radians)) / (1.0 + e * Math.Cos(f.Radians)));
+            return MathUtils.WrapOneRevUnsigned(Angle.FromRadians(MathUtils.WrapOneRevUnsigned(f).Radians > Math.PI ? TwoPi - ea : ea));
         }
 
         public static TimeSpan GetPeriod(double a, double mu = MuEarth) {

@@ -1,4 +1,5 @@
 using System;
+using Astro;
 using Astro.Conversions;
 using Astro.DataTypes;
 using Astro.Utils.Enums;
@@ -80,6 +81,12 @@ namespace Tests.Astro
             var fromTle = tle.ToElset();
             Assert.Equal(7000, fromTle.SemiMajorAxisKm, 3);
             Assert.Equal(60, fromTle.TrueAnom.Degrees, 3);
+
+            // past apoapsis, on the way back to periapsis
+            var returning = new Elset(7000, 0.1, 51.6, 30, 40, 240, epoch);
+            var state = returning.ToStateVector();
+            Assert.Equal(240, OrbitUtils.GetTrueAnomaly(state.Position, state.Velocity, OrbitUtils.GetEccentricityVector(state.Position, state.Velocity)).Degrees, 6);
+            Assert.Equal(360 + 2 * Math.Atan(Math.Sqrt(0.9 / 1.1) * Math.Tan(Math.PI * 2 / 3)) * 180 / Math.PI, returning.EccAnom.Degrees, 6);
         }
 
         [Fact]

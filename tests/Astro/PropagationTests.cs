@@ -29,6 +29,9 @@ namespace Tests.Astro
         [Fact]
         public void NumericalTwoBodyReturnsAfterOnePeriodAndJ2TurnsTheNode()
         {
+            // the first step is sized from the problem (here y' = -y), not the smallest step allowed
+            Assert.True(new DormandPrince853().Integrate((y, t) => -y, 1.0, 0, 1).Results[1].T > 0.01);
+
             var elset = new Elset(7000, 0.01, 51.6, 30, 40, 0, Epoch);
             var sv = elset.ToStateVector();
 

@@ -144,6 +144,17 @@ namespace Tests.Jobs
             {
                 Scene.LoadMain();
                 Do("click settingsMenuToggle");
+                // a single monitor's resolution wider than 1920 stays a single monitor's when the window shows it again
+                Do("click tabButtonHolder/Video");
+                Do("dropdown resolutionDropdown 2560 x 1440 @ 60Hz");
+                Do("click settingsMenuToggle");
+                Do("click settingsMenuToggle");
+                Do("click tabButtonHolder/General");
+                Do("toggle showAxis off");
+                Do("click revertChangesButton");
+                Do("click tabButtonHolder/Video");
+                Assert.StartsWith("displayModeDropdown [dropdown 0 \"Single Monitor\"", Do("tree displayModeDropdown"));
+                Do("click tabButtonHolder/General");
                 Do("toggle showAxis off");
                 Do("toggle showEarthCloudCover off");
                 Assert.False(MainCanvas.Instance.AxisObject.activeSelf);
@@ -180,6 +191,7 @@ namespace Tests.Jobs
             }
             finally
             {
+                Screen.SetResolution(1920, 1080, Screen.fullScreenMode);
                 EVRAFENSettings.ShowAxis = (bool)defaults["ShowAxis"];
                 EVRAFENSettings.ShowEarthCloudCover = (bool)defaults["ShowEarthCloudCover"];
                 EVRAFENSettings.IsolateSelectedPlanet = (bool)defaults["IsolateSelectedPlanet"];

@@ -68,6 +68,9 @@ namespace Tests.Jobs
             Assert.Equal("-21.37 nT", row.GetDisplayedValue());
             Assert.Equal(EVRAFEN.Telemetry.TelemetryData.NominalStatus.Alert, row.Status);
             Assert.Equal(EVRAFEN.Telemetry.TelemetryData.NominalStatus.Alert, Find<TelemetryDetailsPanel>().Status);
+            // an expected update within a second: the value is older than that
+            Do("type expectedUpdateRange/secondInput 1");
+            Assert.True(row.IsOutOfExpectedRange);
             LeaveExplodedView();
         }
 
@@ -115,6 +118,12 @@ namespace Tests.Jobs
                 Assert.Equal(saved, Pinned());
                 Assert.Equal(dragged, BzPosition());
                 Assert.Equal(2, Find<TelemetryDetailsPanel>().GetTelemetryDetailsItems().Count);
+
+                // the loaded layout goes on saving itself
+                Do("click \"widgetLayout/Magnetic Field Bt/removeBtn\"");
+                FrameRunner.Run(0.2f, 0.05f);
+                var graphs = JObject.Parse(File.ReadAllText(SaveDataPaths.TelemetryItemsLayoutFile))["GraphsTelemetryItems"]["ace"];
+                Assert.Equal(new[] { "ace-mag-bz" }, graphs.Select(item => (string)item["TelemetryID"]));
             }
             finally
             {
@@ -224,6 +233,12 @@ namespace Tests.Jobs
             }
             Assert.Equal("Please enter a valid date (DD/MM/YYYY).", Apply("31", "2", "2020"));
             Assert.Equal("Data is only available from 21/01/2015. Please insert a later start date.", Apply("20", "1", "2015"));
+
+            // The alpha files' times, the gap left by the skipped row filled, are 5 minutes apart, one value per time on every line
+            Do("toggle A3 on");
+            var alpha = Find<AlphaGraph>();
+            Assert.All(alpha.alphaUTCFull.Zip(alpha.alphaUTCFull.Skip(1), (a, b) => b - a), step => Assert.Equal(TimeSpan.FromMinutes(5), step));
+            Assert.All(alpha.alphaFullLists.Take(8), values => Assert.Equal(alpha.alphaUTCFull.Count, values.Count));
         }
     }
 }

@@ -165,8 +165,10 @@ public static class SaveDataHandler
 
 internal sealed class VersionUpdateDeserializationBinder : SerializationBinder
 {
+    // Saved profiles hold only this program's own types: each binds to the running version, and any other type is refused
     public override Type BindToType(string assemblyName, string typeName)
     {
-        return Type.GetType(typeName + ", " + assemblyName);
+        return typeof(VersionUpdateDeserializationBinder).Assembly.GetType(typeName)
+            ?? throw new SerializationException($"Type {typeName} is not one of this program's saved types.");
     }
 }

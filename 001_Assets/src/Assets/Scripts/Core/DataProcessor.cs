@@ -129,7 +129,17 @@ public class DataProcessor : MonoBehaviour
                             values[i] = "0";
                         }
                     }
-                    ag.alphaUTCFull.Add(MakeDateTime(values[0]));
+                    var time = MakeDateTime(values[0]);
+                    //fill the times missing before this one with zeros
+                    while (ag.alphaUTCFull.Count() > 0 && time.Subtract(ag.alphaUTCFull.Last()) > fiveMinutes)
+                    {
+                        ag.alphaUTCFull.Add(ag.alphaUTCFull.Last().Add(fiveMinutes));
+                        for (int j = 0; j < 6; j++)
+                        {
+                            ag.alphaFullLists[j].Add(0);
+                        }
+                    }
+                    ag.alphaUTCFull.Add(time);
                     for (int i = 0; i < 6; i++)
                     {
                         ag.alphaFullLists[i].Add(double.Parse(values[i + 1], CultureInfo.InvariantCulture));
@@ -161,30 +171,18 @@ public class DataProcessor : MonoBehaviour
                         }
                     }
                     // make sure to NOT readd dates!!
+                    //fill with zeros the times (filled above) that this file has no line for
+                    var time = MakeDateTime(values[0]);
+                    while (ag.alphaFullLists[6].Count() < ag.alphaUTCFull.Count() && ag.alphaUTCFull[ag.alphaFullLists[6].Count()] < time)
+                    {
+                        for (int j = 6; j < 8; j++)
+                        {
+                            ag.alphaFullLists[j].Add(0);
+                        }
+                    }
                     for (int j = 6; j < 8; j++)
                     {
                         ag.alphaFullLists[j].Add(double.Parse(values[j - 5], CultureInfo.InvariantCulture));
-                    }
-                }
-                if (ag.alphaUTCFull.Count() > 3)
-                {
-                    var lastTime = ag.alphaUTCFull[ag.alphaUTCFull.Count() - 1];
-                    var secondTime = ag.alphaUTCFull[ag.alphaUTCFull.Count() - 2];
-                    var diff = lastTime.Subtract(secondTime);
-                    if (diff > fiveMinutes)
-                    {
-                        ag.alphaUTCFull.Remove(lastTime);
-                        //fill with zeros
-                        var rf = (int)((lastTime.Subtract(secondTime).Ticks) / (fiveMinutes.Ticks));
-                        for (int i = 1; i < rf; i++)
-                        {
-                            ag.alphaUTCFull.Add(secondTime.AddSeconds((fiveMinutes.TotalSeconds * i)));
-                            for (int j = 0; j < 8; j++)
-                            {
-
-                                ag.alphaFullLists[j].Add(0);
-                            }
-                        }
                     }
                 }
                 index++;

@@ -12,7 +12,10 @@ namespace Astro.Numerics.Integration.Utils
         public double MaxScale { get; set; } = 1.1;
         public double MinScale { get; set; } = 0.9;
 
-        public static readonly int Order;
+        /// <summary>
+        /// Order of the integrator's method, which sets the first step.
+        /// </summary>
+        public abstract int Order { get; }
 
 		public Vector<double> AbsoluteToleranceVec { get; set; }
 

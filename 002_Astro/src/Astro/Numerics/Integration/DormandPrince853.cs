@@ -54,6 +54,11 @@ namespace Astro.Numerics.Integration
         };
 
         /// <summary>
+        /// Order of the method.
+        /// </summary>
+        public override int Order => 8;
+
+        /// <summary>
         /// Runge-Kutta matrix of the 12 stages.
         /// </summary>
         public double[][] A => _a;

@@ -81,9 +81,10 @@ public class TelemetryDetailsWindow : MonoBehaviour
 
     private void Update()
     {
+        timestamp = DateTime.UtcNow;
         foreach (TelemetryDetailsPanel child in systemPanels)
         {
-            child.SetBaseTime(DateTime.UtcNow);
+            child.SetBaseTime(timestamp);
         }
 
         CheckOutOfRangeStatus();

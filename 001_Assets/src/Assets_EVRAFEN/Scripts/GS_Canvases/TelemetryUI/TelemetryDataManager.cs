@@ -167,7 +167,9 @@ namespace EVRAFEN.Telemetry
                 return;
             }
             
-            Dictionary<string, List<object>> timeToValueMap = new Dictionary<string, List<object>>();
+            // The points are added to the samples stored before for this item
+            Dictionary<string, List<object>> timeToValueMap = allTelemetryDataPerSatellite.TryGetValue(satID, out var storedItems)
+                && storedItems.TryGetValue(telemID, out TelemetryData storedData) ? storedData.data : new Dictionary<string, List<object>>();
             
             foreach (var dataPoint in telemDataPoints)
             {

@@ -390,6 +390,7 @@ public class SettingsWindow : MonoBehaviour
         switch (selectedResolution.width)
         {
             case <= singleMonitorWidth:
+            case int when availableMonitors.Length < 2:
                 displayModeDropdown.SetValueWithoutNotify(0);
                 break;
             case <= dualMonitor2KWidth when selectedResolution.width == dualMonitorWidth:

@@ -86,18 +86,16 @@ namespace EVRAFEN.ObjectCreation.Custom
             switch (inputType)
             {
                 case InputType.SemiMajorAxis:
-                    if (string.IsNullOrEmpty(entry))
+                    if (!double.TryParse(entry, out semiMajorAxis))
                     {
                         semimajorInput.textComponent.color = Color.red;
                         createSat.interactable = false;
                         return;
                     }
 
-                    semiMajorAxis = double.Parse(entry);
-
                     if (IsWithinBounds(semiMajorAxis,Math.Truncate((currentPlanet.Radius + 200)), 100000))
                     {
-                        createSat.interactable = ValidateParameter();
+                        createSat.interactable = ValidateParameter() && AllEntriesValid();
                         return;
                     }
 
@@ -105,18 +103,16 @@ namespace EVRAFEN.ObjectCreation.Custom
                     createSat.interactable = false;
                     break;
                 case InputType.Eccentricity:
-                    if (string.IsNullOrEmpty(entry))
+                    if (!double.TryParse(entry, out eccentricity))
                     {
                         eccentricityInput.textComponent.color = Color.red;
                         createSat.interactable = false;
                         return;
                     }
 
-                    eccentricity = double.Parse(entry);
-
                     if (IsWithinBounds(eccentricity, 0, 0.99999999))
                     {
-                        createSat.interactable = ValidateParameter();
+                        createSat.interactable = ValidateParameter() && AllEntriesValid();
                         return;
                     }
 
@@ -124,19 +120,17 @@ namespace EVRAFEN.ObjectCreation.Custom
                     createSat.interactable = false;
                     break;
                 case InputType.Inclination:
-                    if (string.IsNullOrEmpty(entry))
+                    if (!double.TryParse(entry, out inclination))
                     {
                         inclinationInput.textComponent.color = Color.red;
                         createSat.interactable = false;
                         return;
                     }
 
-                    inclination = double.Parse(entry);
-
                     if (IsWithinBounds(inclination, 0, 180))
                     {
                         inclinationInput.textComponent.color = Color.black;
-                        createSat.interactable = true;
+                        createSat.interactable = AllEntriesValid();
                         break;
                     }
 
@@ -144,19 +138,17 @@ namespace EVRAFEN.ObjectCreation.Custom
                     createSat.interactable = false;
                     break;
                 case InputType.RightAscension:
-                    if (string.IsNullOrEmpty(entry))
+                    if (!double.TryParse(entry, out rightAscension))
                     {
                         raanInput.textComponent.color = Color.red;
                         createSat.interactable = false;
                         return;
                     }
 
-                    rightAscension = double.Parse(entry);
-
                     if (IsWithinBounds(rightAscension, 0, 360))
                     {
                         raanInput.textComponent.color = Color.black;
-                        createSat.interactable = true;
+                        createSat.interactable = AllEntriesValid();
                         break;
                     }
 
@@ -164,18 +156,16 @@ namespace EVRAFEN.ObjectCreation.Custom
                     createSat.interactable = false;
                     break;
                 case InputType.ArgumentOfPerigee:
-                    if (string.IsNullOrEmpty(entry))
+                    if (!double.TryParse(entry, out argPerigee))
                     {
                         argPerigeeInput.textComponent.color = Color.red;
                         createSat.interactable = false;
                         return;
                     }
-
-                    argPerigee = double.Parse(entry);
                     if (IsWithinBounds(argPerigee, 0, 360))
                     {
                         argPerigeeInput.textComponent.color = Color.black;
-                        createSat.interactable = true;
+                        createSat.interactable = AllEntriesValid();
                         break;
                     }
 
@@ -183,18 +173,16 @@ namespace EVRAFEN.ObjectCreation.Custom
                     createSat.interactable = false;
                     break;
                 case InputType.MeanAnomaly:
-                    if (string.IsNullOrEmpty(entry))
+                    if (!double.TryParse(entry, out meanAnomaly))
                     {
                         meanAnomInput.textComponent.color = Color.red;
                         createSat.interactable = false;
                         return;
                     }
-
-                    meanAnomaly = double.Parse(entry);
                     if (IsWithinBounds(meanAnomaly, 0, 360))
                     {
                         meanAnomInput.textComponent.color = Color.black;
-                        createSat.interactable = true;
+                        createSat.interactable = AllEntriesValid();
                         break;
                     }
 
@@ -202,18 +190,16 @@ namespace EVRAFEN.ObjectCreation.Custom
                     createSat.interactable = false;
                     break;
                 case InputType.GroundFOV:
-                    if (string.IsNullOrEmpty(entry))
+                    if (!double.TryParse(entry, out groundFov))
                     {
                         groundFovInput.textComponent.color = Color.red;
                         createSat.interactable = false;
                         return;
                     }
-
-                    groundFov = double.Parse(entry);
                     if (IsWithinBounds(groundFov, 1, 179))
                     {
                         groundFovInput.textComponent.color = Color.black;
-                        createSat.interactable = true;
+                        createSat.interactable = AllEntriesValid();
                         break;
                     }
 
@@ -259,6 +245,13 @@ namespace EVRAFEN.ObjectCreation.Custom
         private bool IsWithinBounds(double value, double lowerBound, double upperBound)
         {
             return value >= lowerBound && value <= upperBound;
+        }
+
+        // An entry out of its range keeps the colour its check gave it (red, or orange for a perigee under the surface)
+        private bool AllEntriesValid()
+        {
+            return Array.TrueForAll(new[] { semimajorInput, eccentricityInput, inclinationInput, raanInput, argPerigeeInput, meanAnomInput, groundFovInput },
+                input => input.textComponent.color != Color.red && input.textComponent.color != orange);
         }
 
         private bool ValidateParameter()

@@ -148,8 +148,8 @@ namespace EVRAFEN.Telemetry
             if (PinnedTelemetryLayout == null)
             {
                 PinnedTelemetryLayout = new();
-                PinnedTelemetryLayout.OnPinnedItemsUpdated += () => { SavePinnedItemsToJson(); };
             }
+            PinnedTelemetryLayout.OnPinnedItemsUpdated += () => { SavePinnedItemsToJson(); };
         }
 
         private TelemetryMetadata FindTelemetryMetadata(Satellite satellite, string telemID)
