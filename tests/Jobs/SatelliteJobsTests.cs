@@ -96,10 +96,10 @@ namespace Tests.Jobs
             Ok("type inclinationInput 45", "Typed");
             Assert.EndsWith("is not interactable.", Do("click createSat"));
             // a lone sign is refused like any entry out of range, and keeps the button off while the others are mended
-            Ok("type raanInput -", "Typed");
+            Ok("type eccentricityInput -", "Typed");
             Ok("type semimajorInput 7000", "Typed");
             Assert.EndsWith("is not interactable.", Do("click createSat"));
-            Ok("type raanInput 0", "Typed");
+            Ok("type eccentricityInput 0", "Typed");
             Ok("click createSat", "Clicked");
             Satellite kep = Satellites.Single(s => s.Name == "KEPSAT");
             Assert.Equal(45, kep.Orbit.Inclination * 180 / Math.PI, 3);

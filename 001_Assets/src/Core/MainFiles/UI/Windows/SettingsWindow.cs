@@ -390,7 +390,7 @@ public class SettingsWindow : MonoBehaviour
         switch (selectedResolution.width)
         {
             case <= singleMonitorWidth:
-            case int when availableMonitors.Length < 2:
+            case int when System.Array.Exists(availableResolutions, resolution => resolution.width == selectedResolution.width && resolution.height == selectedResolution.height):
                 displayModeDropdown.SetValueWithoutNotify(0);
                 break;
             case <= dualMonitor2KWidth when selectedResolution.width == dualMonitorWidth:

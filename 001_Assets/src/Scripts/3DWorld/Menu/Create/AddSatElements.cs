@@ -130,7 +130,7 @@ namespace EVRAFEN.ObjectCreation.Custom
                     if (IsWithinBounds(inclination, 0, 180))
                     {
                         inclinationInput.textComponent.color = Color.black;
-                        createSat.interactable = AllEntriesValid();
+                        createSat.interactable = AllEntriesValid() && ValidateParameter();
                         break;
                     }
 
@@ -148,7 +148,7 @@ namespace EVRAFEN.ObjectCreation.Custom
                     if (IsWithinBounds(rightAscension, 0, 360))
                     {
                         raanInput.textComponent.color = Color.black;
-                        createSat.interactable = AllEntriesValid();
+                        createSat.interactable = AllEntriesValid() && ValidateParameter();
                         break;
                     }
 
@@ -165,7 +165,7 @@ namespace EVRAFEN.ObjectCreation.Custom
                     if (IsWithinBounds(argPerigee, 0, 360))
                     {
                         argPerigeeInput.textComponent.color = Color.black;
-                        createSat.interactable = AllEntriesValid();
+                        createSat.interactable = AllEntriesValid() && ValidateParameter();
                         break;
                     }
 
@@ -182,7 +182,7 @@ namespace EVRAFEN.ObjectCreation.Custom
                     if (IsWithinBounds(meanAnomaly, 0, 360))
                     {
                         meanAnomInput.textComponent.color = Color.black;
-                        createSat.interactable = AllEntriesValid();
+                        createSat.interactable = AllEntriesValid() && ValidateParameter();
                         break;
                     }
 
@@ -199,7 +199,7 @@ namespace EVRAFEN.ObjectCreation.Custom
                     if (IsWithinBounds(groundFov, 1, 179))
                     {
                         groundFovInput.textComponent.color = Color.black;
-                        createSat.interactable = AllEntriesValid();
+                        createSat.interactable = AllEntriesValid() && ValidateParameter();
                         break;
                     }
 
@@ -247,11 +247,17 @@ namespace EVRAFEN.ObjectCreation.Custom
             return value >= lowerBound && value <= upperBound;
         }
 
-        // An entry out of its range keeps the colour its check gave it (red, or orange for a perigee under the surface)
+        // Every entry reads as a number within the range its check above gives it
         private bool AllEntriesValid()
         {
-            return Array.TrueForAll(new[] { semimajorInput, eccentricityInput, inclinationInput, raanInput, argPerigeeInput, meanAnomInput, groundFovInput },
-                input => input.textComponent.color != Color.red && input.textComponent.color != orange);
+            return IsValidEntry(semimajorInput, Math.Truncate(currentPlanet.Radius + 200), 100000) && IsValidEntry(eccentricityInput, 0, 0.99999999)
+                && IsValidEntry(inclinationInput, 0, 180) && IsValidEntry(raanInput, 0, 360) && IsValidEntry(argPerigeeInput, 0, 360)
+                && IsValidEntry(meanAnomInput, 0, 360) && IsValidEntry(groundFovInput, 1, 179);
+        }
+
+        private bool IsValidEntry(InputField input, double lowerBound, double upperBound)
+        {
+            return double.TryParse(input.text, out double value) && IsWithinBounds(value, lowerBound, upperBound);
         }
 
         private bool ValidateParameter()
