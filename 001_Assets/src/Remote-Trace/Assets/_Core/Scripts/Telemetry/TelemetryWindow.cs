@@ -118,12 +118,12 @@ namespace EVRAFEN.Telemetry
             {
                 // Otherwise, create the layout file from the current layout
                 SavePinnedItemsToJson();
+
+                //This will handle resaving the telemetry items layout file. Gets called after a widget is added or moved
+                PinnedTelemetryLayout.OnPinnedItemsUpdated += () => { SavePinnedItemsToJson(); };
             }
 
             FileBrowser.AddQuickLink("Saved Layouts", SaveDataPaths.TelemetryItemsLayoutDirectory.Replace('/', '\\'));
-
-            //This will handle resaving the telemetry items layout file. Gets called after a widget is added or moved
-            PinnedTelemetryLayout.OnPinnedItemsUpdated += () => { SavePinnedItemsToJson(); };
         }
 
         private void Start()
